@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    internal enum EAchievementScreenState
+    {
+        Init,
+        WaitingForLive,
+        Display,
+        Error
+    }
+}

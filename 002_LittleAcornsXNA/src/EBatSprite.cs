@@ -1,0 +1,13 @@
+namespace LittleAcornsXNA
+{
+    public enum EBatSprite
+    {
+        Body,
+        Wing,
+        Fangs,
+        Eyes,
+        Pupils,
+
+        Count
+    }
+}

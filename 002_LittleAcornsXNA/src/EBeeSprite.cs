@@ -1,0 +1,14 @@
+namespace LittleAcornsXNA
+{
+    public enum EBeeSprite
+    {
+        Body,
+        Tail,
+        Wing,
+        EyesClosed,
+        EyesOpen,
+        EyesPupils,
+
+        Count
+    }
+}

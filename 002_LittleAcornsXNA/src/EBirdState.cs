@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum EBirdState
+    {
+        Patrol,
+        Chase,
+        Lob,
+        Retreat,
+    }
+}

@@ -1,0 +1,13 @@
+namespace LittleAcornsXNA
+{
+    public enum EBossBatSprite
+    {
+        Body,
+        Wing,
+        Eyes,
+        Pupils,
+        Fangs,
+
+        Count
+    }
+}

@@ -1,0 +1,13 @@
+namespace LittleAcornsXNA
+{
+    public enum EBossBeeSprite
+    {
+        Body,
+        Tail,
+        Wing,
+        EyesClosed,
+        EyesOpen,
+        EyesPupils,
+        Count
+    }
+}

@@ -1,0 +1,14 @@
+namespace LittleAcornsXNA
+{
+    public enum EBossSpiderSprite
+    {
+        Body,
+        Legs,
+        Antenna,
+        Eyes,
+        Pupils,
+        Web,
+
+        Count
+    }
+}

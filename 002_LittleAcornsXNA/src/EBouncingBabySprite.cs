@@ -1,0 +1,14 @@
+namespace LittleAcornsXNA
+{
+    public enum EBouncingBabySprite
+    {
+        Body,
+        BodyF,
+        Tail,
+        Eyes,
+        Shades,
+        Pupils,
+
+        Count
+    }
+}

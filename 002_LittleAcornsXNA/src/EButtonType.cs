@@ -1,0 +1,8 @@
+namespace LittleAcornsXNA
+{
+    public enum EButtonType
+    {
+        OkCancel,
+        Ok
+    }
+}

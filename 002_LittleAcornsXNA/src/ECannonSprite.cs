@@ -1,0 +1,11 @@
+namespace LittleAcornsXNA
+{
+    public enum ECannonSprite
+    {
+        Barrel,
+        Base,
+        Smoke,
+
+        Count
+    }
+}

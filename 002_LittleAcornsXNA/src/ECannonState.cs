@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum ECannonState
+    {
+        Idle,
+        Loading,
+        Aiming,
+        Firing
+    }
+}

@@ -1,0 +1,14 @@
+namespace LittleAcornsXNA
+{
+    public enum EConkerRaccoonSprite
+    {
+        Body,
+        Tail,
+        FrontArm,
+        Arm,
+        Eyes,
+        BlinkEyes,
+
+        Count
+    }
+}

@@ -1,0 +1,13 @@
+namespace LittleAcornsXNA
+{
+    public enum EConkerSprite
+    {
+        Shell,
+        ShellHighlight,
+        ShellHalfL,
+        ShellHalfR,
+        Conker,
+
+        Count
+    }
+}

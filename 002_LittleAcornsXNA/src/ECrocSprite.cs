@@ -1,0 +1,13 @@
+namespace LittleAcornsXNA
+{
+    public enum ECrocSprite
+    {
+        Lower,
+        Upper,
+        Pupils,
+        UpperTeeth,
+        BlinkOverlay,
+
+        Count
+    }
+}

@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum ECrocState
+    {
+        Idle,
+        Opening,
+        Chomp,
+        Rising
+    }
+}

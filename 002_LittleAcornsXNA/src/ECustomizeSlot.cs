@@ -1,0 +1,12 @@
+namespace LittleAcornsXNA
+{
+    public enum ECustomizeSlot
+    {
+        Body,
+        Face,
+        Head,
+        Rope,
+
+        Count
+    }
+}

@@ -1,0 +1,11 @@
+namespace LittleAcornsXNA
+{
+    public enum EDissolvingPlatformState
+    {
+        Active,
+        Shaking,
+        Falling,
+        Waiting,
+        Spawning,
+    };
+}

@@ -1,0 +1,7 @@
+namespace LittleAcornsXNA
+{
+    public enum EEmitterShape
+    {
+        Circle,
+    };
+}

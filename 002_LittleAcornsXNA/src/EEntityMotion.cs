@@ -1,0 +1,13 @@
+namespace LittleAcornsXNA
+{
+    public enum EEntityMotion
+    {
+        None,
+        Linear,
+        Sine,
+        Orbit, 
+        OneWay,
+        Waypointed,
+        Pendulum
+    };
+}

@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum EFadeState
+    {
+        Inactive,
+        FadingOut,
+        FadedOut,
+        FadingIn,
+    };
+}

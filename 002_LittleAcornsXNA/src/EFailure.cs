@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum EFailure
+    {
+        Dead,
+        Drowned,
+        BossWon,
+        TimeUp,
+    };
+}

@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum EFishSprite
+    {
+        Body,
+        Tail,
+
+        Count
+    }
+}

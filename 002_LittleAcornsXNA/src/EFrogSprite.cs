@@ -1,0 +1,9 @@
+namespace LittleAcornsXNA
+{
+    public enum EFrogSprite
+    {
+        Body,
+
+        Count
+    }
+}

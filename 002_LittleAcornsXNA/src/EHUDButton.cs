@@ -1,0 +1,13 @@
+namespace LittleAcornsXNA
+{
+    public enum EHUDButton
+    {
+        Left,
+        Right,
+        Jump,
+        PauseLeft,
+        PauseRight,
+
+        Count
+    }
+}

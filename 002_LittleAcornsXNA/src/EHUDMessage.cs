@@ -1,0 +1,16 @@
+namespace LittleAcornsXNA
+{
+    public enum EHUDMessage
+    {
+        AcornsCleared,
+        BabiesCleared,
+        FruitCleared,
+        HurryUp,
+        SuperSpeed,
+        SuperJump,
+        Invincible,
+        ExtraTime,
+        TimeWarning,
+        ExitClosed,
+    };
+}

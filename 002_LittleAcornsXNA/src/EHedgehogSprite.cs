@@ -1,0 +1,12 @@
+namespace LittleAcornsXNA
+{
+    public enum EHedgehogSprite
+    {
+        Body,
+        Eyes,
+        EyesBlink,
+        Pupils,
+
+        Count
+    }
+}

@@ -1,0 +1,12 @@
+namespace LittleAcornsXNA
+{
+    public enum EIconSprite
+    {
+        Bronze,
+        Silver,
+        Gold,
+        Locked,
+        GScore,
+        Count
+    }
+}

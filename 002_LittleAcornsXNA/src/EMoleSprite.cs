@@ -1,0 +1,12 @@
+namespace LittleAcornsXNA
+{
+    internal enum EMoleSprite
+    {
+        Body,
+        Pupils,
+        BlinkOverlay,
+        MoleHill,
+
+        Count
+    }
+}

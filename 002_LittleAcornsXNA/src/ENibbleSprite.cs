@@ -1,0 +1,14 @@
+namespace LittleAcornsXNA
+{
+    public enum ENibbleSprite
+    {
+        MrsNibbles,
+        MrNibbles,
+        MrsNibblesBlink,
+        MrNibblesBlink,
+        MrsNibblesEyes,
+        MrNibblesEyes,
+
+        Count
+    }
+}

@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum EPickupState
+    {
+        Active,
+        CollectEffect,
+        WaitingForSpawn,
+        Spawning,
+    };
+}

@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum EPlayerEnemyCollision
+    {
+        None,
+        KillJumpOn,
+        KillInvuln,
+        PlayerDamaged
+    };
+}

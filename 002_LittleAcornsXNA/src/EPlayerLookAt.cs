@@ -1,0 +1,12 @@
+namespace LittleAcornsXNA
+{
+    public enum EPlayerLookAt
+    {
+        Acorn,
+        Fruit,
+        Baby,
+        Exit,
+
+        Count
+    }
+}

@@ -1,0 +1,12 @@
+namespace LittleAcornsXNA
+{
+    public enum EPlayerPowerUp
+    {
+        Speed,
+        Jump,
+        Invincibility,
+        Time,
+
+        Max
+    };
+}

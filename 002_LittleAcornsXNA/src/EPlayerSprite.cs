@@ -1,0 +1,12 @@
+namespace LittleAcornsXNA
+{
+    public enum EPlayerSprite
+    {
+        FlipTrail,
+        DiscardedMask,
+        DiscardedPropHat,
+        DiscardedHelmet,
+
+        Count
+    }
+}

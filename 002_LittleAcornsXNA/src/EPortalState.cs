@@ -1,0 +1,9 @@
+namespace LittleAcornsXNA
+{
+    public enum EPortalState
+    {
+        Idle,
+        Entering,
+        Exiting,
+    }
+}

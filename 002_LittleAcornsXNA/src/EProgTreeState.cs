@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum EProgTreeState
+    {
+        ScrollToTop,
+        AnimateStatLine,
+        CountAcorns,
+        Idle
+    }
+}

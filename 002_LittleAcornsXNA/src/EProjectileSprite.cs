@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum EProjectileSprite
+    {
+        PeaShooter,
+        BirdEgg,
+
+        Count
+    }
+}

@@ -1,0 +1,8 @@
+namespace LittleAcornsXNA
+{
+    public enum EProjectileType
+    {
+        Peashooter,
+        BirdEgg        
+    }
+}

@@ -1,0 +1,11 @@
+namespace LittleAcornsXNA
+{
+    internal enum EPurchaseScreenState
+    {
+        StartQuery,
+        Querying,
+        Offline,
+        DisplayPurchases,
+        Purchasing
+    }
+}

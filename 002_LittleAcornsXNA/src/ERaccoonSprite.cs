@@ -1,0 +1,14 @@
+namespace LittleAcornsXNA
+{
+    public enum ERaccoonSprite
+    {
+        Body,
+        Tail,
+        FrontArm,
+        Arm,
+        Eyes,
+        BlinkEyes,
+        Peashooter,
+        Count
+    }
+}

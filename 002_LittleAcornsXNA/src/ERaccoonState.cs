@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum ERaccoonState
+    {
+        Idle,
+        Acquired,
+        Shooting,
+        Cooldown,
+    }
+}

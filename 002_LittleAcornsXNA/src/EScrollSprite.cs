@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum EScrollSprite
+    {
+        ScrollBar,
+        ScrollHandle,
+
+        Count
+    }
+}

@@ -1,0 +1,14 @@
+namespace LittleAcornsXNA
+{
+    public enum ESpiderSprite
+    {
+        Body,
+        Legs,
+        Whisker,
+        EyesClosed,
+        EyesOpen,
+        EyesPupils,
+
+        Count
+    }
+}

@@ -1,0 +1,11 @@
+namespace LittleAcornsXNA
+{
+    public enum ETitleScreenState
+    {
+        WaitForStart,
+        WaitForSignIn,
+        WaitForDevice,
+        CoopWaitForSignIn,
+        Finish,
+    }
+}

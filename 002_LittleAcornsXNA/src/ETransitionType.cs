@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum ETransitionType
+    {
+        BlockWipe,
+        FadeToBlack,
+        FadeToWhite,
+        FadeToTexture
+    }
+}

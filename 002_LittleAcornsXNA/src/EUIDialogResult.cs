@@ -1,0 +1,9 @@
+namespace LittleAcornsXNA
+{
+    public enum EUIDialogResult
+    {
+        OK,
+        Cancel,
+        None,
+    }
+}

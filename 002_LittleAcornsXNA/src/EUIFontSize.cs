@@ -1,0 +1,14 @@
+namespace LittleAcornsXNA
+{
+    public enum EUIFontSize
+    {
+        Smaller,
+        Small,
+        Normal,
+        Button,
+        Larger,
+        Large,
+
+        Count
+    }
+}

@@ -1,0 +1,42 @@
+namespace LittleAcornsXNA
+{
+    public enum EUIIcon
+    {
+        SmallTick,
+        SmallAcorn,
+        SmallStar,
+        SmallFruit,
+        SmallSkull,
+        SmallBaby,
+        SmallMrS,
+        BigStar,
+        BigAcorn,
+        TreeAcorn,
+        Fruit1,
+        Fruit2,
+        Fruit3,
+        Fruit4,
+        Fruit5,
+        GameCtr,
+        Arrow,
+        SkipVideo,
+        HelpButton,
+        ShopButton,
+        MiniRays,
+        IAPSwirl,
+        TapMe,
+        LeaderboardWorld,
+        LeaderboardMe,
+        LeaderboardFriends,
+        BuyButton,
+        XboxButtonA,
+        XboxButtonB,
+        XboxButtonY,
+        XboxBumperL,
+        XboxBumperR,
+        XboxButtonStart,
+        XboxThumbStick,
+
+        Max
+    }
+}

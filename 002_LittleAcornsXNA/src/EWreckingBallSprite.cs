@@ -1,0 +1,10 @@
+namespace LittleAcornsXNA
+{
+    public enum EWreckingBallSprite
+    {
+        Pivot,
+        Ball,
+
+        Count
+    }
+}
