@@ -8,47 +8,12 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using TwoDeeXNA;
 #endregion
 
 namespace LittleAcornsXNA
 {
-	/// EAchievement ===============================================================
-	/// List of all possible achievments.
-	/// </summary>
-	public enum EAchievement : int
-	{
-		Year1,                // Completed Year 1
-		Year2,                // Completed Year 2
-		Year3,                // Completed Year 3
-		Year4,                // Completed Year 4
-		Year1FullClear,        // Full Clear of Year 1
-		Year2FullClear,        // Full Clear of Year 2
-		Year3FullClear,        // Full Clear of Year 3
-		Year4FullClear,        // Full Clear of Year 4
-		Perfectionist,        // Get all gold trophies in every level.
-		HourPlayed,            // Play for cumulative hour
-		GrappleCombo,        // Multi grapple kill
-		GrappleMaster,        // 1000 grapple kills
-		JollyJumper,        // Bounce on 2500 enemies
-		FruitFrenzy,        // Collect 100 fruits in a level
-		ComboKill,            // 2+ enemies killed at once
-		MultiKill,            // Kill enemies with a bullet after it bounces
-		Pinball,            // 4+ bounce power against robot
-		Elevators,            // 3 elevator ride in a row
-		SparkleMotion,        // Get hit by shocking baddie
-		NiceCatch,            // Catch boss' bullet
-		/// <summary>
-		/// Loops that post or sync stop at Count, so entries after it are never uploaded or counted
-		/// as pending.
-		/// </summary>
-		Count,                // Everything after this in the enum isn't a serious achievement - it's for debugging
-
-		None,
-	};
-
 	public class CAchievements
 	{
 		protected static CGameData			s_pGameData;
@@ -68,26 +33,26 @@ namespace LittleAcornsXNA
 		{
 			//                                             Progress
 			//          ID String                Name    Desc	Locked    Target  Points hidden		Category
-			new CAchievementDef("Year1",                CLocaliser.GetString("ACHIEVEMENT_NAME_9"), CLocaliser.GetString("ACHIEVEMENT_DESC_9"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_9"), 20, 10, false,  ECollectionCategory.Year1 ),
-			new CAchievementDef("Year2",                CLocaliser.GetString("ACHIEVEMENT_NAME_10"), CLocaliser.GetString("ACHIEVEMENT_DESC_10"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_10"), 20, 10, false,  ECollectionCategory.Year1 ),
-			new CAchievementDef("Year3",                CLocaliser.GetString("ACHIEVEMENT_NAME_11"), CLocaliser.GetString("ACHIEVEMENT_DESC_11"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_11"), 20, 10, false,  ECollectionCategory.Year1 ),
-			new CAchievementDef("Year4",                CLocaliser.GetString("ACHIEVEMENT_NAME_12"), CLocaliser.GetString("ACHIEVEMENT_DESC_12"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_12"), 20, 10, false,  ECollectionCategory.Year1 ),
-			new CAchievementDef("Year1FullClear",       CLocaliser.GetString("ACHIEVEMENT_NAME_13"), CLocaliser.GetString("ACHIEVEMENT_DESC_13"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_13"), 20, 10, false,  ECollectionCategory.Year2 ),
-			new CAchievementDef("Year2FullClear",       CLocaliser.GetString("ACHIEVEMENT_NAME_14"), CLocaliser.GetString("ACHIEVEMENT_DESC_14"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_14"), 20, 10, false,  ECollectionCategory.Year2 ),
-			new CAchievementDef("Year3FullClear",       CLocaliser.GetString("ACHIEVEMENT_NAME_15"), CLocaliser.GetString("ACHIEVEMENT_DESC_15"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_15"), 20, 10, false,  ECollectionCategory.Year2 ),
-			new CAchievementDef("Year4FullClear",       CLocaliser.GetString("ACHIEVEMENT_NAME_16"), CLocaliser.GetString("ACHIEVEMENT_DESC_16"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_16"), 20, 10, false,  ECollectionCategory.Year2 ),
-			new CAchievementDef("Perfectionist",        CLocaliser.GetString("ACHIEVEMENT_NAME_17"), CLocaliser.GetString("ACHIEVEMENT_DESC_17"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_17"), 60, 10, true,  ECollectionCategory.Year2 ),
-			new CAchievementDef("HourPlayed",           CLocaliser.GetString("ACHIEVEMENT_NAME_19"), CLocaliser.GetString("ACHIEVEMENT_DESC_19"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_19"), 3600, 10, false, default(ECollectionCategory) ),
-			new CAchievementDef("GrappleCombo",         CLocaliser.GetString("ACHIEVEMENT_NAME_21"), CLocaliser.GetString("ACHIEVEMENT_DESC_21"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_21"),    1, 10, false,  ECollectionCategory.Year2 ),
-			new CAchievementDef("GrappleMaster",        CLocaliser.GetString("ACHIEVEMENT_NAME_22"), CLocaliser.GetString("ACHIEVEMENT_DESC_22"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_22"), 1000, 10, false,  ECollectionCategory.Year2 ),
-			new CAchievementDef("JollyJumper",          CLocaliser.GetString("ACHIEVEMENT_NAME_20"), CLocaliser.GetString("ACHIEVEMENT_DESC_20"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_20"), 2500, 10, false,  ECollectionCategory.Year2 ),
-			new CAchievementDef("FruitFrenzy",          CLocaliser.GetString("ACHIEVEMENT_NAME_23"), CLocaliser.GetString("ACHIEVEMENT_DESC_23"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_23"),  100, 10, false,  ECollectionCategory.Year2 ),
-			new CAchievementDef("ComboKill",            CLocaliser.GetString("ACHIEVEMENT_NAME_24"), CLocaliser.GetString("ACHIEVEMENT_DESC_24"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_24"),    1, 10, false, ECollectionCategory.Year2 ),
-			new CAchievementDef("MultiKill",            CLocaliser.GetString("ACHIEVEMENT_NAME_25"), CLocaliser.GetString("ACHIEVEMENT_DESC_25"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_25"),    1, 10, false,  ECollectionCategory.Year1 ),
-			new CAchievementDef("Pinball",              CLocaliser.GetString("ACHIEVEMENT_NAME_27"), CLocaliser.GetString("ACHIEVEMENT_DESC_27"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_27"),    1, 10, false,  ECollectionCategory.Year1 ),
-			new CAchievementDef("Elevators",            CLocaliser.GetString("ACHIEVEMENT_NAME_28"), CLocaliser.GetString("ACHIEVEMENT_DESC_28"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_28"),    1, 10, false,  ECollectionCategory.Year1 ),
-			new CAchievementDef("SparkleMotion",        CLocaliser.GetString("ACHIEVEMENT_NAME_30"), CLocaliser.GetString("ACHIEVEMENT_DESC_30"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_30"),    1, 10, false,  ECollectionCategory.Year1 ),
-			new CAchievementDef("NiceCatch",            CLocaliser.GetString("ACHIEVEMENT_NAME_32"), CLocaliser.GetString("ACHIEVEMENT_DESC_32"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_32"),    1, 10, false,  ECollectionCategory.Year2 ),
+			new CAchievementDef("Year1",                CLocaliser.GetString("ACHIEVEMENT_NAME_9"), CLocaliser.GetString("ACHIEVEMENT_DESC_9"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_9"), 20, 10, false,  (int)ECollectionCategory.Year1 ),
+			new CAchievementDef("Year2",                CLocaliser.GetString("ACHIEVEMENT_NAME_10"), CLocaliser.GetString("ACHIEVEMENT_DESC_10"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_10"), 20, 10, false,  (int)ECollectionCategory.Year1 ),
+			new CAchievementDef("Year3",                CLocaliser.GetString("ACHIEVEMENT_NAME_11"), CLocaliser.GetString("ACHIEVEMENT_DESC_11"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_11"), 20, 10, false,  (int)ECollectionCategory.Year1 ),
+			new CAchievementDef("Year4",                CLocaliser.GetString("ACHIEVEMENT_NAME_12"), CLocaliser.GetString("ACHIEVEMENT_DESC_12"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_12"), 20, 10, false,  (int)ECollectionCategory.Year1 ),
+			new CAchievementDef("Year1FullClear",       CLocaliser.GetString("ACHIEVEMENT_NAME_13"), CLocaliser.GetString("ACHIEVEMENT_DESC_13"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_13"), 20, 10, false,  (int)ECollectionCategory.Year2 ),
+			new CAchievementDef("Year2FullClear",       CLocaliser.GetString("ACHIEVEMENT_NAME_14"), CLocaliser.GetString("ACHIEVEMENT_DESC_14"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_14"), 20, 10, false,  (int)ECollectionCategory.Year2 ),
+			new CAchievementDef("Year3FullClear",       CLocaliser.GetString("ACHIEVEMENT_NAME_15"), CLocaliser.GetString("ACHIEVEMENT_DESC_15"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_15"), 20, 10, false,  (int)ECollectionCategory.Year2 ),
+			new CAchievementDef("Year4FullClear",       CLocaliser.GetString("ACHIEVEMENT_NAME_16"), CLocaliser.GetString("ACHIEVEMENT_DESC_16"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_16"), 20, 10, false,  (int)ECollectionCategory.Year2 ),
+			new CAchievementDef("Perfectionist",        CLocaliser.GetString("ACHIEVEMENT_NAME_17"), CLocaliser.GetString("ACHIEVEMENT_DESC_17"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_17"), 60, 10, true,  (int)ECollectionCategory.Year2 ),
+			new CAchievementDef("HourPlayed",           CLocaliser.GetString("ACHIEVEMENT_NAME_19"), CLocaliser.GetString("ACHIEVEMENT_DESC_19"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_19"), 3600, 10, false, (int)default(ECollectionCategory) ),
+			new CAchievementDef("GrappleCombo",         CLocaliser.GetString("ACHIEVEMENT_NAME_21"), CLocaliser.GetString("ACHIEVEMENT_DESC_21"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_21"),    1, 10, false,  (int)ECollectionCategory.Year2 ),
+			new CAchievementDef("GrappleMaster",        CLocaliser.GetString("ACHIEVEMENT_NAME_22"), CLocaliser.GetString("ACHIEVEMENT_DESC_22"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_22"), 1000, 10, false,  (int)ECollectionCategory.Year2 ),
+			new CAchievementDef("JollyJumper",          CLocaliser.GetString("ACHIEVEMENT_NAME_20"), CLocaliser.GetString("ACHIEVEMENT_DESC_20"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_20"), 2500, 10, false,  (int)ECollectionCategory.Year2 ),
+			new CAchievementDef("FruitFrenzy",          CLocaliser.GetString("ACHIEVEMENT_NAME_23"), CLocaliser.GetString("ACHIEVEMENT_DESC_23"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_23"),  100, 10, false,  (int)ECollectionCategory.Year2 ),
+			new CAchievementDef("ComboKill",            CLocaliser.GetString("ACHIEVEMENT_NAME_24"), CLocaliser.GetString("ACHIEVEMENT_DESC_24"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_24"),    1, 10, false, (int)ECollectionCategory.Year2 ),
+			new CAchievementDef("MultiKill",            CLocaliser.GetString("ACHIEVEMENT_NAME_25"), CLocaliser.GetString("ACHIEVEMENT_DESC_25"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_25"),    1, 10, false,  (int)ECollectionCategory.Year1 ),
+			new CAchievementDef("Pinball",              CLocaliser.GetString("ACHIEVEMENT_NAME_27"), CLocaliser.GetString("ACHIEVEMENT_DESC_27"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_27"),    1, 10, false,  (int)ECollectionCategory.Year1 ),
+			new CAchievementDef("Elevators",            CLocaliser.GetString("ACHIEVEMENT_NAME_28"), CLocaliser.GetString("ACHIEVEMENT_DESC_28"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_28"),    1, 10, false,  (int)ECollectionCategory.Year1 ),
+			new CAchievementDef("SparkleMotion",        CLocaliser.GetString("ACHIEVEMENT_NAME_30"), CLocaliser.GetString("ACHIEVEMENT_DESC_30"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_30"),    1, 10, false,  (int)ECollectionCategory.Year1 ),
+			new CAchievementDef("NiceCatch",            CLocaliser.GetString("ACHIEVEMENT_NAME_32"), CLocaliser.GetString("ACHIEVEMENT_DESC_32"), CLocaliser.GetString("ACHIEVEMENT_LOCKED_DESC_32"),    1, 10, false,  (int)ECollectionCategory.Year2 ),
 		};
 
 		//=====================================================================
@@ -182,7 +147,7 @@ namespace LittleAcornsXNA
 			else if( bAllowPosting && s_pGameData.IsFullVersion() && !CStats.IsBusy() && s_fRetryTimer <= 0.0f )
 			{
 				// See what needs to be sent
-				for (int iAchi = 0; iAchi < (int)EAchievement.Count; iAchi++)
+				for (int iAchi = 0; iAchi < (int)EAchievement.NUM_ACHIEVEMENTS; iAchi++)
 				{
 					CAchievementState state = s_pGameData.GetAchievementState((EAchievement)iAchi);
 					if (!state.bInSync && !s_bPosting)
@@ -270,7 +235,7 @@ namespace LittleAcornsXNA
 				}
 
 				s_fPopupTimer = 1.0f;
-				CGameSounds.Play(EGameSound.Achievement, 1.0f, 1.0f, false);
+				CGameSounds.Play(EGameSound.Achievement, 1.0f, 1.0f);
 			}
 
 			int iPopup = s_asPopupQueue[0];
@@ -322,7 +287,7 @@ namespace LittleAcornsXNA
 
 			int iNumInSync = 0;
 			int iFirstToSync = -1;
-			for (int i=0;i<(int)EAchievement.Count;i++)
+			for (int i=0;i<(int)EAchievement.NUM_ACHIEVEMENTS;i++)
 			{
 				CAchievementState state = s_pGameData.GetAchievementState((EAchievement)i);
 				if (!state.bInSync)

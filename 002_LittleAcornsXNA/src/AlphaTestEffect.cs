@@ -287,7 +287,7 @@ namespace LittleAcornsXNA
 				if (def.m_bJumpThrough)
 				{
 					// Fairly dirty but the tiles are 48 high
-					if (ptl.vPos.fY - iY * CMap.TILE_HEIGHT < 20)
+					if (ptl.vPos.fY - iY * map.GetTileHeight() < 20)
 					{
 						return true;
 					}

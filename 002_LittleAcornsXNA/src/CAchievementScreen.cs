@@ -8,14 +8,6 @@ using TwoDeeXNA;
 
 namespace LittleAcornsXNA
 {
-    public enum EAchievementScreenState
-    {
-        Init,
-        WaitingForLive,
-        Display,
-        Error
-    };
-    
     // Achievement screen
     public class CAchievementScreen : CUIScreen
     {
@@ -37,7 +29,7 @@ namespace LittleAcornsXNA
             m_IconMaterial = m_pUI.GetMaterial(EUITexture.Achievements).Clone();
             // Icons ignore the stencil clip. Rows near the top are hidden by the visibility test
             // in RenderAchievements instead.
-            m_IconMaterial.m_eStencilMode = EStencilMode.NotClippedByStencil;
+            m_IconMaterial.m_eStencilMode = EStencilMode.Off;
             m_IconSprites = new CSpriteSet();
             m_IconSprites.Init(m_IconMaterial, g_aIconFrames, 5);
 
@@ -55,7 +47,7 @@ namespace LittleAcornsXNA
             m_fScrollDist = -1.0f * (m_fBasicHeight + m_fDescriptionHeight) * 20.0f;
 
             m_StencilMaterial = CRender.Get2DRenderBuffer().GetUntexturedMaterial().Clone();
-            m_StencilMaterial.m_eStencilMode = EStencilMode.ClipStencil;
+            m_StencilMaterial.m_eStencilMode = EStencilMode.Write;
 
             m_AchievementList = new List<SAchievement>(20);
             m_GamerScore = 0;
@@ -71,7 +63,7 @@ namespace LittleAcornsXNA
 
             m_AchievementList.Clear();
 
-            for (int i = 0; i < (int)EAchievement.COUNT; i++)
+            for (int i = 0; i < (int)EAchievement.NUM_ACHIEVEMENTS; i++)
             {
                 CAchievementDef xDef = CAchievements.GetAchievementDef((EAchievement)i);
                 CAchievementState xState = m_pUI.GetGameData().GetAchievementState((EAchievement)i);

@@ -94,7 +94,7 @@ namespace LittleAcornsXNA
 
             base.Update(fTimeStep);
 
-            if (m_Enemy.GetState() == EnemyState.Mobile)
+            if (m_Enemy.GetState() == EnemyState.Active)
             {
                 m_Manager.GetNearestPlayer(m_vPos).LookAtTarget(m_vPos, EPlayerLookAt.Baby);
 

@@ -20,9 +20,9 @@ namespace LittleAcornsXNA
             m_Material = new CMaterial();
             m_Material.m_bUWrap = true;
             m_Material.m_bVWrap = false;
-            m_Material.m_eBlendMode = EBlendMode.ALPHA;
-            m_Material.m_eShader = EShader.NO_SHADER;
-            m_Material.m_eStencilMode = EStencilMode.CHECK;
+            m_Material.m_eBlendMode = EBlendMode.Standard;
+            m_Material.m_eShader = EShader.EShader_Default;
+            m_Material.m_eStencilMode = EStencilMode.Test;
 
             // Done
         } // CBackdrop
@@ -70,7 +70,7 @@ namespace LittleAcornsXNA
 
             // Begin a tri-strip
             m_Material.m_Texture = m_Level.GetGame().GetUI().GetCurrentBGTexture();
-            int iSlot = xBuf.BeginBatch(m_Material, EPrimitiveType.TRIANGLE_STRIP, fZZ, 4);
+            int iSlot = xBuf.BeginBatch(m_Material, EPrimitiveType.TriStrip, fZZ, 4);
             if (-1 != iSlot)
             {
                 // Full opacity

@@ -76,7 +76,7 @@ namespace LittleAcornsXNA
             if (!m_Enemy.InternalUpdate(fTimeStep))
                 return false;
 
-            if (m_Enemy.GetState() == EnemyState.Mobile)
+            if (m_Enemy.GetState() == EnemyState.Active)
             {
                 if (m_rSwarm == null)
                 {

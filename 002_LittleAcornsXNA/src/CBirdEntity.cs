@@ -440,11 +440,11 @@ namespace LittleAcornsXNA
             tailXForm.Set(0.0f, 1.0f,1.0f, 13.0f, -26.0f*fYScale, 0.0f, adjustedXForm);
 
             // Draw Body
-            renderBuffer.DrawSprite(bodyXForm, m_xSprites.Get((int)EBirdSpriteIndex.Body), m_Enemy.m_uCol, 10.01f);
+            renderBuffer.DrawSprite(bodyXForm, m_xSprites.Get((int)EBirdSprite.Body), m_Enemy.m_uCol, 10.01f);
                 
 
             // Wobble
-            renderBuffer.DrawSprite(wobbleXForm, m_xSprites.Get((int)EBirdSpriteIndex.Wobble), m_Enemy.m_uCol, 10.01f);
+            renderBuffer.DrawSprite(wobbleXForm, m_xSprites.Get((int)EBirdSprite.Beret), m_Enemy.m_uCol, 10.01f);
 
             // Draw wing
             if (bFreakedOut == true)
@@ -452,7 +452,7 @@ namespace LittleAcornsXNA
                 // flapping the wings really fast
                 float fFlapAmount = 8.0f * CMath.Sin(GetAbsoluteTime() * 35.0f);
                 wingXForm.Set(-fFlapAmount, 1.0f, 1.0f, -10.0f, fFlapAmount-22.0f*fYScale, 0.0f, adjustedXForm);
-                renderBuffer.DrawSprite(wingXForm, m_xSprites.Get((int)EBirdSpriteIndex.WingUp), m_Enemy.m_uCol, 10.01f);
+                renderBuffer.DrawSprite(wingXForm, m_xSprites.Get((int)EBirdSprite.WingBlur), m_Enemy.m_uCol, 10.01f);
             }
             else
             {
@@ -463,22 +463,22 @@ namespace LittleAcornsXNA
                 eggXForm.Set(0.0f, m_fEggScale, m_fEggScale, 0.0f, 12.0f, 0.0f, wingXForm);
                 // The egg is a child of the wing transform, so it swings with the lob arm. It is
                 // drawn before the wing so the wing covers it.
-                renderBuffer.DrawSprite(eggXForm, m_xSprites.Get((int)EBirdSpriteIndex.Egg), m_Enemy.m_uCol, 10.01f);
+                renderBuffer.DrawSprite(eggXForm, m_xSprites.Get((int)EBirdSprite.Egg), m_Enemy.m_uCol, 10.01f);
 
                 // Draw wing
-                renderBuffer.DrawSprite(wingXForm, m_xSprites.Get((int)EBirdSpriteIndex.WingSide), m_Enemy.m_uCol, 10.01f);
+                renderBuffer.DrawSprite(wingXForm, m_xSprites.Get((int)EBirdSprite.Wing), m_Enemy.m_uCol, 10.01f);
             }            
             //blink
             if (m_Enemy.m_xBlinker.Blink())
-                renderBuffer.DrawSprite(headXForm, m_xSprites.Get((int)EBirdSpriteIndex.HeadShut), m_Enemy.m_uCol, 10.01f);
+                renderBuffer.DrawSprite(headXForm, m_xSprites.Get((int)EBirdSprite.Eyes), m_Enemy.m_uCol, 10.01f);
             else
             {
-                renderBuffer.DrawSprite(headXForm, m_xSprites.Get((int)EBirdSpriteIndex.HeadOpen), m_Enemy.m_uCol, 10.01f);
-                renderBuffer.DrawSprite(eyeXForm, m_xSprites.Get((int)EBirdSpriteIndex.Eye), m_Enemy.m_uCol, 10.01f);
+                renderBuffer.DrawSprite(headXForm, m_xSprites.Get((int)EBirdSprite.EyesBlink), m_Enemy.m_uCol, 10.01f);
+                renderBuffer.DrawSprite(eyeXForm, m_xSprites.Get((int)EBirdSprite.Pupils), m_Enemy.m_uCol, 10.01f);
             }
 
             // Tail
-            renderBuffer.DrawSprite(tailXForm, m_xSprites.Get(bDotChaseTextureIndex ? (int)EBirdSpriteIndex.TailAngry : (int)EBirdSpriteIndex.Tail), m_Enemy.m_uCol, 10.01f);
+            renderBuffer.DrawSprite(tailXForm, m_xSprites.Get(bDotChaseTextureIndex ? (int)EBirdSprite.BeakOpen : (int)EBirdSprite.BeakClosed), m_Enemy.m_uCol, 10.01f);
 
         }
 
@@ -510,7 +510,7 @@ namespace LittleAcornsXNA
         protected float m_fLastDirChange; //The last time the bird changed direction
 
         /// <summary>
-        /// Order must match EBirdSpriteIndex, which indexes this table.
+        /// Order must match EBirdSprite, which indexes this table.
         /// </summary>
         static SSpriteFrame[] g_aBirdFrames = {
               //Sprite Coords x,y       X,Y size    Origin

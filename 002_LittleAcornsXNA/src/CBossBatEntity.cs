@@ -60,7 +60,7 @@ namespace LittleAcornsXNA
 			if ( !m_Enemy.InternalUpdate( fTimeStep ) )
 				return false;
 
-			if ( m_Enemy.GetState() == EEnemyState.ALIVE )
+			if ( m_Enemy.GetState() == EnemyState.Active )
 			{
 				base.Update( fTimeStep );
 
@@ -120,7 +120,7 @@ namespace LittleAcornsXNA
 		//===============================================
 		public		override void Render()
 		{
-			CRenderBuffer rb = m_Manager.GetSceneRenderBuffer( EntityBucket.Sprites );
+			CRenderBuffer rb = m_Manager.GetSceneRenderBuffer( 0 );
 
 			// Overrides the direction set in Update, so the sprites always draw unflipped and
 			// fOffsetX is never negated.

@@ -42,7 +42,7 @@ namespace LittleAcornsXNA
             if (!m_Enemy.InternalUpdate(fTimeStep))
                 return false;
 
-            if (m_Enemy.GetState() == CEnemy.EEnemyState.Alive)
+            if (m_Enemy.GetState() == EnemyState.Active)
             {
                 base.Update(fTimeStep);
 
@@ -83,7 +83,7 @@ namespace LittleAcornsXNA
 
             if (m_fBuzzVolume > 0)
             {
-                CGameSounds.Loop(EGameSound.Bee, (uint)GetHashCode(), m_fBuzzVolume);
+                CGameSounds.Loop(EGameSound.Bee, (uint)GetHashCode(), m_fBuzzVolume, 1.0f);
             }
 
             return true;

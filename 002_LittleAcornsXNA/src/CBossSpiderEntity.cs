@@ -54,7 +54,7 @@ namespace LittleAcornsXNA
                 return false;
             }
 
-            if (m_Enemy.GetState() == EEnemyState.Alive)
+            if (m_Enemy.GetState() == EnemyState.Active)
             {
                 base.Update(fTimeStep);
 

@@ -78,7 +78,7 @@ namespace LittleAcornsXNA
                 iAttacker = TwoDeeXNA.CMath.RandomInt() % NUM_SWARM_BEES;
             }
 
-            if (m_Enemy.GetState() == CEnemy.EEnemyState.Alive)
+            if (m_Enemy.GetState() == EnemyState.Active)
             {
                 base.Update(fTimeStep);
 
@@ -165,7 +165,7 @@ namespace LittleAcornsXNA
             {
                 // The hash code is used as the loop id so this boss keeps one buzz loop of its
                 // own.
-                CGameSounds.Loop(EGameSound.Bee, (uint)GetHashCode(), m_fBuzzVolume);
+                CGameSounds.Loop(EGameSound.Bee, (uint)GetHashCode(), m_fBuzzVolume, 1.0f);
             }
 
             return true;

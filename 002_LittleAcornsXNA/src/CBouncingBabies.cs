@@ -45,7 +45,7 @@ namespace LittleAcornsXNA
         /// <param name="pMtl"></param>
         public void Init(TwoDeeXNA.CMaterial pMtl)
         {
-            m_xSprites.Init(pMtl, g_aBouncingBabyFrames, (Int32)GFrames.NUM_PARTS);
+            m_xSprites.Init(pMtl, g_aBouncingBabyFrames, (Int32)EBouncingBabySprite.Count);
             Reset();
         }
 
@@ -262,7 +262,7 @@ namespace LittleAcornsXNA
                 Single fHeight2 = 19.0f;
                 // Work out 2D transform for the baby, one for the face and one for the eyes
                 pPreBody.Set(bwAngleOfs, -fDir, 1, 
-                    vPos[0], vPos[1] - fHeight2, 0,
+                    vPos.fX, vPos.fY - fHeight2, 0,
                     (TwoDeeXNA.CXForm2D)null);
                 pPreFace.Set(0.0f, fSX, fSY,
                     0, fHeight2, 0,
@@ -278,25 +278,25 @@ namespace LittleAcornsXNA
                     pHatOfs);
 
                 // Draw each baby bit
-                pBuffer.DrawSprite(pPreFace2, m_xSprites.Get((int)GFrames.HEART),   ulCol, fHeight);
+                pBuffer.DrawSprite(pPreFace2, m_xSprites.Get((int)EBouncingBabySprite.Tail),   ulCol, fHeight);
                 // Drawing order sets the layering: heart, then body, then eyes on top.
-                pBuffer.DrawSprite(pPreFace, m_xSprites.Get(bHat ? (int)GFrames.FRONT_LOOK_HAT : (int)GFrames.FRONT_LOOK), ulCol, fHeight);
+                pBuffer.DrawSprite(pPreFace, m_xSprites.Get(bHat ? (int)EBouncingBabySprite.BodyF : (int)EBouncingBabySprite.Body), ulCol, fHeight);
                 if (bGlasses)
                 {
-                    pBuffer.DrawSprite(pHatOfs, m_xSprites.Get((int)GFrames.EYES_GLASSES), ulCol, fHeight);
+                    pBuffer.DrawSprite(pHatOfs, m_xSprites.Get((int)EBouncingBabySprite.Shades), ulCol, fHeight);
                 }
                 else
                 {
                     if (pBaby.m_xBlinker.Blink())
-                        pBuffer.DrawSprite(pHatOfs, m_xSprites.Get((int)GFrames.EYES), ulCol, fHeight);
+                        pBuffer.DrawSprite(pHatOfs, m_xSprites.Get((int)EBouncingBabySprite.Eyes), ulCol, fHeight);
                     else 
-                        pBuffer.DrawSprite(pMoleOfs, m_xSprites.Get((int)GFrames.EYES_OPEN), ulCol, fHeight);
+                        pBuffer.DrawSprite(pMoleOfs, m_xSprites.Get((int)EBouncingBabySprite.Pupils), ulCol, fHeight);
                 }
             }
         }
 
         /// <summary>
-        /// Order must match the GFrames values used as indices above.
+        /// Order must match the EBouncingBabySprite values used as indices above.
         /// </summary>
         static TwoDeeXNA.SSpriteFrame[] g_aBouncingBabyFrames = new TwoDeeXNA.SSpriteFrame[]
         {

@@ -14,7 +14,7 @@ namespace LittleAcornsXNA
 
         /// <summary>
         /// Frames are indexed by ECaterpillarSprite, and the count passed to Init is
-        /// ECaterpillarSprite.MAX.
+        /// ECaterpillarSprite.Count.
         /// </summary>
         private SSpriteFrame[] g_aCaterpillarFrames =  new SSpriteFrame[]
         {
@@ -45,7 +45,7 @@ namespace LittleAcornsXNA
             m_Enemy.Init( this );
             base.Init();
             m_fSpeedScale = 80;
-            m_xSprites.Init( m_Manager.GetEntityMaterial( EEntityTexture.EnemyCaterpillar ), g_aCaterpillarFrames, (int)ECaterpillarSprite.MAX );
+            m_xSprites.Init( m_Manager.GetEntityMaterial( EEntityTexture.EnemyCaterpillar ), g_aCaterpillarFrames, (int)ECaterpillarSprite.Count );
 
             // The sign is opposite to the ghost's: a negative placed X scale gives a positive
             // direction.
@@ -173,9 +173,9 @@ namespace LittleAcornsXNA
                     float tailX = firstSeg - 9;
                     xFormSeg.Set( 0, segScaleXt, segScaleYt, tailX, 0, 0, xFormHead );
                     xFormLeg.Set( wa, 1, 1, tailX - 2 - 6, -segScaleYt * 40, 0, xFormHead );
-                    RB.DrawSprite( xFormLeg, m_xSprites.Get( (int)ECaterpillarSprite.LegTail ), m_Enemy.m_uCol, 10.0f );
+                    RB.DrawSprite( xFormLeg, m_xSprites.Get( (int)ECaterpillarSprite.AntennaL ), m_Enemy.m_uCol, 10.0f );
                     xFormLeg.Set( -wa, 1, 1, tailX - 2 + 6, -segScaleYt * 40, 0, xFormHead );
-                    RB.DrawSprite( xFormLeg, m_xSprites.Get( (int)ECaterpillarSprite.LegTail2 ), m_Enemy.m_uCol, 10.0f );
+                    RB.DrawSprite( xFormLeg, m_xSprites.Get( (int)ECaterpillarSprite.AntennaR ), m_Enemy.m_uCol, 10.0f );
                     RB.DrawSprite( xFormSeg, m_xSprites.Get( (int)ECaterpillarSprite.BodySeg1 ), m_Enemy.m_uCol, 10.0f );
 
 		// Head
@@ -187,7 +187,7 @@ namespace LittleAcornsXNA
                 else
                 {
                     RB.DrawSprite( xFormEyes, m_xSprites.Get( (int)ECaterpillarSprite.Eyes ), m_Enemy.m_uCol, 10.0f );
-                    RB.DrawSprite( xFormFace, m_xSprites.Get( (int)ECaterpillarSprite.Face ), m_Enemy.m_uCol, 10.0f );
+                    RB.DrawSprite( xFormFace, m_xSprites.Get( (int)ECaterpillarSprite.Pupils ), m_Enemy.m_uCol, 10.0f );
                 }
 
         	m_pDustParticles.Render( RB );

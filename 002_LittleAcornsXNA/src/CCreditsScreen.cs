@@ -44,7 +44,7 @@ namespace LittleAcornsXNA
 
             // Read in the credits text
             CFile pFile = new CFile();
-            if (pFile.Open("Content\\credits.txt", EOpenMode.Read))
+            if (pFile.Open("Content\\credits.txt", EOpenMode.EFileRead))
             {
                 int iFileLen = pFile.Length();
                 // One extra zero byte lets the loop below run to i == iFileLen without leaving the
@@ -322,11 +322,11 @@ namespace LittleAcornsXNA
 
                 if (i == 0 && !string.IsNullOrEmpty(szTitle))
                 {
-                    font.RenderString(szTitle, fLeftX, fLineY, 36.0f * fA, CFont.CENTRE, ref titleColour, CFont.INF_LENGTH);
+                    font.RenderString(szTitle, fLeftX, fLineY, 36.0f * fA, CFont.CENTRE, ref titleColour, float.MaxValue);
                 }
                 else
                 {
-                    font.RenderString(m_aszCreditsLines[iFirstString + i], fLeftX, fLineY, 36.0f * fA, CFont.CENTRE, ref plainColour, CFont.INF_LENGTH);
+                    font.RenderString(m_aszCreditsLines[iFirstString + i], fLeftX, fLineY, 36.0f * fA, CFont.CENTRE, ref plainColour, float.MaxValue);
                 }
 
             }
@@ -356,7 +356,7 @@ namespace LittleAcornsXNA
                 if (CLocaliser.CurrentLang != "en-GB" && CLocaliser.CurrentLang != "en-US")
                     size = 55.0f;
 
-                titleFont.RenderString(m_aGroups[iGroup].szHeadline, fLeftX, fLineY, size * fA, CFont.CENTRE, ref plainColour, CFont.INF_LENGTH);
+                titleFont.RenderString(m_aGroups[iGroup].szHeadline, fLeftX, fLineY, size * fA, CFont.CENTRE, ref plainColour, float.MaxValue);
             }
                 
         }

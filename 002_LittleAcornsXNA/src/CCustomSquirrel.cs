@@ -267,15 +267,15 @@ namespace LittleAcornsXNA
             
             // At full blend the body height swings by up to plus or minus 3.5% once per walk
             // cycle.
-            float fWalkBodyBounce = (float)0.035f * info.fWalkCycleBlend * CMath.Sin(info.fWalkCycle * CMath.fTwoPi);
+            float fWalkBodyBounce = (float)0.035f * info.fWalkCycleBlend * CMath.Sin(info.fWalkCycle * CMath.TWO_PI);
 
             fBodyScaleY += fWalkBodyBounce;
 
 
             // Head bob lags the body bounce by 0.025 of a cycle and swings by up to 5%.
-            float fWalkHeadBob = (float)0.05f * info.fWalkCycleBlend * CMath.Sin((info.fWalkCycle + 0.025f) * CMath.fTwoPi);   //head bob     
+            float fWalkHeadBob = (float)0.05f * info.fWalkCycleBlend * CMath.Sin((info.fWalkCycle + 0.025f) * CMath.TWO_PI);   //head bob     
 
-            float fWalkTailWag = info.fWalkCycleBlend * CMath.Sin((info.fWalkCycle + 0.125f) * CMath.fTwoPi);   //tail switch;
+            float fWalkTailWag = info.fWalkCycleBlend * CMath.Sin((info.fWalkCycle + 0.125f) * CMath.TWO_PI);   //tail switch;
 
 
             CGameData GameData = CGame.GetInstance().GetGameData();
@@ -293,8 +293,8 @@ namespace LittleAcornsXNA
 
             // Stencil mode is set on the shared materials each call, so every later draw that uses
             // these materials inherits it until Render runs again.
-            m_AccessorySprites.m_Material.m_eStencilMode = info.bStencilTest ? EStencilMode.TestCurrRefEqual : EStencilMode.Off;
-            m_Sprites.m_Material.m_eStencilMode = info.bStencilTest ? EStencilMode.TestCurrRefEqual : EStencilMode.Off;
+            m_AccessorySprites.m_Material.m_eStencilMode = info.bStencilTest ? EStencilMode.Test : EStencilMode.Off;
+            m_Sprites.m_Material.m_eStencilMode = info.bStencilTest ? EStencilMode.Test : EStencilMode.Off;
 
             // Look direction is doubled and clamped before scaling, so a component of 0.5 or more
             // moves the pupils the full 3 pixels.

@@ -26,11 +26,11 @@ namespace LittleAcornsXNA
 		static SEntityTexture[]	s_aEntityTextures = 
 		{
 			new SEntityTexture( "entities/mrsquirrel_spritesheet.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			
 			new SEntityTexture( "entities/mrsquirrel_accessories.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			
 			new SEntityTexture( "entities/mrsquirrel_exitmask.png",
@@ -38,38 +38,38 @@ namespace LittleAcornsXNA
 
 			
 			new SEntityTexture( "entities/mrsSquirrel_spritesheet.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			new SEntityTexture( "entities/pickups.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			
 			new SEntityTexture( "entities/glow.png",
-				EBlendMode.Additive ),
+				EBlendMode.Add ),
 
 			new SEntityTexture( "entities/powerupglow.png",
-				EBlendMode.Additive ),
+				EBlendMode.Add ),
 
 			new SEntityTexture( "entities/moving_platform.png",
 				EBlendMode.Multiply ),
 
 			new SEntityTexture( "entities/exit.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			new SEntityTexture( "entities/exitswirl.png",
-				EBlendMode.Additive ),
+				EBlendMode.Add ),
 
 			new SEntityTexture( "entities/grapplepoint.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			new SEntityTexture( "entities/projectiles.png",
-				EBlendMode.PreMultAlpha, true ),
+				EBlendMode.Premultiplied, true ),
 
 			new SEntityTexture( "entities/seasonalparticles.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			new SEntityTexture( "entities/entityparticles.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			new SEntityTexture( "entities/water.png",
 				EBlendMode.Multiply, true ),
@@ -78,107 +78,107 @@ namespace LittleAcornsXNA
 				EBlendMode.Multiply ),
 			
 			new SEntityTexture( "entities/ghostlyeffect.png",
-				EBlendMode.PreMultAlpha, true ),
+				EBlendMode.Premultiplied, true ),
 
 
 			new SEntityTexture( "entities/babysquirrel.png",
-				EBlendMode.PreMultAlpha, true ),
+				EBlendMode.Premultiplied, true ),
 
 
 			new SEntityTexture( "entities/icyoverlay.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			// spring
 			new SEntityTexture( "entities/spring.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			// path groove
 			new SEntityTexture( "entities/pathgroove.png",
-				EBlendMode.PreMultAlpha, true ),
+				EBlendMode.Premultiplied, true ),
 
 			new SEntityTexture( "entities/fragments.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			new SEntityTexture( "entities/fragments_brown.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			new SEntityTexture( "entities/arrowsign.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			new SEntityTexture( "entities/enemies/conker.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			new SEntityTexture( "entities/cannon.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			new SEntityTexture( "entities/portal.png",
-				EBlendMode.PreMultAlpha ),
+				EBlendMode.Premultiplied ),
 
 			new SEntityTexture( "entities/ropes/rope.png",
-				EBlendMode.PreMultAlpha, true),
+				EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/ropes/rope_pink.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/ropes/rope_snake.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/ropes/rope_rainbow.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/ropes/rope_bling.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 			
 			new SEntityTexture( "entities/ropes/rope_retro.png",
-					EBlendMode.PreMultAlpha, true),
+					EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/ropes/rope_mech.png",
-					EBlendMode.PreMultAlpha, true),
+					EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/ropes/rope_pirate.png",
-					EBlendMode.PreMultAlpha, true),
+					EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/enemies/spider.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/enemies/bee.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/enemies/bird.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/enemies/bat.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/enemies/raccoon.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/enemies/hedgehog.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/enemies/caterpillar.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/enemies/fishy.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/enemies/gator.png",
-								EBlendMode.PreMultAlpha),
+								EBlendMode.Premultiplied),
 
 			new SEntityTexture( "entities/enemies/wrecking_ball.png",
-								EBlendMode.PreMultAlpha),
+								EBlendMode.Premultiplied),
 
 			new SEntityTexture( "entities/enemies/mole.png",
-								EBlendMode.PreMultAlpha),
+								EBlendMode.Premultiplied),
 
 			new SEntityTexture( "entities/enemies/bosses/bee.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/enemies/bosses/bat.png",
-								EBlendMode.PreMultAlpha, true),
+								EBlendMode.Premultiplied, true),
 
 			new SEntityTexture( "entities/enemies/bosses/spider.png",
-								EBlendMode.PreMultAlpha, true)
+								EBlendMode.Premultiplied, true)
 		};
 
 		public CEntityManager( CGame game, CLevelData leveldata, CGameData gamedata )
@@ -196,7 +196,7 @@ namespace LittleAcornsXNA
 				
 				m_aEntityMaterials[i].m_eBlendMode = s_aEntityTextures[i].m_eBlendMode;
 
-				m_aEntityMaterials[i].m_Texture = CTexture.LoadTexture( EAssetGroup.Square, 
+				m_aEntityMaterials[i].m_Texture = CTexture.LoadTexture( EAssetGroup.Permanent, 
 					s_aEntityTextures[i].m_strFileName, true );
 			}
 

@@ -184,7 +184,7 @@ namespace LittleAcornsXNA
 
                     // Update position
                     float fRadius = 32.0f + (m_aStars[s].fLife * 96.0f) * fSwirlVel;
-                    float fAngle = m_aStars[s].fOffset + (m_aStars[s].fLife * CMath.PI * 1.25f);
+                    float fAngle = m_aStars[s].fOffset + (m_aStars[s].fLife * CMath.Pi() * 1.25f);
                     m_aStars[s].vPos.fX = m_vPos.fX + CMath.Sin(fAngle) * fRadius;
                     m_aStars[s].vPos.fY = m_vPos.fY - 45.0f + CMath.Cos(fAngle) * fRadius;
 
@@ -192,7 +192,7 @@ namespace LittleAcornsXNA
                     m_aStars[s].fAngle += m_aStars[s].fRotVel * fTimeStep;
 
                     // Update opacity
-                    float fAlpha = fSwirlVel * m_fExitEffectFade * CMath.Sin(m_aStars[s].fLife * CMath.PI);
+                    float fAlpha = fSwirlVel * m_fExitEffectFade * CMath.Sin(m_aStars[s].fLife * CMath.Pi());
                     m_aStars[s].uCol = CRender.RGBA(fAlpha, fAlpha, fAlpha, fAlpha * 0.8f);
                 }
             }
@@ -208,8 +208,8 @@ namespace LittleAcornsXNA
 			Temp.Set( 0.0f, 1.0f, 1.0f, m_vPos.fX, m_vPos.fY, 0.0f, null );
 
             // Get draw queues
-            CRenderBuffer SceneQueueSpr = m_Manager.GetSceneRenderBuffer(CEntityManager.ESceneRenderBuffer.Normal);
-            CRenderBuffer SceneQueueEffect = m_Manager.GetSceneRenderBuffer(CEntityManager.ESceneRenderBuffer.BehindNormal);
+            CRenderBuffer SceneQueueSpr = m_Manager.GetSceneRenderBuffer(0);
+            CRenderBuffer SceneQueueEffect = m_Manager.GetSceneRenderBuffer(0);
 
             // Frame 1 is the open look, held until the exit animation finishes. After that the
             // closed frame shows again.

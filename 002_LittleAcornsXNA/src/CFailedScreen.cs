@@ -78,8 +78,8 @@ namespace LittleAcornsXNA
                 CGameSounds.Play(EGameSound.Failure);
             }
 
-            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fMiddleX, fOfsY + 177, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vTitle, CConstants.f_MAX_FLOAT_VALUE);
-            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelName(), fMiddleX, fOfsY + 215, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, CConstants.f_MAX_FLOAT_VALUE);
+            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fMiddleX, fOfsY + 177, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vTitle, float.MaxValue);
+            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelName(), fMiddleX, fOfsY + 215, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, float.MaxValue);
 
             float fButtonY = CRender.Get2DBottomY() - 110.0f;
             float fButtonHeight = 86.0f;

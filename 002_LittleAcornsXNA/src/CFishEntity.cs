@@ -93,7 +93,7 @@ namespace LittleAcornsXNA
         {
             if (!m_Enemy.InternalUpdate(fTimeStep)) { return false; }
 
-            if (m_Enemy.GetState() == EnemyState.Alive)
+            if (m_Enemy.GetState() == EnemyState.Active)
             {
 
                 m_fTriggerTimer = CMath.Max(0, m_fTriggerTimer - fTimeStep);
@@ -134,7 +134,7 @@ namespace LittleAcornsXNA
                     m_vPos.fY = m_fWaterHeight - fHeight * m_fJumpHeight;
 
                     //did we step on somebody?
-                    if (m_Enemy.GetState() == EnemyState.Alive && m_bVisCheck)
+                    if (m_Enemy.GetState() == EnemyState.Active && m_bVisCheck)
                     {
                         var iType = m_Manager.GetPlayer().EnemyCollisionTest(this, true, true);
                         if ((iType == EPlayerEnemyCollision.KillJumpOn) || (iType == EPlayerEnemyCollision.KillInvuln))

@@ -25,7 +25,7 @@ namespace LittleAcornsXNA
 
             m_xSprites = new CSpriteSet();
             // Reuses the bee enemy texture, so the frame rectangle below is read from that sheet.
-            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBee), g_aFrogFrames, 5);
+            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBee), g_aFrogFrames, (int)EFrogSprite.Count);
 
             // A negative X scale on the placed instance makes the frog face left; anything else,
             // zero included, faces right.
@@ -41,7 +41,7 @@ namespace LittleAcornsXNA
 
             // The nested ifs mean the collision test only runs for a living frog that passed the
             // visibility check, so dying frogs can't be killed twice.
-            if (m_Enemy.GetState() == EEnemyState.Alive)
+            if (m_Enemy.GetState() == EnemyState.Active)
             if (m_bVisCheck)
             {
                 EPlayerEnemyCollision col = m_Manager.GetPlayer().EnemyCollisionTest(this, true, true);
@@ -57,7 +57,7 @@ namespace LittleAcornsXNA
 
         public override void Render()
         {
-            CRenderBuffer RB = m_Manager.GetSceneRenderBuffer();
+            CRenderBuffer RB = m_Manager.GetSceneRenderBuffer(0);
             float fScale = 1.0f;
 
             CXForm2D xfBase = CXForm2D.GetTempInstance();

@@ -119,7 +119,7 @@ namespace LittleAcornsXNA
                 m_Map = null;
                 if ( bFlushLevelAssets )
                 {
-                    CAssetManager.FlushGroup(EAssetGroup.Temporary);
+                    CAssetManager.FlushGroup(EAssetGroup.Loading);
                 }
             }
 
@@ -136,7 +136,7 @@ namespace LittleAcornsXNA
 
             CAnalytics.LogEventWithParam("StartLevel", "Level", m_GameData.GetCurrentLevelInfoString());
 
-            CAssetManager.MarkAsUnreferenced(EAssetGroup.Temporary);
+            CAssetManager.MarkAsUnreferenced(EAssetGroup.Loading);
             
             int iLevel = m_GameData.GetCurrentLevel();
 
@@ -391,8 +391,8 @@ namespace LittleAcornsXNA
                             for (int i = 0; i < 2; i++)
                             {
                                 m_SplitRenderMatrials[i].m_Texture = m_SplitRenderTextures[i];
-                                m_SplitRenderMatrials[i].m_eShader = EShader.Default;
-                                m_SplitRenderMatrials[i].m_eBlendMode = EBlendMode.None;
+                                m_SplitRenderMatrials[i].m_eShader = EShader.EShader_Default;
+                                m_SplitRenderMatrials[i].m_eBlendMode = EBlendMode.Off;
                                 m_SplitRenderMatrials[i].m_bUWrap = false;
                                 m_SplitRenderMatrials[i].m_bVWrap = false;
                                 float width = m_SplitRenderTextures[i].GetWidth();
@@ -480,7 +480,7 @@ namespace LittleAcornsXNA
                 case EGameState.Intro:
                     {
                         CMaterial mtl = CRender.Get2DRenderBuffer().GetUntexturedMaterial().Clone();
-                        mtl.m_eBlendMode = EBlendMode.None;
+                        mtl.m_eBlendMode = EBlendMode.Off;
                         RenderLoadingScreen(mtl, 0xff000000);
                     }
                     break;
@@ -658,8 +658,8 @@ namespace LittleAcornsXNA
 
             // Both blur targets are persistent and created once here. CreateBlurredFrameGrab
             // alternates between them.
-            m_RenderTexture0 = CTexture.CreateRenderTargetTexture(EAssetGroup.Persistent, "RenderTexture0", 0, 0, 2);
-            m_RenderTexture1 = CTexture.CreateRenderTargetTexture(EAssetGroup.Persistent, "RenderTexture1", 0, 0, 2);
+            m_RenderTexture0 = CTexture.CreateRenderTargetTexture(EAssetGroup.Permanent, "RenderTexture0", 0, 0, 2);
+            m_RenderTexture1 = CTexture.CreateRenderTargetTexture(EAssetGroup.Permanent, "RenderTexture1", 0, 0, 2);
 
             m_SplitRenderTextures = new CTexture[2];
             m_SplitRenderMatrials = new CMaterial[2];
@@ -670,21 +670,21 @@ namespace LittleAcornsXNA
             height = (int)CRender.GetDevice().Viewport.Height;
             for (int i = 0; i < 2; i++)
             {
-                m_SplitRenderTextures[i] = CTexture.CreateRenderTargetTexture(EAssetGroup.Persistent, "SplitRender" + i, width, height);
+                m_SplitRenderTextures[i] = CTexture.CreateRenderTargetTexture(EAssetGroup.Permanent, "SplitRender" + i, width, height);
                 m_SplitRenderMatrials[i] = new CMaterial();
             }
 
             m_PublisherScreenMaterial.m_Texture = CTexture.LoadTexture(EAssetGroup.Loading, "ui/zalrizo.png", false);
-            m_PublisherScreenMaterial.m_eBlendMode = EBlendMode.None;
+            m_PublisherScreenMaterial.m_eBlendMode = EBlendMode.Off;
 
             m_LoadingBarMaterial.m_Texture = CTexture.LoadTexture(EAssetGroup.Loading, "ui/loading.png", true);
-            m_LoadingBarMaterial.m_eBlendMode = EBlendMode.Alpha;
+            m_LoadingBarMaterial.m_eBlendMode = EBlendMode.Standard;
 
             m_LoadingScreenMaterial.m_Texture = CTexture.LoadTexture(EAssetGroup.Loading, "ui/loadingbg.png", true);
-            m_LoadingScreenMaterial.m_eBlendMode = EBlendMode.None;
+            m_LoadingScreenMaterial.m_eBlendMode = EBlendMode.Off;
 
             m_PeskyScreenMaterial.m_Texture = CTexture.LoadTexture(EAssetGroup.Loading, "ui/ralnoria.png", true);
-            m_PeskyScreenMaterial.m_eBlendMode = EBlendMode.None;
+            m_PeskyScreenMaterial.m_eBlendMode = EBlendMode.Off;
 
             m_eInitialLoadStep = EInitialLoad.Start;
         }
@@ -699,7 +699,7 @@ namespace LittleAcornsXNA
         {
             // The test uses RestoreFlagsProcessed, not InGame. Step Done clears that bit, so this
             // only stays true while a restore is still being worked through.
-            bool restoreInGame = ((m_eRestoreFlags & ERestoreFlag.RestoreFlagsProcessed) > 0);
+            bool restoreInGame = ((m_eRestoreFlags & ERestoreFlag.Tombstoned) > 0);
 
             if ( m_Transitions != null )
             {
@@ -737,20 +737,20 @@ namespace LittleAcornsXNA
                     break;
                 case EInitialLoad.StandardFont:
                     {
-                        m_DebugFont = CFont.LoadFont(EAssetGroup.Persistent, "base/mainfont");
+                        m_DebugFont = CFont.LoadFont(EAssetGroup.Permanent, "base/mainfont");
                     }
                     break;
                 case EInitialLoad.GameFont:
                     {
                         if (CLocaliser.CurrentLang == "ru-RU")
                         {
-                            m_TitleFont = CFont.LoadFont(EAssetGroup.Persistent, "fonts/mailraystuff88RU", 2.0f);
-                            m_Font = CFont.LoadFont(EAssetGroup.Persistent, "fonts/Foo68RU");
+                            m_TitleFont = CFont.LoadFont(EAssetGroup.Permanent, "fonts/mailraystuff88RU", 2.0f);
+                            m_Font = CFont.LoadFont(EAssetGroup.Permanent, "fonts/Foo68RU");
                         }
                         else
                         {
-                            m_TitleFont = CFont.LoadFont(EAssetGroup.Persistent, "fonts/mailraystuff88", 2.0f);
-                            m_Font = CFont.LoadFont(EAssetGroup.Persistent, "fonts/screengem68");
+                            m_TitleFont = CFont.LoadFont(EAssetGroup.Permanent, "fonts/mailraystuff88", 2.0f);
+                            m_Font = CFont.LoadFont(EAssetGroup.Permanent, "fonts/screengem68");
                         }
                         m_TitleFont.SetTwoPassOutlined(true);
                         m_Font.SetTwoPassOutlined(true);
@@ -799,7 +799,7 @@ namespace LittleAcornsXNA
                         // The processed bit is cleared whether or not a restore state was
                         // supplied. The InGame bit, read next, is the one that decides whether to
                         // jump straight back into the saved level.
-                        m_eRestoreFlags &= ~ERestoreFlag.RestoreFlagsProcessed;
+                        m_eRestoreFlags &= ~ERestoreFlag.Tombstoned;
 
                         if ((m_eRestoreFlags & ERestoreFlag.InGame) > 0)
                         {
@@ -810,9 +810,9 @@ namespace LittleAcornsXNA
                             m_GameData.SetCurrentLevel(m_iSavedLevel);
                             RequestNewState(EGameState.InGame);
                         }
-                        else if ((m_eRestoreFlags & ERestoreFlag.AutoStartIntro) > 0)
+                        else if ((m_eRestoreFlags & ERestoreFlag.PlayedVid) > 0)
                         {
-                            m_eRestoreFlags &= ~ERestoreFlag.AutoStartIntro;
+                            m_eRestoreFlags &= ~ERestoreFlag.PlayedVid;
 
                             DisableIntroVideo();
                             m_Transitions.BeginFadeOut(ETransitionType.FadeToWhite);
@@ -821,7 +821,7 @@ namespace LittleAcornsXNA
                         }
                         else
                         {
-                            m_eRestoreFlags &= ~ERestoreFlag.ExternalPause;
+                            m_eRestoreFlags &= ~ERestoreFlag.PauseOnResume;
 
                             m_Transitions.BeginFadeOut(ETransitionType.FadeToWhite);
 
@@ -952,16 +952,16 @@ namespace LittleAcornsXNA
             if ( !m_Transitions.IsFading() )
             {
                 STouch touch = CInput.GetTouch(0);
-                bool bNewPause = (m_eRestoreFlags & ERestoreFlag.ExternalPause) > 0;
+                bool bNewPause = (m_eRestoreFlags & ERestoreFlag.PauseOnResume) > 0;
                 if (Guide.IsVisible)
                 {
                     bNewPause = true;
                 }
 
-                if ( bNewPause || touch.bTap || CInput.KeyPressed(EKeys.Pause) )
+                if ( bNewPause || touch.bTap || CInput.KeyPressed(EKeys.ActionPause) )
                 {
                     if (bNewPause || (
-                        CInput.KeyPressed(EKeys.Pause) ||
+                        CInput.KeyPressed(EKeys.ActionPause) ||
                         m_HUD.PointInButton(touch.vCurrPos, EHUDButton.PauseLeft) ||
                         m_HUD.PointInButton(touch.vCurrPos, EHUDButton.PauseRight)
                     ))
@@ -975,7 +975,7 @@ namespace LittleAcornsXNA
 
                         if (bNewPause)
                         {
-                            m_eRestoreFlags &= ~ERestoreFlag.ExternalPause;
+                            m_eRestoreFlags &= ~ERestoreFlag.PauseOnResume;
                         }
                     }
                 }
@@ -1032,7 +1032,7 @@ namespace LittleAcornsXNA
                 m_fFailTimer = 1.0f;
                 m_bLevelComplete = false;
                 m_bLevelOver = true;
-                m_GameData.SetFailureType(m_Player.IsDrowned() ? EFailure.Drown : EFailure.Stomped);
+                m_GameData.SetFailureType(m_Player.IsDrowned() ? EFailure.Drowned : EFailure.Dead);
             }
 
             if ( !m_bLevelOver && m_LevelData.GetTimer() <= 0.0f )
@@ -1291,8 +1291,8 @@ namespace LittleAcornsXNA
                     CRenderBuffer buffer = CRender.Get2DRenderBuffer();
 
                     mtl.m_Texture = pRTA;
-                    mtl.m_eShader = EShader.Default;
-                    mtl.m_eBlendMode = i < 2 ? EBlendMode.None : EBlendMode.AlphaBlend;
+                    mtl.m_eShader = EShader.EShader_Default;
+                    mtl.m_eBlendMode = i < 2 ? EBlendMode.Off : EBlendMode.Standard;
                     mtl.m_bUWrap = false;
                     mtl.m_bVWrap = false;
 
@@ -1369,7 +1369,7 @@ namespace LittleAcornsXNA
                 {
                     bLeft = true;
                 }
-                if ( CInput.KeyDown(EKeys.Enter, CInput.s_ActivePlayerIndex))
+                if ( CInput.KeyDown(EKeys.ActionA, CInput.s_ActivePlayerIndex))
                 {
                     bJump = true;
                 }
@@ -1402,7 +1402,7 @@ namespace LittleAcornsXNA
                 {
                     bLeft = true;
                 }
-                if (CInput.KeyDown(EKeys.Enter, (PlayerIndex)m_iSecondPlayerIndex))
+                if (CInput.KeyDown(EKeys.ActionA, (PlayerIndex)m_iSecondPlayerIndex))
                 {
                     bJump = true;
                 }
@@ -1746,7 +1746,7 @@ namespace LittleAcornsXNA
             // On Mac the low-resolution tutorial image is used, with a negative mip bias.
             bool bLowRes = (CBase.GetDeviceType() == EDeviceType.Mac);
             m_LoadingScreenMaterial.m_Texture = CTexture.LoadTexture(EAssetGroup.Loading, bLowRes ? "ui\\controlstutorial_lo.png" : "ui\\controlstutorial.png", true);
-            m_LoadingScreenMaterial.m_eBlendMode = EBlendMode.None;
+            m_LoadingScreenMaterial.m_eBlendMode = EBlendMode.Off;
 
             if (CBase.GetDeviceType() == EDeviceType.Mac)
             {

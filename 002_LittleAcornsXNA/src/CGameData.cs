@@ -33,6 +33,29 @@ namespace LittleAcornsXNA
         public const int TrialLimit = 10;
         public const int NumBuyScreens = 1;
 
+        /// <summary>
+        /// Chapter index as GetChapter returns it (0 based).
+        /// </summary>
+        public enum EChapters
+        {
+            Chapter1 = 0,
+            Chapter2,
+            Chapter3,
+            Chapter4,
+        }
+
+        /// <summary>
+        /// Level style as GetLevelStyle returns it; the values index the names in GetStyleName.
+        /// </summary>
+        public enum EStyle
+        {
+            Spring = 0,
+            Summer,
+            Autumn,
+            Winter,
+            Night,
+        }
+
         private int m_iCurrentLevel;
         private int m_iPrevLevel;
         private int m_iCurrentChapter;
@@ -56,12 +79,12 @@ namespace LittleAcornsXNA
 
         private SLevelState[] m_aLevelState = new SLevelState[NumLevels];
         private SLevelInfo[] m_aLevelInfo = new SLevelInfo[NumLevels];
-        private CAchievementState[] m_aAchievementState = new CAchievementState[(int)EAchievement.EAchi_MAX];
-        private CLeaderboardState[] m_aLeaderboardState = new CLeaderboardState[(int)ELeaderboard.ELdbd_MAX];
+        private CAchievementState[] m_aAchievementState = new CAchievementState[(int)EAchievement.NUM_ACHIEVEMENTS];
+        private CLeaderboardState[] m_aLeaderboardState = new CLeaderboardState[(int)ELeaderboard.NUM_LEADERBOARDS];
 
-        private ECustomizeElement[] m_aCustomization = new ECustomizeElement[(int)ECustomizeSlot.ECust_MAX];
-        private bool[] m_abCustomizationUnlocked = new bool[(int)ECustomizeElement.ECustElt_MAX];
-        private bool[] m_abPurchases = new bool[(int)EPeskyPurchase.EPsky_MAX];
+        private ECustomizeElement[] m_aCustomization = new ECustomizeElement[(int)ECustomizeSlot.Count];
+        private bool[] m_abCustomizationUnlocked = new bool[(int)ECustomizeElement.Count];
+        private bool[] m_abPurchases = new bool[(int)EPeskyPurchase.Count];
 
         public bool[] abBuyScreensDisplayed = new bool[NumBuyScreens];
 
@@ -189,11 +212,11 @@ namespace LittleAcornsXNA
 
         public CGameData()
         {
-            for (int i = 0; i < (int)EAchievement.EAchi_MAX; i++) {
+            for (int i = 0; i < (int)EAchievement.NUM_ACHIEVEMENTS; i++) {
                 m_aAchievementState[i] = new CAchievementState();
             }
 
-            for (int i = 0; i < (int)ELeaderboard.ELdbd_MAX; i++) {
+            for (int i = 0; i < (int)ELeaderboard.NUM_LEADERBOARDS; i++) {
                 m_aLeaderboardState[i] = new CLeaderboardState();
             }
 
@@ -257,24 +280,24 @@ namespace LittleAcornsXNA
                     m_aLevelInfo[i].strName = "";
                 }
 
-                for (i = 0; i < (int)EPeskyPurchase.EPsky_MAX; i++)
+                for (i = 0; i < (int)EPeskyPurchase.Count; i++)
                 {
                     m_abPurchases[i] = false;
                 }
             }
 
-            for (i = 0; i < (int)ECustomizeSlot.ECust_MAX; i++)
+            for (i = 0; i < (int)ECustomizeSlot.Count; i++)
                 m_aCustomization[i] = ECustomizeElement.None;
 
-            for (i = 0; i < (int)ECustomizeElement.ECustElt_MAX; i++)
+            for (i = 0; i < (int)ECustomizeElement.Count; i++)
                 m_abCustomizationUnlocked[i] = false;
 
-            for (i = 0; i < (int)EAchievement.EAchi_MAX; i++) {
+            for (i = 0; i < (int)EAchievement.NUM_ACHIEVEMENTS; i++) {
                 m_aAchievementState[i].bInSync = true;
                 m_aAchievementState[i].iLocalProgress = 0;
             }
 
-            for (i = 0; i < (int)ELeaderboard.ELdbd_MAX; i++) {
+            for (i = 0; i < (int)ELeaderboard.NUM_LEADERBOARDS; i++) {
                 m_aLeaderboardState[i].bInSync = true;
                 m_aLeaderboardState[i].iLocalScore = 0;
             }
@@ -356,10 +379,10 @@ namespace LittleAcornsXNA
             // and generate checksum
             gamedata.uVersion = SaveVersion;
 
-            for (int i = 0; i < (int)ECustomizeSlot.ECust_MAX; i++)
+            for (int i = 0; i < (int)ECustomizeSlot.Count; i++)
                 gamedata.aCustomization[i] = ECustomizeElement.None;
 
-            for (int i = 0; i < (int)ECustomizeElement.ECustElt_MAX; i++)
+            for (int i = 0; i < (int)ECustomizeElement.Count; i++)
                 gamedata.abCustomizationUnlocked[i] = false;
 
             for (int i = 0; i < gamedata.aAchievementState.Length; i++) {
@@ -383,20 +406,20 @@ namespace LittleAcornsXNA
                     gamedata.aLevelState[i] = m_aLevelState[i];
                 }
 
-                for (int i = 0; i < (int)EAchievement.EAchi_MAX; i++) {
+                for (int i = 0; i < (int)EAchievement.NUM_ACHIEVEMENTS; i++) {
                     gamedata.aAchievementState[i] = m_aAchievementState[i];
                 }
-                for (int i = 0; i < (int)ELeaderboard.ELdbd_MAX; i++) {
+                for (int i = 0; i < (int)ELeaderboard.NUM_LEADERBOARDS; i++) {
                     gamedata.aLeaderboardState[i] = m_aLeaderboardState[i];
                 }
 
-                for (int i = 0; i < (int)ECustomizeSlot.ECust_MAX; i++)
+                for (int i = 0; i < (int)ECustomizeSlot.Count; i++)
                     gamedata.aCustomization[i] = m_aCustomization[i];
 
-                for (int i = 0; i < (int)ECustomizeElement.ECustElt_MAX; i++)
+                for (int i = 0; i < (int)ECustomizeElement.Count; i++)
                     gamedata.abCustomizationUnlocked[i] = m_abCustomizationUnlocked[i];
 
-                for (int i = 0; i < (int)EPeskyPurchase.EPsky_MAX; i++)
+                for (int i = 0; i < (int)EPeskyPurchase.Count; i++)
                     gamedata.abPurchases[i] = m_abPurchases[i];
 
                 gamedata.bBigFatCheat = m_bBigFatCheat;
@@ -430,7 +453,7 @@ namespace LittleAcornsXNA
             // open the file and write game data to it
             CFile file = new CFile();
 
-            if (file.Open(SaveName, EOpenMode.eOpenWrite))
+            if (file.Open(SaveName, EOpenMode.EFileWriteSaveData))
             {
                 bytebuff = CFile.ObjectToByteArray(gamedata);
                 file.Write(ref bytebuff, bytebuff.Length);
@@ -445,7 +468,7 @@ namespace LittleAcornsXNA
             CFile file = new CFile();
 
 
-            if (file.Open(SaveName, EOpenMode.eOpenRead))
+            if (file.Open(SaveName, EOpenMode.EFileReadSaveData))
             {
                 byte[] bytebuff = new byte[file.Length()];
                 uint uChecksum = 0;
@@ -480,13 +503,13 @@ namespace LittleAcornsXNA
                     m_fTotalPlayTime = gamedata.fTotalPlayTime;
                     m_iTargetLevel = (int)gamedata.iTargetLevel;
 
-                    for (int i = 0; i < (int)ECustomizeSlot.ECust_MAX; i++)
+                    for (int i = 0; i < (int)ECustomizeSlot.Count; i++)
                         m_aCustomization[i] = gamedata.aCustomization[i];
 
-                    for (int i = 0; i < (int)ECustomizeElement.ECustElt_MAX; i++)
+                    for (int i = 0; i < (int)ECustomizeElement.Count; i++)
                         m_abCustomizationUnlocked[i] = gamedata.abCustomizationUnlocked[i];
 
-                    for (int i = 0; i < (int)EPeskyPurchase.EPsky_MAX; i++)
+                    for (int i = 0; i < (int)EPeskyPurchase.Count; i++)
                         m_abPurchases[i] = gamedata.abPurchases[i];
 
                     m_bBigFatCheat = gamedata.bBigFatCheat;
@@ -496,7 +519,7 @@ namespace LittleAcornsXNA
                         m_aLevelState[i] = gamedata.aLevelState[i];
                     }
 
-                    for (int i = 0; i < (int)EAchievement.EAchi_MAX; i++) {
+                    for (int i = 0; i < (int)EAchievement.NUM_ACHIEVEMENTS; i++) {
                         m_aAchievementState[i] = gamedata.aAchievementState[i];
                         // A save may hold null entries, so each one is replaced with a fresh state
                         // to keep the arrays free of null.
@@ -504,7 +527,7 @@ namespace LittleAcornsXNA
                             m_aAchievementState[i] = new CAchievementState();
                         }
                     }
-                    for (int i = 0; i < (int)ELeaderboard.ELdbd_MAX; i++) {
+                    for (int i = 0; i < (int)ELeaderboard.NUM_LEADERBOARDS; i++) {
                         m_aLeaderboardState[i] = gamedata.aLeaderboardState[i];
                         if (m_aLeaderboardState[i] == null) {
                             m_aLeaderboardState[i] = new CLeaderboardState();
@@ -809,7 +832,7 @@ namespace LittleAcornsXNA
 
             UnlockAllCustomizations();
 
-            for (int i = 0; i < (int)EPeskyPurchase.EPsky_MAX; i++)
+            for (int i = 0; i < (int)EPeskyPurchase.Count; i++)
             {
                 m_abPurchases[i] = true;
             }
@@ -840,7 +863,7 @@ namespace LittleAcornsXNA
 
         public bool AllCostumesUnlocked()
         {
-            for (int e = 0; e < (int)ECustomizeElement.ECustElt_MAX; e++) {
+            for (int e = 0; e < (int)ECustomizeElement.Count; e++) {
                 if (!m_abCustomizationUnlocked[e]) {
                     return(false);
                 }
@@ -850,7 +873,7 @@ namespace LittleAcornsXNA
 
         public void UnlockAllCustomizations()
         {
-            for (int e = 0; e < (int)ECustomizeElement.ECustElt_MAX; e++)
+            for (int e = 0; e < (int)ECustomizeElement.Count; e++)
                 m_abCustomizationUnlocked[e] = true;
         }
 
@@ -922,7 +945,7 @@ namespace LittleAcornsXNA
 
             // This loops over the slot count but indexes the element-unlock array, so only the
             // first ECust_MAX elements are checked.
-            for (int i = 0; i < (int)ECustomizeSlot.ECust_MAX; i++)
+            for (int i = 0; i < (int)ECustomizeSlot.Count; i++)
                 if (m_abCustomizationUnlocked[i])
                     bUnlocked = true;
 
@@ -948,7 +971,7 @@ namespace LittleAcornsXNA
         {
             int nResult = 0;
 
-            for (int i = 0; i < (int)ECustomizeElement.ECustElt_MAX; i++)
+            for (int i = 0; i < (int)ECustomizeElement.Count; i++)
             {
                 CCustomizeElement pElt = CCustomSquirrel.GetElement((ECustomizeElement)i);
 
@@ -963,7 +986,7 @@ namespace LittleAcornsXNA
         {
             int nResult = 0;
 
-            for (int i = 0; i < (int)ECustomizeElement.ECustElt_MAX; i++)
+            for (int i = 0; i < (int)ECustomizeElement.Count; i++)
             {
                 if (m_abCustomizationUnlocked[i])
                     nResult++;
@@ -1183,7 +1206,7 @@ namespace LittleAcornsXNA
                     nFruits++;
             }
 
-            for (int i = 0; i < (int)ECustomizeElement.ECustElt_MAX; i++)
+            for (int i = 0; i < (int)ECustomizeElement.Count; i++)
             {
                 if (!m_abCustomizationUnlocked[i])
                 {

@@ -28,7 +28,7 @@ namespace LittleAcornsXNA
 
             m_xSprites = new CSpriteSet();
             // Uses the EnemyBee texture with the single ghost frame.
-            m_xSprites.Init( m_Manager.GetEntityMaterial( EEntityTexture.EnemyBee ), g_aGhostFrames, 5 );
+            m_xSprites.Init( m_Manager.GetEntityMaterial( EEntityTexture.EnemyBee ), g_aGhostFrames, (int)EGhostSprite.Count );
             // A negative placed X scale mirrors the sprite.
             m_fDirection = ( m_InstanceData.GetXForm().m_fXScale < 0 ) ? -1 : 1;
         }
@@ -60,7 +60,7 @@ namespace LittleAcornsXNA
             xForm.Set( m_Enemy.m_fDeathSpin, m_fDirection, 1, m_vPos.fX, m_vPos.fY, 0, null );
             xFormBody.Set( 0, 1.0f, 1.0f, 0, 0, 0, xForm );
 
-            RB.DrawSprite( xFormBody, m_xSprites.Get( (int)EGhostSprites.EnemyGhost ), 0xffffffff, 10.01f );
+            RB.DrawSprite( xFormBody, m_xSprites.Get( (int)EGhostSprite.Body ), 0xffffffff, 10.01f );
         }
 
     }

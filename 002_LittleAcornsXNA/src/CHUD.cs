@@ -11,35 +11,6 @@ namespace LittleAcornsXNA
      * Heads up display.                                 */
 
 
-    public enum EHUDButton
-    {
-        Left,
-        Right,
-        Jump,
-
-        Pause,
-        Retry
-    }
-
-
-    /// <summary>
-    /// Values double as indices into s_aPopupMessages; adding or reordering a value needs the
-    /// matching table entry moved with it.
-    /// </summary>
-    public enum EHUDMessage
-    {
-        AcornsCleared = 0,
-        BabiesCleared,
-        FruitCleared,
-        HurryUp,
-        SuperSpeed,
-        SuperJump,
-        ThickShell,
-        ExtraTime,
-        TimeWarning,
-        ExitClosed
-    }
-
     public class CHUD
     {
 

@@ -117,7 +117,7 @@ namespace LittleAcornsXNA
 
 		protected void DrawRect( float fX, float fY, float fU0, float fV0, float fW, float fH )
 		{
-			CRenderBuffer rb = m_Manager.GetSceneRenderBuffer( EntityBucket.Decals );
+			CRenderBuffer rb = m_Manager.GetSceneRenderBuffer( 1 );
 
 			// Index 0 holds the near edge and index 1 the far edge, so vertices pick corners by
 			// bit.
@@ -141,7 +141,7 @@ namespace LittleAcornsXNA
 			v[0] = fV0 / fTexHeight;
 			v[1] = (fV0 + fH) / fTexHeight;
 
-			int nFirstVert = rb.BeginBatch( m_Mtl, EPrimitiveType.TriangleStrip, 0.0f, 4 );
+			int nFirstVert = rb.BeginBatch( m_Mtl, EPrimitiveType.TriStrip, 0.0f, 4 );
 
 			if ( nFirstVert != -1 )
 			{
@@ -169,7 +169,7 @@ namespace LittleAcornsXNA
 
 			if ( bOnScreen )
 			{
-				CRenderBuffer rb = m_Manager.GetSceneRenderBuffer( EntityBucket.Decals );
+				CRenderBuffer rb = m_Manager.GetSceneRenderBuffer( 1 );
 
 				float fX		= m_fX0;
 				float fY		= m_vMin.fY;

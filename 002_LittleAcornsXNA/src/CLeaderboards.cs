@@ -3,26 +3,6 @@ using TwoDeeXNA;
 
 namespace LittleAcornsXNA
 {
-public struct SGameSoundDef
-{
-	public string											szFileName;
-	public float											fVolume;
-	public float											fVolRandom;
-	public float											fPitch;
-	public float											fPitchRandom;
-	public float											fFallOffDist;
-	
-	public SGameSoundDef( string szFileName, float fVolume, float fVolRandom, float fPitch, float fPitchRandom, float fFallOffDist )
-	{
-		this.szFileName = szFileName;
-		this.fVolume = fVolume;
-		this.fVolRandom = fVolRandom;
-		this.fPitch = fPitch;
-		this.fPitchRandom = fPitchRandom;
-		this.fFallOffDist = fFallOffDist;
-	}
-}
-
 /// <summary>
 /// Best local score for one leaderboard and whether it has been posted yet.
 /// </summary>

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using TwoDeeXNA;
 
@@ -29,7 +28,7 @@ namespace LittleAcornsXNA
             m_Game                      = parent;
             // Scene data must be loaded before the tile map and backdrop are built, because both
             // are handed this level in their constructors.
-            m_SceneData                 = CAssetManager.LoadAsset<SceneData>(EAssetGroup.PartData, "levels\\" + szLevelFile);
+            m_SceneData                 = CAssetManager.LoadAsset<SceneData>(EAssetGroup.Level, szLevelFile);
             m_TileMap                   = new CTileMap(this);
             m_Backdrop                  = new CBackdrop(this);
         }

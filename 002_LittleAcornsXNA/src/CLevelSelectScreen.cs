@@ -157,11 +157,11 @@ namespace LittleAcornsXNA
 
 			// Allow keyboard controls.
 
-			if ( m_iTargetChapter > 0 && CInput.KeyPressed( EKeys.LeftShoulder ) )
+			if ( m_iTargetChapter > 0 && CInput.KeyPressed( EKeys.ActionLBumper ) )
 			{
 				bClickedLeftArrow = true;
 			}
-			if ( ( m_iTargetChapter < 3 ) && CInput.KeyPressed( EKeys.RightShoulder ) )
+			if ( ( m_iTargetChapter < 3 ) && CInput.KeyPressed( EKeys.ActionRBumper ) )
 			{
 				bClickedRightArrow = true;
 			}
@@ -258,8 +258,8 @@ namespace LittleAcornsXNA
 
 			// Render the level grids.
 
-			bool bStartLevelEarly	= CInput.KeyPressed( EKeys.A );
-			bool bBackToMap			= CInput.KeyPressed( EKeys.B );
+			bool bStartLevelEarly	= CInput.KeyPressed( EKeys.ActionA );
+			bool bBackToMap			= CInput.KeyPressed( EKeys.ActionB );
 
 			for ( int i = 0; i < 4; i++ )
 			{
@@ -582,22 +582,22 @@ namespace LittleAcornsXNA
 						// Only allow the current chapter to be navigable.
 						SVector2D vCursorMove		= new SVector2D();
 						bool bKeyboardMove			= false;
-						if ( CInput.KeyPressed( EKeys.DP_Up ) )
+						if ( CInput.KeyPressed( EKeys.Up ) )
 						{
 							bKeyboardMove = true;
 							vCursorMove.fY = -1.0f;
 						}
-						else if ( CInput.KeyPressed( EKeys.DP_Down ) )
+						else if ( CInput.KeyPressed( EKeys.Down ) )
 						{
 							bKeyboardMove = true;
 							vCursorMove.fY = +1.0f;
 						}
-						if ( CInput.KeyPressed( EKeys.DP_Left ) )
+						if ( CInput.KeyPressed( EKeys.Left ) )
 						{
 							bKeyboardMove = true;
 							vCursorMove.fX = -1.0f;
 						}
-						else if ( CInput.KeyPressed( EKeys.DP_Right ) )
+						else if ( CInput.KeyPressed( EKeys.Right ) )
 						{
 							bKeyboardMove = true;
 							vCursorMove.fX = +1.0f;

@@ -109,7 +109,7 @@ namespace LittleAcornsXNA
             if (!m_Enemy.InternalUpdate(fTimeStep))
                 return false;
 
-            if (m_Enemy.GetState() == EnemyState.Mobile && m_bVisCheck)
+            if (m_Enemy.GetState() == EnemyState.Active && m_bVisCheck)
             {
                 bool bWithinRange = false;
 

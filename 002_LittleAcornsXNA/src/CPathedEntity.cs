@@ -314,7 +314,7 @@ namespace LittleAcornsXNA
 			if ( m_iNumPathVerts > 0 ) {
 				CRenderBuffer sceneBuffer = m_Manager.GetSceneRenderBuffer ( 0 ); 
 				int iRetVal = sceneBuffer.BeginBatch ( m_Manager.GetEntityMaterial ( EEntityTexture.PathGroove ),
-				                                	   EPrimitiveType.TriangleStrip,
+				                                	   EPrimitiveType.TriStrip,
 				                                	   17,
 				                                	   m_iNumPathVerts );
 				// -1 means the batch could not be opened, and then no vertices may be written.

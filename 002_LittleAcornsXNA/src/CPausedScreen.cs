@@ -78,8 +78,8 @@ namespace LittleAcornsXNA
             // plays. At an animation value of 0.5 the offset is -115.
             fOfsY = fFullOfsY * TransitionAnim(0, 1, 0.0f, false);
             m_pUI.Title(CLocaliser.GetString("UI_PAUSED_TITLE"), 90.0f + fOfsY);
-            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelName(), fMiddleX, fOfsY + 155, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vTitle, CConstants.f_MAX_FLOAT_VALUE);
-            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fMiddleX, fOfsY + 195, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, CConstants.f_MAX_FLOAT_VALUE);
+            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelName(), fMiddleX, fOfsY + 155, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vTitle, float.MaxValue);
+            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fMiddleX, fOfsY + 195, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, float.MaxValue);
 
             float fInfoY = CRender.Get2DMiddleY() + 20.0f;
 
@@ -100,9 +100,9 @@ namespace LittleAcornsXNA
             // the screen centre. It is cleared afterwards so later drawing is not scaled.
             CRender.Set2DXForm(xFormInfo);
 
-            m_pMainFont.RenderString(strLevel, 0.0f, -30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vTitle, CConstants.f_MAX_FLOAT_VALUE);
-            m_pMainFont.RenderString(strMinor, 0.0f, 10.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, CConstants.f_MAX_FLOAT_VALUE);
-            m_pMainFont.RenderString(strCondition, 0.0f, 50.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, CConstants.f_MAX_FLOAT_VALUE);
+            m_pMainFont.RenderString(strLevel, 0.0f, -30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vTitle, float.MaxValue);
+            m_pMainFont.RenderString(strMinor, 0.0f, 10.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, float.MaxValue);
+            m_pMainFont.RenderString(strCondition, 0.0f, 50.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, float.MaxValue);
 
             CRender.Set2DXForm(null);
 

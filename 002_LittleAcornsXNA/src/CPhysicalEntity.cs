@@ -642,7 +642,7 @@ namespace LittleAcornsXNA
             base.Update(fTimeStep);
 
             // set within CEnemy, poll them to see if we've been stomped (and they react/squash)
-            if (m_Enemy.GetState() == CEnemy.EnemyState.eAlive)
+            if (m_Enemy.GetState() == EnemyState.Active)
             {
                 // Horizontal speed is reset from the direction every frame, while vertical
                 // velocity builds up from gravity.

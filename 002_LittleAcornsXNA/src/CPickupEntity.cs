@@ -177,8 +177,8 @@ namespace LittleAcornsXNA {
             // Bobbing and collection only run while the pickup is near enough to be visible.
             if (m_bVisCheck) {
 
-              m_fAngle = CMath.Sin(m_fTimer * CMath.M_2PI) * 8;
-              var fFloat = -CMath.Sin(m_fTimer * CMath.M_PI * 4.0f) * 3;
+              m_fAngle = CMath.Sin(m_fTimer * CMath.TWO_PI) * 8;
+              var fFloat = -CMath.Sin(m_fTimer * CMath.Pi() * 4.0f) * 3;
               m_vPos.fX = m_vOrigin.fX;
               m_vPos.fY = m_vOrigin.fY + fFloat;
 
@@ -305,7 +305,7 @@ namespace LittleAcornsXNA {
               } else {
                 m_vPos = m_vOrigin;
                 // Acorns and fruit hop up to 85 units and spin once while falling back.
-                m_vPos.fY -= (85 * CMath.Sin(m_fStateTimer * CMath.M_PI));
+                m_vPos.fY -= (85 * CMath.Sin(m_fStateTimer * CMath.Pi()));
 
                 m_fScale = m_fBaseScale * 0.8f + m_fStateTimer * 0.2f;
                 m_fAngle = (1 - m_fStateTimer) * 360;

@@ -112,7 +112,7 @@ namespace LittleAcornsXNA
             // The material is cloned before its stencil mode is changed, so the shared untextured
             // material is not affected.
             m_MaskMaterial = m_Manager.GetSceneRenderBuffer(0).GetUntexturedMaterial().Clone();
-            m_MaskMaterial.m_eStencilMode = EStencilMode.WriteDestination;
+            m_MaskMaterial.m_eStencilMode = EStencilMode.Write;
 
             m_xGrappleSprite = new CSpriteDef();
             m_xGrappleSprite.Init
@@ -131,7 +131,7 @@ namespace LittleAcornsXNA
             // Sprite 0 gets its own additive copy of the player material, used for the backflip
             // and cannon trails.
             m_AdditiveMaterial = m_Manager.GetEntityMaterial(EEntityTexture.Player).Clone();
-            m_AdditiveMaterial.m_eBlendMode = EBlendMode.Additive;
+            m_AdditiveMaterial.m_eBlendMode = EBlendMode.Add;
 
             m_MainSprites.Get(0).pMaterial = m_AdditiveMaterial;
 
@@ -854,7 +854,7 @@ namespace LittleAcornsXNA
                     // The sparkle achievement needs a timed power-up with more than one second
                     // left when the player grabs.
                     if (m_aPowerUps[(int)EPlayerPowerUp.Invincibility].fTimer > 1.0f ||
-                        m_aPowerUps[(int)EPlayerPowerUp.SuperSpeed].fTimer > 1.0f ||
+                        m_aPowerUps[(int)EPlayerPowerUp.Speed].fTimer > 1.0f ||
                         m_aPowerUps[(int)EPlayerPowerUp.Jump].fTimer > 1.0f)
                     {
                         CAchievements.ReportProgress(EAchievement.EAchi_SparkleMotion, 1);
@@ -1254,7 +1254,7 @@ namespace LittleAcornsXNA
             {
                 // timer * pi/2 lets the sine take the sprite from 500 units above at timer 1 down
                 // to ground level at timer 0.
-                float t = m_fStateTimer * CMath.c_fHalfPi;
+                float t = m_fStateTimer * CMath.HALF_PI;
                 float s = 500;
                 vRenderPos.fY -= s * CMath.Sin(t);
             }
@@ -1353,7 +1353,7 @@ namespace LittleAcornsXNA
             m_xRenderData.bCough = m_bPoisonJumpLockout;
 
             m_xRenderData.bSuperJump = m_aPowerUps[(int)EPlayerPowerUp.Jump].bVisible;
-            m_xRenderData.bSuperSpeed = m_aPowerUps[(int)EPlayerPowerUp.SuperSpeed].bVisible;
+            m_xRenderData.bSuperSpeed = m_aPowerUps[(int)EPlayerPowerUp.Speed].bVisible;
             m_xRenderData.bInvincible = m_aPowerUps[(int)EPlayerPowerUp.Invincibility].bVisible;
 
             // The second player gets a depth bias so the two characters do not flicker when they
@@ -1376,7 +1376,7 @@ namespace LittleAcornsXNA
                 float fPowerUpAlpha;
                 if (fPowerUpLerp < 0.5f)
                 {
-                    fPowerUpAlpha = CMath.Sin(fPowerUpLerp * CMath.c_fPi);
+                    fPowerUpAlpha = CMath.Sin(fPowerUpLerp * CMath.Pi());
                 }
                 else
                 {
@@ -1396,7 +1396,7 @@ namespace LittleAcornsXNA
             {
                 // Two mirrored, skewed copies of the additive sprite 0 form the orange trail. They
                 // peak halfway through the flip.
-                float fBodyTrailBlend = CMath.Sin(m_fBackFlip * CMath.c_fPi);
+                float fBodyTrailBlend = CMath.Sin(m_fBackFlip * CMath.Pi());
                 uCol = CRender.RGBA(1, 0.4f, 0.2f, fBodyTrailBlend * 1.0f);
 
                 float fSkew = m_fBackFlipDir * m_fDirection;
@@ -1535,7 +1535,7 @@ namespace LittleAcornsXNA
                     // gives the largest sag at the middle.
                     float f = (float)i*1.0f/(k_iNumRopePoints-1.0f);
                     m_avRopePoints[i] = vBase.Lerp(vEnd, f);
-                    m_avRopePoints[i].fY += fMaxDrop * CMath.Sin(f*CMath.c_fPi);
+                    m_avRopePoints[i].fY += fMaxDrop * CMath.Sin(f*CMath.Pi());
                 }
 
                 if ( m_CurrentGrapplePoint == null)
@@ -1802,7 +1802,7 @@ namespace LittleAcornsXNA
             {
                 m_Manager.GetHUD().TriggerPopup(EHUDMessage.Invincible);
             }
-            if (ePower == EPlayerPowerUp.SuperSpeed)
+            if (ePower == EPlayerPowerUp.Speed)
             {
                 m_Manager.GetHUD().TriggerPopup(EHUDMessage.SuperSpeed);
             }
@@ -1825,7 +1825,7 @@ namespace LittleAcornsXNA
                 return;
             }
 
-            CGameSounds.DuckMusic();
+            CGameSounds.DuckMusic(2.5f);
             CGameSounds.Play( EGameSound.PowerUp );
 
             // Timed power-ups last 8 s, or 12 s with the cheat. Picking one up again restarts the

@@ -161,7 +161,7 @@ namespace LittleAcornsXNA
 
 		public override void Render()
 		{
-			CRenderBuffer buffer = m_Manager.GetSceneRenderBuffer();
+			CRenderBuffer buffer = m_Manager.GetSceneRenderBuffer(0);
 			CXForm2D xform = CXForm2D.GetTempInstance();
 			float fTime = m_Manager.GetAbsoluteTime();
 

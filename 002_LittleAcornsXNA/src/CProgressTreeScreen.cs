@@ -43,7 +43,7 @@ namespace LittleAcornsXNA{
 			// blending off, while every other tree sprite keeps alpha blending.
 			m_TreeMtlAlpha		= m_pUI.GetMaterial(EUITexture.ProgressTree).Clone();
 			m_TreeMtlOpaque		= m_pUI.GetMaterial(EUITexture.ProgressTree).Clone();
-			m_TreeMtlOpaque.m_eBlendMode = EBlendMode.None;
+			m_TreeMtlOpaque.m_eBlendMode = EBlendMode.Off;
 
 			m_aTreeSprites	= new CSpriteSet();
 			m_aTreeSprites.Init( m_TreeMtlAlpha, g_aTreeFrames, 13 );

@@ -83,7 +83,7 @@ namespace LittleAcornsXNA
 		{
 			bool bCollided = false;
 
-			if( m_Enemy.GetState() == EEnemyState.Active )
+			if( m_Enemy.GetState() == EnemyState.Active )
 			{
 				SVector2D vLastPos = m_vPos;
 

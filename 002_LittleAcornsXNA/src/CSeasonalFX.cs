@@ -248,7 +248,7 @@ namespace LittleAcornsXNA
             {
                 // Four vertices are reserved per particle. A return of -1 means no space, and then
                 // nothing is drawn for that frame.
-                int iStartIdx = m_RB.BeginBatch(m_Sprites.pMtl, EPrimitiveType.TRIANGLES, m_fDepth, m_iNumParticles * 4);
+                int iStartIdx = m_RB.BeginBatch(m_Sprites.pMtl, EPrimitiveType.QuadList, m_fDepth, m_iNumParticles * 4);
 
                 if (iStartIdx != -1)
                 {

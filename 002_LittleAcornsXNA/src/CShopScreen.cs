@@ -61,7 +61,7 @@ namespace LittleAcornsXNA
                 // Banners go into the Substate asset group, which Exit flushes, so they are
                 // reloaded on every Enter.
                 this.m_aBannerMaterials[i].m_Texture = CTexture.LoadTexture(EAssetGroup.Substate, s_aszPurchaseBanners[i], true);
-                this.m_aBannerMaterials[i].m_eBlendMode = EBlendMode.BlendNormal;
+                this.m_aBannerMaterials[i].m_eBlendMode = EBlendMode.Standard;
                 // A 256x128 frame; the last two values are half of those sizes.
                 SSpriteFrame x = new SSpriteFrame(0, 0, 256, 128, 128, 64);
                 this.m_aBannerSprites[i] = new CSpriteDef();

@@ -153,7 +153,7 @@ namespace LittleAcornsXNA
             TwoDeeXNA.CXForm2D pXForm2 = TwoDeeXNA.CXForm2D.GetTempInstance();
 
             // Make up a position to oscillate round old man
-            TwoDeeXNA.CRenderBuffer pBuffer = m_Manager.GetSceneRenderBuffer((Int32)CEntityManager.EEntityLayer.Ambient);
+            TwoDeeXNA.CRenderBuffer pBuffer = m_Manager.GetSceneRenderBuffer(0);
             TwoDeeXNA.SVector2D vPos = this.m_vPos;
 
             Single fWobbleAttack = (TwoDeeXNA.CMath.Sin(m_fAnimTimer * 2) + TwoDeeXNA.CMath.Sin(m_fAnimTimer * 3.3f)) * 2.5f;
@@ -168,10 +168,10 @@ namespace LittleAcornsXNA
                 fOscX += TwoDeeXNA.CMath.Sin(m_fAnim * 5.0f) * 40.0f;
             }
 
-            vPos[0] += fOscX;
-            vPos[1] += fOscY;
+            vPos.fX += fOscX;
+            vPos.fY += fOscY;
 
-            vPos[1] -= 12.0f;
+            vPos.fY -= 12.0f;
 
             float fBrightness = 0.7f;
             // Fades both sprites to fully clear at m_fAnim = 1, and the brightness check then
@@ -182,7 +182,7 @@ namespace LittleAcornsXNA
                 ulCol = TwoDeeXNA.CRender.RGBA(1.0f, 1.0f, 1.0f, fBrightness);
                 // Draw the old man.
                 pXForm2.Set(-fWobbleAttack * 0.7f, 1.0f, 1.0f,
-                    vPos[0], vPos[1] - 95,
+                    vPos.fX, vPos.fY - 95,
                      0.0f);
                 // The sprite named for the thought bubble is what draws the old man here, 95 units
                 // above the base.
@@ -194,7 +194,7 @@ namespace LittleAcornsXNA
                 fBrightness = 0.6f + 0.4f * (TwoDeeXNA.CMath.Sin(m_fAnimTimer * 3.5f) * 0.5f + 0.5f);
                 fBrightness *= 1 - m_fAnim;
                 ulCol = TwoDeeXNA.CRender.RGBA(1.0f, 1.0f, 1.0f, fBrightness);
-                pXForm2.Set(fWobbleAttack, -m_fDirection, 1, vPos[0], vPos[1] - 30, 0.0f);
+                pXForm2.Set(fWobbleAttack, -m_fDirection, 1, vPos.fX, vPos.fY - 30, 0.0f);
                 pBuffer.DrawSprite(pXForm2, m_xGhostSprite, ulCol, 16.0f);
                 // Clear the mask so later draws in this shared buffer aren't masked by the ghost
                 // effect.

@@ -45,7 +45,7 @@ namespace LittleAcornsXNA
 			// Wrapping is off so the picture's edges don't bleed from the opposite side when
 			// filtered.
 			m_IconMaterial.m_bUWrap = m_IconMaterial.m_bVWrap = false;
-			m_IconMaterial.m_eBlendMode = EBlendMode.LinearInterp;
+			m_IconMaterial.m_eBlendMode = EBlendMode.Standard;
 			m_IconMaterial.m_Texture = m_pIconTexture;
 			
 			m_IconSprite.Init(m_IconMaterial,

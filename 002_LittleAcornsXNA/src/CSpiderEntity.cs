@@ -41,7 +41,7 @@ namespace LittleAcornsXNA
             m_Enemy.Init( this );
 
             m_xSprites = new CSpriteSet();
-            m_xSprites.Init( m_Manager.GetEntityMaterial( EEntityTexture.EnemySpider ), g_aSpiderFrames, (int)ESpiderSprite.MAX );
+            m_xSprites.Init( m_Manager.GetEntityMaterial( EEntityTexture.EnemySpider ), g_aSpiderFrames, (int)ESpiderSprite.Count );
 
             SetCollisionBounds( 20, 20, 16, 22 );
 
@@ -238,18 +238,18 @@ namespace LittleAcornsXNA
 
             RB.DrawThickLine( m_Manager.GetEntityMaterial( EEntityTexture.EnemySpider ), m_aWebPoints, 2, 10.0f, 10.2f, webCol, 0.9f, 1.0f, 0, 1.0f );
 
-            RB.DrawSprite( xFormLegR, m_xSprites.Get( (int)ESpiderSprite.Leg ), m_Enemy.m_uCol, 10.0f );
-            RB.DrawSprite( xFormLegL, m_xSprites.Get( (int)ESpiderSprite.Leg ), m_Enemy.m_uCol, 10.0f );
-            RB.DrawSprite( xFormLegFR, m_xSprites.Get( (int)ESpiderSprite.LegRear ), m_Enemy.m_uCol, 10.0f );
-            RB.DrawSprite( xFormLegFL, m_xSprites.Get( (int)ESpiderSprite.LegRear ), m_Enemy.m_uCol, 10.0f );
+            RB.DrawSprite( xFormLegR, m_xSprites.Get( (int)ESpiderSprite.Legs ), m_Enemy.m_uCol, 10.0f );
+            RB.DrawSprite( xFormLegL, m_xSprites.Get( (int)ESpiderSprite.Legs ), m_Enemy.m_uCol, 10.0f );
+            RB.DrawSprite( xFormLegFR, m_xSprites.Get( (int)ESpiderSprite.Whisker ), m_Enemy.m_uCol, 10.0f );
+            RB.DrawSprite( xFormLegFL, m_xSprites.Get( (int)ESpiderSprite.Whisker ), m_Enemy.m_uCol, 10.0f );
             RB.DrawSprite( xFormHead, m_xSprites.Get( (int)ESpiderSprite.Body ), m_Enemy.m_uCol, 10.0f );
 
             if( m_Enemy.m_xBlinker.Blink() )
-                RB.DrawSprite( xFormMouth, m_xSprites.Get( (int)ESpiderSprite.MouthClosedA ), m_Enemy.m_uCol, 10.0f );
+                RB.DrawSprite( xFormMouth, m_xSprites.Get( (int)ESpiderSprite.EyesClosed ), m_Enemy.m_uCol, 10.0f );
             else
-                RB.DrawSprite( xFormMouth, m_xSprites.Get( (int)ESpiderSprite.MouthOpen ), m_Enemy.m_uCol, 10.0f );
+                RB.DrawSprite( xFormMouth, m_xSprites.Get( (int)ESpiderSprite.EyesOpen ), m_Enemy.m_uCol, 10.0f );
 
-            RB.DrawSprite( xFormMouthTr, m_xSprites.Get( (int)ESpiderSprite.MouthClosedB ), m_Enemy.m_uCol, 10.0f );
+            RB.DrawSprite( xFormMouthTr, m_xSprites.Get( (int)ESpiderSprite.EyesPupils ), m_Enemy.m_uCol, 10.0f );
 
         }
 

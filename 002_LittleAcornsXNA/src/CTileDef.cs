@@ -42,18 +42,18 @@ namespace LittleAcornsXNA
             float num8 = num + (num2 * 0.5f) + num4;
             float num9 = fCY - (fH * 0.5f) - num4;
             float num10 = fCY + (fH * 0.5f) + num4;
-            this.m_aVerts[0] = new SVertex(num7, num9);
-            this.m_aVerts[1] = new SVertex(num8, num9);
-            this.m_aVerts[2] = new SVertex(num8, num10);
-            this.m_aVerts[3] = new SVertex(num7, num10);
+            this.m_aVerts[0] = new SVertex(num7, num9, 0f, 0f, 0f);
+            this.m_aVerts[1] = new SVertex(num8, num9, 0f, 0f, 0f);
+            this.m_aVerts[2] = new SVertex(num8, num10, 0f, 0f, 0f);
+            this.m_aVerts[3] = new SVertex(num7, num10, 0f, 0f, 0f);
             num7 = num - (num2 * 0.5f) + num3;
             num8 = num + (num2 * 0.5f) - num3;
             num9 = fCY - (fH * 0.5f) + num3;
             num10 = fCY + (fH * 0.5f) - num3;
-            this.m_aVerts[4] = new SVertex(num7, num9);
-            this.m_aVerts[5] = new SVertex(num8, num9);
-            this.m_aVerts[6] = new SVertex(num8, num10);
-            this.m_aVerts[7] = new SVertex(num7, num10);
+            this.m_aVerts[4] = new SVertex(num7, num9, 0f, 0f, 0f);
+            this.m_aVerts[5] = new SVertex(num8, num9, 0f, 0f, 0f);
+            this.m_aVerts[6] = new SVertex(num8, num10, 0f, 0f, 0f);
+            this.m_aVerts[7] = new SVertex(num7, num10, 0f, 0f, 0f);
             // Texture coordinates are the local position plus the atlas offset, divided by a
             // 512x256 atlas. Vertex 0 of tile 7 with the defaults gets u = (-3+88)/512.
             for (int i = 0; i < 8; i++)
@@ -71,29 +71,29 @@ namespace LittleAcornsXNA
         /// <param name="fX">F x.</param>
         /// <param name="fY">F y.</param>
         /// <param name="xf">The xform.</param>
-        public void Render(CTileMap map, CRenderBuffer RB, float fX, float fY, CXForm2D xf)
+        public void Render(CTileMap map, CRenderBuffer RB, float fX, float fY, CXForm2D xf = null)
         {
             // A result of -1 means no batch was opened, and the tile is skipped for this frame.
-            int num = RB.BeginBatch(map.GetAlphaMtl(), EPrimitiveType.TriangleList, 2.5f, 4u);
+            int num = RB.BeginBatch(map.GetAlphaMtl(), EPrimitiveType.QuadList, 2.5f, 4);
             if (num != -1)
             {
                 if (xf == null)
                 {
                     // Only the outer quad is sent. The corners go in the order 0, 1, 3, 2, meaning
                     // top-left, top-right, bottom-left, bottom-right.
-                    RB.SetVertex(this.m_aVerts[0].position.X + fX, this.m_aVerts[0].position.Y + fY, 0f, this.m_aVerts[0].tex.X, this.m_aVerts[0].tex.Y);
-                    RB.SetVertex(this.m_aVerts[1].position.X + fX, this.m_aVerts[1].position.Y + fY, 0f, this.m_aVerts[1].tex.X, this.m_aVerts[1].tex.Y);
-                    RB.SetVertex(this.m_aVerts[3].position.X + fX, this.m_aVerts[3].position.Y + fY, 0f, this.m_aVerts[3].tex.X, this.m_aVerts[3].tex.Y);
-                    RB.SetVertex(this.m_aVerts[2].position.X + fX, this.m_aVerts[2].position.Y + fY, 0f, this.m_aVerts[2].tex.X, this.m_aVerts[2].tex.Y);
+                    RB.SetVertex(this.m_aVerts[0].position.X + fX, this.m_aVerts[0].position.Y + fY, 0f, this.m_aVerts[0].tex.X, this.m_aVerts[0].tex.Y, 0xffffffff);
+                    RB.SetVertex(this.m_aVerts[1].position.X + fX, this.m_aVerts[1].position.Y + fY, 0f, this.m_aVerts[1].tex.X, this.m_aVerts[1].tex.Y, 0xffffffff);
+                    RB.SetVertex(this.m_aVerts[3].position.X + fX, this.m_aVerts[3].position.Y + fY, 0f, this.m_aVerts[3].tex.X, this.m_aVerts[3].tex.Y, 0xffffffff);
+                    RB.SetVertex(this.m_aVerts[2].position.X + fX, this.m_aVerts[2].position.Y + fY, 0f, this.m_aVerts[2].tex.X, this.m_aVerts[2].tex.Y, 0xffffffff);
                 }
                 else
                 {
                     // The same corners, put through the world matrix after the fX, fY offset is
                     // added.
-                    RB.SetVertexTransformed(ref xf.m_mtxWorld, this.m_aVerts[0].position.X + fX, this.m_aVerts[0].position.Y + fY, 0f, this.m_aVerts[0].tex.X, this.m_aVerts[0].tex.Y);
-                    RB.SetVertexTransformed(ref xf.m_mtxWorld, this.m_aVerts[1].position.X + fX, this.m_aVerts[1].position.Y + fY, 0f, this.m_aVerts[1].tex.X, this.m_aVerts[1].tex.Y);
-                    RB.SetVertexTransformed(ref xf.m_mtxWorld, this.m_aVerts[3].position.X + fX, this.m_aVerts[3].position.Y + fY, 0f, this.m_aVerts[3].tex.X, this.m_aVerts[3].tex.Y);
-                    RB.SetVertexTransformed(ref xf.m_mtxWorld, this.m_aVerts[2].position.X + fX, this.m_aVerts[2].position.Y + fY, 0f, this.m_aVerts[2].tex.X, this.m_aVerts[2].tex.Y);
+                    RB.SetVertexTransformed(ref xf.m_mtxWorld, this.m_aVerts[0].position.X + fX, this.m_aVerts[0].position.Y + fY, 0f, this.m_aVerts[0].tex.X, this.m_aVerts[0].tex.Y, 0xffffffff);
+                    RB.SetVertexTransformed(ref xf.m_mtxWorld, this.m_aVerts[1].position.X + fX, this.m_aVerts[1].position.Y + fY, 0f, this.m_aVerts[1].tex.X, this.m_aVerts[1].tex.Y, 0xffffffff);
+                    RB.SetVertexTransformed(ref xf.m_mtxWorld, this.m_aVerts[3].position.X + fX, this.m_aVerts[3].position.Y + fY, 0f, this.m_aVerts[3].tex.X, this.m_aVerts[3].tex.Y, 0xffffffff);
+                    RB.SetVertexTransformed(ref xf.m_mtxWorld, this.m_aVerts[2].position.X + fX, this.m_aVerts[2].position.Y + fY, 0f, this.m_aVerts[2].tex.X, this.m_aVerts[2].tex.Y, 0xffffffff);
                 }
 
                 RB.EndBatch();

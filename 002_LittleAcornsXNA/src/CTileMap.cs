@@ -78,19 +78,19 @@ namespace LittleAcornsXNA
             string styleName = gameData.GetStyleName(gameData.GetLevelStyle(gameData.GetCurrentLevel()));
 
             m_MtlBorder = new CMaterial();
-            m_MtlBorder.m_Texture = CTexture.LoadTexture(EAssetGroup.GLOBAL, "levels/" + styleName + "/bgpattern.png", true);
-            m_MtlBorder.m_eBlendMode = EBlendMode.OPAQUE;
+            m_MtlBorder.m_Texture = CTexture.LoadTexture(EAssetGroup.Permanent, "levels/" + styleName + "/bgpattern.png", true);
+            m_MtlBorder.m_eBlendMode = EBlendMode.Off;
             m_MtlBorder.m_bUWrap = m_MtlBorder.m_bVWrap = true;
 
             m_MtlOpaqueTiles = new CMaterial();
-            m_MtlOpaqueTiles.m_Texture = CTexture.LoadTexture(EAssetGroup.GLOBAL, "levels/" + styleName + "/tileset.png", true);
-            m_MtlOpaqueTiles.m_eBlendMode = EBlendMode.OPAQUE;
+            m_MtlOpaqueTiles.m_Texture = CTexture.LoadTexture(EAssetGroup.Permanent, "levels/" + styleName + "/tileset.png", true);
+            m_MtlOpaqueTiles.m_eBlendMode = EBlendMode.Off;
             m_MtlOpaqueTiles.m_bUWrap = m_MtlOpaqueTiles.m_bVWrap = false;
 
             // The alpha material is a copy of the opaque one, so both draw from the same tileset
             // texture and differ only in blend mode.
             m_MtlAlphaTiles = m_MtlOpaqueTiles.Clone();
-            m_MtlAlphaTiles.m_eBlendMode = EBlendMode.ALPHA;
+            m_MtlAlphaTiles.m_eBlendMode = EBlendMode.Standard;
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace LittleAcornsXNA
 
                                         if (pChunk.NumVertices() > 0)
                                         {
-                                            int iVertInBytes = SVertex.iSize;
+                                            int iVertInBytes = SVertex.VertexDeclaration.VertexStride;
                                          m_VertexBuffer.SetData<SVertex>(pChunk.FirstVertex() * iVertInBytes, m_TempVertices, 0, pChunk.NumVertices(), iVertInBytes, SetDataOptions.None);
                                         }
 
@@ -255,7 +255,7 @@ namespace LittleAcornsXNA
 
                         if (pChunk.NumVertices() > 0)
                         {
-                            int iVertInBytes = SVertex.iSize;
+                            int iVertInBytes = SVertex.VertexDeclaration.VertexStride;
                             m_VertexBuffer.SetData<SVertex>(pChunk.FirstVertex() * iVertInBytes, m_TempVertices, 0, pChunk.NumVertices(), iVertInBytes, SetDataOptions.None);
                         }
 

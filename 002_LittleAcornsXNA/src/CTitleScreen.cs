@@ -289,7 +289,7 @@ namespace LittleAcornsXNA
 
             InitSparkles();
 
-            m_bStatsAvailable = CBase.FeatureSupported(EDeviceFeature.Achievements);
+            m_bStatsAvailable = CBase.FeatureSupported(EDeviceFeature.Stats);
 
             // Both middle grid cells hold the Buy button, so both are enabled or disabled
             // together.
@@ -324,7 +324,7 @@ namespace LittleAcornsXNA
             // The first of controllers 0 to 3 that presses start becomes the active player.
             for (int i = 0; i < 4; ++i)
             {
-                if (CInput.KeyPressed(EKeys.ENTER, (PlayerIndex)i))
+                if (CInput.KeyPressed(EKeys.ActionX, (PlayerIndex)i))
                 {
                     iPlayerIndex = i;
                     bPressed = true;
@@ -428,7 +428,7 @@ namespace LittleAcornsXNA
             // A second player who is already joined presses start again to leave co-op.
             if (m_bCoopSignedIn)
             {
-                if (CInput.KeyPressed(EKeys.ENTER, (PlayerIndex)m_iSecondPlayer))
+                if (CInput.KeyPressed(EKeys.ActionX, (PlayerIndex)m_iSecondPlayer))
                 {
                     CGame.GetInstance().ClearCoopGame();
 
@@ -444,7 +444,7 @@ namespace LittleAcornsXNA
                 {
                     // The active player is skipped so that the same controller cannot join as
                     // player two.
-                    if (CInput.KeyPressed(EKeys.ENTER, (PlayerIndex)i) && (i != (int)CInput.s_ActivePlayerIndex))
+                    if (CInput.KeyPressed(EKeys.ActionX, (PlayerIndex)i) && (i != (int)CInput.s_ActivePlayerIndex))
                     {
                         iPlayerIndex = i;
                         bPressed = true;
@@ -876,7 +876,7 @@ namespace LittleAcornsXNA
                 float fB = fA + fAngle;
                 // Four vertices make one quad as a strip. BeginBatch returns -1 when the batch
                 // cannot be opened, and that ray is then skipped.
-                int iBatchIndex = xRenderBuffer.BeginBatch(m_pUI.GetMaterial(EUITexture.Ray), EPrimitiveType.TRIANGLESTRIP, 15f, 4);
+                int iBatchIndex = xRenderBuffer.BeginBatch(m_pUI.GetMaterial(EUITexture.Ray), EPrimitiveType.TriStrip, 15f, 4);
                 if (iBatchIndex != -1)
                 {
                     float fSinA = CMath.Sin(fA);

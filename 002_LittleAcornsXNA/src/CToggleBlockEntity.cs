@@ -59,7 +59,7 @@ class CToggleBlockEntity : CEntity {
         m_fState = 1;
         // The solid tile is set only once the grow finishes, and any other enemy overlapping the
         // block at that moment is killed.
-        m_Manager.GetMap().SetTile(m_iTileX, m_iTileY, (int)EMapTile.ToggleOn, true);
+        m_Manager.GetMap().SetTile(m_iTileX, m_iTileY, (int)ESpecialTile.ToggleblockOn, true);
         int iNumEnemies = CEnemy.GetNumActiveEnemies();
         for (int j = 0; j < iNumEnemies; j++) {
           CEnemy pEnemy = CEnemy.GetActiveEnemy(j);
@@ -80,7 +80,7 @@ class CToggleBlockEntity : CEntity {
         if (m_bVisCheck) {
           new CParticleEmitterEntity(m_Manager, m_Manager.GetParticleDef(EParticleDef.Toggle), m_vRenderPos);
         }
-        m_Manager.GetMap().SetTile(m_iTileX, m_iTileY, (int)EMapTile.ToggleOff, true);
+        m_Manager.GetMap().SetTile(m_iTileX, m_iTileY, (int)ESpecialTile.ToggleblockOff, true);
       }
       m_bRender = true;
       m_fState -= fTimeStep * 3.5f;
@@ -96,7 +96,7 @@ class CToggleBlockEntity : CEntity {
     if (m_bRender) {
       CRenderBuffer pRB = m_Manager.GetSceneRenderBuffer(1);
 
-      CTileDef pToggleTile = m_Manager.GetMap().GetTileDef((int)EMapTile.ToggleOn);
+      CTileDef pToggleTile = m_Manager.GetMap().GetTileDef((int)ESpecialTile.ToggleblockOn);
       CXForm2D pXForm = CXForm2D.GetTempInstance();
 
       // The scale eases from 0 to 1 around the centre, which sits 32,24 past the tile's top-left

@@ -28,7 +28,7 @@ namespace LittleAcornsXNA
             m_Game = parent;
 
             m_UntexturedMaterial = CRender.Get2DRenderBuffer().GetUntexturedMaterial();
-            m_UntexturedMaterial.m_eBlendMode = EBlendMode.Modulate;
+            m_UntexturedMaterial.m_eBlendMode = EBlendMode.Multiply;
             m_FadeToTextureMaterial = m_UntexturedMaterial.Clone();
 
             for( int i = 0; i < k_iGridTransitionYSteps; i++ )
@@ -229,7 +229,7 @@ namespace LittleAcornsXNA
 
             uint uCol = CRender.ReplaceAlpha( m_uFadeToTextureARGB, fAlpha );
             // An opaque colour uses Replace blending; any partial alpha falls back to Modulate.
-            m_FadeToTextureMaterial.m_eBlendMode = ( ( uCol >> 24 ) == 0xff ) ? EBlendMode.Replace : EBlendMode.Modulate;
+            m_FadeToTextureMaterial.m_eBlendMode = ( ( uCol >> 24 ) == 0xff ) ? EBlendMode.Off : EBlendMode.Multiply;
             RB.DrawRect( m_FadeToTextureMaterial, 0, 0, w, h, uCol, fZBias );
         }
 
@@ -240,7 +240,7 @@ namespace LittleAcornsXNA
         	CRenderBuffer RB = CRender.Get2DRenderBuffer();
 
             uint uCol = CRender.ReplaceAlpha( 0x00000000, fAlpha );
-            m_UntexturedMaterial.m_eBlendMode = ( (uCol >> 24 ) == 0xff ) ? EBlendMode.Replace : EBlendMode.Modulate;
+            m_UntexturedMaterial.m_eBlendMode = ( (uCol >> 24 ) == 0xff ) ? EBlendMode.Off : EBlendMode.Multiply;
         	// A negative height with y set to the bottom draws the same full-screen rectangle from
         	// the bottom edge upward.
         	RB.DrawRect(m_UntexturedMaterial, 0.0f, h, w, -h, uCol, -100 );
@@ -253,7 +253,7 @@ namespace LittleAcornsXNA
         	CRenderBuffer RB = CRender.Get2DRenderBuffer();
 
             uint uCol = CRender.ReplaceAlpha( 0x00ffffff, fAlpha );
-            m_UntexturedMaterial.m_eBlendMode = ( (uCol >> 24 ) == 0xff ) ? EBlendMode.Replace : EBlendMode.Modulate;
+            m_UntexturedMaterial.m_eBlendMode = ( (uCol >> 24 ) == 0xff ) ? EBlendMode.Off : EBlendMode.Multiply;
         	RB.DrawRect(m_UntexturedMaterial, 0, h, w, -h, uCol, -100 );
         }
 

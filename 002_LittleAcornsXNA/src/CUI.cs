@@ -206,7 +206,7 @@ public class CUI
 
             // The 640x960 phone uses the low-res mipmap setting and a negative mip bias, which
             // sharpens the downscaled UI textures.
-            if (CBase.GetDeviceType() == EDeviceType.Phone_640x960)
+            if (CBase.GetDeviceType() == EDeviceType.HDPhone)
             {
                 bMip = s_aTextures[i].bMipMapForLoRes;
             }
@@ -216,7 +216,7 @@ public class CUI
             s_aMaterials[i].m_eBlendMode = s_aTextures[i].eBlend;
             s_aMaterials[i].m_bUWrap = s_aMaterials[i].m_bVWrap = s_aTextures[i].bUVWrap;
 
-            if (CBase.GetDeviceType() == EDeviceType.Phone_640x960)
+            if (CBase.GetDeviceType() == EDeviceType.HDPhone)
             {
                 s_aMaterials[i].m_fMipBias = -0.25f;
             }
@@ -224,9 +224,9 @@ public class CUI
 
         // The palette shader on the baby squirrel is skipped on the 640x960 phone, which keeps
         // that texture on its default shader.
-        if (CBase.GetDeviceType() != EDeviceType.Phone_640x960)
+        if (CBase.GetDeviceType() != EDeviceType.HDPhone)
         {
-            s_aMaterials[(int)EUITexture.BabySquirrel].m_eShader = EShader.Palette;
+            s_aMaterials[(int)EUITexture.BabySquirrel].m_eShader = EShader.EShader_Default;
         }
 
         for (i = 0; i < (int)EUIIcon.NUM_ICONS; i++)
@@ -621,7 +621,7 @@ public class CUI
         m_pBouncingBabies.Init(GetMaterial(EUITexture.BabySquirrel));
 
         m_bShopAvailable = false;
-        if (CBase.FeatureSupported(EDeviceFeature.Shop))
+        if (CBase.FeatureSupported(EDeviceFeature.IAPs))
         {
             m_bShopAvailable = false;
         }
@@ -641,15 +641,15 @@ public class CUI
         m_BGMaterial = new CMaterial();
         m_BGMaterial.m_bUWrap = true;
         m_BGMaterial.m_bVWrap = true;
-        m_BGMaterial.m_eBlendMode = EBlendMode.Opaque;
-        m_BGMaterial.m_eShader = EShader.Palette;
-        m_BGMaterial.m_eStencilMode = EStencilMode.Set;
+        m_BGMaterial.m_eBlendMode = EBlendMode.Off;
+        m_BGMaterial.m_eShader = EShader.EShader_Default;
+        m_BGMaterial.m_eStencilMode = EStencilMode.Clear;
 
         // The blend material shares the wrapping and stencil setup but draws with normal alpha so
         // the outgoing backdrop can fade.
         m_BGBlendMaterial = m_BGMaterial.Clone();
-        m_BGBlendMaterial.m_eBlendMode = EBlendMode.NormalAlpha;
-        m_BGBlendMaterial.m_eShader = EShader.Basic;
+        m_BGBlendMaterial.m_eBlendMode = EBlendMode.Standard;
+        m_BGBlendMaterial.m_eShader = EShader.EShader_Default;
 
 
         //Abstractions
@@ -662,35 +662,35 @@ public class CUI
     {
         // Entry order must follow EUITexture, as materials and icons are looked up by enum index.
         s_aTextures = new SUITexture[(int)EUITexture.NUM_TEXTURES] {
-            new SUITexture("ui\\buttonrect",             true,   false,  EBlendMode.NormalAlpha,   false),
-            new SUITexture("ui\\buttonrect_lit",         true,   false,  EBlendMode.NormalAlpha,   false),
-            new SUITexture("ui\\levelselectbuttons",            true,   false,  EBlendMode.Additive,        false),
-            new SUITexture("ui\\logo",            true,   false,  EBlendMode.Additive,        false),
-            new SUITexture("ui\\uistars",               true,   true ,  EBlendMode.Additive,        false),
-            new SUITexture("ui\\progresstree",               true,   true ,  EBlendMode.Additive,        false),
-            new SUITexture("ui\\acornfill",                 true,   false,  EBlendMode.Additive,        true),
-            new SUITexture("ui\\sadfamily",                 true,   false,  EBlendMode.Additive,        true),
-            new SUITexture("ui\\achievementpopup",              true,   false,  EBlendMode.Additive,        false),
-            new SUITexture("ui\\ray",                   true,   true,   EBlendMode.AdditiveAlpha,   false),
-            new SUITexture("ui\\sparkle",               true,   true,   EBlendMode.AdditiveAlpha,   false),
-            new SUITexture("ui\\minirays",              true,   false,  EBlendMode.AdditiveAlpha,       false),
-            new SUITexture("ui\\iapswirl",              true,   false,  EBlendMode.MultipleAlpha,   false),
-            new SUITexture("ui\\skipvid",               true,   false,  EBlendMode.Additive,        false),
-            new SUITexture("ui\\help",                  true,   false,  EBlendMode.Additive,        false),
-            new SUITexture("ui\\shop",                  true,   false,  EBlendMode.Additive,        false),
-            new SUITexture("ui\\tap_me",                true,   false,  EBlendMode.Additive,        false),
-            new SUITexture("entities\\signpostghost",   true,   true,   EBlendMode.Additive,        false),
-            new SUITexture("entities\\babysquirrel",    true,   true,   EBlendMode.Additive,        false),
-            new SUITexture("ui\\achievements",          true,   true,   EBlendMode.Additive,        false),
-            new SUITexture("ui\\xbltitlebar",          true,   true,   EBlendMode.Additive,        false),
-            new SUITexture("ui\\upgradeNowWP7",      true,   true,   EBlendMode.Additive,        false),
-            new SUITexture("ui\\leaderboardWorld",      true,   true,   EBlendMode.Additive,        false),
-            new SUITexture("ui\\leaderboardSolo",       true,   true,   EBlendMode.Additive,        false),
-            new SUITexture("ui\\leaderboardFriends",    true,   true,   EBlendMode.Additive,        false),
-            new SUITexture("ui\\ChestyMorgan",          true,   true,   EBlendMode.Additive,        false),
-            new SUITexture("ui\\XboxButtons",           true,   true,   EBlendMode.Additive,        false),
-            new SUITexture("ui\\chooser_background_lozenge",           true,   true,   EBlendMode.Additive,        false),
-            new SUITexture("ui\\happyCoupleSprites",           true,   true,   EBlendMode.Additive,        false),
+            new SUITexture("ui\\buttonrect",             true,   false,  EBlendMode.Standard,   false),
+            new SUITexture("ui\\buttonrect_lit",         true,   false,  EBlendMode.Standard,   false),
+            new SUITexture("ui\\levelselectbuttons",            true,   false,  EBlendMode.Add,        false),
+            new SUITexture("ui\\logo",            true,   false,  EBlendMode.Add,        false),
+            new SUITexture("ui\\uistars",               true,   true ,  EBlendMode.Add,        false),
+            new SUITexture("ui\\progresstree",               true,   true ,  EBlendMode.Add,        false),
+            new SUITexture("ui\\acornfill",                 true,   false,  EBlendMode.Add,        true),
+            new SUITexture("ui\\sadfamily",                 true,   false,  EBlendMode.Add,        true),
+            new SUITexture("ui\\achievementpopup",              true,   false,  EBlendMode.Add,        false),
+            new SUITexture("ui\\ray",                   true,   true,   EBlendMode.Add,   false),
+            new SUITexture("ui\\sparkle",               true,   true,   EBlendMode.Add,   false),
+            new SUITexture("ui\\minirays",              true,   false,  EBlendMode.Add,       false),
+            new SUITexture("ui\\iapswirl",              true,   false,  EBlendMode.Multiply,   false),
+            new SUITexture("ui\\skipvid",               true,   false,  EBlendMode.Add,        false),
+            new SUITexture("ui\\help",                  true,   false,  EBlendMode.Add,        false),
+            new SUITexture("ui\\shop",                  true,   false,  EBlendMode.Add,        false),
+            new SUITexture("ui\\tap_me",                true,   false,  EBlendMode.Add,        false),
+            new SUITexture("entities\\signpostghost",   true,   true,   EBlendMode.Add,        false),
+            new SUITexture("entities\\babysquirrel",    true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\achievements",          true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\xbltitlebar",          true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\upgradeNowWP7",      true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\leaderboardWorld",      true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\leaderboardSolo",       true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\leaderboardFriends",    true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\ChestyMorgan",          true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\XboxButtons",           true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\chooser_background_lozenge",           true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\happyCoupleSprites",           true,   true,   EBlendMode.Add,        false),
         };
 
         // Indexed by EUIColour, so the order must follow that enum.
@@ -1356,7 +1356,7 @@ public class CUI
 
         CRenderBuffer rBuffer = CRender.Get2DRenderBuffer();
 
-        int iReturn = rBuffer.BeginBatch(pMtl, EPrimitiveType.TriangleList, (float)EDepth.CurrentUI, 4 * (3 * 3));
+        int iReturn = rBuffer.BeginBatch(pMtl, EPrimitiveType.QuadList, (float)EDepth.CurrentUI, 4 * (3 * 3));
         // paddingX and paddingY give the four corners of a cell in the order TL, TR, BL, BR; the
         // batch's triangle-list layout relies on this order.
         int[] paddingX = new int[4] { 0, 1, 0, 1 };
@@ -1522,14 +1522,14 @@ public class CUI
 
             if ((uButtonFlags & (uint)EButtonFlags.Select) > 0)
             {
-                kbOrGamePad = CInput.KeyPressed(EKeys.Start);
+                kbOrGamePad = CInput.KeyPressed(EKeys.ActionPause);
             }
 
             // A keyboard or gamepad Select on the highlighted button replaces any Start result
             // from the Select flag.
             if (m_bUseButtonMaps && m_CurrentButton == pState)
             {
-                kbOrGamePad = CInput.KeyPressed(EKeys.Select);
+                kbOrGamePad = CInput.KeyPressed(EKeys.ActionX);
             }
 
             if (kbOrGamePad || (touch.bTap))
@@ -1767,7 +1767,7 @@ public class CUI
                 if (validICONS)
                 {
                     if (touchId < 0)
-                        kbOrGamePad = CInput.KeyPressed(EKeys.Select);
+                        kbOrGamePad = CInput.KeyPressed(EKeys.ActionX);
                 }
 
 
@@ -1984,7 +1984,7 @@ public class CUI
             rb.DrawSprite(form, GetIcon((int)EUIIcon.SkipIcon), uint.MaxValue, 0);
 
             // The Menu key acts as the skip button only while that button is drawn.
-            bButtonPushed |= CInput.KeyPressed(EKeys.Menu);
+            bButtonPushed |= CInput.KeyPressed(EKeys.ActionPause);
         }
 
         return bButtonPushed;

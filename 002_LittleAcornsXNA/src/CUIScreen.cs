@@ -4,11 +4,20 @@ using Microsoft.Xna.Framework.Input;
 
 namespace LittleAcornsXNA
 {
-    public class CUIScreen : CUISystemScreen
+    public abstract class CUIScreen : CUISystemScreen
     {
         protected CUI m_pUI;
         protected CFont m_pMainFont;
         protected CFont m_pTitleFont;
+
+        /// <summary>
+        /// 0 while the screen is out, 1 while it is fully in. It rises at m_fFadeInSpeed per
+        /// second from Enter and falls at m_fFadeOutSpeed per second once the screen is asked to
+        /// exit.
+        /// </summary>
+        protected float m_fLinearFade;
+        protected float m_fFadeInSpeed;
+        protected float m_fFadeOutSpeed;
 
         public CUIScreen(CUI pParent)
         {
@@ -16,6 +25,71 @@ namespace LittleAcornsXNA
             m_pMainFont = pParent.GetFont();
             m_pTitleFont = pParent.GetTitleFont();
             SetFadeSpeeds(2.5f, 2.5f); // this screen will use this standard fade speed for both fade-in and fade-out
+        }
+
+        public void SetFadeSpeeds(float fFadeInSpeed, float fFadeOutSpeed)
+        {
+            m_fFadeInSpeed = fFadeInSpeed;
+            m_fFadeOutSpeed = fFadeOutSpeed;
+        }
+
+        public float GetUnsmoothedFadeValue()
+        {
+            return m_fLinearFade;
+        }
+
+        public float GetFadeValue()
+        {
+            return CMath.SmoothStep(m_fLinearFade);
+        }
+
+        public override void OnReset()
+        {
+            m_fLinearFade = 0.0f;
+        }
+
+        /// <summary>
+        /// Runs the fade: entering fades in and then becomes active, exiting fades out and then
+        /// exits, which lets CUISystem switch to the next screen.
+        /// </summary>
+        public override void OnUpdate(float fTimeStep)
+        {
+            switch (GetState())
+            {
+                case EUIScreenState.Entering:
+                    m_fLinearFade += fTimeStep * m_fFadeInSpeed;
+                    if (m_fLinearFade >= 1.0f)
+                    {
+                        m_fLinearFade = 1.0f;
+                        SetMenuState(EUIScreenState.Active);
+                    }
+                    break;
+                case EUIScreenState.Active:
+                    m_fLinearFade = 1.0f;
+                    break;
+                case EUIScreenState.Exiting:
+                    m_fLinearFade -= fTimeStep * m_fFadeOutSpeed;
+                    if (m_fLinearFade <= 0.0f)
+                    {
+                        m_fLinearFade = 0.0f;
+                        // The base Exit sets Finished; screens' own Exit overrides run when
+                        // CUISystem then leaves the screen.
+                        base.Exit();
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// CUISystem calls this on the showing screen when another is activated: the fade-out
+        /// starts.
+        /// </summary>
+        public override void OnExit()
+        {
+            if (GetState() != EUIScreenState.Finished)
+            {
+                SetMenuState(EUIScreenState.Exiting);
+            }
         }
 
         public float TransitionAnim(int iItem, int iCount)
@@ -53,7 +127,7 @@ namespace LittleAcornsXNA
 
             if (bBiDirectional)
             {
-                if (GetState() == EUIScreenState.Exit)
+                if (GetState() == EUIScreenState.Exiting)
                 {
                     // Reverses the order on exit so the last item to arrive is the first to leave.
                     iItem = iCount - iItem - 1;
@@ -74,7 +148,7 @@ namespace LittleAcornsXNA
             pAlpha = (1.0f - fBaseValue);
             if (bBiDirectional)
             {
-                if (GetState() == EUIScreenState.Exit)
+                if (GetState() == EUIScreenState.Exiting)
                 {
                     // The negative sign lets callers move items out on the opposite side from the
                     // one they came in on.
@@ -89,7 +163,7 @@ namespace LittleAcornsXNA
         /// </summary>
         public bool CanAcceptInput()
         {
-            if (GetState() == EUIScreenState.Main || GetState() == EUIScreenState.Enter)
+            if (GetState() == EUIScreenState.Active || GetState() == EUIScreenState.Entering)
             {
                 return true;
             }

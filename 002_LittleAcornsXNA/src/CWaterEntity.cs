@@ -63,11 +63,11 @@ namespace LittleAcornsXNA
             m_AlphaMtl = new CMaterial();
             m_AlphaMtl.m_bUWrap = true;
             m_AlphaMtl.m_bVWrap = false;
-            m_AlphaMtl.m_eBlendMode = EBlendMode.Normal;
+            m_AlphaMtl.m_eBlendMode = EBlendMode.Standard;
             m_AlphaMtl.m_Texture = m_Manager.GetEntityMaterial(EEntityTexture.Water).m_Texture;
             m_OpaqueMtl = m_AlphaMtl.Clone();
-            m_OpaqueMtl.m_eBlendMode = EBlendMode.Opaque;
-            m_OpaqueMtl.m_eShader = EShader.Fade;
+            m_OpaqueMtl.m_eBlendMode = EBlendMode.Off;
+            m_OpaqueMtl.m_eShader = EShader.EShader_Default;
 
             m_vInitialPos = m_vPos;
 
@@ -228,7 +228,7 @@ namespace LittleAcornsXNA
                 int iIndex = iBaseIndex;
                 // Two extra vertices are requested for the repeated first and last vertices, which
                 // make zero-area triangles so separate strips can share one batch.
-                int iVert = pSceneBuffer.BeginBatch(m_AlphaMtl, EPrimitiveType.TriangleStrip, fDepth + 10, iStride + 2);
+                int iVert = pSceneBuffer.BeginBatch(m_AlphaMtl, EPrimitiveType.TriStrip, fDepth + 10, iStride + 2);
                 if (iVert != -1)
                 {
                     //extra somehow
@@ -249,7 +249,7 @@ namespace LittleAcornsXNA
                 //blended layer 2
                 iBaseIndex = iVertsPerRow + iMinSeg * 2;
                 iIndex = iBaseIndex;
-                iVert = pSceneBuffer.BeginBatch(m_AlphaMtl, EPrimitiveType.TriangleStrip, fDepth, iStride + 2);
+                iVert = pSceneBuffer.BeginBatch(m_AlphaMtl, EPrimitiveType.TriStrip, fDepth, iStride + 2);
                 if (iVert != -1)
                 {
                     pSceneBuffer.SetVertex(ref m_pSrcVerts[iIndex]);
@@ -268,7 +268,7 @@ namespace LittleAcornsXNA
                 // base layer
                 iBaseIndex = iVertsPerRow * 2 + iMinSeg * 2;
                 iIndex = iBaseIndex;
-                iVert = pSceneBuffer.BeginBatch(m_OpaqueMtl, EPrimitiveType.TriangleStrip, fDepth, iStride + 2);
+                iVert = pSceneBuffer.BeginBatch(m_OpaqueMtl, EPrimitiveType.TriStrip, fDepth, iStride + 2);
 
                 if (iVert != -1)
                 {

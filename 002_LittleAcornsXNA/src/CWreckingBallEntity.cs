@@ -76,7 +76,7 @@ namespace LittleAcornsXNA
 
             if (!m_Enemy.InternalUpdate(fTimeStep)) { return false; }
 
-            if (m_Enemy.GetState() == EnemyState.Alive)
+            if (m_Enemy.GetState() == EnemyState.Active)
             {
 
                 base.Update(fTimeStep);

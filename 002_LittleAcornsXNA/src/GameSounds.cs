@@ -3,57 +3,6 @@ using TwoDeeXNA;
 
 namespace LittleAcornsXNA
 {
-	/////////////////////////////////////////////////
-	// Fixed indices into sound table
-	/////////////////////////////////////////////////
-	enum EGameSound
-	{
-		/// <summary>
-		/// Each value indexes both g_aGameSoundDefs and s_apGameSounds, so the order here must
-		/// match the table rows exactly. AmountSfx stays last because it sizes the arrays.
-		/// </summary>
-		AcornPop = 0,
-		FruitPop,
-		Jump,
-		GrappleFire,
-		Land,
-		MenuSelect,
-		MenuBlip,
-		Hurt,
-		Waddle,
-		EnemySpawn,
-		ExitOpen,
-		ExitShut,
-		LevelCompleted,
-		KerChing,
-		TimerTick,
-		TimerTock,
-		TimeWarning,
-		Alarm,
-		AddTime,
-		PowerUp,
-		PowerDown,
-		CongratsAcorns,
-		CongratsFruit,
-		CongratsTime,
-		FailureScreen,
-		Splash,
-		SmallSplash,
-		PeaShooter,
-		Bee,
-		BabyGet,
-		Achievement,
-		EggThrow,
-		ProjectileSplat,
-		DestructableBlock,
-		ToggleBlock,
-		ProgTreeScoreInc,
-		BatFlap,
-		Bird,
-		ItemDrop,
-		ScorpionBounce,
-		AmountSfx,
-	};
 	//struct definition for how to describe a sound
 	struct SGameSoundDef
 	{
@@ -144,12 +93,12 @@ namespace LittleAcornsXNA
         public static void Initialize()
         {
             // Init sounds
-            s_apGameSounds = new CSound[(int)EGameSound.AmountSfx];
+            s_apGameSounds = new CSound[(int)EGameSound.Count];
             // Every enum entry needs a table row or this loop reads past the end of
             // g_aGameSoundDefs.
-            for (int s = 0; s < (int)EGameSound.AmountSfx; s++)
+            for (int s = 0; s < (int)EGameSound.Count; s++)
             {
-                s_apGameSounds[s] = CSound.LoadWAV(EAssetGroup.Game, g_aGameSoundDefs[s].szFileName);
+                s_apGameSounds[s] = CSound.LoadWAV(EAssetGroup.SFX, g_aGameSoundDefs[s].szFileName);
             }
 
             CBase.GetDeviceType();

@@ -32,7 +32,7 @@ namespace LittleAcornsXNA
             CFile.s_TitleName = "Little Acorns";
 
             // Windowed with a cursor on Windows; fullscreen on other devices.
-            if (CBase.GetDeviceType() == EDeviceType.Windows)
+            if (CBase.GetDeviceType() == EDeviceType.PC)
             {
                 m_GraphicsDeviceManager.IsFullScreen = false;
                 IsMouseVisible = true;
@@ -80,7 +80,7 @@ namespace LittleAcornsXNA
             CFile.ClearStorageContainer();
             StorageDeviceManager.DeviceManager.ClearDevice();
 
-            e.EventResponse = StorageDeviceSelectorEventResponse.Cancel;
+            e.EventResponse = StorageDeviceSelectorEventResponse.None;
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace LittleAcornsXNA
             CFile.ClearStorageContainer();
             StorageDeviceManager.DeviceManager.ClearDevice();
 
-            e.EventResponse = StorageDeviceSelectorEventResponse.Cancel;
+            e.EventResponse = StorageDeviceSelectorEventResponse.None;
         }
 
         private void Graphics_PreparingDeviceSettings(object sender, PreparingDeviceSettingsEventArgs e)

@@ -11,7 +11,7 @@ namespace LittleAcornsXNA
 		public EBlendMode m_eBlendMode;
 		public bool m_bUVWrap;
 
-		public SEntityTexture(string strFile, EBlendMode eBlendMode, bool bUVWrap)
+		public SEntityTexture(string strFile, EBlendMode eBlendMode, bool bUVWrap = false)
 		{
 			m_strFileName = strFile;
 			m_eBlendMode = eBlendMode;

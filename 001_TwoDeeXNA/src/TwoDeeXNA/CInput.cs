@@ -23,6 +23,15 @@ namespace TwoDeeXNA
 			return s_aTouches[iTouch];
 		}
 		
+		public static int GetTouchCount() {
+			int iCount = 0;
+			for (int i = 0; i < MAX_TOUCHES; i++) {
+				if (s_aTouches[i].bDown)
+					iCount++;
+			}
+			return iCount;
+		}
+
 		public static void ClearTouch(int iTouch) {
 			s_aTouches[iTouch].bTap = false;
 		}
@@ -92,7 +101,6 @@ namespace TwoDeeXNA
 			bool bTouchEnabled = CBase.IsFocused();
 
 			KeyboardState kb = Keyboard.GetState();
-			MouseState mouse = Mouse.GetState();
 
 			// Enum all controllers
 			// Map controllers onto device array
@@ -118,14 +126,14 @@ namespace TwoDeeXNA
 				s_aKeyDown[iC, (int)EKeys.Right]    = kb.IsKeyDown(Keys.Right) || kb.IsKeyDown(Keys.D) || padState.ThumbSticks.Left.X > 0;
 				s_aKeyDown[iC, (int)EKeys.Up]       = kb.IsKeyDown(Keys.Up) || kb.IsKeyDown(Keys.W) || padState.ThumbSticks.Left.Y > 0;
 				s_aKeyDown[iC, (int)EKeys.Down]     = kb.IsKeyDown(Keys.Down) || kb.IsKeyDown(Keys.S) || padState.ThumbSticks.Left.Y < 0;
-				s_aKeyDown[iC, (int)EKeys.Fire]     = kb.IsKeyDown(Keys.Z) || kb.IsKeyDown(Keys.Space) || padState.IsButtonDown(Buttons.A);
-				s_aKeyDown[iC, (int)EKeys.Confirm]  = kb.IsKeyDown(Keys.X) || kb.IsKeyDown(Keys.Enter) || padState.IsButtonDown(Buttons.X);
-				s_aKeyDown[iC, (int)EKeys.Alt]      = padState.IsButtonDown(Buttons.Y);
-				s_aKeyDown[iC, (int)EKeys.Cancel]   = kb.IsKeyDown(Keys.Escape) || padState.IsButtonDown(Buttons.B);
+				s_aKeyDown[iC, (int)EKeys.ActionA]  = kb.IsKeyDown(Keys.Z) || kb.IsKeyDown(Keys.Space) || padState.IsButtonDown(Buttons.A);
+				s_aKeyDown[iC, (int)EKeys.ActionX]  = kb.IsKeyDown(Keys.X) || kb.IsKeyDown(Keys.Enter) || padState.IsButtonDown(Buttons.X);
+				s_aKeyDown[iC, (int)EKeys.ActionY]  = padState.IsButtonDown(Buttons.Y);
+				s_aKeyDown[iC, (int)EKeys.ActionB]  = kb.IsKeyDown(Keys.Escape) || padState.IsButtonDown(Buttons.B);
 				// Escape sets both Cancel and Pause.
-				s_aKeyDown[iC, (int)EKeys.Pause]    = kb.IsKeyDown(Keys.Escape) || padState.IsButtonDown(Buttons.Start);
-				s_aKeyDown[iC, (int)EKeys.StickPress] = padState.IsButtonDown(Buttons.LeftShoulder);
-				s_aKeyDown[iC, (int)EKeys.DebugPress] = padState.IsButtonDown(Buttons.RightShoulder);
+				s_aKeyDown[iC, (int)EKeys.ActionPause]  = kb.IsKeyDown(Keys.Escape) || padState.IsButtonDown(Buttons.Start);
+				s_aKeyDown[iC, (int)EKeys.ActionLBumper] = padState.IsButtonDown(Buttons.LeftShoulder);
+				s_aKeyDown[iC, (int)EKeys.ActionRBumper] = padState.IsButtonDown(Buttons.RightShoulder);
 				
 				// Back button - only sampled once per click processing (not held)
 				// Back button will only ever come through the application on the first device
@@ -141,6 +149,23 @@ namespace TwoDeeXNA
 				}
 			}
 			
+			s_iFrame++;
+			UpdateTouches();
+		}
+
+		private static int s_iFrame = 0;
+		private static int s_iTouchFrame = -1;
+
+		/// <summary>
+		/// Screens call this as well as Update: the touches move on only once a frame, so a tap is
+		/// seen by every reader in that frame.
+		/// </summary>
+		public static void UpdateTouches() {
+			if (s_iTouchFrame == s_iFrame)
+				return;
+			s_iTouchFrame = s_iFrame;
+
+			MouseState mouse = Mouse.GetState();
 			SVector2D sMousePos = new SVector2D();
 			for (int i = 0; i < MAX_TOUCHES; ++i) {
 				bool wasDown = s_aTouches[i].bDown;

@@ -5,6 +5,10 @@ namespace TwoDeeXNA
 {
     public class CMath
     {
+        public const float TWO_PI = MathHelper.TwoPi;
+        public const float HALF_PI = MathHelper.PiOver2;
+        public const float RADIANS_TO_DEGREES = 180.0f / MathHelper.Pi;
+
         public static float Max(float fA, float fB)
         {
             return fA > fB ? fA : fB;
@@ -122,7 +126,7 @@ namespace TwoDeeXNA
 
         public static float Pi()
         {
-            return 3.141579f;
+            return MathHelper.Pi;
         }
 
         public static float Sqrt(float fInput)

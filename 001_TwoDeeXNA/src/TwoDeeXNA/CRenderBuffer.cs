@@ -308,7 +308,7 @@ namespace TwoDeeXNA
 			deviceReset = null; // force anon delegate output
 			// The contents of a dynamic index buffer can be lost on device reset, so the static
 			// quad pattern is rebuilt when that happens.
-			m_pQuadIndexBuffer.ContentLost += deviceReset ?? (deviceReset = delegate {
+			device.DeviceReset += deviceReset ?? (deviceReset = delegate {
 				CreateIndexData();
 
 			});

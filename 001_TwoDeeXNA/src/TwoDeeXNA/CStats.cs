@@ -127,12 +127,35 @@ namespace TwoDeeXNA
             return s_bIsBusy;
         }
 
+        /// <summary>
+        /// Writes iScore to the board that s_BoardDefinitions names for szID, as player one. The
+        /// leaderboard writer posts at once, so busy stays false and success is known on return;
+        /// returns true only when the rating was written.
+        /// </summary>
         public static bool ReportLeaderboardScore(string szID, int iScore)
         {
             s_bIsBusy = false;
             s_bLastOpSucceeded = false;
+            try
+            {
+                SignedInGamer gamer =
+                   Gamer.SignedInGamers[PlayerIndex.One];
 
-            return true;
+                CBoardDef boardDef = s_BoardDefinitions[szID];
+                LeaderboardIdentity id =
+                    LeaderboardIdentity.Create(boardDef.Key, boardDef.GameMode);
+
+                gamer.LeaderboardWriter.GetLeaderboard(id).Rating = iScore;
+
+                s_bLastOpSucceeded = true;
+            }
+            catch (System.Exception e)
+            {
+                // Also catches a missing gamer or an unknown board name.
+                LogError("CStats.ReportLeaderboardScore(" + szID + ")", e);
+            }
+
+            return s_bLastOpSucceeded;
         }
 
         /// <summary>

@@ -71,6 +71,10 @@ namespace TwoDeeXNA
 
         public void InternalReset()
         {
+            // CUISystem calls this just before Enter, so a screen whose Enter override does not
+            // call the base one still starts its enter transition.
+            m_eMenuState = EUIScreenState.Entering;
+            OnReset();
         }
 
         public void InternalExit()
@@ -93,6 +97,12 @@ namespace TwoDeeXNA
 
         virtual public void OnUpdate(float fTimeStep) { }
         virtual public void OnExit() { }
+        virtual public void OnReset() { }
+
+        protected void SetMenuState(EUIScreenState eState)
+        {
+            m_eMenuState = eState;
+        }
 
         EUIScreenState m_eMenuState;
 

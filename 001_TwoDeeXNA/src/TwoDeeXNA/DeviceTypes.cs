@@ -12,6 +12,7 @@ namespace TwoDeeXNA
         IAPs,
         Analytics,
         ThirtyFPSCap,
+        Xbox_Console,
 
         Count
     }
@@ -34,7 +35,8 @@ namespace TwoDeeXNA
         SDPhone,
         HDPhone,
         Tablet,
-        Console
+        Console,
+        Mac
     }
 
     public enum EPiracy

@@ -16,6 +16,19 @@ namespace TwoDeeXNA
         /// </summary>
         public const int MAX_CHAR_COUNT = 1280; // 128x10 chars
 
+        /// <summary>
+        /// The eAlign bits that RenderStringEx reads. Left and Top are the absence of the others.
+        /// </summary>
+        public enum ERenderFlags
+        {
+            Left = 0,
+            Top = 0,
+            HCenter = 1,
+            Right = 2,
+            VCenter = 16,
+            Bottom = 32
+        }
+
         int m_iNumLayers;
         bool m_bIsValid;
         float m_fHeight;
@@ -388,7 +401,7 @@ namespace TwoDeeXNA
         }
 
         // make sure that we don't load stuff more than once around here
-        public static CFont LoadFont(EAssetGroup eGroup, string szName, float fSpacingAdjust) {
+        public static CFont LoadFont(EAssetGroup eGroup, string szName, float fSpacingAdjust = 0.0f) {
             // A font already loaded under this name is shared and refcounted instead of being
             // rebuilt.
             CFont pFont = (CFont)CAssetManager.FindAsset(eGroup, szName);
