@@ -55,7 +55,8 @@ UI_TEXTURES = [  # CUI.SetupStaticData s_aTextures
     "ui/tap_me", "entities/signpostghost", "entities/babysquirrel", "ui/achievements",
     "ui/xbltitlebar", "ui/upgradeNowWP7", "ui/leaderboardWorld", "ui/leaderboardSolo",
     "ui/leaderboardFriends", "ui/ChestyMorgan", "ui/XboxButtons",
-    "ui/chooser_background_lozenge", "ui/happyCoupleSprites",
+    "ui/chooser_background_lozenge", "ui/happyCoupleSprites", "ui/rayburstx", "ui/rayburst256",
+    "ui/rayburstdiamond", "ui/lavaburst",
 ]
 
 OTHER_TEXTURES = [

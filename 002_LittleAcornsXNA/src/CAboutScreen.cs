@@ -48,14 +48,14 @@ namespace LittleAcornsXNA
                 CLocaliser.GetString("UI_ABOUT_LEGAL5") 
             };
 
-            m_pMainFont.RenderString(CopyRightLines[0], fRX, 140.0f + fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Small), (int)EJustify.CENTRE, ref xBasicColour);
-            m_pMainFont.RenderString(CopyRightLines[1], fRX, 175.0f + fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Small), (int)EJustify.CENTRE, ref xBasicColour);
+            m_pMainFont.RenderString(CopyRightLines[0], fRX, 140.0f + fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Small), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref xBasicColour);
+            m_pMainFont.RenderString(CopyRightLines[1], fRX, 175.0f + fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Small), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref xBasicColour);
 
             // The lower legal lines subtract the offset, so they slide in from below while the top
             // lines slide in from above.
-            m_pMainFont.RenderString(CopyRightLines[2], fRX, 510.0f - fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Small), (int)EJustify.CENTRE, ref xBasicColour);
-            m_pMainFont.RenderString(CopyRightLines[3], fRX, 545.0f - fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Small), (int)EJustify.CENTRE, ref xBasicColour);
-            m_pMainFont.RenderString(CopyRightLines[4], fRX, 580.0f - fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Small), (int)EJustify.CENTRE, ref xBasicColour);
+            m_pMainFont.RenderString(CopyRightLines[2], fRX, 510.0f - fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Small), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref xBasicColour);
+            m_pMainFont.RenderString(CopyRightLines[3], fRX, 545.0f - fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Small), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref xBasicColour);
+            m_pMainFont.RenderString(CopyRightLines[4], fRX, 580.0f - fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Small), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref xBasicColour);
 
             float fButtonY = CRender.Get2DMiddleY() + 20.0f;
             float fButtonYSpace = 85.0f;
@@ -106,7 +106,7 @@ namespace LittleAcornsXNA
             if (bButtonCommit)
             {
 
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.ToBlank);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
             }
         }
 

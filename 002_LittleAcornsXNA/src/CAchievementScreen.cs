@@ -185,13 +185,13 @@ namespace LittleAcornsXNA
             // rest of the anim values
             SVector xColour = (m_pUI.GetColour(EUIColour.PlainText));
 
-            m_pUI.TitleEx(CLocaliser.GetString("UI_ACHIEVEMENTS_TITLE"), fRX - fTitleOffset, fScrollAnim + 50.0f, (int)EJustify.CENTRE);
+            m_pUI.TitleEx(CLocaliser.GetString("UI_ACHIEVEMENTS_TITLE"), fRX - fTitleOffset, fScrollAnim + 50.0f, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter);
 
             float fOKButtonOffs = (CRender.Get2DBottomY() / 1024.0f) * 75.0f;
             bool bOK = m_pUI.ArrowButton(m_xOKButton, CRender.Get2DRightX() - fOKButtonOffs - 50.0f, CRender.Get2DTopY() + fOKButtonOffs + 5.0f + fScrollAnim, false, false);
-            m_pMainFont.RenderString(String.Format("{0}/{1}", m_GamerScore, CAchievements.GetTotalPoints()), CRender.Get2DRightX() - fOKButtonOffs - 185.0f, CRender.Get2DTopY() + fOKButtonOffs - 17.5f + fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Button), (int)EJustify.RIGHT, ref xColour);
+            m_pMainFont.RenderString(String.Format("{0}/{1}", m_GamerScore, CAchievements.GetTotalPoints()), CRender.Get2DRightX() - fOKButtonOffs - 185.0f, CRender.Get2DTopY() + fOKButtonOffs - 17.5f + fScrollAnim, m_pUI.GetFontSize(EUIFontSize.Button), (int)CFont.ERenderFlags.Right, ref xColour);
             xForm.Set(0.0f, 1.0f, 1.0f, CRender.Get2DRightX() - fOKButtonOffs - 155.0f, CRender.Get2DTopY() + fOKButtonOffs + 5.0f + fScrollAnim, 0.0f, null);
-            pRB.DrawSprite(xForm, m_IconSprites.Get((int)EAchievementIcon.Coin), xColour.ToARGB(), 0.0f);
+            pRB.DrawSprite(xForm, m_IconSprites.Get((int)EIconSprite.GScore), xColour.ToARGB(), 0.0f);
 
             // render the scroll bar thinggers
             float fMaxAnim = CMath.Min(0.4f, fAnim);
@@ -254,14 +254,14 @@ namespace LittleAcornsXNA
 					{
 						string text = CLocaliser.GetString("UI_LEADERBOARD_ERROR");
 						xWrapper.Wrap(ref text);
-						xWrapper.Render(CRender.Get2DCentreX(), CRender.Get2DMiddleY(), (uint)EJustify.CENTRE, ref xColour, ref xColour);
+						xWrapper.Render(CRender.Get2DCentreX(), CRender.Get2DMiddleY(), (uint)CFont.ERenderFlags.HCenter | (uint)CFont.ERenderFlags.VCenter, ref xColour, ref xColour);
 						break;
 					}
             }
 
             if (bOK)
             {
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.ToBlank);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
             }
         }
 
@@ -319,15 +319,15 @@ namespace LittleAcornsXNA
                         pRB.DrawSprite(xForm, m_IconSprites.Get(iIcon), uTextColour, 0.0f);
 
                         // text
-                        m_pMainFont.RenderString(xDef.szShortName, fIconOffset, fPosY, m_fBasicHeight, (int)(EJustify.LEFT), ref xNameColour);
-                        m_pMainFont.RenderString(szAchievementScore, fPointsOffset, fPosY, m_fBasicHeight, (int)(EJustify.RIGHT), ref xPtsColour);
+                        m_pMainFont.RenderString(xDef.szShortName, fIconOffset, fPosY, m_fBasicHeight, (int)(CFont.ERenderFlags.Left), ref xNameColour);
+                        m_pMainFont.RenderString(szAchievementScore, fPointsOffset, fPosY, m_fBasicHeight, (int)(CFont.ERenderFlags.Right), ref xPtsColour);
                         float fDescriptionHeight = m_fDescriptionHeight;
                         // Russian descriptions are drawn 6 units taller than other languages.
                         if (CLocaliser.CurrentLang == "ru-RU")
                         {
                             fDescriptionHeight += 6.0f;
                         }
-                        m_pMainFont.RenderString(szDesc, fIconOffset, fPosY + m_fBasicHeight, fDescriptionHeight, (int)(EJustify.LEFT), ref xDescColour);
+                        m_pMainFont.RenderString(szDesc, fIconOffset, fPosY + m_fBasicHeight, fDescriptionHeight, (int)(CFont.ERenderFlags.Left), ref xDescColour);
 
                         // point icon
                         xForm.Set(0.0f, 0.8f, 0.8f, fPointsOffset + 27.0f, fPosY + 17.5f, 0.0f, null);
@@ -337,7 +337,7 @@ namespace LittleAcornsXNA
                         xDarkDude.fX *= xPtsColour.fW;
                         xDarkDude.fY *= xPtsColour.fW;
                         xDarkDude.fZ *= xPtsColour.fW;
-                        pRB.DrawSprite(xForm, m_IconSprites.Get((int)EAchievementIcon.Coin), xDarkDude.ToARGB(), 0.0f);
+                        pRB.DrawSprite(xForm, m_IconSprites.Get((int)EIconSprite.GScore), xDarkDude.ToARGB(), 0.0f);
                     }
                 }
             }
@@ -365,11 +365,11 @@ namespace LittleAcornsXNA
                 float xOffset = CMath.Sin(angle) * 24.0f;
                 float yOffset = CMath.Cos(angle) * 24.0f;
                 SVector vColour = (i == 0) ? xHighlightColour : xBasicColour;
-                m_pMainFont.RenderString(".", CRender.Get2DCentreX() + xOffset, CRender.Get2DMiddleY() + yOffset - 30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EJustify.CENTRE, ref vColour);
+                m_pMainFont.RenderString(".", CRender.Get2DCentreX() + xOffset, CRender.Get2DMiddleY() + yOffset - 30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref vColour);
             }
 
 
-            m_pMainFont.RenderString(CLocaliser.GetString("UI_LEADERBOARD_WAIT"), CRender.Get2DCentreX(), CRender.Get2DMiddleY() + 30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EJustify.HCENTRE, ref xBasicColour);
+            m_pMainFont.RenderString(CLocaliser.GetString("UI_LEADERBOARD_WAIT"), CRender.Get2DCentreX(), CRender.Get2DMiddleY() + 30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter, ref xBasicColour);
         }
 
         // Data

@@ -80,26 +80,26 @@ namespace LittleAcornsXNA
             float fFontScale = 1.25f;
 
             // ---- TITLE ----
-            whichFont.RenderString(CLocaliser.GetString("UI_BUY_TITLE"), CRender.Get2DCentreX(), (CRender.Get2DTopY() + 180), 40 * fFontScale, CFont.FC_CENTRE, ref VTitleColour);
+            whichFont.RenderString(CLocaliser.GetString("UI_BUY_TITLE"), CRender.Get2DCentreX(), (CRender.Get2DTopY() + 180), 40 * fFontScale, (int)CFont.ERenderFlags.HCenter, ref VTitleColour);
 
             // The hook lines start 70 below the title and are 36 apart.
             float fVOfs = (CRender.Get2DTopY() + 180) + 70.0f;
             float fSy1 = 36.0f;
 
-            whichFont.RenderString(CLocaliser.GetString("UI_BUY_HOOK1A"), CRender.Get2DCentreX(), fVOfs + (fSy1 * 0), 32 * fFontScale, CFont.FC_CENTRE, ref VColour);
-            whichFont.RenderString(CLocaliser.GetString("UI_BUY_HOOK1B"), CRender.Get2DCentreX(), fVOfs + (fSy1 * 1), 32 * fFontScale, CFont.FC_CENTRE, ref VColour);
-            whichFont.RenderString(CLocaliser.GetString("UI_BUY_HOOK1C"), CRender.Get2DCentreX(), fVOfs + (fSy1 * 2), 32 * fFontScale, CFont.FC_CENTRE, ref VColour);
-            whichFont.RenderString(CLocaliser.GetString("UI_BUY_HOOK1D"), CRender.Get2DCentreX(), fVOfs + (fSy1 * 3), 32 * fFontScale, CFont.FC_CENTRE, ref VColour);
+            whichFont.RenderString(CLocaliser.GetString("UI_BUY_HOOK1A"), CRender.Get2DCentreX(), fVOfs + (fSy1 * 0), 32 * fFontScale, (int)CFont.ERenderFlags.HCenter, ref VColour);
+            whichFont.RenderString(CLocaliser.GetString("UI_BUY_HOOK1B"), CRender.Get2DCentreX(), fVOfs + (fSy1 * 1), 32 * fFontScale, (int)CFont.ERenderFlags.HCenter, ref VColour);
+            whichFont.RenderString(CLocaliser.GetString("UI_BUY_HOOK1C"), CRender.Get2DCentreX(), fVOfs + (fSy1 * 2), 32 * fFontScale, (int)CFont.ERenderFlags.HCenter, ref VColour);
+            whichFont.RenderString(CLocaliser.GetString("UI_BUY_HOOK1D"), CRender.Get2DCentreX(), fVOfs + (fSy1 * 3), 32 * fFontScale, (int)CFont.ERenderFlags.HCenter, ref VColour);
 
             // Buttons
             float    fButtonH   = 100.0f;
             float    fStartY    = CRender.Get2DBottomY() - 75;
             fButtonW = 440.0f;
 
-            bool bBuy = m_pUI.Button(m_xBuyButton,        CLocaliser.GetString("UI_BUY_BUTTON_OK"), fCX,    fStartY - 105, fButtonW, fButtonH, fFade, CButtonMap.DEFAULT | CButtonMap.BOTTOM | CButtonMap.CLICKANDRELEASE);
+            bool bBuy = m_pUI.Button(m_xBuyButton,        CLocaliser.GetString("UI_BUY_BUTTON_OK"), fCX,    fStartY - 105, fButtonW, fButtonH, fFade, (uint)(EUIButtonFlags.DefaultButton | EUIButtonFlags.ExtendDown | EUIButtonFlags.AnimBeforePress));
             bool bTitle = false;
             bool bExit = false;
-            bTitle = m_pUI.Button(m_xBackButton,       CLocaliser.GetString("UI_BUY_BUTTON_CANCEL1"), fCX,    fStartY , fButtonW, fButtonH, fFade, CButtonMap.DEFAULT | CButtonMap.BOTTOM | CButtonMap.CLICKANDRELEASE);
+            bTitle = m_pUI.Button(m_xBackButton,       CLocaliser.GetString("UI_BUY_BUTTON_CANCEL1"), fCX,    fStartY , fButtonW, fButtonH, fFade, (uint)(EUIButtonFlags.DefaultButton | EUIButtonFlags.ExtendDown | EUIButtonFlags.AnimBeforePress));
 
             if(bBuy)
             {
@@ -114,13 +114,13 @@ namespace LittleAcornsXNA
                 {
                     // The screen is closed before the marketplace opens, so the player returns to
                     // the screen below it.
-                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Replace);
+                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
                     m_pUI.GetGameData().ShowMarketplace();
                 }
             }
             else if(bTitle)
             {
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Replace);                
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);                
             }
             else if(bExit)
             {

@@ -84,24 +84,24 @@ namespace LittleAcornsXNA
             {
                 case EButtonType.OkCancel:
                     bOk = m_pUI.Button(m_xOKButton,
-                        CLocaliser.GetString("UI_GENERAL_OK"), x1, fSafeArea + fOfs, fButtonWidth, fButtonHeight, fAlpha, (uint)EUIInputFlags.ButtonLeft);
+                        CLocaliser.GetString("UI_GENERAL_OK"), x1, fSafeArea + fOfs, fButtonWidth, fButtonHeight, fAlpha, (uint)EUIButtonFlags.ExtendUDL);
                     bCancel = m_pUI.Button(m_xCancelButton,
-                        CLocaliser.GetString("UI_GENERAL_CANCEL"), x2, fSafeArea + fOfs, fButtonWidth, fButtonHeight, fAlpha, (uint)EUIInputFlags.ButtonRight);
+                        CLocaliser.GetString("UI_GENERAL_CANCEL"), x2, fSafeArea + fOfs, fButtonWidth, fButtonHeight, fAlpha, (uint)EUIButtonFlags.ExtendUDR);
                     break;
                 case EButtonType.Ok:
                     bOk = m_pUI.Button(m_xOKButton,
-                        CLocaliser.GetString("UI_GENERAL_OK"), fCentre, fSafeArea + fOfs, fButtonWidth, fButtonHeight, fAlpha, (uint)EUIInputFlags.Center);
+                        CLocaliser.GetString("UI_GENERAL_OK"), fCentre, fSafeArea + fOfs, fButtonWidth, fButtonHeight, fAlpha, (uint)EUIButtonFlags.ExtendUDLR);
                     break;
             }
 
             if (bOk)
             {
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Back);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
                 m_pUI.SetDialogResult(EUIDialogResult.OK);
             }
             else if (bCancel)
             {
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Back);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
                 m_pUI.SetDialogResult(EUIDialogResult.Cancel);
             }
         }

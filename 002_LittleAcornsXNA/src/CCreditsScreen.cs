@@ -188,7 +188,7 @@ namespace LittleAcornsXNA
             fY = TransitionAnim(0, 1, 0.0f, false, out fX) * 100.0f;
 
             bool bBackAction = m_pUI.ArrowButton(m_xSkipButton, CRender.Get2DRightX() - fArrowSize, fY + CRender.Get2DBottomY() - fArrowSize, false, false, 17);
-            bBackAction |= CInput.KeyPressed((EKeys)CLittleAcornsGame.Control1Keys.Pause);
+            bBackAction |= CInput.KeyPressed(EKeys.ActionPause);
 
             bool bCreditsFinished = false;
 
@@ -265,7 +265,7 @@ namespace LittleAcornsXNA
                 if (GetState() == EUIScreenState.Active)
                 {
                     m_pUI.SetExitCode(EUIExitCode.QuitToTitleScreen);
-                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.FadeOutInstant);
+                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
                 }
             }
 
@@ -322,11 +322,11 @@ namespace LittleAcornsXNA
 
                 if (i == 0 && !string.IsNullOrEmpty(szTitle))
                 {
-                    font.RenderString(szTitle, fLeftX, fLineY, 36.0f * fA, CFont.CENTRE, ref titleColour, float.MaxValue);
+                    font.RenderString(szTitle, fLeftX, fLineY, 36.0f * fA, (int)CFont.ERenderFlags.HCenter, ref titleColour, float.MaxValue);
                 }
                 else
                 {
-                    font.RenderString(m_aszCreditsLines[iFirstString + i], fLeftX, fLineY, 36.0f * fA, CFont.CENTRE, ref plainColour, float.MaxValue);
+                    font.RenderString(m_aszCreditsLines[iFirstString + i], fLeftX, fLineY, 36.0f * fA, (int)CFont.ERenderFlags.HCenter, ref plainColour, float.MaxValue);
                 }
 
             }
@@ -356,7 +356,7 @@ namespace LittleAcornsXNA
                 if (CLocaliser.CurrentLang != "en-GB" && CLocaliser.CurrentLang != "en-US")
                     size = 55.0f;
 
-                titleFont.RenderString(m_aGroups[iGroup].szHeadline, fLeftX, fLineY, size * fA, CFont.CENTRE, ref plainColour, float.MaxValue);
+                titleFont.RenderString(m_aGroups[iGroup].szHeadline, fLeftX, fLineY, size * fA, (int)CFont.ERenderFlags.HCenter, ref plainColour, float.MaxValue);
             }
                 
         }

@@ -126,7 +126,7 @@ namespace LittleAcornsXNA
                     {
                         m_fStunTimer = 4.0f;
 
-                        CParticleDef popDef = m_Manager.GetParticleDef(EParticleDef.EnemyKill);
+                        SParticleEmitterDef popDef = m_Manager.GetParticleDef(EParticleDef.EnemyKill);
 
                         SVector2D target = m_Manager.GetNearestPlayer(m_vPos).GetPosition();
                         new CParticleEmitterEntity(m_Manager, popDef, target);
@@ -187,7 +187,7 @@ namespace LittleAcornsXNA
                         CGameSounds.Play(EGameSound.SmallSplash, 1.0f, 1.0f, m_vPos);
 
                         SVector2D spos = m_vPos + new SVector2D(m_fDirection * 35.0f, 50.0f);
-                        CParticleDef pdef = m_Manager.GetParticleDef(EParticleDef.SmallSplash);
+                        SParticleEmitterDef pdef = m_Manager.GetParticleDef(EParticleDef.SmallSplash);
                         new CParticleEmitterEntity(m_Manager, pdef, spos);
                     }
                     break;

@@ -331,7 +331,7 @@ namespace LittleAcornsXNA
             // The buy button takes priority over OK in the same frame.
             if (bBuyButtonPressed)
             {
-                m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.Push);
+                m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.PushScreen);
             }
             else if (bOKPressed)
             {
@@ -340,12 +340,12 @@ namespace LittleAcornsXNA
                 {
                     m_pUI.GetGameData().Save();
                     m_pUI.SetExitCode(EUIExitCode.ToProgressTree);
-                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.TreeScreen);
+                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
                 }
                 else
                 {
                     m_pUI.GetGameData().Save();
-                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.ToParent);
+                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
                 }
             }
         }

@@ -622,49 +622,49 @@ namespace LittleAcornsXNA
 
 			m_aParticleDefs = new SParticleEmitterDef[18];
 
-			CParticleDefs.InitDirtFragmentParticles( ref m_aParticleDefs[(int)EParticleDef.DirtCrumble],
+			CParticleDefs.InitDirtFragmentParticles( ref m_aParticleDefs[(int)EParticleDef.DirtFragments],
 							m_EntityParticleSpritesBrownRubble );
 
-			CParticleDefs.InitAcornParticles( ref m_aParticleDefs[(int)EParticleDef.AcornPickup],
+			CParticleDefs.InitAcornParticles( ref m_aParticleDefs[(int)EParticleDef.Acorn],
 							m_EntityParticleSprites );
 
-			CParticleDefs.InitDustParticles( ref m_aParticleDefs[(int)EParticleDef.FloorDust],
+			CParticleDefs.InitDustParticles( ref m_aParticleDefs[(int)EParticleDef.LandingDust],
 							m_EntityParticleSprites );
 
-			CParticleDefs.InitSnowParticles( ref m_aParticleDefs[(int)EParticleDef.Snow],
+			CParticleDefs.InitSnowParticles( ref m_aParticleDefs[(int)EParticleDef.SnowSpray],
 							m_EntityParticleSprites );
 
-			CParticleDefs.InitPowerUpParticles( ref m_aParticleDefs[(int)EParticleDef.Powerup],
+			CParticleDefs.InitPowerUpParticles( ref m_aParticleDefs[(int)EParticleDef.PowerUp],
 							m_EntityParticleSprites );
 
-			CParticleDefs.InitHUDParticles( ref m_aParticleDefs[(int)EParticleDef.AcornMarker],
+			CParticleDefs.InitHUDParticles( ref m_aParticleDefs[(int)EParticleDef.HUDPopup],
 							m_EntityParticleSprites );
 
 			CParticleDefs.InitPoisonParticles( ref m_aParticleDefs[(int)EParticleDef.PoisonSmall],
 							m_EntityParticleSprites );
 
-			CParticleDefs.InitSplatParticles( ref m_aParticleDefs[(int)EParticleDef.Splat],
+			CParticleDefs.InitSplatParticles( ref m_aParticleDefs[(int)EParticleDef.Poison],
 							m_EntityParticleSprites );
 
-			CParticleDefs.InitSplatParticles( ref m_aParticleDefs[(int)EParticleDef.SplatRed],
+			CParticleDefs.InitSplatParticles( ref m_aParticleDefs[(int)EParticleDef.ShotImpact],
 							m_EntityParticleSprites );
 
-			CParticleDefs.InitKillParticles( ref m_aParticleDefs[(int)EParticleDef.Kill],
+			CParticleDefs.InitKillParticles( ref m_aParticleDefs[(int)EParticleDef.EnemyKill],
 							m_EntityParticleSprites );
 
 			CParticleDefs.InitToggleParticles( ref m_aParticleDefs[(int)EParticleDef.Toggle],
 							m_EntityParticleSprites );
 
-			CParticleDefs.InitBreakDustParticles( ref m_aParticleDefs[(int)EParticleDef.BreakDust],
+			CParticleDefs.InitBreakDustParticles( ref m_aParticleDefs[(int)EParticleDef.Dust],
 							m_EntityParticleSprites );
 
-			CParticleDefs.InitFruitParticles( ref m_aParticleDefs[(int)EParticleDef.FruitPickup],
+			CParticleDefs.InitFruitParticles( ref m_aParticleDefs[(int)EParticleDef.Fruit],
 							m_EntityParticleSprites );
 
-			CParticleDefs.InitBabyParticles( ref m_aParticleDefs[(int)EParticleDef.BabyCollect],
+			CParticleDefs.InitBabyParticles( ref m_aParticleDefs[(int)EParticleDef.Baby],
 							m_EntityParticleSprites );
 
-			CParticleDefs.InitProgTreeParticles( ref m_aParticleDefs[(int)EParticleDef.ProgTree],
+			CParticleDefs.InitProgTreeParticles( ref m_aParticleDefs[(int)EParticleDef.ProgTreeStars],
 							m_EntityParticleSprites );
 
 			CParticleDefs.InitSmallSplashParticles( ref m_aParticleDefs[(int)EParticleDef.SmallSplash],

@@ -50,7 +50,7 @@ namespace LittleAcornsXNA
 
             // Specific failure types take priority. Otherwise boss levels show "too slow" and all
             // other levels show "time up".
-            if (m_pUI.GetGameData().GetFailureType() == EFailure.Deoxygenate)
+            if (m_pUI.GetGameData().GetFailureType() == EFailure.Dead)
             {
                 m_pUI.Title(CLocaliser.GetString("UI_FAILED_POISON"), 120.0f + fOfsY);
             }
@@ -78,8 +78,8 @@ namespace LittleAcornsXNA
                 CGameSounds.Play(EGameSound.Failure);
             }
 
-            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fMiddleX, fOfsY + 177, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vTitle, float.MaxValue);
-            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelName(), fMiddleX, fOfsY + 215, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, float.MaxValue);
+            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fMiddleX, fOfsY + 177, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter, ref vTitle, float.MaxValue);
+            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelName(), fMiddleX, fOfsY + 215, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter, ref vPlain, float.MaxValue);
 
             float fButtonY = CRender.Get2DBottomY() - 110.0f;
             float fButtonHeight = 86.0f;
@@ -90,10 +90,10 @@ namespace LittleAcornsXNA
             fOfsY = fFullOfsY * TransitionAnim(0, 1, 0.0f, false, out fY);
 
             // Exit
-            bool bExit = m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), fMiddleX - fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, EIcon.Exit);
+            bool bExit = m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), fMiddleX - fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, (uint)EUIButtonFlags.Cross);
 
             // Retry
-            bool bRetry = m_pUI.Button(m_xReplayButton, CLocaliser.GetString("UI_GENERAL_RETRY"), fMiddleX + fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, EIcon.Retry);
+            bool bRetry = m_pUI.Button(m_xReplayButton, CLocaliser.GetString("UI_GENERAL_RETRY"), fMiddleX + fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, (uint)EUIButtonFlags.Left);
 
             CXForm2D xFormPic = new CXForm2D();
             CRenderBuffer prb = CRender.Get2DRenderBuffer();
@@ -115,14 +115,14 @@ namespace LittleAcornsXNA
             if (bRetry)
             {
                 m_pUI.SetExitCode(EUIExitCode.Restart);
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PlayExitSound);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
             }
 
             if (bExit)
             {
                 // Leaving from the failed screen uses the LevelComplete exit code.
                 m_pUI.SetExitCode(EUIExitCode.LevelComplete);
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PlayExitSound);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
             }
         }
     }

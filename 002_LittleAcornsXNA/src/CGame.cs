@@ -119,7 +119,7 @@ namespace LittleAcornsXNA
                 m_Map = null;
                 if ( bFlushLevelAssets )
                 {
-                    CAssetManager.FlushGroup(EAssetGroup.Loading);
+                    CAssetManager.FlushGroup(EAssetGroup.Level);
                 }
             }
 
@@ -136,7 +136,7 @@ namespace LittleAcornsXNA
 
             CAnalytics.LogEventWithParam("StartLevel", "Level", m_GameData.GetCurrentLevelInfoString());
 
-            CAssetManager.MarkAsUnreferenced(EAssetGroup.Loading);
+            CAssetManager.MarkAsUnreferenced(EAssetGroup.Level);
             
             int iLevel = m_GameData.GetCurrentLevel();
 
@@ -1431,7 +1431,7 @@ namespace LittleAcornsXNA
 
             if ( m_bResetFE )
             {
-                m_UI.ActivateScreen(EUIScreen.Title, EUIActivateType.ResetStack);
+                m_UI.ActivateScreen(EUIScreen.Title, EUIActivateType.InitialScreen);
             }
             else
             {
@@ -1442,18 +1442,18 @@ namespace LittleAcornsXNA
 
                 if (m_UI.CustomizeFromResultsScreen())
                 {
-                    m_UI.ActivateScreen(EUIScreen.Customization, EUIActivateType.Additive);
+                    m_UI.ActivateScreen(EUIScreen.Customization, EUIActivateType.PushScreen);
                 }
                 else if (m_UI.BuyFromResultsScreen())
                 {
                     m_UI.SetBuyFromResultsScreen( false );
-                    m_UI.ActivateScreen(EUIScreen.Title, EUIActivateType.Underneath);
-                    m_UI.ActivateScreen(EUIScreen.Buy, EUIActivateType.Additive);
+                    m_UI.ActivateScreen(EUIScreen.Title, EUIActivateType.PushWithoutActivate);
+                    m_UI.ActivateScreen(EUIScreen.Buy, EUIActivateType.PushScreen);
                 }
                 else
                 {
-                    m_UI.ActivateScreen(EUIScreen.Title, EUIActivateType.Underneath);
-                    m_UI.ActivateScreen(EUIScreen.LevelSelect, EUIActivateType.AdditiveNoTransition);
+                    m_UI.ActivateScreen(EUIScreen.Title, EUIActivateType.PushWithoutActivate);
+                    m_UI.ActivateScreen(EUIScreen.LevelSelect, EUIActivateType.PushScreenNoTransition);
                 }
             }
         }
@@ -1544,7 +1544,7 @@ namespace LittleAcornsXNA
         
         protected void EnterProgressTree()
         {
-            m_UI.ActivateScreen(EUIScreen.ProgressTree, EUIActivateType.Replace);
+            m_UI.ActivateScreen(EUIScreen.ProgressTree, EUIActivateType.InitialScreen);
         }
 
         protected void UpdateProgressTree()
@@ -1608,20 +1608,20 @@ namespace LittleAcornsXNA
             {
                 if ( m_bLevelComplete )
                 {
-                    m_UI.ActivateScreen( EUIScreen.Results, EUIActivateType.Replace );
+                    m_UI.ActivateScreen( EUIScreen.Results, EUIActivateType.InitialScreen );
                 }
                 else
                 {
-                    m_UI.ActivateScreen( EUIScreen.Failed, EUIActivateType.Replace );
+                    m_UI.ActivateScreen( EUIScreen.Failed, EUIActivateType.InitialScreen );
                 }
             }
             else if (m_bTriggerSignpost)
             {
-                m_UI.ActivateScreen(EUIScreen.Signpost, EUIActivateType.Replace);
+                m_UI.ActivateScreen(EUIScreen.Signpost, EUIActivateType.InitialScreen);
             }
             else
             {
-                m_UI.ActivateScreen( EUIScreen.Paused, EUIActivateType.Replace );
+                m_UI.ActivateScreen( EUIScreen.Paused, EUIActivateType.InitialScreen );
             }
 
             m_bTriggerSignpost = false;
@@ -1732,15 +1732,15 @@ namespace LittleAcornsXNA
             // under the game's control.
             if ( m_bHelpScreen )
             {
-                m_UI.ActivateScreen( EUIScreen.IntroControls, EUIActivateType.Replace );
+                m_UI.ActivateScreen( EUIScreen.IntroControls, EUIActivateType.InitialScreen );
             }
             else if (!MediaPlayer.GameHasControl)
             {
-                m_UI.ActivateScreen(EUIScreen.IntroControls, EUIActivateType.Replace);
+                m_UI.ActivateScreen(EUIScreen.IntroControls, EUIActivateType.InitialScreen);
             }
             else
             {
-                m_UI.ActivateScreen( EUIScreen.IntroMovie, EUIActivateType.Replace );               
+                m_UI.ActivateScreen( EUIScreen.IntroMovie, EUIActivateType.InitialScreen );               
             }
 
             // On Mac the low-resolution tutorial image is used, with a negative mip bias.
@@ -1798,7 +1798,7 @@ namespace LittleAcornsXNA
 
         protected void EnterCredits()
         {
-            m_UI.ActivateScreen(EUIScreen.Credits, EUIActivateType.Replace);
+            m_UI.ActivateScreen(EUIScreen.Credits, EUIActivateType.InitialScreen);
             CGameSounds.PlayMusic( "audio/music/night.wav" );
         }
 
@@ -2004,9 +2004,9 @@ namespace LittleAcornsXNA
                 if (!bSecondPlayerLeft)
                 {
                     // but if the original user has signed out on the title screen, bump them back to the start
-                    if (CTitleScreen.GetScreenState() != EUIScreenState.Result)
+                    if (CTitleScreen.GetScreenState() != EUIScreenState.Finished)
                     {
-                        m_UI.ActivateScreen(EUIScreen.None, EUIActivateType.ResetStackNoTransition);
+                        m_UI.ActivateScreen(EUIScreen.None, EUIActivateType.InitialScreenNoTransition);
                     }
 
                     CTitleScreen.SetState(ETitleScreenState.WaitForStart);

@@ -43,7 +43,7 @@ namespace LittleAcornsXNA
 			float yBottomButtons = CRender.Get2DBottomY();
 			yOffset = fOffsetRange * TransitionAnim(0, 1, 0, false, out y);
 			const float fOFFSET_FROM_RIGHT = 80;
-			bool bGotBack = m_pUI.ArrowButton(m_xOKButton, CRender.Get2DRightX() - fOFFSET_FROM_RIGHT, yBottomButtons - fOFFSET_FROM_RIGHT + yOffset, false, false, EShape.Symbol | EShape.RoundedRectangle);
+			bool bGotBack = m_pUI.ArrowButton(m_xOKButton, CRender.Get2DRightX() - fOFFSET_FROM_RIGHT, yBottomButtons - fOFFSET_FROM_RIGHT + yOffset, false, false, (int)EUIIcon.Arrow);
 			
 			if(bGotBack)
 			{
@@ -51,12 +51,12 @@ namespace LittleAcornsXNA
 				if(CGame.GetInstance().WasIntroFromOptionsScreen())
 				{
 					m_pUI.SetExitCode(EUIExitCode.QuitToTitleScreen);
-					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.FadeToBlack);
+					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 				}
 				else //After/mid level.
 				{
 					m_pUI.SetExitCode(EUIExitCode.StartLevel);
-					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.FadeToBlack);
+					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 				}
 			}
 		}

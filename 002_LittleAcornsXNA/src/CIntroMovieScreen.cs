@@ -100,14 +100,14 @@ namespace LittleAcornsXNA
             TransitionAnim(0, 1, 0.0f, false, out fT);
 
             // Input is acted on only once the fade-in is over.
-            if(GetState() == EUIScreenState.Idle)
+            if(GetState() == EUIScreenState.Active)
             {
                 if(bVideoFinished)
                 {
                     // This switch runs first. The block below also handles the selection, either
                     // replacing the stack when the intro came from the options screen or stepping
                     // forward again.
-                    m_pUI.ActivateScreen(EUIScreen.IntroControls, EUIActivateType.Forward);
+                    m_pUI.ActivateScreen(EUIScreen.IntroControls, EUIActivateType.PushScreen);
                     bSelected = true;
                 }
                 else if(bEscapeKeyPressed)
@@ -124,11 +124,11 @@ namespace LittleAcornsXNA
                 if(CGame.GetInstance().WasIntroFromOptionsScreen())
                 {
                     m_pUI.SetExitCode(EUIExitCode.QuitToTitleScreen);
-                    m_pUI.ActivateScreen(EUIScreen.IntroControls, EUIActivateType.ReplaceAll);                    
+                    m_pUI.ActivateScreen(EUIScreen.IntroControls, EUIActivateType.InitialScreen);                    
                 }
                 else
                 {
-                    m_pUI.ActivateScreen(EUIScreen.IntroControls, EUIActivateType.Forward);
+                    m_pUI.ActivateScreen(EUIScreen.IntroControls, EUIActivateType.PushScreen);
                 }
             }
         }

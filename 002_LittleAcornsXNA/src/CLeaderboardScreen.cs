@@ -177,16 +177,16 @@ namespace LittleAcornsXNA
 			float fTextOffset = 90;
 
 			// Render title text
-			m_pUI.TitleEx(strText, CRender.Get2DCentreX() - fTextOffset, 50.0f + fTransXLeft, (uint)CFont.ERenderFlags.Left | (uint)CFont.ERenderFlags.Top);
+			m_pUI.TitleEx(strText, CRender.Get2DCentreX() - fTextOffset, 50.0f + fTransXLeft, (int)CFont.ERenderFlags.Left | (int)CFont.ERenderFlags.Top);
 			const float fOKArrowSize = 75.0f;
 			float fArrowScale = CRender.Get2DBottomY() / 1024 * fOKArrowSize;
 
 			// Render OK button
-			bool pPressedOK	= m_pUI.ArrowButton(m_xOKButton, CRender.Get2DRightX() - fArrowScale - 50.0f, fTransXLeft + CRender.Get2DTopY() + fArrowScale + 5.0f, false, false, (uint)CFont.ERenderFlags.HCenter | (uint)CFont.ERenderFlags.VCenter);
+			bool pPressedOK	= m_pUI.ArrowButton(m_xOKButton, CRender.Get2DRightX() - fArrowScale - 50.0f, fTransXLeft + CRender.Get2DTopY() + fArrowScale + 5.0f, false, false, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter);
 			// Prev and Next stay disabled unless a board is on display, so a request in progress
 			// can't be overtaken by another.
-			bool pPressedPrev = m_pUI.ArrowButton(m_xPrevButton, CRender.Get2DCentreX() - 400.0f, fTransXLeft + 50.0f, true, ((m_iCurrentBoardIndex > 0) && (m_BoardState == BoardState.Display)) ? false : true, (uint)CFont.ERenderFlags.HCenter | (uint)CFont.ERenderFlags.VCenter);
-			bool pPressedNext = m_pUI.ArrowButton(m_xNextButton, CRender.Get2DCentreX() + 220.0f, fTransXLeft + 50.0f, false, ((m_iCurrentBoardIndex < (m_iBoardCount - 1)) && (m_BoardState == BoardState.Display)) ? false : true, (uint)CFont.ERenderFlags.HCenter | (uint)CFont.ERenderFlags.VCenter);
+			bool pPressedPrev = m_pUI.ArrowButton(m_xPrevButton, CRender.Get2DCentreX() - 400.0f, fTransXLeft + 50.0f, true, ((m_iCurrentBoardIndex > 0) && (m_BoardState == BoardState.Display)) ? false : true, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter);
+			bool pPressedNext = m_pUI.ArrowButton(m_xNextButton, CRender.Get2DCentreX() + 220.0f, fTransXLeft + 50.0f, false, ((m_iCurrentBoardIndex < (m_iBoardCount - 1)) && (m_BoardState == BoardState.Display)) ? false : true, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter);
 
 			if (pPressedPrev)
 			{
@@ -201,7 +201,7 @@ namespace LittleAcornsXNA
 
 			if (pPressedOK)
 			{
-				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Back);
+				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
 			}
 
 			// Scrollbar
@@ -344,10 +344,10 @@ namespace LittleAcornsXNA
 				float fOY = CMath.Cos(fMainR) * 24;
 
 				SVector rCol = (i == 0) ? vTitle: vPlain;
-				m_pMainFont.RenderString(".", CRender.Get2DCentreX() + fOX, CRender.Get2DMiddleY() + fOY - 30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (uint)CFont.ERenderFlags.HCenter | (uint)CFont.ERenderFlags.VCenter, ref rCol);
+				m_pMainFont.RenderString(".", CRender.Get2DCentreX() + fOX, CRender.Get2DMiddleY() + fOY - 30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref rCol);
 			}
 
-			m_pMainFont.RenderString(CLocaliser.GetString("UI_LEADERBOARD_WAIT"), CRender.Get2DCentreX(), CRender.Get2DMiddleY() + 30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (uint)CFont.ERenderFlags.Left | (uint)CFont.ERenderFlags.VCenter, ref vPlain);
+			m_pMainFont.RenderString(CLocaliser.GetString("UI_LEADERBOARD_WAIT"), CRender.Get2DCentreX(), CRender.Get2DMiddleY() + 30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.Left | (int)CFont.ERenderFlags.VCenter, ref vPlain);
 		}
 
 		private float fTime;
@@ -403,8 +403,8 @@ namespace LittleAcornsXNA
 				}
 
 				// render all entries, no ranking
-				m_pMainFont.RenderString(strName, fRankOffset, fY, m_fBasicHeight, (uint)CFont.ERenderFlags.Left | (uint)CFont.ERenderFlags.Top, ref vPlain);
-				m_pMainFont.RenderString(strScore, fScoreOffset, fY, m_fBasicHeight, (uint)CFont.ERenderFlags.Right | (uint)CFont.ERenderFlags.Top, ref vPlain);
+				m_pMainFont.RenderString(strName, fRankOffset, fY, m_fBasicHeight, (int)CFont.ERenderFlags.Left | (int)CFont.ERenderFlags.Top, ref vPlain);
+				m_pMainFont.RenderString(strScore, fScoreOffset, fY, m_fBasicHeight, (int)CFont.ERenderFlags.Right | (int)CFont.ERenderFlags.Top, ref vPlain);
 			}
 			
 			m_pMainFont.SetStencil(false);

@@ -175,8 +175,8 @@ namespace LittleAcornsXNA
 			pRenderBuffer.DrawSprite( pXFormCtrlIcon, m_pUI.GetIcon( 27 ), uint.MaxValue, 0.0f );
 			pXFormCtrlIcon.Set( 0.0f, fScale, fScale, fIconX, fIconY + 52.5f, 0.0f );
 			pRenderBuffer.DrawSprite( pXFormCtrlIcon, m_pUI.GetIcon( 28 ), uint.MaxValue, 0.0f );
-			m_pMainFont.RenderString( CLocaliser.GetString( "UI_GENERAL_OK" ), fIconX - 30.0f, fIconY, m_pUI.GetFontSize( EUIFontSize.Small ), CRenderFont.ALIGN_TOPRIGHT, ref vTextColour );
-			m_pMainFont.RenderString( CLocaliser.GetString( "UI_GENERAL_BACK" ), fIconX - 30.0f, fIconY + 52.5f, m_pUI.GetFontSize( EUIFontSize.Small ), CRenderFont.ALIGN_TOPRIGHT, ref vTextColour );
+			m_pMainFont.RenderString( CLocaliser.GetString( "UI_GENERAL_OK" ), fIconX - 30.0f, fIconY, m_pUI.GetFontSize( EUIFontSize.Small ), (int)CFont.ERenderFlags.Right | (int)CFont.ERenderFlags.Top, ref vTextColour );
+			m_pMainFont.RenderString( CLocaliser.GetString( "UI_GENERAL_BACK" ), fIconX - 30.0f, fIconY + 52.5f, m_pUI.GetFontSize( EUIFontSize.Small ), (int)CFont.ERenderFlags.Right | (int)CFont.ERenderFlags.Top, ref vTextColour );
 
 			// Left is handled before right, so if both fire in one frame only left applies.
 			if ( bClickedLeftArrow )
@@ -231,7 +231,7 @@ namespace LittleAcornsXNA
 				}
 				else
 				{
-					m_pUI.ActivateScreen( EUIScreen.Buy, EUIActivateType.Forward );
+					m_pUI.ActivateScreen( EUIScreen.Buy, EUIActivateType.PushScreen );
 				}
 			}
 
@@ -281,21 +281,21 @@ namespace LittleAcornsXNA
 			// Priority when several fire in one frame: shop, then buy, then start, then back.
 			if ( bIAPButtonPressed )
 			{
-				m_pUI.ActivateScreen( EUIScreen.Shop, EUIActivateType.Forward );
+				m_pUI.ActivateScreen( EUIScreen.Shop, EUIActivateType.PushScreen );
 			}
 			else if ( bBuyButtonPressed )
 			{
-				m_pUI.ActivateScreen( EUIScreen.Buy, EUIActivateType.Forward );
+				m_pUI.ActivateScreen( EUIScreen.Buy, EUIActivateType.PushScreen );
 			}
 			else if ( bStartLevelEarly )
 			{
 				m_pUI.SetExitCode( EUIExitCode.StartLevel );
-				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Fade );
+				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Exit );
 				m_pUI.GetGameData().ClearRecentlyUnlockedLevels();
 			}
 			else if ( bBackToMap )
 			{
-				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.Back );
+				m_pUI.ActivateScreen( EUIScreen.None, EUIActivateType.PopScreen );
 			}
 		}
 
@@ -346,11 +346,11 @@ namespace LittleAcornsXNA
 
 				if ( bNewChapter )
 				{
-					m_pTitleFont.RenderString( CLocaliser.GetString( "UI_LEVEL_CONSTRUCTION_TITLE" ), fCX, 78 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Large ), CRenderFont.ALIGN_TOPCENTRE, ref vTextColour );
+					m_pTitleFont.RenderString( CLocaliser.GetString( "UI_LEVEL_CONSTRUCTION_TITLE" ), fCX, 78 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Large ), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.Top, ref vTextColour );
 				}
 				else
 				{
-					m_pTitleFont.RenderString( pszSeasonNames[iChapter], fCX - fTitleOffsetX, 78 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Large ), CRenderFont.ALIGN_TOPLEFT, ref vTextColour );
+					m_pTitleFont.RenderString( pszSeasonNames[iChapter], fCX - fTitleOffsetX, 78 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Large ), (int)CFont.ERenderFlags.Left | (int)CFont.ERenderFlags.Top, ref vTextColour );
 				}
 
 				// Draw info.
@@ -366,11 +366,11 @@ namespace LittleAcornsXNA
 					// Shown 1-based, e.g. chapter 0, season 2, stage 4 reads "1.3.5: name".
 					szText = string.Format( "{0}.{1}.{2}: {3}", iC + 1, iSe + 1, iSt + 1, pGameData.GetCurrentLevelName() );
 
-					m_pMainFont.RenderString( szText, fCX, 145 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Normal ), CRenderFont.ALIGN_TOPCENTRE, ref vTextColour );
+					m_pMainFont.RenderString( szText, fCX, 145 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Normal ), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.Top, ref vTextColour );
 				}
 				else
 				{
-					m_pMainFont.RenderString( m_aszChapterInfoString[iChapter], fCX, 145 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Normal ), CRenderFont.ALIGN_TOPCENTRE, ref vTitleColour );
+					m_pMainFont.RenderString( m_aszChapterInfoString[iChapter], fCX, 145 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Normal ), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.Top, ref vTitleColour );
 				}
 
 				if ( !bNewChapter )
@@ -387,12 +387,12 @@ namespace LittleAcornsXNA
 					float fX = fCX + fTitleOffsetX;
 					// The total is right-aligned so it ends where the "/max" text begins, the two
 					// parts sharing the right edge at fX.
-					m_pMainFont.RenderString( szAcornCount1, fX - fLen2, 79 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Larger ), CRenderFont.ALIGN_TOPRIGHT, ref vTitleColour );
-					m_pMainFont.RenderString( szAcornCount2, fX, 85 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Normal ), CRenderFont.ALIGN_TOPRIGHT, ref vTitleColour );
+					m_pMainFont.RenderString( szAcornCount1, fX - fLen2, 79 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Larger ), (int)CFont.ERenderFlags.Right | (int)CFont.ERenderFlags.Top, ref vTitleColour );
+					m_pMainFont.RenderString( szAcornCount2, fX, 85 + m_fYOffset + fYOffset, m_pUI.GetFontSize( EUIFontSize.Normal ), (int)CFont.ERenderFlags.Right | (int)CFont.ERenderFlags.Top, ref vTitleColour );
 
 					CXForm2D pXForm = new CXForm2D();
 					pXForm.Set( 0, 1.0f, 1.0f, fX - fLen2 - fLen1 - 30.0f, 78f + m_fYOffset + fYOffset, 0.0f );
-					pRenderBuffer.DrawSprite( pXForm, m_pUI.GetIcon( (int)EUITexture.AcornCount ), vTextColour.ToARGB(), 0 );
+					pRenderBuffer.DrawSprite( pXForm, m_pUI.GetIcon( (int)EUIIcon.SmallAcorn ), vTextColour.ToARGB(), 0 );
 
 				}
 			}
@@ -436,8 +436,8 @@ namespace LittleAcornsXNA
 				vTitleColour.fW = fAlpha;
 				vTextColour.fW = fAlpha;
 
-				m_pUI.GetFont().RenderString( CLocaliser.GetString( "UI_LEVEL_CONSTRUCTION_1" ), fOffsetX + fCX, fY - 24.0f, 50.0f, CRenderFont.ALIGN_TOPCENTRE, ref vTitleColour );
-				m_pUI.GetFont().RenderString( CLocaliser.GetString( "UI_LEVEL_CONSTRUCTION_2" ), fOffsetX + fCX, fY + 24.0f, 35.0f, CRenderFont.ALIGN_TOPCENTRE, ref vTextColour );
+				m_pUI.GetFont().RenderString( CLocaliser.GetString( "UI_LEVEL_CONSTRUCTION_1" ), fOffsetX + fCX, fY - 24.0f, 50.0f, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.Top, ref vTitleColour );
+				m_pUI.GetFont().RenderString( CLocaliser.GetString( "UI_LEVEL_CONSTRUCTION_2" ), fOffsetX + fCX, fY + 24.0f, 35.0f, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.Top, ref vTextColour );
 			}
 			else
 			{
@@ -449,7 +449,7 @@ namespace LittleAcornsXNA
 					TransitionAnim( j, 4, 0.7f, true, out fAlpha );
 					vTitleColour.fW = fAlpha;
 
-					m_pUI.GetFont().RenderString( aszSeasonNames[j], fOffsetX + fTextX - 64, fY, 30.0f, CRenderFont.ALIGN_TOPLEFT, ref vTitleColour );
+					m_pUI.GetFont().RenderString( aszSeasonNames[j], fOffsetX + fTextX - 64, fY, 30.0f, (int)CFont.ERenderFlags.Left | (int)CFont.ERenderFlags.Top, ref vTitleColour );
 	
 					for ( int k = 0; k < 5; k++ )
 					{
@@ -533,11 +533,11 @@ namespace LittleAcornsXNA
 								{
 									if ( bCurrentLevel )
 									{
-										m_pUI.GetFont().RenderString( szText, fLeftX + 32, fY + 1, m_pUI.GetFontSize( EUIFontSize.Normal ), CRenderFont.ALIGN_TOPCENTRE, ref vTitleColour );
+										m_pUI.GetFont().RenderString( szText, fLeftX + 32, fY + 1, m_pUI.GetFontSize( EUIFontSize.Normal ), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.Top, ref vTitleColour );
 									}
 									else
 									{
-										m_pUI.GetFont().RenderString( szText, fLeftX + 32, fY + 1, m_pUI.GetFontSize( EUIFontSize.Normal ), CRenderFont.ALIGN_TOPCENTRE, ref vTextColour );
+										m_pUI.GetFont().RenderString( szText, fLeftX + 32, fY + 1, m_pUI.GetFontSize( EUIFontSize.Normal ), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.Top, ref vTextColour );
 									}
 								}
 								else		// Check for new season icon.
@@ -545,7 +545,7 @@ namespace LittleAcornsXNA
 									SVector vW = new SVector( fAlpha, fAlpha, fAlpha, fAlpha );
 									pXForm.Set( 0, 1.0f, 1.0f, fLeftX + 32, fY + 2, 0.0f );
 									bool bIsLevelCon = j < 3;
-									pRenderBuffer.DrawSprite( pXForm, m_pUI.GetIcon( bIsLevelCon ? (int)EUITexture.LevelConstructionSmall : (int)EUITexture.NewSeasonSmall ), vW.ToARGB(), -50.0f );
+									pRenderBuffer.DrawSprite( pXForm, m_pUI.GetIcon( bIsLevelCon ? (int)EUIIcon.LevelConstructionSmall : (int)EUIIcon.NewSeasonSmall ), vW.ToARGB(), -50.0f );
 								}
 								
 
@@ -560,7 +560,7 @@ namespace LittleAcornsXNA
 								if ( pGameData.LevelCleared( iIndex ) )
 								{
 									pIcon.Set( 0, fAlpha, fAlpha, fIconX, fIconTop, 0.0f );
-									pRenderBuffer.DrawSprite( pIcon, m_pUI.GetIcon( (int)EUITexture.DetailsClearedIcon ), vColour.ToARGB(), -50.0f );
+									pRenderBuffer.DrawSprite( pIcon, m_pUI.GetIcon( (int)EUIIcon.LevelAcornCollected ), vColour.ToARGB(), -50.0f );
 									// Each earned mark shifts the next one 15 units right, so
 									// icons pack left with no gaps.
 									fIconX += fIconOffs;
@@ -568,13 +568,13 @@ namespace LittleAcornsXNA
 								if ( pGameData.LevelFruitCleared( iIndex ) )
 								{
 									pIcon.Set( 0, fAlpha, fAlpha, fIconX, fIconTop, 0.0f );
-									pRenderBuffer.DrawSprite( pIcon, m_pUI.GetIcon( (int)EUITexture.DetailsFruitIcon ), vColour.ToARGB(), -50.0f );
+									pRenderBuffer.DrawSprite( pIcon, m_pUI.GetIcon( (int)EUIIcon.LevelMedal ), vColour.ToARGB(), -50.0f );
 									fIconX += fIconOffs;
 								}
 								if ( pGameData.LevelParred( iIndex ) )
 								{
 									pIcon.Set( 0, fAlpha, fAlpha, fIconX, fIconTop, 0.0f );
-									pRenderBuffer.DrawSprite( pIcon, m_pUI.GetIcon( (int)EUITexture.DetailsParedIcon ), vColour.ToARGB(), -50.0f );
+									pRenderBuffer.DrawSprite( pIcon, m_pUI.GetIcon( (int)EUIIcon.LevelTimer ), vColour.ToARGB(), -50.0f );
 								}
 							}
 						}

@@ -139,7 +139,7 @@ namespace LittleAcornsXNA
 
             // Check for return code from dialog (not cancel) => reset
             EUIDialogResult iDlgResult = m_pUI.GetDialogResult();
-            if (iDlgResult == EUIDialogResult.Ok)
+            if (iDlgResult == EUIDialogResult.OK)
             {
                 CAnalytics.LogEvent("Game Data Reset");
 
@@ -215,7 +215,7 @@ namespace LittleAcornsXNA
             // Centres the rows vertically. With 4 rows, fTY starts 78*1.5 = 117 above the middle,
             // less the title offset of 50.
             fTY             = CRender.Get2DMiddleY() - fSy * (((float)iNumOptions * 0.5f) - 0.5f) - (10.0f + m_fYOffset);
-            fLeftX          = CRender.Get2DMiddleX();
+            fLeftX          = CRender.Get2DCentreX();
 
             float fValueW   = 250.0f;
             fCX             = fLeftX + fValueW;
@@ -240,8 +240,8 @@ namespace LittleAcornsXNA
                         string szVoltmp = "";
                         fFade           = fButtonW * TransitionAnim(0, 1, 0.0f, false, out fT);
 
-                        bool bLeft      = m_pUI.Button(m_axVolumeButtons[i * 2], "<", fLeftSide, fTY, fSliderW, fSliderH, fT, CButtonMap.RIGHT | CButtonMap.CLICKANDRELEASE);
-                        bool bRight     = m_pUI.Button(m_axVolumeButtons[i * 2 + 1], ">", fRightSide, fTY, fSliderW, fSliderH, fT, CButtonMap.RIGHT | CButtonMap.CLICKANDRELEASE);
+                        bool bLeft      = m_pUI.Button(m_axVolumeButtons[i * 2], "<", fLeftSide, fTY, fSliderW, fSliderH, fT, (uint)(EUIButtonFlags.ExtendRight | EUIButtonFlags.AnimBeforePress));
+                        bool bRight     = m_pUI.Button(m_axVolumeButtons[i * 2 + 1], ">", fRightSide, fTY, fSliderW, fSliderH, fT, (uint)(EUIButtonFlags.ExtendRight | EUIButtonFlags.AnimBeforePress));
 
                         // Zero shows the localised "off" text instead of the number.
                         if(iVol > 0)
@@ -254,14 +254,14 @@ namespace LittleAcornsXNA
                         }
 
                         m_pMainFont.RenderString(szVoltmp, fCX, fTY, m_pUI.GetFontSize(EUIFontSize.Normal),
-                                        CFont.FC_MIDDLE | CFont.FC_CENTRE, ref VLabel);
+                                        (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.HCenter, ref VLabel);
 
                         if(i == 0)
                         {
                             m_pMainFont.RenderString(CLocaliser.GetString("UI_OPTIONS_MUSIC_VOL"),
                                                     fLeftX - fValueW + 25, fTY, 
                                                     m_pUI.GetFontSize(EUIFontSize.Normal), 
-                                                    CFont.FC_MIDDLE | CFont.FC_RIGHT, ref VSlide);
+                                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VSlide);
                             // Volume is held to 0..10. The mixer is updated straight away for
                             // instant feedback, but game data is not touched until OK.
                             if(bRight && (m_iMusicVolume < 10))
@@ -281,7 +281,7 @@ namespace LittleAcornsXNA
                             m_pMainFont.RenderString(CLocaliser.GetString("UI_OPTIONS_SFX_VOL"),
                                                     fLeftX - fValueW + 25, fTY, 
                                                     m_pUI.GetFontSize(EUIFontSize.Normal), 
-                                                    CFont.FC_MIDDLE | CFont.FC_RIGHT, ref VSlide);
+                                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VSlide);
 
                             if(bRight && (m_iSFXVolume < 10))
                             {
@@ -301,9 +301,9 @@ namespace LittleAcornsXNA
                     // Reset button
                     m_pMainFont.RenderString(CLocaliser.GetString("UI_OPTIONS_RESET"), fLeftX - fValueW + 25, fTY, 
                                     m_pUI.GetFontSize(EUIFontSize.Normal), 
-                                    CFont.FC_MIDDLE | CFont.FC_RIGHT, ref VSlide);
+                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VSlide);
 
-                    bool bClicked = m_pUI.Button(m_xResetButton,  CLocaliser.GetString("UI_OPTIONS_RESET_BUTTON"),  fCX, fTY, fValueW, fSliderH, fT, CButtonMap.RIGHT | CButtonMap.CLICKANDRELEASE);
+                    bool bClicked = m_pUI.Button(m_xResetButton,  CLocaliser.GetString("UI_OPTIONS_RESET_BUTTON"),  fCX, fTY, fValueW, fSliderH, fT, (uint)(EUIButtonFlags.ExtendRight | EUIButtonFlags.AnimBeforePress));
                     if(bClicked)
                     {
                         // Pre-prompt
@@ -319,9 +319,9 @@ namespace LittleAcornsXNA
                     // Intro movie playback button
                     m_pMainFont.RenderString(CLocaliser.GetString("UI_OPTIONS_REPLAY"), fLeftX - fValueW + 25, fTY, 
                                     m_pUI.GetFontSize(EUIFontSize.Normal), 
-                                    CFont.FC_MIDDLE | CFont.FC_RIGHT, ref VSlide);
+                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VSlide);
 
-                    bool bClicked = m_pUI.Button(m_xViewIntroButton, CLocaliser.GetString("UI_OPTIONS_REPLAY_BUTTON"), fCX, fTY, fValueW, fSliderH, fT, CButtonMap.RIGHT | CButtonMap.CLICKANDRELEASE);
+                    bool bClicked = m_pUI.Button(m_xViewIntroButton, CLocaliser.GetString("UI_OPTIONS_REPLAY_BUTTON"), fCX, fTY, fValueW, fSliderH, fT, (uint)(EUIButtonFlags.ExtendRight | EUIButtonFlags.AnimBeforePress));
 
                     if(bClicked)
                     {
@@ -336,7 +336,7 @@ namespace LittleAcornsXNA
                         // The exit code lets the intro screen go back to the title screen when it
                         // finishes.
                         m_pUI.SetExitCode(EUIExitCode.StartIntroFromOptions);
-                        m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.ReplaceAll);
+                        m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
                     }                
                 }
                 else
@@ -344,10 +344,10 @@ namespace LittleAcornsXNA
                     // Screen size selector
                     m_pMainFont.RenderString("Screen Format", fLeftX - fValueW + 25, fTY, 
                                     m_pUI.GetFontSize(EUIFontSize.Normal), 
-                                    CFont.FC_MIDDLE | CFont.FC_RIGHT, ref VSlide);
+                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VSlide);
 
                     string szFormatButtonLabel = (m_bLetterboxed) ? "Letterbox" : "Full";
-                    bool bClicked = m_pUI.Button(m_xScreenFormatButton, szFormatButtonLabel,  fCX, fTY, fValueW, fSliderH, fT, CButtonMap.RIGHT | CButtonMap.CLICKANDRELEASE);
+                    bool bClicked = m_pUI.Button(m_xScreenFormatButton, szFormatButtonLabel,  fCX, fTY, fValueW, fSliderH, fT, (uint)(EUIButtonFlags.ExtendRight | EUIButtonFlags.AnimBeforePress));
                 }
 
                 fTY += fSy;
@@ -363,8 +363,8 @@ namespace LittleAcornsXNA
             fFade = fButtonW * TransitionAnim(0, 1, 0.0f, false, out fT);
             fStartX = fCX - (fButtonW + 10) * 0.5f;
             fEndX   = fCX + (fButtonW + 10) * 0.5f;
-            bool bOK     = m_pUI.Button(m_xOKButton,        CLocaliser.GetString("UI_GENERAL_OK"), fEndX,    fStartY + fFade, fButtonW, fButtonH, fT, CButtonMap.LEFT | CButtonMap.TOP | CButtonMap.CLICKANDRELEASE);
-            bool bCancel = m_pUI.Button(m_xCancelButton,    CLocaliser.GetString("UI_GENERAL_CANCEL"), fStartX,   fStartY + fFade, fButtonW, fButtonH, fT, CButtonMap.RIGHT | CButtonMap.BOTTOM | CButtonMap.CLICKANDRELEASE);
+            bool bOK     = m_pUI.Button(m_xOKButton,        CLocaliser.GetString("UI_GENERAL_OK"), fEndX,    fStartY + fFade, fButtonW, fButtonH, fT, (uint)(EUIButtonFlags.ExtendLeft | EUIButtonFlags.ExtendUp | EUIButtonFlags.AnimBeforePress));
+            bool bCancel = m_pUI.Button(m_xCancelButton,    CLocaliser.GetString("UI_GENERAL_CANCEL"), fStartX,   fStartY + fFade, fButtonW, fButtonH, fT, (uint)(EUIButtonFlags.ExtendRight | EUIButtonFlags.ExtendDown | EUIButtonFlags.AnimBeforePress));
 
             // Only OK writes the values into game data and saves.
             if(bOK)
@@ -375,14 +375,14 @@ namespace LittleAcornsXNA
                 m_pUI.GetGameData().SetLetterboxed(m_bLetterboxed);
                 m_pUI.GetGameData().Save();
 
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Replace);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
             }
             else if(bCancel)
             {
                 // Restore music & SFX volumes
                 m_pUI.GetGameData().UpdateMasterVolumes();
                 
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Replace);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
             }
         }
     }

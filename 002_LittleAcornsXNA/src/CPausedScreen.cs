@@ -36,18 +36,18 @@ namespace LittleAcornsXNA
 
             // Enter runs again when the confirmation popup closes. An Ok result then acts on the
             // button stored before the popup opened.
-            if (m_pUI.GetDialogResult() == EButtonPressed.Ok)
+            if (m_pUI.GetDialogResult() == EUIDialogResult.OK)
             {
                 if (m_iButtonPressed == 0)
                 {
                     m_pUI.SetExitCode(EUIExitCode.Restart);
-                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PlayExitSound);
+                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
                     CAnalytics.LogEventWithParam("PauseRestart", "Level", m_pUI.GetGameData().GetCurrentLevelInfoString());
                 }
                 else if (m_iButtonPressed == 1)
                 {
                     m_pUI.SetExitCode(EUIExitCode.QuitToLevelSelect);
-                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PlayExitSound);
+                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
                 }
             }
 
@@ -78,8 +78,8 @@ namespace LittleAcornsXNA
             // plays. At an animation value of 0.5 the offset is -115.
             fOfsY = fFullOfsY * TransitionAnim(0, 1, 0.0f, false);
             m_pUI.Title(CLocaliser.GetString("UI_PAUSED_TITLE"), 90.0f + fOfsY);
-            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelName(), fMiddleX, fOfsY + 155, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vTitle, float.MaxValue);
-            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fMiddleX, fOfsY + 195, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, float.MaxValue);
+            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelName(), fMiddleX, fOfsY + 155, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter, ref vTitle, float.MaxValue);
+            m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fMiddleX, fOfsY + 195, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter, ref vPlain, float.MaxValue);
 
             float fInfoY = CRender.Get2DMiddleY() + 20.0f;
 
@@ -100,9 +100,9 @@ namespace LittleAcornsXNA
             // the screen centre. It is cleared afterwards so later drawing is not scaled.
             CRender.Set2DXForm(xFormInfo);
 
-            m_pMainFont.RenderString(strLevel, 0.0f, -30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vTitle, float.MaxValue);
-            m_pMainFont.RenderString(strMinor, 0.0f, 10.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, float.MaxValue);
-            m_pMainFont.RenderString(strCondition, 0.0f, 50.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)EFontJustification.Centre, ref vPlain, float.MaxValue);
+            m_pMainFont.RenderString(strLevel, 0.0f, -30.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter, ref vTitle, float.MaxValue);
+            m_pMainFont.RenderString(strMinor, 0.0f, 10.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter, ref vPlain, float.MaxValue);
+            m_pMainFont.RenderString(strCondition, 0.0f, 50.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter, ref vPlain, float.MaxValue);
 
             CRender.Set2DXForm(null);
 
@@ -116,7 +116,7 @@ namespace LittleAcornsXNA
             fOfsY = fFullOfsY * TransitionAnim(0, 1, 0.0f, false, out fY);
 
             // Exit
-            if (m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), fMiddleX - fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, EIcon.ConfirmNo))
+            if (m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), fMiddleX - fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, (uint)EUIButtonFlags.Cross))
             {
                 // Only the choice is recorded here. The exit happens in Enter, after the popup
                 // returns Ok.
@@ -126,18 +126,18 @@ namespace LittleAcornsXNA
             }
 
             // Retry
-            if (m_pUI.Button(m_xRetryButton, CLocaliser.GetString("UI_GENERAL_RESTART"), fMiddleX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, EIcon.Retry))
+            if (m_pUI.Button(m_xRetryButton, CLocaliser.GetString("UI_GENERAL_RESTART"), fMiddleX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, (uint)EUIButtonFlags.Left))
             {
                 m_iButtonPressed = 0;
                 m_pUI.PopupDialog(CLocaliser.GetString("UI_GENERAL_RESTART").ToUpper(), CLocaliser.GetString("UI_OPTIONS_POPUP_MESSAGE"), CLocaliser.GetString("UI_PAUSE_POPUP_DETAIL"), EButtonType.OkCancel);
             }
 
             // Resume
-            if (m_pUI.Button(m_xResumeButton, CLocaliser.GetString("UI_GENERAL_CONTINUE"), fMiddleX + fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, EIcon.Right))
+            if (m_pUI.Button(m_xResumeButton, CLocaliser.GetString("UI_GENERAL_CONTINUE"), fMiddleX + fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, (uint)EUIButtonFlags.Right))
             {
                 // Resume needs no confirmation and leaves the screen at once.
                 m_pUI.SetExitCode(EUIExitCode.Resume);
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PlayExitSound);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
             }
         }
 

@@ -427,7 +427,7 @@ namespace LittleAcornsXNA{
 
 			fOffset	= fButtonFudge * TransitionAnim(0,1,0.0f,false,out fLBorder);
 
-			bool bIsPressed = m_pUI.Button(m_xOKButton,CLocaliser.GetString("UI_GENERAL_CONTINUE"),(fLeft + fRight) * 0.5f,fYpos+fOffset,fButtonWidth,fButtonHeight,fLBorder,EButtonFlags.Tappable | EButtonFlags.Default);
+			bool bIsPressed = m_pUI.Button(m_xOKButton,CLocaliser.GetString("UI_GENERAL_CONTINUE"),(fLeft + fRight) * 0.5f,fYpos+fOffset,fButtonWidth,fButtonHeight,fLBorder,(uint)(EUIButtonFlags.Tappable | EUIButtonFlags.DefaultButton));
 
 			
 			if(bIsPressed)
@@ -466,18 +466,18 @@ namespace LittleAcornsXNA{
 				if(bRestartLevels)
 				{
 					m_pUI.SetExitCode(EUIExitCode.ToEndSequence);
-					m_pUI.ActivateScreen(EUIScreen.None,EUIActivateType.BackOnePanel);
+					m_pUI.ActivateScreen(EUIScreen.None,EUIActivateType.Exit);
 				}
 				else if(bLevelStart)
 				{
 					m_pUI.SetExitCode(EUIExitCode.StartLevel);
-					m_pUI.ActivateScreen(EUIScreen.None,EUIActivateType.BackOnePanel);
+					m_pUI.ActivateScreen(EUIScreen.None,EUIActivateType.Exit);
 				}
 				else
 				{
 
 					m_pUI.SetExitCode(EUIExitCode.QuitToLevelSelect);
-					m_pUI.ActivateScreen(EUIScreen.None,EUIActivateType.BackOnePanel);
+					m_pUI.ActivateScreen(EUIScreen.None,EUIActivateType.Exit);
 				}
 			}
 
@@ -659,7 +659,7 @@ namespace LittleAcornsXNA{
 				// As fReached goes from 0 to 1, the label swells by up to 45 at the halfway point
 				// and then shrinks to zero, so reached thresholds lose their text.
 				fFontSize		= (fFontSize + fFudge) * (1.0f - pThreshold.fReached);
-				m_pMainFont.RenderString(pThreshold.strText,fTreeX,fY2-3.0f,fFontSize,EJustification.Right|EJustification.Bottom,ref vColour,23);
+				m_pMainFont.RenderString(pThreshold.strText,fTreeX,fY2-3.0f,fFontSize,(int)CFont.ERenderFlags.Right | (int)CFont.ERenderFlags.Bottom,ref vColour,23);
 
 			}
 
@@ -687,8 +687,8 @@ namespace LittleAcornsXNA{
             {
 
                 float fOffset = m_fTextAnimDist * CMath.FAbs(TransitionAnim(0, 1, 0.0f, true));
-                m_pMainFont.RenderString(m_astrStatName[i], fLeft + fOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), EJustification.Left, ref vColourNorm, float.MaxValue);
-                m_pMainFont.RenderString(m_astrStatValue[i], fRight + fOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), EJustification.Right, ref vColourHi, float.MaxValue);
+                m_pMainFont.RenderString(m_astrStatName[i], fLeft + fOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.Left, ref vColourNorm, float.MaxValue);
+                m_pMainFont.RenderString(m_astrStatValue[i], fRight + fOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.Right, ref vColourHi, float.MaxValue);
                 fY += fLineDist;
             }
         }
@@ -705,7 +705,7 @@ namespace LittleAcornsXNA{
 
 			// Level number in the middle at top
 			float fOffset = m_fTextAnimDist * CMath.FAbs(TransitionAnim(0, 1, 0.0f,true));
-			m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fCentre + fOffset, fY - 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), EJustification.Centre, ref vColourHi, float.MaxValue);
+			m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelInfoString(), fCentre + fOffset, fY - 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter, ref vColourHi, float.MaxValue);
 			fY += fLineDist;
 
 			for(int i = 0; i < m_iTotalStatLines; ++i)
@@ -729,7 +729,7 @@ namespace LittleAcornsXNA{
 				if(m_afStatLineBounce[i] > 0.5f)
 				{
 					// spawn celebration particles
-					if(bParticles == true && GetState() == EUIScreenState.Transitioning)
+					if(bParticles == true && GetState() == EUIScreenState.Active)
 					{
 						SVector2D vPos = new SVector2D(0.5f*(fLeft + fRight),fY);
 						m_pScoreParticles.SetPosition(vPos);
@@ -739,15 +739,15 @@ namespace LittleAcornsXNA{
 
 				float fPointUp = 16.0f *(CMath.Sin(m_afStatLineBounce[i] * CMath.Pi()));
 
-				m_pMainFont.RenderString(m_astrStatName[i], fLeft + fLineOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), EJustification.Left, ref vColourNorm, float.MaxValue);
+				m_pMainFont.RenderString(m_astrStatName[i], fLeft + fLineOffset, fY, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.Left, ref vColourNorm, float.MaxValue);
 
 				if(m_abStatValueChanged[i] == true)
 				{
-					m_pMainFont.RenderString(m_astrStatValue[i], fRight + fLineOffset, fY, (fPointUp + m_pUI.GetFontSize(EUIFontSize.Normal)), EJustification.Right, ref vColourHi, float.MaxValue);
+					m_pMainFont.RenderString(m_astrStatValue[i], fRight + fLineOffset, fY, (fPointUp + m_pUI.GetFontSize(EUIFontSize.Normal)), (int)CFont.ERenderFlags.Right, ref vColourHi, float.MaxValue);
 				}
 				else
 				{
-					m_pMainFont.RenderString(m_astrStatValue[i], fRight + fLineOffset,fY, (fPointUp + m_pUI.GetFontSize(EUIFontSize.Normal)), EJustification.Right, ref vColourNorm, float.MaxValue);
+					m_pMainFont.RenderString(m_astrStatValue[i], fRight + fLineOffset,fY, (fPointUp + m_pUI.GetFontSize(EUIFontSize.Normal)), (int)CFont.ERenderFlags.Right, ref vColourNorm, float.MaxValue);
 				}
 				fY += fLineDist;
 			}
@@ -788,7 +788,7 @@ namespace LittleAcornsXNA{
 				m_fAcornCountX = CMath.Lerp(m_fAcornCountX,fDestAcornCountX,0.05f);
 			}
 			
-			m_pMainFont.RenderString(strOut, m_fAcornCountX, 75.0f + m_fYOffset - fYoffset, fFontSize, EJustification.Right, ref vColourHi, float.MaxValue);
+			m_pMainFont.RenderString(strOut, m_fAcornCountX, 75.0f + m_fYOffset - fYoffset, fFontSize, (int)CFont.ERenderFlags.Right, ref vColourHi, float.MaxValue);
 
 			CXForm2D	xForm	= new CXForm2D();
 			xForm.Set(0.0f,1.0f,1.0f,m_fAcornX,75.0f + m_fYOffset - fYoffset,0.0f,null);
@@ -805,7 +805,7 @@ namespace LittleAcornsXNA{
 
 				strPercOut = string.Format(CLocaliser.GetString("UI_PROGRESS_PERCENTAGE"),fPercentDone);
 
-				m_pMainFont.RenderString(strPercOut,fCenter,125.0f + m_fYOffset - fYoffset,m_pUI.GetFontSize(EUIFontSize.Normal),EJustification.Centre,ref vColourNorm,float.MaxValue);
+				m_pMainFont.RenderString(strPercOut,fCenter,125.0f + m_fYOffset - fYoffset,m_pUI.GetFontSize(EUIFontSize.Normal),(int)CFont.ERenderFlags.HCenter,ref vColourNorm,float.MaxValue);
 			}
 		}
 		// ------------------------

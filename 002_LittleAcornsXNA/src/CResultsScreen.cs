@@ -181,8 +181,8 @@ namespace LittleAcornsXNA
 			//Render title and level name.
 			float titleHeight = yOffset + 180;
 			m_pUI.Title(strMainText, 120 + yOffset);
-			m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelName(), x, titleHeight, m_pUI.GetFontSize(EUIFontSize.Normal), EFontJustify.CentreR, ref vTitleColour);
-			m_pMainFont.RenderString(strStatus0, x, titleHeight + 40, m_pUI.GetFontSize(EUIFontSize.Normal), EFontJustify.CentreR, ref vBodyColour);
+			m_pMainFont.RenderString(m_pUI.GetGameData().GetCurrentLevelName(), x, titleHeight, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter, ref vTitleColour);
+			m_pMainFont.RenderString(strStatus0, x, titleHeight + 40, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter, ref vBodyColour);
 
 			//Render text indicating if there was a new record.
 			float textY = CRender.Get2DMiddleY() + 30;
@@ -210,8 +210,8 @@ namespace LittleAcornsXNA
 			// centre, not as an offset.
 			xform.Set(0, yOffset, yOffset, x, textY);
 			CRender.Set2DXForm(xform);
-			m_pMainFont.RenderString(strStatus1, 0, -30, m_pUI.GetFontSize(EUIFontSize.Larger), EFontJustify.CentreR, ref vBodyColour);
-			m_pMainFont.RenderString(strStatusValue, 0, 30, m_pUI.GetFontSize(EUIFontSize.Larger), EFontJustify.CentreR, ref vTitleColour);
+			m_pMainFont.RenderString(strStatus1, 0, -30, m_pUI.GetFontSize(EUIFontSize.Larger), (int)CFont.ERenderFlags.HCenter, ref vBodyColour);
+			m_pMainFont.RenderString(strStatusValue, 0, 30, m_pUI.GetFontSize(EUIFontSize.Larger), (int)CFont.ERenderFlags.HCenter, ref vTitleColour);
 			// Clear the transform so later UI drawing is not scaled.
 			CRender.Set2DXForm(null);
 
@@ -222,9 +222,9 @@ namespace LittleAcornsXNA
 			float fButtonPadding = 270;
 			yOffset = fOffsetRange * TransitionAnim(0, 1, 0, false, out y);
 
-			bool bExitPressed = m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), x - fButtonPadding, yBottomButtons + yOffset, fButtonHeight, fButtonWidth, y, EShape.RoundedRectangle | EShape.Symbol | EShape.Text2D);
-			bool bReplayPressed = m_pUI.Button(m_xReplayButton, CLocaliser.GetString("UI_GENERAL_RETRY"), x, yBottomButtons + yOffset, fButtonHeight, fButtonWidth, y, EShape.RoundedRectangle | EShape.Symbol);
-			bool bContinuePressed = m_pUI.Button(m_xContinueButton, CLocaliser.GetString("UI_GENERAL_CONTINUE"), x + fButtonPadding, yBottomButtons + yOffset, fButtonHeight, fButtonWidth, y, EShape.RoundedRectangle | EShape.Symbol | EShape.Text2D);
+			bool bExitPressed = m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), x - fButtonPadding, yBottomButtons + yOffset, fButtonHeight, fButtonWidth, y, (uint)EUIButtonFlags.Cross);
+			bool bReplayPressed = m_pUI.Button(m_xReplayButton, CLocaliser.GetString("UI_GENERAL_RETRY"), x, yBottomButtons + yOffset, fButtonHeight, fButtonWidth, y, (uint)EUIButtonFlags.Left);
+			bool bContinuePressed = m_pUI.Button(m_xContinueButton, CLocaliser.GetString("UI_GENERAL_CONTINUE"), x + fButtonPadding, yBottomButtons + yOffset, fButtonHeight, fButtonWidth, y, (uint)EUIButtonFlags.Right);
 
 			//If customization has been flagged as unlockable, render a button to do that.
 			bool bCustomizeButtonPressed = false;			
@@ -250,12 +250,12 @@ namespace LittleAcornsXNA
 			if(bCustomizeButtonPressed)
 			{
 				m_pUI.SetExitCode(EUIExitCode.ToCustomizeScreen);
-				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.FadeToBlack);
+				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 			}
 			else if(bReplayPressed)
 			{
 				m_pUI.SetExitCode(EUIExitCode.Restart);
-				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.FadeToBlack);
+				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 			}
 			else if(bContinuePressed)
 			{
@@ -267,12 +267,12 @@ namespace LittleAcornsXNA
 				{
 					m_pUI.SetExitCode(EUIExitCode.ToProgressTree);
 				}
-				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.FadeToBlack);
+				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 			}
 			else if(bExitPressed)
 			{
 				m_pUI.SetExitCode(EUIExitCode.QuitToLevelSelect);
-				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.FadeToBlack);
+				m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 			}
 
 			//Now render stars and such.

@@ -58,9 +58,9 @@ namespace LittleAcornsXNA
             for (int i = 0; i < 2; i++)
             {
                 this.m_aBannerMaterials[i] = new CMaterial();
-                // Banners go into the Substate asset group, which Exit flushes, so they are
+                // Banners go into the FrontEndTemp asset group, which Exit flushes, so they are
                 // reloaded on every Enter.
-                this.m_aBannerMaterials[i].m_Texture = CTexture.LoadTexture(EAssetGroup.Substate, s_aszPurchaseBanners[i], true);
+                this.m_aBannerMaterials[i].m_Texture = CTexture.LoadTexture(EAssetGroup.FrontEndTemp, s_aszPurchaseBanners[i], true);
                 this.m_aBannerMaterials[i].m_eBlendMode = EBlendMode.Standard;
                 // A 256x128 frame; the last two values are half of those sizes.
                 SSpriteFrame x = new SSpriteFrame(0, 0, 256, 128, 128, 64);
@@ -74,9 +74,9 @@ namespace LittleAcornsXNA
         /// </summary>
         public override void Exit()
         {
-            // Frees the banner textures loaded in Enter, along with anything else in the Substate
+            // Frees the banner textures loaded in Enter, along with anything else in the FrontEndTemp
             // group.
-            CAssetManager.FlushGroup(EAssetGroup.Substate);
+            CAssetManager.FlushGroup(EAssetGroup.FrontEndTemp);
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace LittleAcornsXNA
 
                 case EPurchaseScreenState.StartQuery:
                 case EPurchaseScreenState.Querying:
-                    this.m_pMainFont.RenderString(CLocaliser.GetString("UI_IAP_RETRIEVINGPRODUCTS"), fX, num3 + 45.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17u, ref rCol2, 3.40282347E+38f);
+                    this.m_pMainFont.RenderString(CLocaliser.GetString("UI_IAP_RETRIEVINGPRODUCTS"), fX, num3 + 45.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref rCol2, 3.40282347E+38f);
                     // Turns on the spinning dots drawn below the switch.
                     flag = true;
                     break;
@@ -160,12 +160,12 @@ namespace LittleAcornsXNA
                     if (this.m_iNumPurchasesAvailable > 0)
                     {
                         cPurchaseInfo = this.m_aPurchases[this.m_iCurrentPurchase];
-                        this.m_pMainFont.RenderString(cPurchaseInfo.szTitle, fX, 150.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17u, ref rCol2, 3.40282347E+38f);
+                        this.m_pMainFont.RenderString(cPurchaseInfo.szTitle, fX, 150.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref rCol2, 3.40282347E+38f);
                         // A pending message takes the place of the price or owned text until its
                         // timer runs out.
                         if (cPurchaseInfo.fMessageTimer > 0.0f)
                         {
-                            this.m_pMainFont.RenderString(cPurchaseInfo.szMessage, fX, 190.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17u, ref rCol, 3.40282347E+38f);
+                            this.m_pMainFont.RenderString(cPurchaseInfo.szMessage, fX, 190.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref rCol, 3.40282347E+38f);
                         }
                         else if (cPurchaseInfo.bPurchased)
                         {
@@ -175,16 +175,16 @@ namespace LittleAcornsXNA
                             // game-data flag.
                             if (bGreyed)
                             {
-                                this.m_pMainFont.RenderString(CLocaliser.GetString("UI_IAP_STATE_ACTIVE"), fX, 190.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17u, ref rCol3, 3.40282347E+38f);
+                                this.m_pMainFont.RenderString(CLocaliser.GetString("UI_IAP_STATE_ACTIVE"), fX, 190.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref rCol3, 3.40282347E+38f);
                             }
                             else
                             {
-                                this.m_pMainFont.RenderString(CLocaliser.GetString("UI_IAP_STATE_PURCHASED"), fX, 190.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17u, ref rCol3, 3.40282347E+38f);
+                                this.m_pMainFont.RenderString(CLocaliser.GetString("UI_IAP_STATE_PURCHASED"), fX, 190.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref rCol3, 3.40282347E+38f);
                             }
                         }
                         else
                         {
-                            this.m_pMainFont.RenderString(cPurchaseInfo.szPrice, fX, 190.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17u, ref rCol, 3.40282347E+38f);
+                            this.m_pMainFont.RenderString(cPurchaseInfo.szPrice, fX, 190.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref rCol, 3.40282347E+38f);
                         }
 
                         this.xWrapper.Init(this.m_pMainFont, 800.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), -0.1f, 0.2f);
@@ -194,8 +194,8 @@ namespace LittleAcornsXNA
                         bool bGreyed2 = this.m_ePurchaseState == EPurchaseScreenState.Querying;
                         // Each arrow is greyed at its end of the list, so the index cannot step
                         // out of range.
-                        bool flag2 = this.m_pUI.ArrowButton(this.m_xLeftArrow, CRender.Get2DCentreX() - 355f - num2, 165f, true, bGreyed2 || this.m_iCurrentPurchase <= 0, 16u);
-                        bool flag3 = this.m_pUI.ArrowButton(this.m_xRightArrow, CRender.Get2DCentreX() + 355f + num2, 165f, false, bGreyed2 || this.m_iCurrentPurchase >= this.m_iNumPurchasesAvailable - 1, 16u);
+                        bool flag2 = this.m_pUI.ArrowButton(this.m_xLeftArrow, CRender.Get2DCentreX() - 355f - num2, 165f, true, bGreyed2 || this.m_iCurrentPurchase <= 0, 16);
+                        bool flag3 = this.m_pUI.ArrowButton(this.m_xRightArrow, CRender.Get2DCentreX() + 355f + num2, 165f, false, bGreyed2 || this.m_iCurrentPurchase >= this.m_iNumPurchasesAvailable - 1, 16);
                         if (flag2)
                         {
                             this.m_iCurrentPurchase--;
@@ -208,7 +208,7 @@ namespace LittleAcornsXNA
                     }
                     else
                     {
-                        this.m_pMainFont.RenderString(CLocaliser.GetString("UI_IAP_NONEAVAILABLE"), fX, num3 - 20.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17u, ref rCol2, 3.40282347E+38f);
+                        this.m_pMainFont.RenderString(CLocaliser.GetString("UI_IAP_NONEAVAILABLE"), fX, num3 - 20.0f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref rCol2, 3.40282347E+38f);
                     }
 
                     break;
@@ -225,7 +225,7 @@ namespace LittleAcornsXNA
                     float num8 = CMath.Sin(num7) * 24f;
                     float num9 = CMath.Cos(num7) * 24f;
                     SVector rCol4 = j == 0 ? rCol2 : rCol;
-                    this.m_pMainFont.RenderString(".", fX + num8, num3 + num9 - 30f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17u, ref rCol4, 3.40282347E+38f);
+                    this.m_pMainFont.RenderString(".", fX + num8, num3 + num9 - 30f, this.m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref rCol4, 3.40282347E+38f);
                 }
             }
 
@@ -287,7 +287,7 @@ namespace LittleAcornsXNA
             bool flag8 = this.m_pUI.Button(this.m_xBackButton, CLocaliser.GetString("UI_GENERAL_BACK"), flag4 ? (fX - num6 / 2f) : fX, fBaseY2 + num2, num5, num4, fBaseY, 2240u);
             if (flag8)
             {
-                this.m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Recall);
+                this.m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.PopScreen);
             }
         }
 
@@ -396,9 +396,9 @@ namespace LittleAcornsXNA
                 this.m_pUI.GetGameData().UnlockBigFatCheat();
                 this.m_pUI.GetGameData().Save();
                 this.m_pUI.FlushScreenStack();
-                this.m_pUI.ActivateScreen(EUIScreen.Title, EUIActivateType.Cancel);
-                this.m_pUI.ActivateScreen(EUIScreen.LevelSelect, EUIActivateType.Cancel);
-                this.m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.ReCreate);
+                this.m_pUI.ActivateScreen(EUIScreen.Title, EUIActivateType.PushWithoutActivate);
+                this.m_pUI.ActivateScreen(EUIScreen.LevelSelect, EUIActivateType.PushWithoutActivate);
+                this.m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.PushScreen);
             }
 
             // Same order as above, but Back from the shop leads to the customization screen.
@@ -407,9 +407,9 @@ namespace LittleAcornsXNA
                 this.m_pUI.GetGameData().UnlockAllCustomizations();
                 this.m_pUI.GetGameData().Save();
                 this.m_pUI.FlushScreenStack();
-                this.m_pUI.ActivateScreen(EUIScreen.Title, EUIActivateType.Cancel);
-                this.m_pUI.ActivateScreen(EUIScreen.Customization, EUIActivateType.Cancel);
-                this.m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.ReCreate);
+                this.m_pUI.ActivateScreen(EUIScreen.Title, EUIActivateType.PushWithoutActivate);
+                this.m_pUI.ActivateScreen(EUIScreen.Customization, EUIActivateType.PushWithoutActivate);
+                this.m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.PushScreen);
             }
         }
 

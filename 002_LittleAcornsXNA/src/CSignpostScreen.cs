@@ -38,7 +38,7 @@ namespace LittleAcornsXNA
 			m_strFile = m_pUI.GetSignpostIconFilename();
 			strFilename = string.Format("ui\\tutorials\\{0}", m_strFile);
 
-			m_pIconTexture = CTexture.LoadTexture(EAssetGroup.Tutorials , strFilename);
+			m_pIconTexture = CTexture.LoadTexture(EAssetGroup.FrontEndTemp , strFilename);
 
 			// build a sprite and material to draw the loaded texture with
 			m_IconMaterial = new CMaterial();
@@ -56,7 +56,7 @@ namespace LittleAcornsXNA
 		{
 			// Drops the loaded picture; m_pIconTexture still refers to it until the next Enter
 			// replaces it.
-			CAssetManager.FlushGroup(EAssetGroup.Tutorials);
+			CAssetManager.FlushGroup(EAssetGroup.FrontEndTemp);
 		}
 
 		public override void UpdateAndRender(float fTimeStep)
@@ -141,7 +141,7 @@ namespace LittleAcornsXNA
 							// Drawn at 0,0 because the caption's position and tilt come from the
 							// transform set above; the transform is cleared after so later drawing
 							// is unaffected.
-							font.RenderString(tstr, 0, 0, maxH, (uint)CFont.ERenderFlags.Left | (uint)CFont.ERenderFlags.Top, ref tcol);
+							font.RenderString(tstr, 0, 0, maxH, (int)CFont.ERenderFlags.Left | (int)CFont.ERenderFlags.Top, ref tcol);
 							CRender.Set2DXForm(null);
 						}
 					}
@@ -156,13 +156,13 @@ namespace LittleAcornsXNA
 				float fSlideDistBottom = fSlideDist * TransitionAnim(0, 1, 0.0f, false, out fTransOffset);
 				
 				float fArrowSize = 80;
-				bool pPressedNext = m_pUI.ArrowButton(m_xOKButton, CRender.Get2DRightX() - fArrowSize, CRender.Get2DBottomY() - fArrowSize + fSlideDistBottom, false, false, (uint)CFont.ERenderFlags.HCenter | (uint)CFont.ERenderFlags.VCenter);
+				bool pPressedNext = m_pUI.ArrowButton(m_xOKButton, CRender.Get2DRightX() - fArrowSize, CRender.Get2DBottomY() - fArrowSize + fSlideDistBottom, false, false, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter);
 				if (pPressedNext)
 				{
 					// Exit code is set before activating the back screen so whoever resumes can
 					// read it.
 					m_pUI.SetExitCode(EUIExitCode.Resume);
-					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Back);
+					m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
 				}
 			}
 		}

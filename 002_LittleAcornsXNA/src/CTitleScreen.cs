@@ -550,9 +550,9 @@ namespace LittleAcornsXNA
             float fButtonY = CRender.Get2DBottomY() - m_fYOffset - 110f;
 
             xXForm.Set(0f, fScale, fScale, (fButtonX) - fY, fButtonY + 52.5f, 0f, null);
-            xRenderBuffer.DrawSprite(xXForm, m_pUI.GetIcon(EUIIcon.ButtonA), 0xffffffff, 0f);
+            xRenderBuffer.DrawSprite(xXForm, m_pUI.GetIcon((int)EUIIcon.XboxButtonA), 0xffffffff, 0f);
             xXForm.Set(0f, 0.6f, 0.6f, (fButtonX) - 105.0f - fY, fButtonY + 45f, 0f, null);
-            xRenderBuffer.DrawSprite(xXForm, m_pUI.GetIcon(EUIIcon.Dpad), 0xffffffff, 0f);
+            xRenderBuffer.DrawSprite(xXForm, m_pUI.GetIcon((int)EUIIcon.XboxThumbStick), 0xffffffff, 0f);
 
             m_pMainFont.RenderString("1-UP", (fButtonX) - 52.5f - fY, fButtonY - 25f, 65f, 17, ref xTitleColour);
 
@@ -560,7 +560,7 @@ namespace LittleAcornsXNA
 
             m_pMainFont.RenderString("2-UP", CRender.Get2DLeftX() + m_fXOffset + 20.0f + 52.5f + fY, fButtonY - 25f, 65f, 17, ref xTitleColour);
             xXForm.Set(0f, 1f, 1f, CRender.Get2DLeftX() + m_fXOffset + 70.0f + fY, fButtonY + 40f, 0f, null);
-            xRenderBuffer.DrawSprite(xXForm, m_pUI.GetIcon(EUIIcon.Start), 0xffffffff, 0f);
+            xRenderBuffer.DrawSprite(xXForm, m_pUI.GetIcon((int)EUIIcon.XboxButtonStart), 0xffffffff, 0f);
 
             if (m_bCoopSignedIn)
             {
@@ -665,7 +665,7 @@ namespace LittleAcornsXNA
                 // apart from fading in, they rise by 0.7 per second up to 1.
                 m_fRayAlpha = CMath.Min(m_fRayAlpha, GetUnsmoothedFadeValue());
             }
-            else if (GetState() != EUIScreenState.FadingIn)
+            else if (GetState() != EUIScreenState.Entering)
             {
                 m_fRayAlpha = CMath.Min(1f, m_fRayAlpha + fTimeStep * 0.7f);
             }
@@ -799,59 +799,59 @@ namespace LittleAcornsXNA
             // report a press.
             if (bHelp)
             {
-                m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.ForceNew);
+                m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.PushScreen);
             }
             else if (bShop)
             {
-                m_pUI.ActivateScreen(EUIScreen.About, EUIActivateType.ForceNew);
+                m_pUI.ActivateScreen(EUIScreen.About, EUIActivateType.PushScreen);
             }
             else if (bOptions)
             {
-                m_pUI.ActivateScreen(EUIScreen.Options, EUIActivateType.ForceNew);
+                m_pUI.ActivateScreen(EUIScreen.Options, EUIActivateType.PushScreen);
             }
             else if (bCredits)
             {
                 CAnalytics.LogEvent("ViewCredits");
                 m_pUI.SetExitCode(EUIExitCode.CreditsScreen);
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Credits);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
             }
             else if (bStart)
             {
                 if (!bStartLevel1)
                 {
                     m_pUI.SetExitCode(EUIExitCode.StartLevel);
-                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Credits);
+                    m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
                 }
                 else
                 {
-                    m_pUI.ActivateScreen(EUIScreen.LevelSelect, EUIActivateType.ForceNew);
+                    m_pUI.ActivateScreen(EUIScreen.LevelSelect, EUIActivateType.PushScreen);
                 }
             }
             else if (bAchievements)
             {
                 CAnalytics.LogEvent("ViewAchievements");
-                m_pUI.ActivateScreen(EUIScreen.Achievements, EUIActivateType.ForceNew);
+                m_pUI.ActivateScreen(EUIScreen.Achievements, EUIActivateType.PushScreen);
             }
             else if (bLeaderboards)
             {
                 CAnalytics.LogEvent("ViewLeaderboards");
-                m_pUI.ActivateScreen(EUIScreen.Leaderboards, EUIActivateType.ForceNew);
+                m_pUI.ActivateScreen(EUIScreen.Leaderboards, EUIActivateType.PushScreen);
             }
             else if (bContinue)
             {
                 CAnalytics.LogEvent("ViewGameProgress");
                 m_pUI.SetExitCode(EUIExitCode.ToProgressTree);
-                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Credits);
+                m_pUI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
             }
             else if (bCustomize)
             {
                 CGameSounds.Play(EGameSound.Select, 1f, 1f);
                 CAnalytics.LogEvent("CustomizeSquirrel");
-                m_pUI.ActivateScreen(EUIScreen.Customization, EUIActivateType.ForceNew);
+                m_pUI.ActivateScreen(EUIScreen.Customization, EUIActivateType.PushScreen);
             }
             else if (bBuy)
             {
-                m_pUI.ActivateScreen(EUIScreen.Buy, EUIActivateType.ForceNew);
+                m_pUI.ActivateScreen(EUIScreen.Buy, EUIActivateType.PushScreen);
             }
         }
         

@@ -184,9 +184,9 @@ public class CUI
 
         // Materials are indexed by EUITexture, so the order of s_aTextures in SetupStaticData must
         // match that enum.
-        s_aMaterials = new CMaterial[(int)EUITexture.NUM_TEXTURES];
+        s_aMaterials = new CMaterial[(int)EUITexture.Count];
         m_apBackgrounds = new CTexture[2];
-        m_aIcons = new CSpriteDef[(int)EUIIcon.NUM_ICONS];
+        m_aIcons = new CSpriteDef[(int)EUIIcon.Max];
 
         m_pUISystem = new CUISystem();
         m_pMainFont = pFont;
@@ -200,7 +200,7 @@ public class CUI
         int i;
         bool bMip;
 
-        for (i = 0; i < (int)EUITexture.NUM_TEXTURES; i++)
+        for (i = 0; i < (int)EUITexture.Count; i++)
         {
             bMip = s_aTextures[i].bMipMapForHiRes;
 
@@ -212,7 +212,7 @@ public class CUI
             }
 
             s_aMaterials[i] = new CMaterial();
-            s_aMaterials[i].m_Texture = CTexture.LoadTexture(EAssetGroup.GlobalUI, s_aTextures[i].szFileName, bMip);
+            s_aMaterials[i].m_Texture = CTexture.LoadTexture(EAssetGroup.FrontEnd, s_aTextures[i].szFileName, bMip);
             s_aMaterials[i].m_eBlendMode = s_aTextures[i].eBlend;
             s_aMaterials[i].m_bUWrap = s_aMaterials[i].m_bVWrap = s_aTextures[i].bUVWrap;
 
@@ -229,7 +229,7 @@ public class CUI
             s_aMaterials[(int)EUITexture.BabySquirrel].m_eShader = EShader.EShader_Default;
         }
 
-        for (i = 0; i < (int)EUIIcon.NUM_ICONS; i++)
+        for (i = 0; i < (int)EUIIcon.Max; i++)
         {
             m_aIcons[i] = new CSpriteDef();
         }
@@ -392,7 +392,7 @@ public class CUI
             40,
             212
         );
-        m_aIcons[(int)EUIIcon.Tick].Init(
+        m_aIcons[(int)EUIIcon.SmallTick].Init(
             s_aMaterials[(int)EUITexture.Icons],
             188,
             190,
@@ -403,7 +403,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.SkipVideo].Init(
-            s_aMaterials[(int)EUITexture.SkipVid],
+            s_aMaterials[(int)EUITexture.SkipVideo],
             0,
             0,
             64,
@@ -412,8 +412,8 @@ public class CUI
             32
         );
 
-        m_aIcons[(int)EUIIcon.Help].Init(
-            s_aMaterials[(int)EUITexture.Help],
+        m_aIcons[(int)EUIIcon.HelpButton].Init(
+            s_aMaterials[(int)EUITexture.HelpButton],
             0,
             0,
             64,
@@ -422,8 +422,8 @@ public class CUI
             32
         );
 
-        m_aIcons[(int)EUIIcon.ShopIcon].Init(
-            s_aMaterials[(int)EUITexture.Shop],
+        m_aIcons[(int)EUIIcon.ShopButton].Init(
+            s_aMaterials[(int)EUITexture.ShopButton],
             0,
             22,
             64,
@@ -453,7 +453,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.TapMe].Init(
-            s_aMaterials[(int)EUITexture.Rays256],
+            s_aMaterials[(int)EUITexture.TapMe],
             0,
             0,
             128,
@@ -503,7 +503,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.SingleStar].Init(
-            s_aMaterials[(int)EUITexture.UIStarsatlas],
+            s_aMaterials[(int)EUITexture.Icons],
             0,
             0,
             80,
@@ -513,7 +513,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.HappyFamily].Init(
-            s_aMaterials[(int)EUITexture.UIStarsatlas],
+            s_aMaterials[(int)EUITexture.Icons],
             0,
             87,
             80,
@@ -523,7 +523,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.SkipIcon].Init(
-            s_aMaterials[(int)EUITexture.UIStarsatlas],
+            s_aMaterials[(int)EUITexture.Icons],
             0,
             176,
             80,
@@ -533,7 +533,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.StarV].Init(
-            s_aMaterials[(int)EUITexture.UIStarsatlas],
+            s_aMaterials[(int)EUITexture.Icons],
             82,
             96,
             224,
@@ -543,7 +543,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.StarInvertedV].Init(
-            s_aMaterials[(int)EUITexture.UIStarsatlas],
+            s_aMaterials[(int)EUITexture.Icons],
             82,
             0,
             224,
@@ -553,7 +553,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.UIButtonRect].Init(
-            s_aMaterials[(int)EUITexture.UIStarsatlas],
+            s_aMaterials[(int)EUITexture.Icons],
             10,
             282,
             60,
@@ -563,7 +563,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.TrueAcorns].Init(
-            s_aMaterials[(int)EUITexture.UIStarsatlas],
+            s_aMaterials[(int)EUITexture.Icons],
             0,
             342,
             115,
@@ -582,7 +582,7 @@ public class CUI
 
         m_pUISystem.RegisterScreen(new COptionsScreen(this), (int)EUIScreen.Options);
         m_pUISystem.RegisterScreen(new CCreditsScreen(this), (int)EUIScreen.Credits);
-        m_pUISystem.RegisterScreen(new CCustomizationScreen(this), (int)EUIScreen.Customize);
+        m_pUISystem.RegisterScreen(new CCustomizationScreen(this), (int)EUIScreen.Customization);
         m_pUISystem.RegisterScreen(new CConfirmationDialogScreen(this), (int)EUIScreen.ConfirmationDialog);
 
         m_pUISystem.RegisterScreen(new CProgressTreeScreen(this), (int)EUIScreen.ProgressTree);
@@ -592,11 +592,11 @@ public class CUI
         m_pUISystem.RegisterScreen(new CIntroMovieScreen(this), (int)EUIScreen.IntroMovie);
         m_pUISystem.RegisterScreen(new CIntroControlsScreen(this), (int)EUIScreen.IntroControls);
 
-        m_pUISystem.RegisterScreen(new CAchievementScreen(this), (int)EUIScreen.AchievementList);
-        m_pUISystem.RegisterScreen(new CLeaderboardScreen(this), (int)EUIScreen.LeaderboardList);
+        m_pUISystem.RegisterScreen(new CAchievementScreen(this), (int)EUIScreen.Achievements);
+        m_pUISystem.RegisterScreen(new CLeaderboardScreen(this), (int)EUIScreen.Leaderboards);
 
-        m_pUISystem.RegisterScreen(new CBuyScreen(this), (int)EUIScreen.UpgradeWindow);
-        m_pUISystem.RegisterScreen(new CAboutScreen(this), (int)EUIScreen.AboutWindow);
+        m_pUISystem.RegisterScreen(new CBuyScreen(this), (int)EUIScreen.Buy);
+        m_pUISystem.RegisterScreen(new CAboutScreen(this), (int)EUIScreen.About);
 
         m_pUISystem.RegisterScreen(new CShopScreen(this), (int)EUIScreen.Shop);
 
@@ -661,7 +661,7 @@ public class CUI
     private void SetupStaticData()
     {
         // Entry order must follow EUITexture, as materials and icons are looked up by enum index.
-        s_aTextures = new SUITexture[(int)EUITexture.NUM_TEXTURES] {
+        s_aTextures = new SUITexture[(int)EUITexture.Count] {
             new SUITexture("ui\\buttonrect",             true,   false,  EBlendMode.Standard,   false),
             new SUITexture("ui\\buttonrect_lit",         true,   false,  EBlendMode.Standard,   false),
             new SUITexture("ui\\levelselectbuttons",            true,   false,  EBlendMode.Add,        false),
@@ -691,10 +691,14 @@ public class CUI
             new SUITexture("ui\\XboxButtons",           true,   true,   EBlendMode.Add,        false),
             new SUITexture("ui\\chooser_background_lozenge",           true,   true,   EBlendMode.Add,        false),
             new SUITexture("ui\\happyCoupleSprites",           true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\rayburstx",             true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\rayburst256",           true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\rayburstdiamond",       true,   true,   EBlendMode.Add,        false),
+            new SUITexture("ui\\lavaburst",             true,   true,   EBlendMode.Add,        false),
         };
 
         // Indexed by EUIColour, so the order must follow that enum.
-        s_avColours = new SVector[(int)EUIColour.NUM_COLOURS] {
+        s_avColours = new SVector[(int)EUIColour.Count] {
             new SVector(1.0f, 1.0f,     1.0f,   1.0f),
             new SVector(1.0f, 0.8f,     0.2f,   1.0f),
             new SVector(1.0f, 1.0f,     0.0f,   1.0f),
@@ -706,7 +710,7 @@ public class CUI
         };
 
         // Indexed by EUIFontSize, smallest to largest; the order must follow that enum.
-        s_afSizes = new float[(int)EUIFontSize.NUM_SIZES] {
+        s_afSizes = new float[(int)EUIFontSize.Count] {
             25.0f,
             35.0f,
             38.0f,
@@ -967,7 +971,7 @@ public class CUI
             uint shadowColour = CRender.RGBA(1f, 1f, 1f, 0.15f);
             rb.DrawSprite(iconForm, GetIcon((int)EUIIcon.IAPSwirl), shadowColour, 0);
 
-            m_bIAPButtonPressed = ArrowButton(m_IAPButton, xpos, ypos, false, false, (int)EUIIcon.ShopIcon);
+            m_bIAPButtonPressed = ArrowButton(m_IAPButton, xpos, ypos, false, false, (int)EUIIcon.ShopButton);
         }
     }
 
@@ -985,7 +989,7 @@ public class CUI
     public void ActivateScreen(EUIScreen eScreen, EUIActivateType eType)
     {
         // A Swap keeps the previous exit code; every other activation clears it.
-        if (eType != EUIActivateType.Swap)
+        if (eType != EUIActivateType.Exit)
         {
             SetExitCode(EUIExitCode.None);
         }
@@ -998,7 +1002,7 @@ public class CUI
 
         m_bKeepIAPIconDuringTransition = false;
 
-        if (eType == EUIActivateType.Over)
+        if (eType == EUIActivateType.PushScreen)
         {
             CUIScreen dScreen = ((CUIScreen)m_pUISystem.GetScreen((int)eScreen));
 
@@ -1009,7 +1013,7 @@ public class CUI
         }
 
         // Popping back keeps the icon visible, since the screen underneath was already showing it.
-        if (eType == EUIActivateType.Pop)
+        if (eType == EUIActivateType.PopScreen)
         {
             m_bKeepIAPIconDuringTransition = true;
         }
@@ -1039,9 +1043,9 @@ public class CUI
     {
         if (m_bBackdropChanged)
         {
-            // Each backdrop buffer owns its own asset group (Level_0 plus 0 or 1), so flushing it
+            // Each backdrop buffer owns its own asset group (FrontEndBackdropOne plus 0 or 1), so flushing it
             // frees only the texture that is about to be replaced.
-            int iAssetGroup = (int)EAssetGroup.Level_0 + m_iCurrentBackdropBuffer;
+            int iAssetGroup = (int)EAssetGroup.FrontEndBackdropOne + m_iCurrentBackdropBuffer;
             CAssetManager.FlushGroup((EAssetGroup)iAssetGroup);
 
             string path = string.Format("levels\\{0}\\background.png", m_pGameData.GetStyleName(m_iDestStyle));
@@ -1084,7 +1088,7 @@ public class CUI
         // screen-height apart horizontally.
         float scale = fHeight / 1024f;
 
-        uint colour = CRender.RGBA();
+        uint colour = CRender.RGBA(1.0f, 1.0f, 1.0f, 1.0f);
         CXForm2D form = new CXForm2D();
 
         SwitchTexture();
@@ -1142,7 +1146,7 @@ public class CUI
         CSpriteDef def = new CSpriteDef();
         float scale = fHeight / 1024f;
 
-        uint colour = CRender.RGBA();
+        uint colour = CRender.RGBA(1.0f, 1.0f, 1.0f, 1.0f);
         CXForm2D form = new CXForm2D();
 
         float spriteHeightCut = 150;
@@ -1301,7 +1305,7 @@ public class CUI
 
         cd.SetupDialog(szTitle, szMessage, szDetails, buttonType);
 
-        ActivateScreen(EUIScreen.ConfirmationDialog, EUIActivateType.Over);
+        ActivateScreen(EUIScreen.ConfirmationDialog, EUIActivateType.PushScreen);
     }
 
     //Values: fTexRadius: Size of arc from corner
@@ -1421,8 +1425,8 @@ public class CUI
     public bool Button(CButtonState pState, string szText, float fX, float fY, float fW, float fH, float fA, uint uButtonFlags = 0)
     {
 
-        bool bButtonSmallText = ((uButtonFlags & (uint)EButtonFlags.SmallText) != 0);
-        bool bButtonFlat = ((uButtonFlags & (uint)EButtonFlags.Flat) != 0);
+        bool bButtonSmallText = ((uButtonFlags & (uint)EUIButtonFlags.SmallText) != 0);
+        bool bButtonFlat = ((uButtonFlags & (uint)EUIButtonFlags.YellowText) != 0);
 
         bool hit = false;
 
@@ -1449,7 +1453,7 @@ public class CUI
 
         //Render text
         float fTextSize = bButtonSmallText ? GetFontSize(EUIFontSize.Normal) : GetFontSize(EUIFontSize.Button);
-        if ((uButtonFlags & (uint)EButtonFlags.NarrowButton) > 0)
+        if ((uButtonFlags & (uint)EUIButtonFlags.NarrowButton) > 0)
         {
             fTextSize = 60;
         }
@@ -1460,7 +1464,7 @@ public class CUI
 
         float length = m_pMainFont.GetStringLength(szText, fTextSize);
         float maxLength = 1000f;
-        if ((uButtonFlags & ((uint)EButtonFlags.Left | (uint)EButtonFlags.Right | (uint)EButtonFlags.Tick | (uint)EButtonFlags.Cross)) > 0)
+        if ((uButtonFlags & ((uint)EUIButtonFlags.Left | (uint)EUIButtonFlags.Right | (uint)EUIButtonFlags.Tick | (uint)EUIButtonFlags.Cross)) > 0)
         {
             // Buttons with side icons (arrows, tick or cross) keep 110 pixels clear for the icon
             // instead of the usual 25.
@@ -1495,7 +1499,7 @@ public class CUI
 
                 // Blocking buttons report a hit only when the press animation ends, about a
                 // quarter of a second after the tap, so the feedback plays before the action.
-                if ((uButtonFlags & (uint)(EButtonFlags.Blocking)) > 0)
+                if ((uButtonFlags & (uint)(EUIButtonFlags.AnimBeforePress)) > 0)
                 {
                     hit = true;
                 }
@@ -1508,10 +1512,10 @@ public class CUI
         float deltaPad_u = 0;
         float deltaPad_d = 0;
 
-        if ((uButtonFlags & (uint)EButtonFlags.DeltaPad_l) > 0) deltaPad_l = 40f;
-        if ((uButtonFlags & (uint)EButtonFlags.DeltaPad_r) > 0) deltaPad_r = 40f;
-        if ((uButtonFlags & (uint)EButtonFlags.DeltaPad_u) > 0) deltaPad_u = 40f;
-        if ((uButtonFlags & (uint)EButtonFlags.DeltaPad_d) > 0) deltaPad_d = 40f;
+        if ((uButtonFlags & (uint)EUIButtonFlags.ExtendLeft) > 0) deltaPad_l = 40f;
+        if ((uButtonFlags & (uint)EUIButtonFlags.ExtendRight) > 0) deltaPad_r = 40f;
+        if ((uButtonFlags & (uint)EUIButtonFlags.ExtendUp) > 0) deltaPad_u = 40f;
+        if ((uButtonFlags & (uint)EUIButtonFlags.ExtendDown) > 0) deltaPad_d = 40f;
 
         //Input test
         for (int touchId = -1; touchId < 1; touchId++)
@@ -1520,7 +1524,7 @@ public class CUI
 
             bool kbOrGamePad = false;
 
-            if ((uButtonFlags & (uint)EButtonFlags.Select) > 0)
+            if ((uButtonFlags & (uint)EUIButtonFlags.Select) > 0)
             {
                 kbOrGamePad = CInput.KeyPressed(EKeys.ActionPause);
             }
@@ -1556,7 +1560,7 @@ public class CUI
                     if (bButtonPressed)
                     {
                         bool bDoTransition = true;
-                        if (((uButtonFlags & (uint)(EButtonFlags.Blocking)) == 0))
+                        if (((uButtonFlags & (uint)(EUIButtonFlags.AnimBeforePress)) == 0))
                         {
                             hit = true;
                         }
@@ -1582,7 +1586,7 @@ public class CUI
                         {
                             CGameSounds.Play((EGameSound)pState.iOverrideSFX);
                         }
-                        else if (bButtonSmallText || (uButtonFlags & (uint)EButtonFlags.SmallSound) > 0 || bBackward == true)
+                        else if (bButtonSmallText || (uButtonFlags & (uint)EUIButtonFlags.NavigateSFX) > 0 || bBackward == true)
                         {
                             CGameSounds.Play(EGameSound.Navigate);
                         }
@@ -1632,15 +1636,15 @@ public class CUI
         CRender.Set2DXForm(form);
         // The box is drawn centred on the origin because the transform set just before places it
         // at (fX, fY) and applies the press scale.
-        DrawBox(bHighlight ? EUITexture.ButtonRect_Lit : EUITexture.ButtonRect, -((fW + padding) * 0.5f), -((fH + padding) * 0.5f), fW + padding, fH + padding, 32, CRender.ReplaceAlpha(greyMask, fA));
+        DrawBox(bHighlight ? EUITexture.ButtonRectLit : EUITexture.ButtonRect, -((fW + padding) * 0.5f), -((fH + padding) * 0.5f), fW + padding, fH + padding, 32, CRender.ReplaceAlpha(greyMask, fA));
 
         //UV Box
         form.Set(0.0f, fReverseScale, fScale, fX, fY, 0);
         CRender.Set2DXForm(form);
-        if ((uButtonFlags & (uint)(EButtonFlags.Tick | EButtonFlags.Cross)) > 0)
+        if ((uButtonFlags & (uint)(EUIButtonFlags.Tick | EUIButtonFlags.Cross)) > 0)
         {
             float fDir = -1f; //flip cross
-            if ((uButtonFlags & (uint)EButtonFlags.Tick) > 0) fDir = 1f;
+            if ((uButtonFlags & (uint)EUIButtonFlags.Tick) > 0) fDir = 1f;
             fDir *= fReverseScale;
 
             uint iconColour = (uint)(pState.bGreyed ? 0xFF404040 : 0xFFFFFFFF);
@@ -1655,7 +1659,7 @@ public class CUI
                 fY, // Pos Y
                 0);
 
-            rb.DrawSprite(form, GetIcon((int)EUIIcon.Tick), CRender.ReplaceAlpha(iconColour, fAlpha), 0);
+            rb.DrawSprite(form, GetIcon((int)EUIIcon.SmallTick), CRender.ReplaceAlpha(iconColour, fAlpha), 0);
 
             form.Set(
                 0.0f, // Rotation
@@ -1671,10 +1675,10 @@ public class CUI
         }
 
         //render arrow
-        if ((uButtonFlags & (uint)(EButtonFlags.Left | EButtonFlags.Right)) > 0)
+        if ((uButtonFlags & (uint)(EUIButtonFlags.Left | EUIButtonFlags.Right)) > 0)
         {
             float fDir = 1f; //flip left
-            if ((uButtonFlags & (uint)EButtonFlags.Left) > 0) fDir = -1f;
+            if ((uButtonFlags & (uint)EUIButtonFlags.Left) > 0) fDir = -1f;
             fDir *= fReverseScale;
 
             uint iconColour = (uint)(pState.bGreyed ? 0xFF404040 : 0xFFFFFFFF);
@@ -1708,7 +1712,7 @@ public class CUI
             CRender.Set2DXForm(form);
         }
 
-        m_pMainFont.RenderString(szText, 0, 0, fTextSize, (int)EAlign.X_Centre | (int)EAlign.Y_Centre, ref vT, float.MaxValue);
+        m_pMainFont.RenderString(szText, 0, 0, fTextSize, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref vT, float.MaxValue);
 
         // Clears the transform so later 2D drawing is not offset by this button.
         CRender.Set2DXForm(null);
@@ -1726,7 +1730,7 @@ public class CUI
 
         // These icons delay the hit until the press animation ends; other icons report a hit on
         // the frame they are tapped.
-        bool isIAP = (iIcon == (int)EUIIcon.SkipVideo || iIcon == (int)EUIIcon.Help || iIcon == (int)EUIIcon.ShopIcon || iIcon == (int)EUIIcon.BigFatCheatIcon);
+        bool isIAP = (iIcon == (int)EUIIcon.SkipVideo || iIcon == (int)EUIIcon.HelpButton || iIcon == (int)EUIIcon.ShopButton || iIcon == (int)EUIIcon.BigFatCheatIcon);
 
         bool bInputEnabled = false;
         if (dScreen != null)
@@ -1821,7 +1825,7 @@ public class CUI
         fScale = fScale + CMath.Sin(pState.fPressAnim * CMath.Pi()) * 0.1f;
         colour = colour.Lerp(colourHit, pState.fPressAnim);
 
-        if (iIcon == (int)EUIIcon.ShopIcon)
+        if (iIcon == (int)EUIIcon.ShopButton)
         {
             // The shop and cheat icons pulse up to 15% smaller and rock by up to 10 degrees of
             // rotation, driven by the backdrop scroll timer.
@@ -1868,7 +1872,7 @@ public class CUI
     {
         SVector vTitle = GetColour(EUIColour.PlainText);
         float fMid = CRender.Get2DCentreX();
-        m_pTitleFont.RenderString(szText, fMid, fY, GetFontSize(EUIFontSize.Large), (int)EAlign.X_Centre, ref vTitle, float.MaxValue);
+        m_pTitleFont.RenderString(szText, fMid, fY, GetFontSize(EUIFontSize.Large), (int)CFont.ERenderFlags.HCenter, ref vTitle, float.MaxValue);
     }
 
     public void TitleEx(string szText, float fX, float fY, int eAlign)

@@ -81,14 +81,19 @@ namespace LittleAcornsXNA
         }
 
         /// <summary>
-        /// CUISystem calls this on the showing screen when another is activated: the fade-out
-        /// starts.
+        /// CUISystem calls this on the current screen when another is activated: a showing screen
+        /// starts its fade-out, while one that was never entered (pushed without activation) or
+        /// has already finished exits at once, so it is not drawn again.
         /// </summary>
         public override void OnExit()
         {
-            if (GetState() != EUIScreenState.Finished)
+            if (GetState() == EUIScreenState.Entering || GetState() == EUIScreenState.Active)
             {
                 SetMenuState(EUIScreenState.Exiting);
+            }
+            else if (GetState() != EUIScreenState.Exiting)
+            {
+                base.Exit();
             }
         }
 

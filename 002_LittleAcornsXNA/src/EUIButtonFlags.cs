@@ -34,5 +34,16 @@ namespace LittleAcornsXNA
 
         // Shop
         BuyButton = (1 << 13),
+
+        // Icons drawn beside the text
+        Tick = (1 << 14),
+        Cross = (1 << 15),
+        Left = (1 << 16),
+        Right = (1 << 17),
+
+        NarrowButton = (1 << 18),
+        // Also pressed by the pause key
+        Select = (1 << 19),
+        Tappable = (1 << 20),
     };
 }

@@ -37,6 +37,35 @@ namespace LittleAcornsXNA
         XboxButtonStart,
         XboxThumbStick,
 
+        // Front end, results, level select and button icons set up by CUI.
+        Away,
+        End,
+        Here,
+        ProgressArrow,
+        ResAcornEmpty,
+        ResAcornFull,
+        ResMedal,
+        LevelAcornCollected,
+        LevelAcornEmpty,
+        LevelAcornFull,
+        LevelAcornBandwagon,
+        LevelMedal,
+        LevelMedalEmpty,
+        LevelTimer,
+        LevelConstructionSmall,
+        NewSeasonSmall,
+        RayBurstX,
+        RayBurst256,
+        RayBurstDiamond,
+        BigFatCheatIcon,
+        SingleStar,
+        HappyFamily,
+        SkipIcon,
+        StarV,
+        StarInvertedV,
+        UIButtonRect,
+        TrueAcorns,
+
         Max
     }
 }

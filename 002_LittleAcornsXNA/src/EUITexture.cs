@@ -31,6 +31,10 @@ namespace LittleAcornsXNA
         XboxButtons,
         Chooser,
         HappyCouple,
+        RayBurstX,
+        RayBurst256,
+        RayBurstDiamond,
+        LavaBurst,
 
         Count
     }

@@ -156,7 +156,22 @@ namespace LittleAcornsXNA
 			base.Draw(gameTime);
 		}
 
-        public void _OnExiting(object sender, System.EventArgs e)
+        /// <summary>
+        /// MonoGame's OnExiting and OnDeactivated raise the Exiting and Deactivated events, so the
+        /// handlers below are hooked here rather than to the events: their base calls raise the
+        /// events once, where hooked to the events they would raise them again and recurse.
+        /// </summary>
+        protected override void OnExiting(object sender, ExitingEventArgs args)
+        {
+            _OnExiting(sender, args);
+        }
+
+        protected override void OnDeactivated(object sender, EventArgs args)
+        {
+            _OnDeactivated(sender, args);
+        }
+
+        public void _OnExiting(object sender, ExitingEventArgs e)
         {
             CFile.Shutdown();
             CBase.Shutdown();

@@ -29,8 +29,8 @@ namespace TwoDeeXNA
         {
             s_Game = game;
 
-            CRender.Initialize(graphics);
             CAssetManager.Initialize(content);
+            CRender.Initialize(graphics);
             CSoundSystem.Initialize(content, MAX_SOUND_CHANNELS);
             CInput.Initialize();
             CLocaliser.LoadLocalisation(content, CultureInfo.CurrentCulture.Name);
