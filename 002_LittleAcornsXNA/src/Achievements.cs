@@ -187,6 +187,32 @@ namespace LittleAcornsXNA
 			CAchievementDef def = s_aAchiDefs[(int)eAchi];
 
 			bool bReportable = s_pGameData.IsFullVersion();
+
+			// Progress only moves forward, and stops at the target.
+			int iProgress = CMath.Min(bAbsolute ? iProgressCount : state.iLocalProgress + iProgressCount, def.iTargetProgress);
+			if (iProgress <= state.iLocalProgress)
+			{
+				return;
+			}
+
+			state.iLocalProgress = iProgress;
+
+			// Reaching the target unlocks it: Update posts it once the game is the full version,
+			// and only the full version announces it.
+			if (iProgress >= def.iTargetProgress)
+			{
+				state.bInSync = false;
+
+				if (bReportable && s_iNumQueuedPopups < s_asPopupQueue.Length)
+				{
+					if (s_iNumQueuedPopups == 0)
+					{
+						s_fPopupTimer = 1.0f;
+						CGameSounds.Play(EGameSound.Achievement, 1.0f, 1.0f);
+					}
+					s_asPopupQueue[s_iNumQueuedPopups++] = (int)eAchi;
+				}
+			}
 		}
 
 		//============================================================================

@@ -68,9 +68,7 @@ namespace LittleAcornsXNA
                 for (x = 0 ; x < m_iW ; x++)
                 {
                     int iTile = m_Map.GetTile(m_iX + x, m_iY + y);
-                    // Tile 2 is skipped here, while the later passes check 1 < iTile; a tile 2
-                    // would be written without space reserved for it.
-                    if (iTile > 2)
+                    if (iTile > 1)
                     {
                         // Single quad
                         iMaxVerts += 4;
