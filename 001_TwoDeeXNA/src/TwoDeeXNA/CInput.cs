@@ -100,7 +100,7 @@ namespace TwoDeeXNA
 			// Input is only detected when the game has focus
 			bool bTouchEnabled = CBase.IsFocused();
 
-			KeyboardState kb = Keyboard.GetState();
+			KeyboardState kbPlayerOne = Keyboard.GetState();
 
 			// Enum all controllers
 			// Map controllers onto device array
@@ -119,6 +119,9 @@ namespace TwoDeeXNA
 			// Keyboard and Gamepad 1-4
 			for (int iC = 0; iC < MAX_CONTROLLERS; ++iC) {
 				GamePadState padState = padStates[iC];
+				// The keyboard is player one's own: read for every slot, a key pressed on the title
+				// menu would also join controllers 2-4 as a co-op player.
+				KeyboardState kb = (iC == 0) ? kbPlayerOne : new KeyboardState();
 				
 				// Any nonzero stick deflection counts as pressed. There is no dead zone beyond
 				// what GamePad.GetState applies.

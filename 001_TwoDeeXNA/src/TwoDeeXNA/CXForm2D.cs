@@ -1,6 +1,7 @@
 namespace TwoDeeXNA {
 	/// <summary>
-	/// A 2D transform: rotation, then scale, then translation, composed under an optional parent.
+	/// A 2D transform: scale along its own axes, then rotation, then translation, composed under an
+	/// optional parent.
 	/// The rotation follows CMatrix.SetRotationZ. m_mtxWorld and m_fWorldZ are the results that
 	/// the renderers read.
 	/// </summary>
