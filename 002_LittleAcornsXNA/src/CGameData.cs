@@ -314,7 +314,7 @@ namespace LittleAcornsXNA
 
         protected void LoadLevelMetaData()
         {
-            XDocument xdoc = XDocument.Load("Content/levels/levelmeta.xml");
+            XDocument xdoc = XDocument.Load(TitleContainer.OpenStream("Content/levels/levelmeta.xml"));
             XElement meta = xdoc.Element("LevelMetaData");
             XElement levels = meta.Element("Levels");
 
