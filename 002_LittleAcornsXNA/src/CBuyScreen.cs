@@ -60,7 +60,9 @@ namespace LittleAcornsXNA
             float fCX       = CRender.Get2DCentreX();
 
             float fButtonW  = 230.0f;
-            float fFade     = TransitionAnim(0, 1, 0.0f, false);
+            // The buttons fade with the screen: the alpha comes out, the slide is not used here.
+            float fFade;
+            TransitionAnim(0, 1, 0.0f, false, out fFade);
 
             // The backdrop is scaled from an 800x480 layout to the current 2D area. Example: a
             // right edge of 1280 gives an x scale of 1.6.
