@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using LittleAcornsXNA;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using TwoDeeXNA;
 using Xunit;
@@ -54,7 +55,7 @@ namespace Tests
         /// <summary>Sets MonoGame's own focus flag (raising Activated/Deactivated as SDL would).</summary>
         public static void SetActive(bool bActive)
         {
-            object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s_Game);
+            object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
             platform.GetType().GetProperty("IsActive").SetValue(platform, bActive);
         }
 
@@ -72,7 +73,103 @@ namespace Tests
                 if (cond()) return;
                 g.RunOneFrame();
             }
-            Assert.Fail("timed out waiting for: " + what);
+            Assert.Fail("timed out waiting for: " + what + "; " + Describe());
+        }
+
+
+        public static string Describe() => $"state={G.GetGameState()} screen={Screen?.GetType().Name}/{Screen?.GetState()} " +
+            $"exit={UI?.GetExitCode()} fading={G.IsFading()} level={Data?.GetCurrentLevel()}";
+
+        public static CGameData Data => G.GetGameData();
+        public static CPlayerEntity Player => G.GetEntityManager().GetPlayer();
+        public static object CurrentButton => Field<object>(UI, "m_CurrentButton");
+        public static bool Settled => !G.IsFading() && Screen is CUIScreen s && s.CanAcceptInput();
+        static ETitleScreenState TitleState => Field<ETitleScreenState>(ScreenOf<CTitleScreen>(EUIScreen.Title), "m_eState");
+
+        /// <summary>Trial or full: the stand-in's answer changes, then the window regains focus,
+        /// where the game checks it again (Main._OnActivated).</summary>
+        public static void SetFullVersion(bool bFull)
+        {
+            Guide.IsTrialMode = !bFull;
+            SetActive(false);
+            SetActive(true);
+        }
+
+        /// <summary>Back to the title menu (signed in, save loaded) from wherever a test left the
+        /// game, through the exits the screens themselves use.</summary>
+        public static void ToTitleMenu()
+        {
+            Game.RunOneFrame();
+            ReleaseAll();
+            Until(() =>
+            {
+                var st = G.GetGameState();
+                if (UI == null || G.IsFading()) return false;
+                if (st == CGame.EGameState.InGame) { Press(Keys.Escape); return false; }
+                if (!Settled) return false;
+                if (st != CGame.EGameState.FrontEnd)
+                {
+                    UI.SetProgressTreeFromFE(true);
+                    UI.SetExitCode(EUIExitCode.QuitToTitleScreen);
+                    UI.ActivateScreen(EUIScreen.None, EUIActivateType.Exit);
+                    return false;
+                }
+                if (!On(EUIScreen.Title)) { UI.ActivateScreen(EUIScreen.Title, EUIActivateType.InitialScreen); return false; }
+                if (TitleState == ETitleScreenState.WaitForStart) { Press(Keys.Enter); return false; }
+                return TitleState == ETitleScreenState.Finish;
+            }, "title menu", 6000);
+            Frames(2);
+        }
+
+        /// <summary>Presses a key until the given button of the current screen is selected.</summary>
+        public static void NavTo(object button, Keys key)
+        {
+            for (int i = 0; i < 4 && CurrentButton != button; i++) Press(key);
+            Assert.Same(button, CurrentButton);
+        }
+
+        /// <summary>Title menu, then Start (straight into the level, or through level select),
+        /// until the squirrel is under control.</summary>
+        public static void EnterLevel(int iLevel)
+        {
+            ToTitleMenu();
+            Data.SetTargetLevel(-1);
+            Data.SetCurrentLevel(iLevel);
+            bool bSelect = Data.LevelUnlocked(1);
+            Press(Keys.Enter);
+            if (bSelect)
+            {
+                Until(() => On(EUIScreen.LevelSelect) && Settled, "level select");
+                Press(Keys.Space);
+            }
+            Until(() => G.GetGameState() == CGame.EGameState.InGame && Player.IsActive() && !G.IsFading(), "level " + iLevel);
+        }
+
+        /// <summary>Runs right to the exit, jumping now and then and reading the signposts on
+        /// the way, until the results screen shows. Returns the highest point reached (least Y).</summary>
+        public static float RunToExit()
+        {
+            float fMinY = float.MaxValue;
+            int i = 0;
+            Hold(Keys.Right);
+            Until(() =>
+            {
+                if (On(EUIScreen.Signpost))
+                {
+                    Release(Keys.Right);
+                    Until(() => Settled || !On(EUIScreen.Signpost), "signpost");
+                    if (On(EUIScreen.Signpost)) Press(Keys.Enter);
+                    Hold(Keys.Right);
+                }
+                if (G.GetGameState() == CGame.EGameState.InGame)
+                {
+                    fMinY = Math.Min(fMinY, Player.GetPosition().fY);
+                    if (++i == 30) Press(Keys.Space);
+                }
+                return On(EUIScreen.Results) && Settled;
+            }, "results screen", 4000);
+            ReleaseAll();
+            return fMinY;
         }
 
         public static void Hold(Keys k) { if (!s_Keys.Contains(k)) s_Keys.Add(k); }
@@ -87,7 +184,7 @@ namespace Tests
 
         public static CUISystem Sys => (CUISystem)typeof(CUI)
             .GetField("m_pUISystem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UI);
-        public static CUISystemScreen Screen => Sys.GetCurrentScreen();
+        public static CUISystemScreen Screen => UI == null ? null : Sys.GetCurrentScreen();
         public static T ScreenOf<T>(EUIScreen s) where T : CUISystemScreen => (T)Sys.GetScreen((int)s);
 
         /// <summary>Reads a private field of one of the game's objects.</summary>

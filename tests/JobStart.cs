@@ -1,4 +1,5 @@
 using LittleAcornsXNA;
+using TwoDeeXNA;
 using Xunit;
 using static Tests.GameDriver;
 
@@ -7,10 +8,14 @@ namespace Tests
     [Collection("Game")]
     public class JobStart
     {
+        // Job 1: the real game loads and shows its title; Start (Enter) signs in, picks the
+        // storage device and opens the menu.
         [Fact]
-        public void GameStartsAndReachesTheTitleScreen()
+        public void GameStartsAndReachesTheTitleMenu()
         {
-            Until(() => G != null && G.InFrontEnd() && On(EUIScreen.Title), "title screen");
+            ToTitleMenu();
+            Assert.True(G.InFrontEnd() && On(EUIScreen.Title));
+            Assert.NotNull(StorageDeviceManager.DeviceManager.Device);
         }
     }
 }

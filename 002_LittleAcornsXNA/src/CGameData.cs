@@ -424,6 +424,13 @@ namespace LittleAcornsXNA
 
                 gamedata.bBigFatCheat = m_bBigFatCheat;
             }
+            else
+            {
+                // A level never timed holds -1 (see Reset); a trial save keeps that, or loading it
+                // would give every level a best time of 0, which no run can beat.
+                for (int i = 0; i < NumLevels; i++)
+                    gamedata.aLevelState[i].fBestTime = -1.0f;
+            }
 
             // Level 0 is copied even in trial, so the default unlock survives a trial save.
             gamedata.aLevelState[0].bUnlocked = m_aLevelState[0].bUnlocked;
