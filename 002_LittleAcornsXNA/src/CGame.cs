@@ -697,7 +697,7 @@ namespace LittleAcornsXNA
 
         protected void UpdateInitialLoad()
         {
-            // The test uses RestoreFlagsProcessed, not InGame. Step Done clears that bit, so this
+            // The test uses Tombstoned, not InGame. Step Done clears that bit, so this
             // only stays true while a restore is still being worked through.
             bool restoreInGame = ((m_eRestoreFlags & ERestoreFlag.Tombstoned) > 0);
 

@@ -6,11 +6,8 @@ namespace LittleAcornsXNA
     /// Hedgehog enemy: walks along the ground, turns at walls and command tiles, and dies when
     /// the player lands on it or touches it while invincible.
     /// </summary>
-    public class CHedgehogEntity : CGroundEnemyEntity
+    public class CHedgehogEntity : CCaterpillarEntity
     {
-        protected CSpriteSet            m_xSprites;
-        protected CParticleEmitter      m_pDustParticles;
-
         /// <summary>
         /// Frames are indexed by EHedgehogSprite, and the count passed to Init is
         /// EHedgehogSprite.Count.
@@ -25,65 +22,18 @@ namespace LittleAcornsXNA
 
         public CHedgehogEntity( CEntityManager mgr, CEntityInstanceData inst ) : base( mgr, inst )
         {
-            SetCollisionBounds( 28, 28, 28, 28 );
-            m_fVisCheckRadius = 64;
-            m_fSpeed = inst.GetSpeed();
-
-            m_xSprites = new CSpriteSet();
         }
 
+        /// <summary>
+        /// Walks, turns, kills and throws dust as the caterpillar does; only its sprites and
+        /// collision bounds are its own.
+        /// </summary>
         public override void Init()
         {
-            // The enemy is initialised before base.Init, as in the other ground enemies.
-            m_Enemy.Init( this );
             base.Init();
-            m_fSpeedScale = 80;
             m_xSprites.Init( m_Manager.GetEntityMaterial( EEntityTexture.EnemyHedgehog ), g_aHedgehogFrames, (int)EHedgehogSprite.Count );
 
-            // A negative placed X scale gives a positive direction, as for the caterpillar.
-            m_fDirection = ( m_InstanceData.GetXForm().m_fXScale < 0 ) ? 1 : -1;
-            m_fJumpVelocity = 0;
-
-            m_pDustParticles = new CParticleEmitter( m_Manager, m_Manager.GetParticleDef( EParticleDef.LandingDust ), m_vPos );
-
             SetCollisionBounds( 28, 28, 36, 0 );
-        }
-
-        public override bool Update( float fTimeStep )
-        {
-            if( !m_Enemy.InternalUpdate( fTimeStep ) )
-                return false;
-
-            base.Update( fTimeStep );
-            if( m_Enemy.GetState() == EnemyState.Active )
-            {
-                if( m_bVisCheck == true )
-                {
-                    EPlayerEnemyCollision eRetVal = m_Manager.GetPlayer().EnemyCollisionTest( this, true, true );
-                    if( eRetVal == EPlayerEnemyCollision.KillJumpOn || eRetVal == EPlayerEnemyCollision.KillInvuln )
-                        m_Enemy.SetDead( false );
-
-                    if( m_Enemy.GetState() != EnemyState.Dying )
-                    {
-                        CPlayerEntity player2 = m_Manager.GetSecondPlayer();
-                        if( player2 != null )
-                        {
-                            eRetVal = player2.EnemyCollisionTest( this, true, true );
-                            if( eRetVal == EPlayerEnemyCollision.KillJumpOn || eRetVal == EPlayerEnemyCollision.KillInvuln )
-                                m_Enemy.SetDead( false );
-                        }
-                    }
-                }
-
-                // Dust when landing after more than 0.1 s in the air.
-                if( m_bOnGround == true && m_fTimeAirborne > 0.1f )
-                {
-                    m_pDustParticles.SetPosition( m_vPos );
-                    m_pDustParticles.Trigger();
-                }
-            }
-            m_pDustParticles.Update( fTimeStep, 1.0f );
-            return true;
         }
 
         public override void Render()

@@ -35,6 +35,12 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// </summary>
         public static void Update()
         {
+            // Most frames have nothing pending: no new list is made for them.
+            if (s_Pending.Count == 0)
+            {
+                return;
+            }
+
             List<CAsyncResult> ready = s_Pending;
             s_Pending = new List<CAsyncResult>();
 
