@@ -2,8 +2,9 @@ namespace TwoDeeXNA {
 	/// <summary>
 	/// A 2D transform: scale along its own axes, then rotation, then translation, composed under an
 	/// optional parent.
-	/// The rotation follows CMatrix.SetRotationZ. m_mtxWorld and m_fWorldZ are the results that
-	/// the renderers read.
+	/// The rotation is in degrees, positive clockwise on screen (y down): a point (x, y) turns to
+	/// (x cos - y sin, x sin + y cos). m_mtxWorld and m_fWorldZ are the results that the renderers
+	/// read.
 	/// </summary>
 	public class CXForm2D {
 		public float m_fRot;
@@ -48,12 +49,12 @@ namespace TwoDeeXNA {
 			m_fY = fY;
 			m_fZ = fZ;
 
-			float s = CMath.Sin( fRot );
-			float c = CMath.Cos( fRot );
+			float s = CMath.Sin( CMath.DegToRad( fRot ) );
+			float c = CMath.Cos( CMath.DegToRad( fRot ) );
 			SMatrix2D xLocal;
 			xLocal.m00 = c * fXScale;
-			xLocal.m01 = -s * fXScale;
-			xLocal.m10 = s * fYScale;
+			xLocal.m01 = s * fXScale;
+			xLocal.m10 = -s * fYScale;
 			xLocal.m11 = c * fYScale;
 			xLocal.m20 = fX;
 			xLocal.m21 = fY;

@@ -1,6 +1,6 @@
 // Stand-in for XNA 4.0's Gamer (an Xbox LIVE profile): a gamertag, and the list of profiles
-// signed in on this machine, which holds the one local profile once
-// GamerServicesDispatcher.Initialize has run.
+// signed in on this machine, which holds the local profile of player one
+// once GamerServicesDispatcher.Initialize has run, and those that Guide.ShowSignIn signs in.
 using System.Collections.Generic;
 
 namespace Microsoft.Xna.Framework.GamerServices

@@ -1,9 +1,10 @@
 // Stand-in for XNA 4.0's Guide (Xbox LIVE guide): it has no window. The game is unpaid (trial)
 // unless a test says otherwise, the guide is never visible, a message box completes on a later
-// GamerServicesDispatcher.Update with no button chosen, and the marketplace and sign-in panes
-// change nothing.
+// GamerServicesDispatcher.Update with no button chosen, and the marketplace changes nothing.
+// Sign-in signs a local profile in on each connected controller that has none.
 using System;
 using System.Collections.Generic;
+using Microsoft.Xna.Framework.Input;
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
@@ -27,10 +28,18 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         /// <summary>
-        /// The local profile signed in at GamerServicesDispatcher.Initialize; no one else can.
+        /// Signs a local profile in, raising SignedInGamer.SignedIn, on each connected controller
+        /// that has none; the guide closes at once.
         /// </summary>
         public static void ShowSignIn(int paneCount, bool onlineOnly)
         {
+            for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
+            {
+                if (GamePad.GetState(i).IsConnected && Gamer.SignedInGamers[i] == null)
+                {
+                    SignedInGamer.SignIn(new SignedInGamer(Environment.UserName + " " + ((int)i + 1), i));
+                }
+            }
         }
 
         public static IAsyncResult BeginShowMessageBox(string title, string text, IEnumerable<string> buttons,

@@ -1,4 +1,4 @@
-// Stand-in for XNA 4.0's SignedInGamer (a profile signed in on this machine): the one local
+// Stand-in for XNA 4.0's SignedInGamer (a profile signed in on this machine): a local
 // profile. Its achievements awarded are held for the run and come back as earned; its leaderboard
 // writer posts to the stand-in's boards. Asynchronous calls complete on a later
 // GamerServicesDispatcher.Update. No one signs out, so SignedOut is never raised.
