@@ -14,7 +14,12 @@ The silent ADPCM music source src/music_silence.wav was made with
 and the silent PCM sound src/silence.wav with
     sox -n -r 22050 -c 1 -b 16 src/silence.wav trim 0 0.1
 (this script makes both itself if sox is on the PATH and they are missing).
+The font page src/fontpage.png holds the printable ASCII characters, white on transparent,
+drawn from DejaVu Sans Mono with ImageMagick (Debian packages imagemagick and
+fonts-dejavu-core); this script draws it if it is missing (delete it to draw it again).
 """
+import colorsys
+import hashlib
 import os
 import shutil
 import struct
@@ -86,9 +91,29 @@ FONT_PAGE = "fontpage_0.png"
 FONT_PAGE_TEXTURES = sorted({f.rsplit("/", 1)[0] + "/" + FONT_PAGE[:-4] for f in FONTS})
 
 TEXTURES = []
-for n in ENTITY_TEXTURES + UI_TEXTURES + OTHER_TEXTURES + FONT_PAGE_TEXTURES:
+for n in ENTITY_TEXTURES + UI_TEXTURES + OTHER_TEXTURES:
     if n not in TEXTURES:
         TEXTURES.append(n)
+
+# Each texture is one flat colour of its own, from a hash of its name; the full-screen
+# backdrops are dark so that what is drawn over them shows, and the plain and lit (selected)
+# button are set apart by hand.
+BACKDROPS = ["ui/loadingbg"] + ["levels/%s/%s" % (s, n) for s in STYLES
+                                for n in ("background", "bgpattern")]
+COLOURS = {"ui/buttonrect": (60, 70, 110), "ui/buttonrect_lit": (180, 50, 30)}
+
+
+def texture_colour(name):
+    if name in COLOURS:
+        return COLOURS[name]
+    h = hashlib.md5(name.encode()).digest()
+    rgb = colorsys.hsv_to_rgb(h[0] / 256.0, 0.4 + h[1] / 640.0,
+                              0.25 if name in BACKDROPS else 0.45 + h[2] / 1280.0)
+    return tuple(int(c * 255) for c in rgb)
+
+
+def texture_src(name):
+    return "src/tex/%s.png" % name
 
 # ---------------------------------------------------------------- sounds
 SOUNDS = [  # GameSounds.cs g_aGameSoundDefs, in table order
@@ -269,23 +294,37 @@ def levelmeta_xml():
 
 
 # ---------------------------------------------------------------- font
+# A 256x256 page of 16 x 32 cells, 16 to a row, for the codes 32..126 in order. Each glyph is
+# drawn 24 pixels high with its baseline 24 pixels down its cell, and its whole cell is its
+# rectangle.
 FONT_H = 32
+FONT_TTF = "/usr/share/fonts/truetype/dejavu/DejaVuSansMono.ttf"   # fonts-dejavu-core
+CONVERT = "/usr/bin/convert"                                        # imagemagick
+
+
+def font_page(path):
+    cmd = [CONVERT, "-size", "256x256", "xc:none", "-font", FONT_TTF, "-pointsize", "24",
+           "-fill", "white"]
+    for i, code in enumerate(range(32, 127)):
+        # -annotate reads "%" and "\\" as escapes, and a leading "@" as a file name.
+        text = chr(code).replace("\\", "\\\\").replace("%", "%%").replace("@", "\\@")
+        if code != 32:
+            cmd += ["-annotate", "+%d+%d" % (i % 16 * 16 + 1, i // 16 * 32 + 24), text]
+    subprocess.check_call(cmd + ["-strip", "PNG32:" + path])
 
 
 def font_xml():
     items = []
     for i, code in enumerate(range(32, 127)):
         col, row = i % 16, i // 16
-        if code == 32:
-            w, h, yofs = 0, 0, 0     # space draws nothing (missing glyphs fall back to it)
-        else:
-            w, h, yofs = 12, 22, 6   # a plain block per glyph
+        # Space draws nothing (missing glyphs fall back to it).
+        w, h = (0, 0) if code == 32 else (16, 32)
         items.append("      <Item><id>%d</id><fX>%d</fX><fY>%d</fY><fWidth>%d</fWidth>"
-                     "<fHeight>%d</fHeight><fXOfs>2</fXOfs><fYOfs>%d</fYOfs>"
-                     "<fXAdvance>16</fXAdvance></Item>" % (code, col * 16, row * 32, w, h, yofs))
+                     "<fHeight>%d</fHeight><fXOfs>0</fXOfs><fYOfs>0</fYOfs>"
+                     "<fXAdvance>15</fXAdvance></Item>" % (code, col * 16, row * 32, w, h))
     return ('<?xml version="1.0" encoding="utf-8"?>\n'
-            "<!-- Placeholder bitmap font: one block glyph for each printable ASCII character\n"
-            "     on a blank page (%s, in the font's own folder). -->\n"
+            "<!-- Placeholder bitmap font: each printable ASCII character drawn from DejaVu Sans\n"
+            "     Mono on one page (%s, in the font's own folder). -->\n"
             "<XnaContent>\n  <Asset Type=\"TwoDeeXNA.FontData\">\n"
             "    <fHeight>%d</fHeight>\n    <pages>\n      <Item>%s</Item>\n    </pages>\n"
             "    <chars>\n%s\n    </chars>\n    <kernings />\n  </Asset>\n</XnaContent>\n"
@@ -300,7 +339,7 @@ def strings_xml():
             "    </Strings>\n  </Asset>\n</XnaContent>\n" % items)
 
 
-CREDITS = """$Little Acorns
+CREDITS = """$Credits
 !Placeholder content
 Blank images, silent sounds, plain text.
 ---
@@ -310,13 +349,15 @@ MonoGame.Framework.DesktopGL
 """
 
 
-def white_png(w, h):
-    raw = b"".join(b"\x00" + b"\xff" * (w * 4) for _ in range(h))
+def flat_png(w, h, rgb):
+    # A 1-bit palette image: every pixel is entry 0, the colour.
+    raw = b"\x00" * ((1 + (w + 7) // 8) * h)
 
     def chunk(t, d):
         return struct.pack(">I", len(d)) + t + d + struct.pack(">I", zlib.crc32(t + d) & 0xffffffff)
-    return (b"\x89PNG\r\n\x1a\n" + chunk(b"IHDR", struct.pack(">IIBBBBB", w, h, 8, 6, 0, 0, 0))
-            + chunk(b"IDAT", zlib.compress(raw, 9)) + chunk(b"IEND", b""))
+    return (b"\x89PNG\r\n\x1a\n" + chunk(b"IHDR", struct.pack(">IIBBBBB", w, h, 1, 3, 0, 0, 0))
+            + chunk(b"PLTE", bytes(rgb)) + chunk(b"IDAT", zlib.compress(raw, 9))
+            + chunk(b"IEND", b""))
 
 
 def write(path, data):
@@ -361,13 +402,15 @@ def mgcb():
          "",
          "#---------------------------------- Content ---------------------------------#",
          ""]
-    L += ["# Textures: one blank white 256x256 image under every texture name."]
-    for n in TEXTURES:
-        L += ["#begin src/white.png", "/importer:TextureImporter", "/processor:TextureProcessor",
+    L += ["# Textures: a blank 256x256 image of its own colour for every texture name, and the",
+          "# font page under every font folder."]
+    for src, n in ([(texture_src(n), n) for n in TEXTURES]
+                   + [("src/fontpage.png", n) for n in FONT_PAGE_TEXTURES]):
+        L += ["#begin %s" % src, "/importer:TextureImporter", "/processor:TextureProcessor",
               "/processorParam:ColorKeyEnabled=False", "/processorParam:GenerateMipmaps=False",
               "/processorParam:PremultiplyAlpha=True", "/processorParam:ResizeToPowerOfTwo=False",
               "/processorParam:MakeSquare=False", "/processorParam:TextureFormat=Color",
-              "/build:%s;%s" % (spell("src/white.png"), n), ""]
+              "/build:%s;%s" % (spell(src), n), ""]
     L += ["# Sound effects: one short silent WAV under every sound name."]
     for n in SOUNDS:
         L += ["#begin src/silence.wav", "/importer:WavImporter", "/processor:SoundEffectProcessor",
@@ -393,7 +436,12 @@ def mgcb():
 
 def main():
     os.makedirs(SRC, exist_ok=True)
-    write(os.path.join(SRC, "white.png"), white_png(256, 256))
+    for n in TEXTURES:
+        path = os.path.join(HERE, texture_src(n))
+        os.makedirs(os.path.dirname(path), exist_ok=True)
+        write(path, flat_png(256, 256, texture_colour(n)))
+    if not os.path.exists(os.path.join(SRC, "fontpage.png")):
+        font_page(os.path.join(SRC, "fontpage.png"))
     write(os.path.join(SRC, "font.xml"), font_xml())
     write(os.path.join(SRC, "strings_en-US.xml"), strings_xml())
     write(os.path.join(SRC, "level.xml"), level_xml())
@@ -408,7 +456,7 @@ def main():
                                os.path.join(SRC, "music_silence.wav"), "trim", "0", "1"])
     write(os.path.join(HERE, "Content.mgcb"), mgcb() + "\n")
     print("textures %d, sounds %d, fonts %d, levels %d, music %d, strings %d"
-          % (len(TEXTURES), len(SOUNDS), len(FONTS), len(LEVELS), len(MUSIC), len(STRINGS)))
+          % (len(TEXTURES) + len(FONT_PAGE_TEXTURES), len(SOUNDS), len(FONTS), len(LEVELS), len(MUSIC), len(STRINGS)))
 
 
 if __name__ == "__main__":
