@@ -49,8 +49,9 @@ namespace TwoDeeXNA {
 			m_fY = fY;
 			m_fZ = fZ;
 
-			float s = CMath.Sin( CMath.DegToRad( fRot ) );
-			float c = CMath.Cos( CMath.DegToRad( fRot ) );
+			float fRadians = CMath.DegToRad( fRot );
+			float s = CMath.Sin( fRadians );
+			float c = CMath.Cos( fRadians );
 			SMatrix2D xLocal;
 			xLocal.m00 = c * fXScale;
 			xLocal.m01 = s * fXScale;
