@@ -184,7 +184,7 @@ STRINGS = {
     "UI_LEADERBOARD_ERROR": "Leaderboards unavailable.", "UI_LEADERBOARD_WAIT": "Please wait...",
     "UI_LEVEL_CONSTRUCTION_TITLE": "Coming soon", "UI_LEVEL_CONSTRUCTION_1": "Under construction",
     "UI_LEVEL_CONSTRUCTION_2": "Come back later",
-    "UI_LEVEL_INFO_1": "Cleared in {0}", "UI_LEVEL_INFO_2": "Acorns {0}/{1}, cleared {2}/{3}",
+    "UI_LEVEL_INFO_1": "Cleared in {0}", "UI_LEVEL_INFO_2": "Unlocked {0}/{1}, cleared {2}/{3}",
     "UI_LEVEL_INFO_3": "{0} more acorns to unlock",
     "UI_MUSIC_ERROR_TITLE": "Music", "UI_MUSIC_ERROR_MSG": "Music could not play.",
     "UI_MUSIC_PROMPT_TITLE": "Music", "UI_MUSIC_PROMPT_MSG": "Stop your music and play ours?",
@@ -197,7 +197,7 @@ STRINGS = {
     "UI_PAUSED_TITLE": "Paused", "UI_PAUSE_POPUP_DETAIL": "Progress in this level will be lost.",
     "UI_PROGRESS_ACORNS": "{0} acorns", "UI_PROGRESS_PERCENTAGE": "{0:0}%",
     "UI_PROGRESS_YEAR": "Year {0}",
-    "UI_PROGRESS_STAT_1": "Levels cleared", "UI_PROGRESS_STAT_2": "Bosses beaten",
+    "UI_PROGRESS_STAT_1": "Acorns", "UI_PROGRESS_STAT_2": "Boss acorns",
     "UI_PROGRESS_STAT_3": "Fruit cleared", "UI_PROGRESS_STAT_4": "Speed runs",
     "UI_PROGRESS_FE_STAT_1": "Levels cleared", "UI_PROGRESS_FE_STAT_2": "Bosses beaten",
     "UI_PROGRESS_FE_STAT_3": "Fruit cleared", "UI_PROGRESS_FE_STAT_4": "Speed runs",
@@ -341,11 +341,15 @@ def strings_xml():
 
 CREDITS = """$Credits
 !Placeholder content
-Blank images, silent sounds, plain text.
+Blank images,
+silent sounds,
+plain text.
 ---
 $Built with
 !MonoGame
-MonoGame.Framework.DesktopGL
+MonoGame.Framework.
+DesktopGL
+---
 """
 
 
