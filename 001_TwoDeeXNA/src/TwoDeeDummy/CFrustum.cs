@@ -38,8 +38,8 @@ namespace TwoDeeXNA
             m_avPlanes[1] = new SVector(-m.m00 + m.m03, -m.m10 + m.m13, -m.m20 + m.m23, -m.m30 + m.m33);
             m_avPlanes[2] = new SVector(m.m01 + m.m03, m.m11 + m.m13, m.m21 + m.m23, m.m31 + m.m33);
             m_avPlanes[3] = new SVector(-m.m01 + m.m03, -m.m11 + m.m13, -m.m21 + m.m23, -m.m31 + m.m33);
-            m_avPlanes[4] = new SVector(m.m00, m.m10, m.m20, m.m30);
-            m_avPlanes[5] = new SVector(-m.m00 + m.m03, -m.m10 + m.m13, -m.m20 + m.m23, -m.m30 + m.m33);
+            m_avPlanes[4] = new SVector(m.m02, m.m12, m.m22, m.m32);
+            m_avPlanes[5] = new SVector(-m.m02 + m.m03, -m.m12 + m.m13, -m.m22 + m.m23, -m.m32 + m.m33);
         }
 
         public bool SphereInFrustum(SVector xCenter, float fRadius)
