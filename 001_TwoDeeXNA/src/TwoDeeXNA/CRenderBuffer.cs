@@ -83,10 +83,9 @@ namespace TwoDeeXNA
 		public void DrawSprite(CXForm2D xf, CSpriteSheet spriteSheet, int iSpriteIdx, uint uCol = 0xffffffff, float fZBias = 0.0f) {
 			float z = xf.m_fWorldZ;
 			
-			// Only fZBias is passed as the batch depth here, and the transform's world Z is not
-			// added. Bucketing therefore depends on the bias alone, while the vertices still carry
-			// z.
-			int iNextVtx = BeginBatch(spriteSheet.pMtl, EPrimitiveType.QuadList, fZBias, 4);
+			// The transform's world Z plus fZBias is passed as the batch depth, matching the
+			// vertices, which carry z.
+			int iNextVtx = BeginBatch(spriteSheet.pMtl, EPrimitiveType.QuadList, z + fZBias, 4);
 				
 			// The sheet is read row-major. For example, with iXCount = 4, sprite 6 is column 2,
 			// row 1. The row is computed with integer division before being stored as a float.
@@ -238,6 +237,7 @@ namespace TwoDeeXNA
 				// tris 'degenerated' via inserting 2 identical verts -
 				// NOTE: I don't know if this will work in all cases, but it seems to
 				SetVertex(0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0); // degen
+				SetVertex(0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0); // degen
 
 				int iFirstVtx = iNextVtx;
 				for (i = 0; i < iNumPoints; i++) {
@@ -253,10 +253,13 @@ namespace TwoDeeXNA
 					SetVertex(vPoint.fX + s_avThickLineNormals[i].fX, vPoint.fY + s_avThickLineNormals[i].fY, 0.0f, fU1, v, uCol);
 				}
 
-				// The first real vertex sits at iFirstVtx + 1, because iFirstVtx holds the
-				// degenerate placeholder.
-				SVertex firstVertex = GetVertexAtIndex(iFirstVtx + 1);
-				SetVertexAtIndex(iFirstVtx, firstVertex.position.X, firstVertex.position.Y, firstVertex.position.Z,
+				// The first real vertex sits at iFirstVtx + 2, because iFirstVtx and iFirstVtx + 1
+				// hold the degenerate placeholders: the previous vertex, then the first real one.
+				SVertex firstVertex = GetVertexAtIndex(iFirstVtx + 2);
+				SVertex prevVertex = (iFirstVtx > 0) ? GetVertexAtIndex(iFirstVtx - 1) : firstVertex;
+				SetVertexAtIndex(iFirstVtx, prevVertex.position.X, prevVertex.position.Y, prevVertex.position.Z,
+				                 prevVertex.tex.X, prevVertex.tex.Y, prevVertex.color);
+				SetVertexAtIndex(iFirstVtx + 1, firstVertex.position.X, firstVertex.position.Y, firstVertex.position.Z,
 				                 firstVertex.tex.X, firstVertex.tex.Y, firstVertex.color);
 
 				EndBatch();
