@@ -183,7 +183,7 @@ namespace TwoDeeXNA
                         LeaderboardIdentity id =
                             LeaderboardIdentity.Create(boardDefTemp.Key, boardDefTemp.GameMode);
 
-                        LeaderboardReader.BeginRead(id, null, count,
+                        LeaderboardReader.BeginRead(id, index, count,
                             new AsyncCallback(LeaderboardReadCallback), null);
 
                         s_BoardData = new CBoard();

@@ -1,6 +1,6 @@
 // Stand-in for XNA 4.0's LeaderboardReader (reads a page of an Xbox LIVE leaderboard): reads the
 // ratings posted during the run through LeaderboardWriter, ranked best first. The read completes
-// on a later GamerServicesDispatcher.Update. A page always starts at the top of the board.
+// on a later GamerServicesDispatcher.Update.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -12,8 +12,9 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         private readonly ReadOnlyCollection<LeaderboardEntry> m_Entries;
         private readonly int m_iTotalLeaderboardSize;
+        private readonly int m_iPageStart;
 
-        private LeaderboardReader(LeaderboardIdentity id, int iPageSize)
+        private LeaderboardReader(LeaderboardIdentity id, int iPageStart, int iPageSize)
         {
             List<LeaderboardEntry> page = new List<LeaderboardEntry>();
 
@@ -24,24 +25,24 @@ namespace Microsoft.Xna.Framework.GamerServices
                     ? ratings.OrderBy(kv => kv.Value)
                     : ratings.OrderByDescending(kv => kv.Value);
 
-                foreach (KeyValuePair<Gamer, long> kv in ranked.Take(iPageSize))
+                foreach (KeyValuePair<Gamer, long> kv in ranked.Skip(iPageStart).Take(iPageSize))
                 {
-                    page.Add(new LeaderboardEntry(kv.Key, kv.Value, page.Count));
+                    page.Add(new LeaderboardEntry(kv.Key, kv.Value, iPageStart + page.Count));
                 }
                 m_iTotalLeaderboardSize = ratings.Count;
             }
 
             m_Entries = new ReadOnlyCollection<LeaderboardEntry>(page);
+            m_iPageStart = iPageStart;
         }
 
         /// <summary>
-        /// The page starts at the top of the board; pivotGamer is not looked at (the game passes
-        /// null).
+        /// The page starts at rank pageStart, counted from 0 at the top of the board.
         /// </summary>
-        public static IAsyncResult BeginRead(LeaderboardIdentity leaderboardId, Gamer pivotGamer, int pageSize,
+        public static IAsyncResult BeginRead(LeaderboardIdentity leaderboardId, int pageStart, int pageSize,
             AsyncCallback callback, object state)
         {
-            return GamerServicesDispatcher.BeginOnUpdate(() => new LeaderboardReader(leaderboardId, pageSize), callback, state);
+            return GamerServicesDispatcher.BeginOnUpdate(() => new LeaderboardReader(leaderboardId, pageStart, pageSize), callback, state);
         }
 
         public static LeaderboardReader EndRead(IAsyncResult result)
@@ -51,9 +52,9 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public ReadOnlyCollection<LeaderboardEntry> Entries { get { return m_Entries; } }
 
-        public bool CanPageUp { get { return false; } }
+        public bool CanPageUp { get { return m_iPageStart > 0; } }
 
-        public bool CanPageDown { get { return m_Entries.Count < m_iTotalLeaderboardSize; } }
+        public bool CanPageDown { get { return m_iPageStart + m_Entries.Count < m_iTotalLeaderboardSize; } }
 
         public int TotalLeaderboardSize { get { return m_iTotalLeaderboardSize; } }
     }
