@@ -51,6 +51,26 @@ namespace Tests
         }
     }
 
+    [Collection("Game")]
+    public class UnitWordWrap
+    {
+        // A first word wider than the line stands on a line of its own, whole.
+        [Fact]
+        public void AFirstWordWiderThanTheLineKeepsItsLetters()
+        {
+            Until(() => G != null && G.GetUI() != null, "game loaded");
+            CFont font = CFont.LoadFont(EAssetGroup.Permanent, "fonts/screengem68");
+            var wrapper = new CWordWrapper();
+            wrapper.Init(font, font.GetStringLength("Squirrels", 32f), 32f);
+            string szText = "Supercalifragilistic nut";
+            wrapper.Wrap(ref szText);
+            SWordWrapLine[] aLines = Field<SWordWrapLine[]>(wrapper, "m_aLines");
+            Assert.Equal(2, wrapper.NumLines());
+            Assert.Equal("Supercalifragilistic", aLines[0].szText);
+            Assert.Equal("nut", aLines[1].szText);
+        }
+    }
+
     public class UnitFormatTime
     {
         // 65.0625 s: minutes unpadded, seconds and hundredths (rounded up) padded to two digits.

@@ -77,7 +77,7 @@ namespace TwoDeeXNA
                     // The cut goes at the previous break, not this one, so the word that
                     // overflowed moves to the next line. A single word wider than the limit still
                     // forms its own line.
-                    if(bTooMuchText || bHardCut) {
+                    if((bTooMuchText && (prevLineEnd_i > 0 || bgnLine_i > 0)) || bHardCut) {
                         // okay, we managed to write enough that we can start a line
                         m_szText[prevLineEnd_i] = '\0'; // finish off the previous line
 
