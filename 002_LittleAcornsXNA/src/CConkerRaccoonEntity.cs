@@ -212,11 +212,11 @@ namespace LittleAcornsXNA
             xfArm.Set(-15 + fFullArm * 0.65f + m_fShove*75, 1, 1, 12-(m_fShove*4), g_fConkerRaccoonHalfHeight - fYScaleB*37, 0, xfBase);
 
             // Draw order gives depth: the front arm goes behind the tail and body, and the second
-            // arm goes in front. Both arms use the FrontArm frame.
+            // arm goes in front. The second arm uses the Arm frame.
             rb.DrawSprite(xfFArm, m_xSprites.Get((int)EConkerRaccoonSprite.FrontArm), m_Enemy.m_uCol, 10);
             rb.DrawSprite(xfTail, m_xSprites.Get((int)EConkerRaccoonSprite.Tail), m_Enemy.m_uCol, 10);
             rb.DrawSprite(xfUpper, m_xSprites.Get((int)EConkerRaccoonSprite.Body), m_Enemy.m_uCol, 10);
-            rb.DrawSprite(xfArm, m_xSprites.Get((int)EConkerRaccoonSprite.FrontArm), m_Enemy.m_uCol, 10);
+            rb.DrawSprite(xfArm, m_xSprites.Get((int)EConkerRaccoonSprite.Arm), m_Enemy.m_uCol, 10);
 
             EConkerRaccoonSprite eEyes = (bBlink == true) ? EConkerRaccoonSprite.BlinkEyes : EConkerRaccoonSprite.Eyes;
             rb.DrawSprite(xfEyes, m_xSprites.Get((int)eEyes), m_Enemy.m_uCol, 10);
