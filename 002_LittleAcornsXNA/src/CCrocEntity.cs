@@ -256,7 +256,6 @@ namespace LittleAcornsXNA
 
             // Default state
             float flare = 0.0f;
-            float ydescend = 0.0f;
             float height = 0.0f;
 
             if (m_eCrocState == ECrocState.Opening)
@@ -271,13 +270,8 @@ namespace LittleAcornsXNA
 
                 float cvar = CMath.Sin(nTimer * CMath.Pi());
                 flare = CMath.SmoothStep(CMath.Clamp((1.0f - m_fStateTimer) * 3, 0, 1)) * 50;
-                ydescend = CMath.SmoothStep(1.0f - m_fStateTimer) * m_fDescendAmount;
 
                 height = 0.3f + cvar * 0.7f;
-            }
-            if (m_eCrocState == ECrocState.Rising)
-            {
-                ydescend = CMath.SmoothStep(m_fStateTimer) * m_fDescendAmount;
             }
 
             float fEyeWobble = CMath.Sin((m_Manager.GetAbsoluteTime() + m_fDeSync) * 3.0f);
@@ -287,7 +281,7 @@ namespace LittleAcornsXNA
             float baseHeight = 16.0f;
             // The body transform carries the facing flip, so the child head, eye and jaw
             // transforms mirror with it.
-            lxf.Set(m_fDirection * flare + fJaw, m_fDirection, 1.0f, m_vPos.fX, m_vPos.fY + -baseHeight + ydescend);
+            lxf.Set(m_fDirection * flare + fJaw, m_fDirection, 1.0f, m_vPos.fX, m_vPos.fY + -baseHeight);
             xf.Set(height * 40.0f, 1.0f, 1.0f, 46.0f, 14.0f, 0.0f, lxf);
             jxf.Set(0.0f, 1.0f, 1.0f, -25 + 6.5f * fEyeWobble, -10.0f, 0.0f, xf);
             sxf.Set(0.0f, 1.0f, 1.0f, -15.0f, 4.0f, 0.0f, xf);
