@@ -38,6 +38,20 @@ namespace Tests
             set(pad, 2, 0); update(); Frames(3);
         }
 
+        /// <summary>The pad's left stick held right moves its squirrel alone to the exit.</summary>
+        static void RunPadToExit(IntPtr pad)
+        {
+            var axis = (delegate* unmanaged<IntPtr, int, short, int>)Sdl<IntPtr>("SDL_JoystickSetVirtualAxis");
+            var update = (delegate* unmanaged<void>)Sdl<IntPtr>("SDL_JoystickUpdate");
+            axis(pad, 0, short.MaxValue); update();
+            Until(() =>
+            {
+                if (On(EUIScreen.Signpost) && Settled) Press(Keys.Enter);
+                return On(EUIScreen.Results) && Settled;
+            }, "results screen", 4000);
+            axis(pad, 0, 0); update();
+        }
+
         // Job: a second controller's Start on the title signs a profile in on it, sets up co-op,
         // and the next level has a second player; Start again leaves co-op.
         [Fact]
@@ -55,10 +69,17 @@ namespace Tests
 
                 EnterLevel(0);
                 Assert.NotNull(G.GetEntityManager().GetSecondPlayer());
+                RunPadToExit(padTwo);
 
                 ToTitleMenu();
                 PressX(padTwo);
                 Assert.False(G.IsCoopGame());
+
+                // The single-player level that follows is not ended by the co-op level's second
+                // player, who had left through the exit.
+                EnterLevel(0);
+                Frames(30);
+                Assert.False(Field<bool>(G, "m_bLevelComplete"));
             }
             finally
             {

@@ -159,7 +159,8 @@ namespace LittleAcornsXNA
             m_fFailTimer = 0.0f;
 
             // The second player and camera are set up only in co-op. In single player
-            // m_SecondPlayer keeps its previous value, which is null unless co-op was used before.
+            // m_SecondPlayer is null.
+            m_SecondPlayer = null;
             if (m_bIsCoop)
             {
                 m_SecondPlayer = m_EntityManager.GetSecondPlayer();
