@@ -50,13 +50,13 @@ namespace LittleAcornsXNA
         m_aElementSprites[9] = new CSpriteDef(m_PanelsMaterial, 32f, 416f, 64f, 32f, 32f, 432f);        // progress midsection
         m_aElementSprites[10] = new CSpriteDef(m_PanelsMaterial, 96f, 416f, 16f, 32f, 96f, 432f);       // progress end
         m_aElementSprites[11] = new CSpriteDef(m_PanelsMaterial, 210f, 36f, 46f, 42f, 233f, 56f);       // pause button
-        // Slot 13 holds the fruit icon and slot 16 the acorn icon. UpdateCompass maps marker 0 to
-        // 13 and marker 3 to 16, so these two are crossed over from what their labels say.
+        // UpdateCompass maps marker 0 to slot 13, marker 2 to 14, marker 1 to 15 and marker 3 to
+        // 16, matching the labels below.
         m_aElementSprites[12] = new CSpriteDef(m_PanelsMaterial, 196f, 378f, 56f, 72f, 223f, 422f);     // compass
-        m_aElementSprites[16] = new CSpriteDef(m_PanelsMaterial, 0f, 462f, 42f, 42f, 21f, 483f);        // icon for acorn on compass
+        m_aElementSprites[13] = new CSpriteDef(m_PanelsMaterial, 0f, 462f, 42f, 42f, 21f, 483f);        // icon for acorn on compass
         m_aElementSprites[14] = new CSpriteDef(m_PanelsMaterial, 42f, 462f, 42f, 42f, 63f, 483f);       // icon for baby on compass
-        m_aElementSprites[13] = new CSpriteDef(m_PanelsMaterial, 84f, 462f, 42f, 42f, 105f, 483f);      // icon for fruit on compass
-        m_aElementSprites[15] = new CSpriteDef(m_PanelsMaterial, 126f, 462f, 42f, 42f, 147f, 483f);     // icon for compass showing completed level
+        m_aElementSprites[15] = new CSpriteDef(m_PanelsMaterial, 84f, 462f, 42f, 42f, 105f, 483f);      // icon for fruit on compass
+        m_aElementSprites[16] = new CSpriteDef(m_PanelsMaterial, 126f, 462f, 42f, 42f, 147f, 483f);     // icon for compass showing completed level
 
         SVector2D vP = new SVector2D(0, 0);
         m_PopupParticles = new CParticleEmitter(m_Game.GetEntityManager(), m_Game.GetEntityManager().GetParticleDef(EParticleDef.HUDPopup), vP);
