@@ -46,9 +46,9 @@ public class CLeaderboards
 				if ( CStats.LastOperationSucceeded() )
 				{
 					CLeaderboardState pState = s_pGameData.GetLeaderboardState( s_eCurrentLeaderboard );
-					// Only the board that was being posted is marked synced; scores changed
-					// meanwhile are set unsynced again by UpdateScores.
-					pState.bInSync = true;
+					// Only the board that was being posted is marked synced, and only if its
+					// score has not changed since the post began.
+					pState.bInSync = ( pState.iLocalScore==s_iPostingScore );
 				}
 				else
 				{
@@ -77,6 +77,7 @@ public class CLeaderboards
 					{
 						s_bPosting = true;
 						s_eCurrentLeaderboard = (ELeaderboard)iLeaderboard;
+						s_iPostingScore = iScore;
 					}
 				}
 			}
@@ -127,6 +128,8 @@ public class CLeaderboards
 	protected static ELeaderboard					s_eCurrentLeaderboard = ELeaderboard.NUM_LEADERBOARDS;
 	
 	protected static bool							s_bPosting = false;
+	
+	private static int								s_iPostingScore = 0;
 	
 	protected static float							s_fRetryTimer = 0.0f;
 	
