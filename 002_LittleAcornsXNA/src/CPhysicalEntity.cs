@@ -306,6 +306,7 @@ namespace LittleAcornsXNA
                 }
 
                 colRect.bCanBreak = false;
+                colRect.iTile = 0;
                 colRect.bJumpThrough = true;
                 colRect.uFlags = CollisionFlagMovingPlatform;
                 colRect.movingPlatform = ent;
