@@ -343,8 +343,8 @@ namespace LittleAcornsXNA
                         if (iNumAlphaVertices > 0)
                         {
                             // A triangle strip of n vertices yields n - 2 triangles. This call
-                            // asks for n - 1.
-                            int iNumAlphaTris = iNumAlphaVertices - 1;
+                            // asks for n - 2.
+                            int iNumAlphaTris = iNumAlphaVertices - 2;
                             pDevice.DrawPrimitives(PrimitiveType.TriangleStrip, iFirstVertex + pChunk.FirstVertex(), iNumAlphaTris);
                         }
                     }
