@@ -267,10 +267,11 @@ namespace LittleAcornsXNA
 		
 		private void MusicManagerPlaybackFailed(Object sender, EventArgs e)
 		{
-			// This flag starts true and is never cleared here, so the error box appears on every
-			// failure.
-			if ( MusicPlayerPlaybackFailedOnce )
+			// This flag starts true and is cleared when the error box is shown, so the box appears
+			// at most once.
+			if ( MusicPlayerPlaybackFailedOnce && !Guide.IsVisible )
 			{
+				MusicPlayerPlaybackFailedOnce = false;
 				Guide.BeginShowMessageBox( CLocaliser.GetString("UI_MUSIC_ERROR_TITLE"), CLocaliser.GetString("UI_MUSIC_ERROR_MSG"), new string[1] { CLocaliser.GetString("UI_GENERAL_OK") }, 0, MessageBoxIcon.None, null, null );
 			}
 		}
