@@ -34,7 +34,7 @@ namespace Tests
             RunToExit();
         }
 
-        // Job 12: clearing the last level of year 1 earns "Year1". The trial posts nothing; the
+        // Clearing the last level of year 1 earns "Year1". The trial posts nothing; the
         // full version announces it, posts it, and the achievements screen shows it earned.
         [Fact]
         public void YearOneEarnedInPlayIsPostedAndShownInTheFullVersion()

@@ -52,7 +52,7 @@ namespace Tests
             axis(pad, 0, 0); update();
         }
 
-        // Job: a second controller's Start on the title signs a profile in on it, sets up co-op,
+        // A second controller's Start on the title signs a profile in on it, sets up co-op,
         // and the next level has a second player; Start again leaves co-op.
         [Fact]
         public void SecondControllerJoinsCoopAndPlaysTheLevel()

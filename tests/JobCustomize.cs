@@ -8,7 +8,7 @@ namespace Tests
     [Collection("Game")]
     public class JobCustomize
     {
-        // Job 8: a level cleared unlocks the first hat; from the results screen the swinging
+        // A level cleared unlocks the first hat; from the results screen the swinging
         // squirrel opens customization, where the hat goes on; OK saves it, and the full
         // version's save brings it back.
         [Fact]

@@ -8,7 +8,7 @@ namespace Tests
     [Collection("Game")]
     public class JobFail
     {
-        // Job 4: the clock runs out, the failed screen shows, and Retry starts the level afresh.
+        // The clock runs out, the failed screen shows, and Retry starts the level afresh.
         [Fact]
         public void TimeUpShowsFailedAndRetryRestarts()
         {

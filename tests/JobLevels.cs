@@ -8,7 +8,7 @@ namespace Tests
     [Collection("Game")]
     public class JobLevels
     {
-        // Job 2: level select moves only onto levels the version may open, and opens the chosen one.
+        // Level select moves only onto levels the version may open, and opens the chosen one.
         [Fact]
         public void LevelSelectOpensALevelAndTrialStopsAtItsLimit()
         {
@@ -33,7 +33,7 @@ namespace Tests
             finally { SetFullVersion(false); }
         }
 
-        // Job 3: the squirrel runs and jumps, takes the acorns, reaches the exit, and the
+        // The squirrel runs and jumps, takes the acorns, reaches the exit, and the
         // results screen stands on the level's result in the progress.
         [Fact]
         public void PlayingALevelRecordsItsResult()

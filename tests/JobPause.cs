@@ -28,7 +28,7 @@ namespace Tests
             Press(Keys.Enter);
         }
 
-        // Job 5 (and 9, the confirmation dialog): Escape pauses; Continue resumes where the squirrel was, Restart starts the
+        // Escape pauses; Continue resumes where the squirrel was, Restart starts the
         // level again, Exit goes back to level select.
         [Fact]
         public void PauseResumeRetryAndQuit()

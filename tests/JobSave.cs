@@ -18,7 +18,7 @@ namespace Tests
             ToTitleMenu();
         }
 
-        // Job 6: a trial game keeps its settings only; the full version keeps its progress too.
+        // A trial game keeps its settings only; the full version keeps its progress too.
         [Fact]
         public void TrialKeepsSettingsAndFullVersionKeepsProgress()
         {
@@ -45,7 +45,7 @@ namespace Tests
             finally { SetFullVersion(false); }
         }
 
-        // Job 7: the options screen turns the music down (the song playing follows), and OK keeps it.
+        // The options screen turns the music down (the song playing follows), and OK keeps it.
         [Fact]
         public void OptionsChangeTheVolumesAndKeepThem()
         {

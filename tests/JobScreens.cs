@@ -12,7 +12,7 @@ namespace Tests
     {
         static object TitleButton(string name) => Field<object>(ScreenOf<CTitleScreen>(EUIScreen.Title), name);
 
-        // Job 9: the progress tree, credits, about and intro controls open as the game opens
+        // The progress tree, credits, about and intro controls open as the game opens
         // them, show for a while, and close by their own way back to the title menu. Where no
         // key reaches a button (arrows answer only a tap), the test makes the button's own call.
         [Fact]

@@ -10,7 +10,7 @@ namespace Tests
     [Collection("Game")]
     public class JobSound
     {
-        // Job 14: the title song is decoded and streamed by CMusicPlayer, and a game sound plays
+        // The title song is decoded and streamed by CMusicPlayer, and a game sound plays
         // on a CSoundSystem channel.
         [Fact]
         public void MusicStreamsAndASoundEffectPlays()

@@ -8,7 +8,7 @@ namespace Tests
     [Collection("Game")]
     public class JobStart
     {
-        // Job 1: the real game loads and shows its title; Start (Enter) signs in, picks the
+        // The real game loads and shows its title; Start (Enter) signs in, picks the
         // storage device and opens the menu.
         [Fact]
         public void GameStartsAndReachesTheTitleMenu()

@@ -9,7 +9,7 @@ namespace Tests
     [Collection("Game")]
     public class JobStats
     {
-        // Job 13: the full version finishes a level; its acorn total is posted, and the
+        // The full version finishes a level; its acorn total is posted, and the
         // leaderboard screen (opened as the title's button does) shows it.
         [Fact]
         public void FullVersionBestScoreShowsOnTheLeaderboard()

@@ -9,7 +9,7 @@ namespace Tests
     [Collection("Game")]
     public class JobStore
     {
-        // Job 11: a trial title offers Buy; the marketplace changes nothing, so it stays a trial.
+        // A trial title offers Buy; the marketplace changes nothing, so it stays a trial.
         [Fact]
         public void TrialOffersTheUpgradeAndStaysATrial()
         {
@@ -24,7 +24,7 @@ namespace Tests
             Assert.False(Data.IsFullVersion());
         }
 
-        // Job 10: the shop has no billing: nothing is offered for sale, and Back closes it.
+        // The shop has no billing: nothing is offered for sale, and Back closes it.
         [Fact]
         public void ShopAnswersThatPurchasesAreUnavailable()
         {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Issue 7: Decoder.CADPCMStream turns the game's music WAVs into 16-bit PCM blocks.
+    // Decoder.CADPCMStream turns the game's music WAVs into 16-bit PCM blocks.
     public class UnitDecoder
     {
         static CADPCMStream Open(string szName) =>

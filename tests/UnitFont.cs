@@ -6,7 +6,7 @@ using static Tests.GameDriver;
 
 namespace Tests
 {
-    // Issue 6: aligned text starts where the flags say; times are padded as the game shows them.
+    // Aligned text starts where the flags say; times are padded as the game shows them.
     [Collection("Game")]
     public class UnitFont
     {

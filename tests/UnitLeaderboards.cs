@@ -8,7 +8,7 @@ using static Tests.GameDriver;
 
 namespace Tests
 {
-    // Issue 14: the full version posts leaderboard scores that a read returns; the trial posts none.
+    // The full version posts leaderboard scores that a read returns; the trial posts none.
     [Collection("Game")]
     public class UnitLeaderboards
     {

@@ -9,7 +9,7 @@ using static Tests.GameDriver;
 
 namespace Tests
 {
-    // Issue 8: progress saved through CGameData comes back; a damaged save is turned away.
+    // Progress saved through CGameData comes back; a damaged save is turned away.
     public class UnitSaveData
     {
         [Fact]

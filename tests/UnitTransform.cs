@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Issues 5 and 18: a child transform composes under its parent as the renderers read m_mtxWorld.
+    // A child transform composes under its parent as the renderers read m_mtxWorld.
     public class UnitTransform
     {
         // The row-vector rule that CRenderBuffer.DrawSprite applies to every corner.
