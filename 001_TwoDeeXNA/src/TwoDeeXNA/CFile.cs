@@ -269,7 +269,6 @@ namespace TwoDeeXNA
 
         public static byte[] ObjectToByteArray(object data)
         {
-            Type type = data.GetType();
             BinarySerializer bin = new BinarySerializer();
             MemoryStream mem = new MemoryStream();
             bin.Serialize(mem, data);

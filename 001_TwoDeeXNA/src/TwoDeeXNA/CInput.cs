@@ -98,7 +98,7 @@ namespace TwoDeeXNA
 
 		public static void Update() {
 			// Input is only detected when the game has focus
-			bool bTouchEnabled = CBase.IsFocused();
+			bool bHasFocus = CBase.IsFocused();
 
 			KeyboardState kbPlayerOne = Keyboard.GetState();
 
@@ -143,7 +143,7 @@ namespace TwoDeeXNA
 				s_bBackPressed = false;
 				for (int i = 0; i < (int)EKeys.Max; ++i) {
 					// Key is pressed if it is down now, and it was up last frame
-					if (bTouchEnabled) {
+					if (bHasFocus) {
 						s_aKeyPressed[iC, i] = s_aKeyDown[iC, i] && (s_aPrevDown[iC, i] == false);
 					} else {
 						s_aKeyPressed[iC, i] = false;
@@ -176,15 +176,14 @@ namespace TwoDeeXNA
 				s_aTouches[i].bDown = (mouse.LeftButton == ButtonState.Pressed || mouse.RightButton == ButtonState.Pressed);
 				sMousePos.fX = mouse.X;
 				sMousePos.fY = mouse.Y;
-				bool isTap = (s_aTouches[i].bDown && !wasDown);
-				s_aTouches[i].bTap = isTap;
+				s_aTouches[i].bTap = (s_aTouches[i].bDown && !wasDown);
 
 				if (s_aTouches[i].bDown) {
 					float fWidth = CRender.GetScreenWidth(), fHeight = CRender.GetScreenHeight();
 					// The mouse position is normalised to 0..1 over the screen, then mapped into
 					// the 2D view bounds and into the TwoDee world bounds.
-					float fInterp_X = ((float)sMousePos.fX) / ((float)fWidth);
-					float fInterp_Y = ((float)sMousePos.fY) / ((float)fHeight);
+					float fInterp_X = sMousePos.fX / fWidth;
+					float fInterp_Y = sMousePos.fY / fHeight;
 
 					float x = CMath.Lerp(CRender.Get2DLeftX(), CRender.Get2DRightX(), fInterp_X);
 					float y = CMath.Lerp(CRender.Get2DTopY(), CRender.Get2DBottomY(), fInterp_Y);

@@ -71,8 +71,7 @@ namespace TwoDeeXNA
             // The blend factor is clamped, so this never extrapolates beyond fSrc or fDest.
             float fClampedLerp = Clamp(fLerp, 0.0f, 1.0f);
 
-            float fResult = (fSrc * (1.0f - fClampedLerp)) + (fDest * fClampedLerp);
-            return fResult;
+            return (fSrc * (1.0f - fClampedLerp)) + (fDest * fClampedLerp);
         }
 
         public static float Sin(float fRadians)
@@ -170,10 +169,9 @@ namespace TwoDeeXNA
 	        float fClamped = Clamp(fIn, 0, 1);
 	        float fOutPhase = 0.75f;
 
-	        float fFull = Sin(Pi() * 0.5f + fOutPhase);
-	        float fFrags = Sin(fClamped * (Pi() * 0.5f + fOutPhase)) / fFull;
+	        float fFull = Sin(HALF_PI + fOutPhase);
 
-	        return fFrags;
+	        return Sin(fClamped * (HALF_PI + fOutPhase)) / fFull;
         }
 
         public static float RandomFloat()

@@ -14,14 +14,14 @@ namespace TwoDeeXNA
     public class CRender
     {
         /// <summary>
-        /// Indexed by ERenderCount; the size 4 must match the loops in Initialize and
-        /// ResetCounters.
+        /// Indexed by ERenderCount; sized by ERenderCount.Count, as are the loops in Initialize
+        /// and ResetCounters.
         /// </summary>
-        private static int[] s_aRenderCounters = new int[4];
+        private static int[] s_aRenderCounters = new int[(int)ERenderCount.Count];
         /// <summary>
         /// Holds the totals of the last finished frame, which is what GetCounterValue reports.
         /// </summary>
-        private static int[] s_aPrevRenderCounters = new int[4];
+        private static int[] s_aPrevRenderCounters = new int[(int)ERenderCount.Count];
        
         private static GraphicsDevice				s_GraphicsDevice;
 	 
@@ -90,7 +90,7 @@ namespace TwoDeeXNA
             s_iScreenWidth = v.Width;
             s_iScreenHeight = s_GraphicsDevice.Viewport.Height;
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < (int)ERenderCount.Count; i++)
             {
                 s_aRenderCounters[i] = s_aPrevRenderCounters[i] = 0;
             }
@@ -259,12 +259,12 @@ namespace TwoDeeXNA
             SVector2D vUp = new SVector2D(0, -1);
             SVector2D vTarget = new SVector2D(0, 0);
 
-            SetCameraInternal(true, (float)(CMath.Pi() * 0.5f), ref vUp, ref vTarget, 1.0f, fVirtualHeightLandscape, fVirtualHeightPortrait, true);
+            SetCameraInternal(true, CMath.HALF_PI, ref vUp, ref vTarget, 1.0f, fVirtualHeightLandscape, fVirtualHeightPortrait, true);
         }
 
         public static void SetTwoDeeCamera(SVector2D vTarget, SVector2D vUp, float fZoom, float fVirtualHeightLandscape = 720.0f, float fVirtualHeightPortrait = 800.0f)
         {
-            SetCameraInternal(false, (float)(CMath.Pi() * 0.5f), ref vUp, ref vTarget, fZoom, fVirtualHeightLandscape, fVirtualHeightPortrait, false);
+            SetCameraInternal(false, CMath.HALF_PI, ref vUp, ref vTarget, fZoom, fVirtualHeightLandscape, fVirtualHeightPortrait, false);
         }
 
         public static void Set2DXForm(CXForm2D pXForm)
@@ -290,7 +290,7 @@ namespace TwoDeeXNA
 
         public static void ResetCounters()
         {
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < (int)ERenderCount.Count; i++)
             {
                 s_aPrevRenderCounters[i] = s_aRenderCounters[i];
                 s_aRenderCounters[i] = 0;

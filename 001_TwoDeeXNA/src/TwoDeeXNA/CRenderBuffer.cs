@@ -75,8 +75,8 @@ namespace TwoDeeXNA
 		/// </summary>
 		private static float[] s_afCornerX = {0.0f, 1.0f, 0.0f, 1.0f};
 		private static float[] s_afCornerY = {0.0f, 0.0f, 1.0f, 1.0f};
-		private static int[] s_afIdxX = {0, 1, 0, 1};
-		private static int[] s_afIdxY = {0, 0, 1, 1};
+		private static int[] s_aiIdxX = {0, 1, 0, 1};
+		private static int[] s_aiIdxY = {0, 0, 1, 1};
 		/// <summary>
 		/// Draws a sprite within a spritesheet, taking advantage of the UVWH baked into the CSpriteSheet class
 		/// </summary>
@@ -89,22 +89,22 @@ namespace TwoDeeXNA
 				
 			// The sheet is read row-major. For example, with iXCount = 4, sprite 6 is column 2,
 			// row 1. The row is computed with integer division before being stored as a float.
-			float iX = iSpriteIdx % spriteSheet.iXCount;
-			float iY = iSpriteIdx / spriteSheet.iXCount;
+			float fCol = iSpriteIdx % spriteSheet.iXCount;
+			float fRow = iSpriteIdx / spriteSheet.iXCount;
 			
 			if (iNextVtx != -1) {
 				// Set Vertex data
 				for (int i = 0; i < 4; i++) {
-					float x = spriteSheet.afX[s_afIdxX[i]];
-					float y = spriteSheet.afY[s_afIdxY[i]];
+					float x = spriteSheet.afX[s_aiIdxX[i]];
+					float y = spriteSheet.afY[s_aiIdxY[i]];
 					
 					float wx = x * xf.m_mtxWorld.m00 + y * xf.m_mtxWorld.m10 + xf.m_mtxWorld.m20;
 					float wy = x * xf.m_mtxWorld.m01 + y * xf.m_mtxWorld.m11 + xf.m_mtxWorld.m21;
 					
 					// The UV cell is (column + corner) times the cell size. For example, with fUW
 					// = 0.25, column 2 spans U 0.5 to 0.75.
-					float u = (spriteSheet.fUW * (iX + s_afCornerX[i]));
-					float v = (spriteSheet.fVH * (iY + s_afCornerY[i]));
+					float u = (spriteSheet.fUW * (fCol + s_afCornerX[i]));
+					float v = (spriteSheet.fVH * (fRow + s_afCornerY[i]));
 					
 					SetVertex(wx, wy, z, u, v, uCol);
 				}
@@ -297,7 +297,6 @@ namespace TwoDeeXNA
 			m_bPreserveBatchOrder = false;
 
 			m_pVertices = new SVertex[iMaxVerts];
-			EventHandler<System.EventArgs> deviceReset = null;
 
 			m_apVertexBuffers = new DynamicVertexBuffer[2];
 			for (int i = 0; i < 2; ++i) {
@@ -308,13 +307,12 @@ namespace TwoDeeXNA
 			// The index buffer holds 6 indices per quad, sized for iMaxVerts / 4 quads with a
 			// factor of 2. Sixteen-bit indices limit addressable vertices to 65535.
 			m_pQuadIndexBuffer = new DynamicIndexBuffer(device, IndexElementSize.SixteenBits, (iMaxVerts / 4) * 6 * 2, BufferUsage.None);
-			deviceReset = null; // force anon delegate output
 			// The contents of a dynamic index buffer can be lost on device reset, so the static
 			// quad pattern is rebuilt when that happens.
-			device.DeviceReset += deviceReset ?? (deviceReset = delegate {
+			device.DeviceReset += delegate {
 				CreateIndexData();
 
-			});
+			};
 			CreateIndexData();
 
 			// Batches are preallocated and reused every frame. BeginScene just rewinds

@@ -172,7 +172,7 @@ namespace TwoDeeXNA
             {
                 try
                 {
-                    SignedInGamer asyncpayload =
+                    SignedInGamer gamer =
                         Gamer.SignedInGamers[PlayerIndex.One];
 
                     s_bIsBusy = true;

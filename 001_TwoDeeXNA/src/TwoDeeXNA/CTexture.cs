@@ -187,10 +187,9 @@ namespace TwoDeeXNA
 	        m_iNumMipLevels = 1;
 	        m_XNATexture = null;
 
-	        SurfaceFormat tFmt = SurfaceFormat.Color;
 	        GraphicsDevice pDev = CRender.GetDevice();
 	        // A 1x1 opaque white texel: sampling it returns vertex colour unchanged.
-	        m_XNATexture = new Texture2D(pDev, this.m_iWidth, this.m_iHeight, false, tFmt);
+	        m_XNATexture = new Texture2D(pDev, this.m_iWidth, this.m_iHeight, false, SurfaceFormat.Color);
 
 	        if (m_XNATexture != null)
 	        {

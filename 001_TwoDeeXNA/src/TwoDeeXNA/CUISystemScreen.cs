@@ -12,7 +12,7 @@ namespace TwoDeeXNA
         {
             m_eMenuState = EUIScreenState.Inactive;
             // Unused within this class.
-            m_aczScreenSentTo = new int[10];
+            m_aiScreenSentTo = new int[10];
         }
 
         virtual public void Enter()
@@ -106,7 +106,7 @@ namespace TwoDeeXNA
 
         EUIScreenState m_eMenuState;
 
-        int[] m_aczScreenSentTo;
+        int[] m_aiScreenSentTo;
 
         float m_fCurrBackdropAlpha;
         bool m_bSetBackdropAlphaActive;

@@ -150,7 +150,7 @@ namespace TwoDeeXNA {
 		/// range -180..180.
 		/// </summary>
 		public float ToAngle() {
-			return 360.0f * ( CMath.ATan2( fX, -fY ) / ( 2.0f * CMath.Pi() ) );
+			return 360.0f * ( CMath.ATan2( fX, -fY ) / CMath.TWO_PI );
 		}
 
 	}//SVector2D

@@ -62,10 +62,10 @@ namespace TwoDeeXNA
 
             m_pKernPairs = null;
 
-            m_apTextures = new CTexture[2] { null, null };
+            m_apTextures = new CTexture[MAX_FONT_LAYERS];
 
-            m_aMaterials = new CMaterial[2] { null, null };
-            m_aStencilMaterials = new CMaterial[2] { null, null };
+            m_aMaterials = new CMaterial[MAX_FONT_LAYERS];
+            m_aStencilMaterials = new CMaterial[MAX_FONT_LAYERS];
 
             m_aChars = new SFontChar[MAX_CHAR_COUNT];
 
@@ -134,15 +134,15 @@ namespace TwoDeeXNA
                     // The character code is used directly as the array slot. A code at or past
                     // MAX_CHAR_COUNT would fall outside the table.
                     int id = font.chars[i].id; // this is the indexing, assuming that we are using ints
-                    float fU = (float)(font.chars[i].fX), fV = (float)(font.chars[i].fY);
+                    float fU = font.chars[i].fX, fV = font.chars[i].fY;
 
-                    m_aChars[id].fWidth = (float)(font.chars[i].fWidth);
-                    m_aChars[id].fHeight = (float)(font.chars[i].fHeight);
-                    m_aChars[id].fXOfs = (float)(font.chars[i].fXOfs);
-                    m_aChars[id].fYOfs = (float)(font.chars[i].fYOfs);
+                    m_aChars[id].fWidth = font.chars[i].fWidth;
+                    m_aChars[id].fHeight = font.chars[i].fHeight;
+                    m_aChars[id].fXOfs = font.chars[i].fXOfs;
+                    m_aChars[id].fYOfs = font.chars[i].fYOfs;
                     // The spacing adjust is in font pixels and is added to every advance before
                     // scaling, so it widens or narrows all text evenly.
-                    m_aChars[id].fXAdvance = (float)(font.chars[i].fXAdvance) + fSpacingAdjust;
+                    m_aChars[id].fXAdvance = font.chars[i].fXAdvance + fSpacingAdjust;
                     m_aChars[id].afU[0] = fU * fNormalizeU;
                     m_aChars[id].afU[1] = m_aChars[id].afU[0] + m_aChars[id].fWidth * fNormalizeU;
                     m_aChars[id].afV[0] = fV * fNormalizeV;
@@ -160,7 +160,7 @@ namespace TwoDeeXNA
                     float amount;
                     first = font.kernings[i].iFirst;
                     second = font.kernings[i].iSecond;
-                    amount = (float)(font.kernings[i].fKern);
+                    amount = font.kernings[i].fKern;
                     m_pKernPairs[i].iNextChar = second;
                     m_pKernPairs[i].fKern = amount;
 
@@ -281,10 +281,10 @@ namespace TwoDeeXNA
             fStringLength = (strbString != null ? GetStringLength(strbString, fSize) : GetStringLength(strString, fSize));
 
             // Adjust pos for alignment
-            if((eAlign & 1) == 1) fX -= (fStringLength * 0.5f);
-            if((eAlign & 2) == 2) fX -= (fStringLength);
-            if((eAlign & 16) == 16) fCharY -= (m_fHeight * fScale) * 0.5f;
-            if((eAlign & 32) == 32) fCharY -= (m_fHeight * fScale);
+            if((eAlign & (int)ERenderFlags.HCenter) == (int)ERenderFlags.HCenter) fX -= (fStringLength * 0.5f);
+            if((eAlign & (int)ERenderFlags.Right) == (int)ERenderFlags.Right) fX -= (fStringLength);
+            if((eAlign & (int)ERenderFlags.VCenter) == (int)ERenderFlags.VCenter) fCharY -= (m_fHeight * fScale) * 0.5f;
+            if((eAlign & (int)ERenderFlags.Bottom) == (int)ERenderFlags.Bottom) fCharY -= (m_fHeight * fScale);
 
 
             // Passes run from the last to the first, so pass 0 is drawn last and sits on top.

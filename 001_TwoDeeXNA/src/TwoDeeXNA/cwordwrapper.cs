@@ -117,8 +117,8 @@ namespace TwoDeeXNA
             // Total block height is used for vertical alignment. For example, 3 lines at size 20,
             // no extra spacing, 1 paragraph and a 0.25 paragraph spacing give 3*20 + 5 = 65.
             float fHeight = (((float)m_iNumLines) * (fSpacing + m_fTextSize)) + (((float)m_iNumParagraphs) * fLineSpacing);
-            if((eAlign & 0x00000010) > 0) fY -= fHeight * 0.5f;
-            if((eAlign & 0x00000020) > 0) fY -= fHeight;
+            if((eAlign & (uint)CFont.ERenderFlags.VCenter) > 0) fY -= fHeight * 0.5f;
+            if((eAlign & (uint)CFont.ERenderFlags.Bottom) > 0) fY -= fHeight;
 
             // render each line
             for(int i=0; i<m_iNumLines; i++) {
