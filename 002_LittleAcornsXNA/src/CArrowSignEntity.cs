@@ -38,8 +38,8 @@ namespace LittleAcornsXNA
         {
 			CRenderBuffer pRB = m_Manager.GetSceneRenderBuffer(0);
 
-			uint uLayerIndex = unchecked((uint)-1);
-			pRB.DrawSprite(m_xfPole, m_xSprites.Get((int)EArrowSignSprite.Pole), uLayerIndex, 18.0f);
+			uint uColour = 0xffffffff;
+			pRB.DrawSprite(m_xfPole, m_xSprites.Get((int)EArrowSignSprite.Pole), uColour, 18.0f);
 
 			// The angle argument is absolute time, so the wobble needs no per-entity state. 7
 			// radians per second is about 1.1 swings a second.
@@ -47,7 +47,7 @@ namespace LittleAcornsXNA
 			// Rotation of up to plus or minus 5, parented to m_xfArrow, so the wobble adds on top
 			// of the placed rotation and scale.
 			m_xfWobble.Set(fWobble * 5.0f, 1.0f, 1.0f, 0.0f, 0.0f, 0.0f, m_xfArrow);
-			pRB.DrawSprite(m_xfWobble, m_xSprites.Get((int)EArrowSignSprite.Arrow), uLayerIndex, 18.0f);
+			pRB.DrawSprite(m_xfWobble, m_xSprites.Get((int)EArrowSignSprite.Arrow), uColour, 18.0f);
         }
 
 		private CXForm2D m_xfPole = new CXForm2D();

@@ -122,8 +122,7 @@ namespace LittleAcornsXNA
                         CGameSounds.Play(EGameSound.BabyGet, 1.0f, s_fPickupSoundPitch);
 
                         //New-style particles
-                        CParticleEmitterEntity mEm =
-                            new CParticleEmitterEntity(m_Manager,
+                        new CParticleEmitterEntity(m_Manager,
                             m_Manager.GetParticleDef(EParticleDef.Baby), m_vPos);
 
                         //Achievements

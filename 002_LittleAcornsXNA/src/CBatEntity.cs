@@ -160,7 +160,7 @@ namespace LittleAcornsXNA
 				
 				    // Wing flaps are at full volume within 48 units of the player and die away to
 				    // silence at 368.
-				    fFlapVolume				= (float)CMath.Clamp(1.0f-(fPlayerGap-48.0f)/(320.0f),0.0f,1.0f);
+				    fFlapVolume				= CMath.Clamp(1.0f-(fPlayerGap-48.0f)/(320.0f),0.0f,1.0f);
 			    }
 		    }
 
@@ -182,9 +182,9 @@ namespace LittleAcornsXNA
 
 		    CXForm2D	pRootMat	= CXForm2D.GetTempInstance();
 		    CXForm2D	pMat0		= CXForm2D.GetTempInstance();
-		    CXForm2D	pNoseMat	= CXForm2D.GetTempInstance();
-		    CXForm2D	pEyeLMat	= CXForm2D.GetTempInstance();
-		    CXForm2D	pEyeRMat	= CXForm2D.GetTempInstance();
+		    CXForm2D	pPupilsMat	= CXForm2D.GetTempInstance();
+		    CXForm2D	pFangsMat	= CXForm2D.GetTempInstance();
+		    CXForm2D	pWingsMat	= CXForm2D.GetTempInstance();
 		    CXForm2D	pBody		= CXForm2D.GetTempInstance();
 
 		    float		fSleepRot	= CMath.SmoothStep(m_fSleepLerp)*180.0f;
@@ -209,24 +209,24 @@ namespace LittleAcornsXNA
 		    float	fWingExpand			= 0.05f* CMath.Sin(GetAbsoluteTime()*6.0f);
 		    pBody.Set(0.0f,1.0f-fWingExpand,1.0f+fWingExpand,0.0f,0.0f,0.0f, pRootMat); 
 		    pMat0.Set(-fBodyRot*0.5f,1.0f,1.0f,fTargetTurn,10.0f,0.0f, pRootMat); 
-		    pNoseMat.Set(0.0f,1.0f,1.0f,fBodyTilt,fBodyTilt2,0.0f, pMat0); 
-		    pEyeLMat.Set(0.0f,1.0f,1.0f,0.0f,4.0f,0.0f, pMat0); 
+		    pPupilsMat.Set(0.0f,1.0f,1.0f,fBodyTilt,fBodyTilt2,0.0f, pMat0); 
+		    pFangsMat.Set(0.0f,1.0f,1.0f,0.0f,4.0f,0.0f, pMat0); 
 
 		    float	fWingFlapSpeed		= m_bSleeping ? 20.0f : 40.0f;
 		    float	fWingRot			= 35.0f*CMath.Sin(GetAbsoluteTime()*fWingFlapSpeed);		// body wings flap while flying
 		    fWingRot					= CMath.Lerp(fWingRot, 70.0f, m_fSleepLerp);					// while folded by side, wings extend forwards-backwards
 
-		    pEyeRMat.Set(fWingRot,1.0f,1.0f,-22.0f,1.0f,0.0f, pRootMat ); 
-		    float	fOrder			= 10.0f;
-		    pRender.DrawSprite( pEyeRMat, m_xSprites.Get(1), m_Enemy.m_uCol,fOrder);
-		    pEyeRMat.Set(-fWingRot,-1.0f,1.0f,22.0f,1.0f,0.0f, pRootMat ); 
-		    pRender.DrawSprite( pEyeRMat, m_xSprites.Get(1), m_Enemy.m_uCol,fOrder);
+		    pWingsMat.Set(fWingRot,1.0f,1.0f,-22.0f,1.0f,0.0f, pRootMat ); 
+		    float	fOrder			= EntityDepth.Enemy;
+		    pRender.DrawSprite( pWingsMat, m_xSprites.Get(1), m_Enemy.m_uCol,fOrder);
+		    pWingsMat.Set(-fWingRot,-1.0f,1.0f,22.0f,1.0f,0.0f, pRootMat ); 
+		    pRender.DrawSprite( pWingsMat, m_xSprites.Get(1), m_Enemy.m_uCol,fOrder);
 
 		    pRender.DrawSprite( pBody, m_xSprites.Get(0), m_Enemy.m_uCol,fOrder);
-		    pRender.DrawSprite( pEyeLMat, m_xSprites.Get(2), m_Enemy.m_uCol,fOrder);
+		    pRender.DrawSprite( pFangsMat, m_xSprites.Get(2), m_Enemy.m_uCol,fOrder);
 		    // This sprite is drawn black while the bat sleeps.
 		    pRender.DrawSprite( pMat0, m_xSprites.Get(3), m_bSleeping ? (0xff000000) : (m_Enemy.m_uCol),fOrder);
-		    pRender.DrawSprite( pNoseMat, m_xSprites.Get(4), m_Enemy.m_uCol,fOrder);
+		    pRender.DrawSprite( pPupilsMat, m_xSprites.Get(4), m_Enemy.m_uCol,fOrder);
 	    }
     }
 }

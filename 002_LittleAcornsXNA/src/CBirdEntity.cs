@@ -394,8 +394,8 @@ namespace LittleAcornsXNA
             objectXForm.Set(m_Enemy.m_fDeathSpin + m_fBodyRock, m_fDirection, 1.0f, m_vPos.fX, m_vPos.fY - fOffset, 0.0f, null);
             adjustedXForm.Set(0.0f, 1.0f, 1.0f, 0.0f, fOffset, 0.0f, objectXForm);
 
-            // In chase the tail swaps sprites every half second.
-            bool bDotChaseTextureIndex = m_eBirdState == EBirdState.Chase && (CMath.FMod(GetAbsoluteTime() * 2.0f, 1.0f) > 0.5f);
+            // In chase the beak opens and shuts once every half second.
+            bool bBeakOpen = m_eBirdState == EBirdState.Chase && (CMath.FMod(GetAbsoluteTime() * 2.0f, 1.0f) > 0.5f);
 
             // Body Flap
             // +8 to bias angle towards up-vector
@@ -478,7 +478,7 @@ namespace LittleAcornsXNA
             }
 
             // Tail
-            renderBuffer.DrawSprite(tailXForm, m_xSprites.Get(bDotChaseTextureIndex ? (int)EBirdSprite.BeakOpen : (int)EBirdSprite.BeakClosed), m_Enemy.m_uCol, 10.01f);
+            renderBuffer.DrawSprite(tailXForm, m_xSprites.Get(bBeakOpen ? (int)EBirdSprite.BeakOpen : (int)EBirdSprite.BeakClosed), m_Enemy.m_uCol, 10.01f);
 
         }
 

@@ -9,10 +9,10 @@ namespace LittleAcornsXNA
 		static SSpriteFrame[] g_aBossBatFrames = new SSpriteFrame[]
 		{
 			new SSpriteFrame( 0, 0, 168, 180, 84, 96 ),		// Body
-			new SSpriteFrame( 0,184,110, 70, 98, 40 ),		// Wing dangly bits
-			new SSpriteFrame(122,182,124, 46, 62, 23 ),		// Wing full
-			new SSpriteFrame(140,230, 88, 25, 44, 12 ),		// Wingtip
-			new SSpriteFrame(170, 3, 80, 50, 40, 11 )		// Back wing tips
+			new SSpriteFrame( 0,184,110, 70, 98, 40 ),		// Wing
+			new SSpriteFrame(122,182,124, 46, 62, 23 ),		// Eyes
+			new SSpriteFrame(140,230, 88, 25, 44, 12 ),		// Pupils
+			new SSpriteFrame(170, 3, 80, 50, 40, 11 )		// Fangs
 		};
 
 		// Flap sound parameters
@@ -148,10 +148,10 @@ namespace LittleAcornsXNA
 
 			CXForm2D	xMatrix			= CXForm2D.GetTempInstance();
 			CXForm2D	xMatrixBody		= CXForm2D.GetTempInstance();
-			CXForm2D	xMatrixWings1	= CXForm2D.GetTempInstance();
+			CXForm2D	xMatrixEyes		= CXForm2D.GetTempInstance();
 			CXForm2D	xMatrixWings	= CXForm2D.GetTempInstance();
-			CXForm2D	xMatrixWings2	= CXForm2D.GetTempInstance();
-			CXForm2D	xMatrixBackWings= CXForm2D.GetTempInstance();
+			CXForm2D	xMatrixFangs	= CXForm2D.GetTempInstance();
+			CXForm2D	xMatrixPupils	= CXForm2D.GetTempInstance();
 
 			// Root transform: every part below is parented to it, so the bob, death spin and flip
 			// apply to the whole bat.
@@ -160,14 +160,14 @@ namespace LittleAcornsXNA
 			// Body
 			xMatrixBody.Set( 0, 1 + fScale, 1 - fScale, 0, 0, 0, xMatrix );
 
-			// Back wings
-			xMatrixWings1.Set( -fWingBob*0.3f, 1, 1, fOffsetX * 1.5f, 36, 0, xMatrix );
+			// Eyes
+			xMatrixEyes.Set( -fWingBob*0.3f, 1, 1, fOffsetX * 1.5f, 36, 0, xMatrix );
 
-			// Back Wings 2
-			xMatrixBackWings.Set( 0, 1, 1, fOffsetX, fOffsetY+5, 0, xMatrixWings1 );
+			// Pupils
+			xMatrixPupils.Set( 0, 1, 1, fOffsetX, fOffsetY+5, 0, xMatrixEyes );
 
-			// Front Wings
-			xMatrixWings2.Set( 0, 1, 1, 0, 5, 0, xMatrixWings1 );
+			// Fangs
+			xMatrixFangs.Set( 0, 1, 1, 0, 5, 0, xMatrixEyes );
 
 			float fFrontWingRot = CMath.Sin( GetAbsoluteTime() * 25 ) * 40;
 
@@ -185,19 +185,19 @@ namespace LittleAcornsXNA
 
 			rb.DrawSprite( xMatrixBody, m_xSprites.Get( 0 ), m_Enemy.m_uCol, -0.5f );
 
-			// Back Wings
-			rb.DrawSprite( xMatrixWings2, m_xSprites.Get( 4 ), m_Enemy.m_uCol, -0.5f );
+			// Fangs
+			rb.DrawSprite( xMatrixFangs, m_xSprites.Get( 4 ), m_Enemy.m_uCol, -0.5f );
 
 
-			// While the blinker is on, the full wing is drawn black and the wingtip is skipped.
+			// While the blinker is on, the eyes are drawn black and the pupils are skipped.
 			if ( m_Enemy.m_xBlinker.Blink() )
 			{
-				rb.DrawSprite( xMatrixWings1, m_xSprites.Get( 2 ), 0xff000000, -0.5f );
+				rb.DrawSprite( xMatrixEyes, m_xSprites.Get( 2 ), 0xff000000, -0.5f );
 			}
 			else
 			{
-				rb.DrawSprite( xMatrixWings1, m_xSprites.Get( 2 ), m_Enemy.m_uCol, -0.5f );
-				rb.DrawSprite( xMatrixBackWings, m_xSprites.Get( 3 ), m_Enemy.m_uCol, -0.5f );
+				rb.DrawSprite( xMatrixEyes, m_xSprites.Get( 2 ), m_Enemy.m_uCol, -0.5f );
+				rb.DrawSprite( xMatrixPupils, m_xSprites.Get( 3 ), m_Enemy.m_uCol, -0.5f );
 			}
 		}
 	}

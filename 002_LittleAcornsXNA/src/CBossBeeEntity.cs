@@ -38,7 +38,7 @@ namespace LittleAcornsXNA
 
         public override bool Update(float fTimeStep)
         {
-            float fTheirBuzz = 0;
+            float fTargetBuzz = 0;
             if (!m_Enemy.InternalUpdate(fTimeStep))
                 return false;
 
@@ -73,13 +73,13 @@ namespace LittleAcornsXNA
 
                 float dist = vDiff.Magnitude();
                 // Same buzz falloff as the swarm: full within 128, silent beyond 640.
-                fTheirBuzz = TwoDeeXNA.CMath.Clamp(1.0f - ((dist - 128.0f) / 512.0f), 0.0f, 1.0f);
+                fTargetBuzz = TwoDeeXNA.CMath.Clamp(1.0f - ((dist - 128.0f) / 512.0f), 0.0f, 1.0f);
             }
 
-            if (m_fBuzzVolume > fTheirBuzz)
-                m_fBuzzVolume = TwoDeeXNA.CMath.Max(fTheirBuzz, m_fBuzzVolume - fTimeStep * 8.0f);
+            if (m_fBuzzVolume > fTargetBuzz)
+                m_fBuzzVolume = TwoDeeXNA.CMath.Max(fTargetBuzz, m_fBuzzVolume - fTimeStep * 8.0f);
             else
-                m_fBuzzVolume = TwoDeeXNA.CMath.Min(fTheirBuzz, m_fBuzzVolume + fTimeStep * 4.0f);
+                m_fBuzzVolume = TwoDeeXNA.CMath.Min(fTargetBuzz, m_fBuzzVolume + fTimeStep * 4.0f);
 
             if (m_fBuzzVolume > 0)
             {
@@ -96,8 +96,8 @@ namespace LittleAcornsXNA
             // Facing is forced to 1 here, so the flip from Update never affects drawing.
             m_fDirection = 1;
 
-            float fOk = 5 * TwoDeeXNA.CMath.Sin(GetAbsoluteTime() * 2.0f);
-            float fHeadBob = 15 * TwoDeeXNA.CMath.Sin(GetAbsoluteTime() * 3.0f);
+            float fWobble = 5 * TwoDeeXNA.CMath.Sin(GetAbsoluteTime() * 2.0f);
+            float fTailSwing = 15 * TwoDeeXNA.CMath.Sin(GetAbsoluteTime() * 3.0f);
 
             TwoDeeXNA.SVector2D vDiff = m_Manager.GetNearestPlayer(m_vPos).GetPosition() - m_vPos;
             vDiff.Normalize();
@@ -110,39 +110,39 @@ namespace LittleAcornsXNA
             float fStripeAnim = 0.05f * TwoDeeXNA.CMath.Sin(GetAbsoluteTime() * 6.0f);
 
             TwoDeeXNA.CXForm2D pX = TwoDeeXNA.CXForm2D.GetTempInstance();
-            TwoDeeXNA.CXForm2D pXwings = TwoDeeXNA.CXForm2D.GetTempInstance();
             TwoDeeXNA.CXForm2D pXbody = TwoDeeXNA.CXForm2D.GetTempInstance();
-            TwoDeeXNA.CXForm2D pXheadEyes = TwoDeeXNA.CXForm2D.GetTempInstance();
-            TwoDeeXNA.CXForm2D pXface = TwoDeeXNA.CXForm2D.GetTempInstance();
             TwoDeeXNA.CXForm2D pXeyes = TwoDeeXNA.CXForm2D.GetTempInstance();
+            TwoDeeXNA.CXForm2D pXtail = TwoDeeXNA.CXForm2D.GetTempInstance();
+            TwoDeeXNA.CXForm2D pXpupils = TwoDeeXNA.CXForm2D.GetTempInstance();
+            TwoDeeXNA.CXForm2D pXwings = TwoDeeXNA.CXForm2D.GetTempInstance();
 
             // Death spin is added to the whole-body rotation so all parts turn together.
-            pX.Set(fOk + m_Enemy.m_fDeathSpin, m_fDirection, 1.0f, m_vPos.fX, m_vPos.fY, 0, null);
-            pXwings.Set(0, 1 + fStripeAnim, 1 - fStripeAnim, 0, 0, 0, pX);
-            pXbody.Set(-fOk * 0.3f, 1.0f, 1.0f, 50, 4, 0, pX);
-            pXface.Set(0, 1.0f, 1.0f, fEyeOffX - 8, fEyeOffY, 0, pXbody);
+            pX.Set(fWobble + m_Enemy.m_fDeathSpin, m_fDirection, 1.0f, m_vPos.fX, m_vPos.fY, 0, null);
+            pXbody.Set(0, 1 + fStripeAnim, 1 - fStripeAnim, 0, 0, 0, pX);
+            pXeyes.Set(-fWobble * 0.3f, 1.0f, 1.0f, 50, 4, 0, pX);
+            pXpupils.Set(0, 1.0f, 1.0f, fEyeOffX - 8, fEyeOffY, 0, pXeyes);
 
-            pXheadEyes.Set(fHeadBob, 1.0f, 1.0f, -60, 18, 0, pX);
-            float sxOff = TwoDeeXNA.CMath.Sin(GetAbsoluteTime() * 60) * 20;
+            pXtail.Set(fTailSwing, 1.0f, 1.0f, -60, 18, 0, pX);
+            float fWingFlap = TwoDeeXNA.CMath.Sin(GetAbsoluteTime() * 60) * 20;
 
             // Parts are drawn in this order at the same depth, so later parts appear on top of
             // earlier ones.
-            pOut.DrawSprite(pXheadEyes, m_xSprites.Get(1), m_Enemy.m_uCol, 10);
-            pXeyes.Set(-30 - sxOff, 1.0f, 1.0f, 8, -65, 0, pX);
-            pOut.DrawSprite(pXeyes, m_xSprites.Get(2), 0x66666666, 10);
-            pXeyes.Set(30 + sxOff, 1.0f, 1.0f, 8, -65, 0, pX);
-            pOut.DrawSprite(pXeyes, m_xSprites.Get(2), 0x66666666, 10);
-            pOut.DrawSprite(pXwings, m_xSprites.Get(0), m_Enemy.m_uCol, 10);
+            pOut.DrawSprite(pXtail, m_xSprites.Get(1), m_Enemy.m_uCol, EntityDepth.Enemy);
+            pXwings.Set(-30 - fWingFlap, 1.0f, 1.0f, 8, -65, 0, pX);
+            pOut.DrawSprite(pXwings, m_xSprites.Get(2), 0x66666666, EntityDepth.Enemy);
+            pXwings.Set(30 + fWingFlap, 1.0f, 1.0f, 8, -65, 0, pX);
+            pOut.DrawSprite(pXwings, m_xSprites.Get(2), 0x66666666, EntityDepth.Enemy);
+            pOut.DrawSprite(pXbody, m_xSprites.Get(0), m_Enemy.m_uCol, EntityDepth.Enemy);
 
-            // While blinking, the face sprite is dropped and the alternative body frame is drawn.
+            // While blinking, the pupils are dropped and the closed-eyes frame is drawn.
             if (m_Enemy.m_xBlinker.Blink())
             {
-                pOut.DrawSprite(pXbody, m_xSprites.Get(3), m_Enemy.m_uCol, 10);
+                pOut.DrawSprite(pXeyes, m_xSprites.Get(3), m_Enemy.m_uCol, EntityDepth.Enemy);
             }
             else
             {
-                pOut.DrawSprite(pXbody, m_xSprites.Get(4), m_Enemy.m_uCol, 10);
-                pOut.DrawSprite(pXface, m_xSprites.Get(5), m_Enemy.m_uCol, 10);
+                pOut.DrawSprite(pXeyes, m_xSprites.Get(4), m_Enemy.m_uCol, EntityDepth.Enemy);
+                pOut.DrawSprite(pXpupils, m_xSprites.Get(5), m_Enemy.m_uCol, EntityDepth.Enemy);
             }
         }
 

@@ -114,51 +114,51 @@ namespace LittleAcornsXNA
                 gx = -gx;
             }
 
-            // Body squash and stretch of up to 5%. The abdomen offset shrinks with it, so it stays
+            // Body squash and stretch of up to 5%. The eyes offset shrinks with it, so they stay
             // attached.
             float widthScale = 0.05f * CMath.Sin(GetAbsoluteTime() * 6);
 
-            CXForm2D xf = CXForm2D.GetTempInstance();
-            CXForm2D hxf = CXForm2D.GetTempInstance();
-            CXForm2D jxf = CXForm2D.GetTempInstance();
-            CXForm2D lxf = CXForm2D.GetTempInstance();
-            CXForm2D kxf = CXForm2D.GetTempInstance();
-            CXForm2D gxf = CXForm2D.GetTempInstance();
+            CXForm2D xfRoot = CXForm2D.GetTempInstance();
+            CXForm2D xfBody = CXForm2D.GetTempInstance();
+            CXForm2D xfEyes = CXForm2D.GetTempInstance();
+            CXForm2D xfLegs = CXForm2D.GetTempInstance();
+            CXForm2D xfPupils = CXForm2D.GetTempInstance();
+            CXForm2D xfWeb = CXForm2D.GetTempInstance();
 
-            xf.Set(zangle + m_Enemy.m_fDeathSpin, m_fDirection, 1.0f, m_vPos.fX, m_vPos.fY);
-            hxf.Set(0.0f, 1.0f + widthScale, 1.0f - widthScale, 0, 0, 0, xf);
-            jxf.Set(-zangle * 0.3f, 1.0f, 1.0f, 0, 0 + 66 * (1 - widthScale), 0, xf);
-            kxf.Set(0.0f, 1.0f, 1.0f, gx, gy, 0.0f, jxf);
+            xfRoot.Set(zangle + m_Enemy.m_fDeathSpin, m_fDirection, 1.0f, m_vPos.fX, m_vPos.fY);
+            xfBody.Set(0.0f, 1.0f + widthScale, 1.0f - widthScale, 0, 0, 0, xfRoot);
+            xfEyes.Set(-zangle * 0.3f, 1.0f, 1.0f, 0, 0 + 66 * (1 - widthScale), 0, xfRoot);
+            xfPupils.Set(0.0f, 1.0f, 1.0f, gx, gy, 0.0f, xfEyes);
             float ewiggle = CMath.Sin(GetAbsoluteTime() * 4) * 10;
             // Each leg pair uses one sprite, mirrored by the negative x scale for the left side.
             // The back legs wiggle opposite to the front ones.
-            lxf.Set(ewiggle, -1.0f, 1.0f, -56, 0, 0, hxf);
-            buffer.DrawSprite(lxf, m_xSprites.Get(1), m_Enemy.m_uCol, -0.5f);
-            lxf.Set(-ewiggle, 1.0f, 1.0f, 56, 0, 0, hxf);
-            buffer.DrawSprite(lxf, m_xSprites.Get(1), m_Enemy.m_uCol, -0.5f);
+            xfLegs.Set(ewiggle, -1.0f, 1.0f, -56, 0, 0, xfBody);
+            buffer.DrawSprite(xfLegs, m_xSprites.Get(1), m_Enemy.m_uCol, -0.5f);
+            xfLegs.Set(-ewiggle, 1.0f, 1.0f, 56, 0, 0, xfBody);
+            buffer.DrawSprite(xfLegs, m_xSprites.Get(1), m_Enemy.m_uCol, -0.5f);
 
             ewiggle = -ewiggle;
-            lxf.Set(ewiggle, -1.0f, 1.0f, -4, 80, 0, hxf);
-            buffer.DrawSprite(lxf, m_xSprites.Get(2), m_Enemy.m_uCol, -0.5f);
-            lxf.Set(-ewiggle, 1.0f, 1.0f, 4, 80, 0, hxf);
-            buffer.DrawSprite(lxf, m_xSprites.Get(2), m_Enemy.m_uCol, -0.5f);
+            xfLegs.Set(ewiggle, -1.0f, 1.0f, -4, 80, 0, xfBody);
+            buffer.DrawSprite(xfLegs, m_xSprites.Get(2), m_Enemy.m_uCol, -0.5f);
+            xfLegs.Set(-ewiggle, 1.0f, 1.0f, 4, 80, 0, xfBody);
+            buffer.DrawSprite(xfLegs, m_xSprites.Get(2), m_Enemy.m_uCol, -0.5f);
 
 
             // Web thread stretched 20 times tall above the body. It uses world coordinates, so it
             // does not spin with the death spin.
-            gxf.Set(m_fWebAngle, 1.0f, 20.0f, m_vPos.fX, m_vPos.fY - 80);
-            buffer.DrawSprite(gxf, m_xSprites.Get(5), m_Enemy.m_uCol, -0.5f);
+            xfWeb.Set(m_fWebAngle, 1.0f, 20.0f, m_vPos.fX, m_vPos.fY - 80);
+            buffer.DrawSprite(xfWeb, m_xSprites.Get(5), m_Enemy.m_uCol, -0.5f);
 
-            buffer.DrawSprite(hxf, m_xSprites.Get(0), m_Enemy.m_uCol, -0.5f);
-            // While blinking, the abdomen is drawn black and the eyes are hidden.
+            buffer.DrawSprite(xfBody, m_xSprites.Get(0), m_Enemy.m_uCol, -0.5f);
+            // While blinking, the eyes are drawn black and the pupils are hidden.
             if (m_Enemy.m_xBlinker.Blink() == true)
             {
-                buffer.DrawSprite(jxf, m_xSprites.Get(3), 0xff000000, -0.5f);
+                buffer.DrawSprite(xfEyes, m_xSprites.Get(3), 0xff000000, -0.5f);
             }
             else
             {
-                buffer.DrawSprite(jxf, m_xSprites.Get(3), m_Enemy.m_uCol, -0.5f);
-                buffer.DrawSprite(kxf, m_xSprites.Get(4), m_Enemy.m_uCol, -0.5f);
+                buffer.DrawSprite(xfEyes, m_xSprites.Get(3), m_Enemy.m_uCol, -0.5f);
+                buffer.DrawSprite(xfPupils, m_xSprites.Get(4), m_Enemy.m_uCol, -0.5f);
             }
         }
 
@@ -167,8 +167,8 @@ namespace LittleAcornsXNA
             new SSpriteFrame( 0, 0, 164, 178, 82, 89),
             new SSpriteFrame( 164, 0, 90, 195, 16, 75),		// legs
             new SSpriteFrame( 124, 192, 58, 58, 11, 1+13),		// back legs
-            new SSpriteFrame( 0, 179, 112, 48, 57, 48-24),		// abdomen
-            new SSpriteFrame( 26, 226, 78, 26, 39, 13),			// eyes
+            new SSpriteFrame( 0, 179, 112, 48, 57, 48-24),		// eyes
+            new SSpriteFrame( 26, 226, 78, 26, 39, 13),			// pupils
             new SSpriteFrame( 221, 223, 21, 33, 10, 33),			// web
         };
     }

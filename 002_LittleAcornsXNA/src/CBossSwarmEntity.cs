@@ -61,7 +61,7 @@ namespace LittleAcornsXNA
 
         public override bool Update(float fTimeStep)
         {
-            float fTheirBuzz = 0;
+            float fTargetBuzz = 0;
             if (!m_Enemy.InternalUpdate(fTimeStep))
                 return false;
 
@@ -97,8 +97,8 @@ namespace LittleAcornsXNA
                         float radx = m_aBees[i].m_fMajorRadius;
                         float rady = m_aBees[i].m_fMinorRadius;
 
-                        TwoDeeXNA.SVector2D relPosMajor = new TwoDeeXNA.SVector2D((float)(TwoDeeXNA.CMath.Sin(fMajorAngle) * radx), (float)(TwoDeeXNA.CMath.Cos(fMajorAngle) * radx));
-                        TwoDeeXNA.SVector2D relPosMinor = new TwoDeeXNA.SVector2D((float)(TwoDeeXNA.CMath.Sin(fMinorAngle) * rady), (float)(TwoDeeXNA.CMath.Cos(fMinorAngle) * rady));
+                        TwoDeeXNA.SVector2D relPosMajor = new TwoDeeXNA.SVector2D(TwoDeeXNA.CMath.Sin(fMajorAngle) * radx, TwoDeeXNA.CMath.Cos(fMajorAngle) * radx);
+                        TwoDeeXNA.SVector2D relPosMinor = new TwoDeeXNA.SVector2D(TwoDeeXNA.CMath.Sin(fMinorAngle) * rady, TwoDeeXNA.CMath.Cos(fMinorAngle) * rady);
                         relPosMajor += relPosMinor;
 
                         TwoDeeXNA.SVector2D pos = m_vPos;
@@ -150,16 +150,16 @@ namespace LittleAcornsXNA
                     float dist = vDiff.Magnitude();
                     // Volume is 1 within 128 of the player, falling linearly to 0 at 640; e.g. 384
                     // away gives 0.5.
-                    fTheirBuzz = TwoDeeXNA.CMath.Clamp(1.0f - ((dist - 128.0f) / 512.0f), 0.0f, 1.0f);
+                    fTargetBuzz = TwoDeeXNA.CMath.Clamp(1.0f - ((dist - 128.0f) / 512.0f), 0.0f, 1.0f);
                 }
             }
 
             // Volume falls twice as fast as it rises: 8 per second down, 4 per second up, never
             // past the target.
-            if (m_fBuzzVolume > fTheirBuzz)
-                m_fBuzzVolume = TwoDeeXNA.CMath.Max(fTheirBuzz, m_fBuzzVolume - fTimeStep * 8.0f);
+            if (m_fBuzzVolume > fTargetBuzz)
+                m_fBuzzVolume = TwoDeeXNA.CMath.Max(fTargetBuzz, m_fBuzzVolume - fTimeStep * 8.0f);
             else
-                m_fBuzzVolume = TwoDeeXNA.CMath.Min(fTheirBuzz, m_fBuzzVolume + fTimeStep * 4.0f);
+                m_fBuzzVolume = TwoDeeXNA.CMath.Min(fTargetBuzz, m_fBuzzVolume + fTimeStep * 4.0f);
 
             if (m_fBuzzVolume > 0)
             {

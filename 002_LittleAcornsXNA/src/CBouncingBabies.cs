@@ -197,11 +197,11 @@ namespace LittleAcornsXNA
                     pBaby.fSquishTimer = TwoDeeXNA.CMath.Max(0.0f, pBaby.fSquishTimer - fTimeStep * 1.5f);
 
                 // Temp instances of CXForm objects to use for the xforms.
-                TwoDeeXNA.CXForm2D pHatOfs     = TwoDeeXNA.CXForm2D.GetTempInstance();
-                TwoDeeXNA.CXForm2D pMoleOfs     = TwoDeeXNA.CXForm2D.GetTempInstance();
+                TwoDeeXNA.CXForm2D pEyes       = TwoDeeXNA.CXForm2D.GetTempInstance();
+                TwoDeeXNA.CXForm2D pPupils     = TwoDeeXNA.CXForm2D.GetTempInstance();
                 TwoDeeXNA.CXForm2D pPreBody    = TwoDeeXNA.CXForm2D.GetTempInstance();
-                TwoDeeXNA.CXForm2D pPreFace    = TwoDeeXNA.CXForm2D.GetTempInstance();
-                TwoDeeXNA.CXForm2D pPreFace2   = TwoDeeXNA.CXForm2D.GetTempInstance();
+                TwoDeeXNA.CXForm2D pBody       = TwoDeeXNA.CXForm2D.GetTempInstance();
+                TwoDeeXNA.CXForm2D pTail       = TwoDeeXNA.CXForm2D.GetTempInstance();
 
                 // COlour.
                 UInt32 ulCol = 0xFFFFFFFF;
@@ -233,10 +233,10 @@ namespace LittleAcornsXNA
 
                 // Work out anim multipliers.
                 Single fDir = pBaby.fXV > 0.0f ? 1.0f : -1.0f;
-                Single bwAngleOfs = -fDir * TwoDeeXNA.CMath.SmoothStep(fJumpPhase) * 360.0f;
+                Single fJumpAngle = -fDir * TwoDeeXNA.CMath.SmoothStep(fJumpPhase) * 360.0f;
                 Single fWobble = 0.05f * fWalkBlend * TwoDeeXNA.CMath.Sin(al * TwoDeeXNA.CMath.Pi() * 4.0f);
                 Single bwWobble = TwoDeeXNA.CMath.Sin(al * TwoDeeXNA.CMath.Pi() * 4.0f);
-                Single bwShock = 6.0f * fWalkBlend * TwoDeeXNA.CMath.Sin(al * TwoDeeXNA.CMath.Pi() * 2.0f);
+                Single fTailAngle = 6.0f * fWalkBlend * TwoDeeXNA.CMath.Sin(al * TwoDeeXNA.CMath.Pi() * 2.0f);
                 // Squash and stretch work against each other on the two axes, so for example
                 // fSquish = 1 gives a width of 0.85 and a height of 1.30.
                 Single fSX = 1.0f - fSquish * 0.15f - fWobble * 0.5f;
@@ -258,39 +258,39 @@ namespace LittleAcornsXNA
                     fYFaceOfs = 2.5f;
 
                 // Body transform pivots 19 units up so the flip turns round the middle, and the
-                // face moves back down by the same 19.
+                // body moves back down by the same 19.
                 Single fHeight2 = 19.0f;
-                // Work out 2D transform for the baby, one for the face and one for the eyes
-                pPreBody.Set(bwAngleOfs, -fDir, 1, 
+                // Work out 2D transform for the baby, one for the body and one for the eyes
+                pPreBody.Set(fJumpAngle, -fDir, 1, 
                     vPos.fX, vPos.fY - fHeight2, 0,
                     (TwoDeeXNA.CXForm2D)null);
-                pPreFace.Set(0.0f, fSX, fSY,
+                pBody.Set(0.0f, fSX, fSY,
                     0, fHeight2, 0,
                     pPreBody);  // Pre-transform in the body's space
-                pPreFace2.Set(bwShock, 1, 1,
+                pTail.Set(fTailAngle, 1, 1,
                     12, -9, 0,
-                    pPreFace);
-                pHatOfs.Set(0.0f, 1, 1,
+                    pBody);
+                pEyes.Set(0.0f, 1, 1,
                     -6, -32, 0,
-                    pPreFace);
-                pMoleOfs.Set(0, 1, 1, 
+                    pBody);
+                pPupils.Set(0, 1, 1, 
                     fXFaceOfs, fYFaceOfs + 1.0f, 0,
-                    pHatOfs);
+                    pEyes);
 
                 // Draw each baby bit
-                pBuffer.DrawSprite(pPreFace2, m_xSprites.Get((int)EBouncingBabySprite.Tail),   ulCol, fHeight);
-                // Drawing order sets the layering: heart, then body, then eyes on top.
-                pBuffer.DrawSprite(pPreFace, m_xSprites.Get(bHat ? (int)EBouncingBabySprite.BodyF : (int)EBouncingBabySprite.Body), ulCol, fHeight);
+                pBuffer.DrawSprite(pTail, m_xSprites.Get((int)EBouncingBabySprite.Tail),   ulCol, fHeight);
+                // Drawing order sets the layering: tail, then body, then eyes on top.
+                pBuffer.DrawSprite(pBody, m_xSprites.Get(bHat ? (int)EBouncingBabySprite.BodyF : (int)EBouncingBabySprite.Body), ulCol, fHeight);
                 if (bGlasses)
                 {
-                    pBuffer.DrawSprite(pHatOfs, m_xSprites.Get((int)EBouncingBabySprite.Shades), ulCol, fHeight);
+                    pBuffer.DrawSprite(pEyes, m_xSprites.Get((int)EBouncingBabySprite.Shades), ulCol, fHeight);
                 }
                 else
                 {
                     if (pBaby.m_xBlinker.Blink())
-                        pBuffer.DrawSprite(pHatOfs, m_xSprites.Get((int)EBouncingBabySprite.Eyes), ulCol, fHeight);
+                        pBuffer.DrawSprite(pEyes, m_xSprites.Get((int)EBouncingBabySprite.Eyes), ulCol, fHeight);
                     else 
-                        pBuffer.DrawSprite(pMoleOfs, m_xSprites.Get((int)EBouncingBabySprite.Pupils), ulCol, fHeight);
+                        pBuffer.DrawSprite(pPupils, m_xSprites.Get((int)EBouncingBabySprite.Pupils), ulCol, fHeight);
                 }
             }
         }

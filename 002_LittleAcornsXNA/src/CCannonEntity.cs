@@ -24,8 +24,8 @@ namespace LittleAcornsXNA
 	    SVector2D	m_vSource;
 	    SVector2D	m_vTarget;
 	    float	m_fLaunchAngle;
-	    float	m_fSin0;
-	    float	m_fSin1;
+	    float	m_fPhase0;
+	    float	m_fPhase1;
 	    float	m_fParabolaHeight;
 	    float	m_fFlightTime;
 	    float	m_fFlightTimer;
@@ -106,15 +106,15 @@ namespace LittleAcornsXNA
 		    // ends lie exactly on the curve.
 		    if (m_vTarget.fY<=m_vSource.fY)
 		    {
-			    m_fSin0			= 0.0f;
+			    m_fPhase0		= 0.0f;
 			    float	h		= (m_vSource.fY - m_vTarget.fY) / m_fParabolaHeight;
-			    m_fSin1			= (CMath.Pi() - CMath.ASin(h));
+			    m_fPhase1		= (CMath.Pi() - CMath.ASin(h));
 		    }
 		    else
 		    {
 			    float	h		= (m_vTarget.fY - m_vSource.fY) / m_fParabolaHeight;
-			    m_fSin0			= CMath.ASin(h);
-			    m_fSin1			= CMath.Pi();
+			    m_fPhase0		= CMath.ASin(h);
+			    m_fPhase1		= CMath.Pi();
 		    }
 
 		    // Both square roots are taken of the climb from each end to the peak. For example,
@@ -141,7 +141,7 @@ namespace LittleAcornsXNA
 				    // The suck timer falls at 3 per second, so loading takes about a third of a
 				    // second.
 				    m_fSuckTimer = CMath.Max((m_fSuckTimer - fTimeStep * 3.0f),0.0f);
-				    if ((double)m_fSuckTimer <= 0.0)
+				    if (m_fSuckTimer <= 0.0f)
 				    {
 					    m_eCannonState	= ECannonState.Aiming;
 					    m_fStateTimer	= 1.0f;
@@ -282,8 +282,8 @@ namespace LittleAcornsXNA
         public SVector2D GetPointOnTrajectory(float fT)
 	    {
 		    SVector2D	vPoint;
-		    float	fSin	= CMath.Lerp(m_fSin0,m_fSin1,fT);
-		    float	s		= CMath.Sin(fSin);
+		    float	fPhase	= CMath.Lerp(m_fPhase0,m_fPhase1,fT);
+		    float	s		= CMath.Sin(fPhase);
 		    vPoint.fX		= CMath.Lerp(m_vOrigin.fX, m_vTarget.fX, fT);
 		    vPoint.fY		= m_vOrigin.fY - s*m_fParabolaHeight;
 		    return vPoint;

@@ -110,8 +110,8 @@ namespace LittleAcornsXNA
 		CXForm2D xFormHead = CXForm2D.GetTempInstance();
 		CXForm2D xFormSeg = CXForm2D.GetTempInstance();
 		CXForm2D xFormEyes = CXForm2D.GetTempInstance();
-                CXForm2D xFormFace = CXForm2D.GetTempInstance();
-                CXForm2D xFormLeg = CXForm2D.GetTempInstance();
+                CXForm2D xFormPupils = CXForm2D.GetTempInstance();
+                CXForm2D xFormAntenna = CXForm2D.GetTempInstance();
 
                 float height = 30;
 
@@ -163,31 +163,31 @@ namespace LittleAcornsXNA
                         float segScaleX = 1.0f - m_fBodyStretch * 0.15f - segJ * 0.5f;
                         float segScaleY = 1.0f + m_fBodyStretch * 0.30f + segJ ;
                         xFormSeg.Set( 0, segScaleX, segScaleY, xOff, 0, 0, xFormHead );
-                        RB.DrawSprite( xFormSeg, m_xSprites.Get( (int)aSegTypes[ i ] ), m_Enemy.m_uCol, 10.0f );
+                        RB.DrawSprite( xFormSeg, m_xSprites.Get( (int)aSegTypes[ i ] ), m_Enemy.m_uCol, EntityDepth.Enemy );
                     }
 
-                    // tail
+                    // head end: front segment and antennae
                     float segj = 0.06f * m_fWalkCycleBlend * CMath.Cos( ( 0 + m_fWalkCycle ) * CMath.Pi() * 6 );
                     float segScaleXt = 1.0f - m_fBodyStretch * 0.15f - segj * 0.5f;
                     float segScaleYt = 1.0f + m_fBodyStretch * 0.30f + segj ;
-                    float tailX = firstSeg - 9;
-                    xFormSeg.Set( 0, segScaleXt, segScaleYt, tailX, 0, 0, xFormHead );
-                    xFormLeg.Set( wa, 1, 1, tailX - 2 - 6, -segScaleYt * 40, 0, xFormHead );
-                    RB.DrawSprite( xFormLeg, m_xSprites.Get( (int)ECaterpillarSprite.AntennaL ), m_Enemy.m_uCol, 10.0f );
-                    xFormLeg.Set( -wa, 1, 1, tailX - 2 + 6, -segScaleYt * 40, 0, xFormHead );
-                    RB.DrawSprite( xFormLeg, m_xSprites.Get( (int)ECaterpillarSprite.AntennaR ), m_Enemy.m_uCol, 10.0f );
-                    RB.DrawSprite( xFormSeg, m_xSprites.Get( (int)ECaterpillarSprite.BodySeg1 ), m_Enemy.m_uCol, 10.0f );
+                    float headX = firstSeg - 9;
+                    xFormSeg.Set( 0, segScaleXt, segScaleYt, headX, 0, 0, xFormHead );
+                    xFormAntenna.Set( wa, 1, 1, headX - 2 - 6, -segScaleYt * 40, 0, xFormHead );
+                    RB.DrawSprite( xFormAntenna, m_xSprites.Get( (int)ECaterpillarSprite.AntennaL ), m_Enemy.m_uCol, EntityDepth.Enemy );
+                    xFormAntenna.Set( -wa, 1, 1, headX - 2 + 6, -segScaleYt * 40, 0, xFormHead );
+                    RB.DrawSprite( xFormAntenna, m_xSprites.Get( (int)ECaterpillarSprite.AntennaR ), m_Enemy.m_uCol, EntityDepth.Enemy );
+                    RB.DrawSprite( xFormSeg, m_xSprites.Get( (int)ECaterpillarSprite.BodySeg1 ), m_Enemy.m_uCol, EntityDepth.Enemy );
 
 		// Head
-                xFormEyes.Set( 0, 1, 1, tailX - 7, segScaleYt * -22, 0, xFormHead );
-                xFormFace.Set( 0, 1, 1, atPlayer + 6, atPlayer2 - 2, 0, xFormEyes );
+                xFormEyes.Set( 0, 1, 1, headX - 7, segScaleYt * -22, 0, xFormHead );
+                xFormPupils.Set( 0, 1, 1, atPlayer + 6, atPlayer2 - 2, 0, xFormEyes );
 
                 if( m_Enemy.m_xBlinker.Blink() )
-                    RB.DrawSprite( xFormEyes, m_xSprites.Get( (int)ECaterpillarSprite.Eyes ), 0xff000000, 10.0f );
+                    RB.DrawSprite( xFormEyes, m_xSprites.Get( (int)ECaterpillarSprite.Eyes ), 0xff000000, EntityDepth.Enemy );
                 else
                 {
-                    RB.DrawSprite( xFormEyes, m_xSprites.Get( (int)ECaterpillarSprite.Eyes ), m_Enemy.m_uCol, 10.0f );
-                    RB.DrawSprite( xFormFace, m_xSprites.Get( (int)ECaterpillarSprite.Pupils ), m_Enemy.m_uCol, 10.0f );
+                    RB.DrawSprite( xFormEyes, m_xSprites.Get( (int)ECaterpillarSprite.Eyes ), m_Enemy.m_uCol, EntityDepth.Enemy );
+                    RB.DrawSprite( xFormPupils, m_xSprites.Get( (int)ECaterpillarSprite.Pupils ), m_Enemy.m_uCol, EntityDepth.Enemy );
                 }
 
         	m_pDustParticles.Render( RB );

@@ -221,8 +221,8 @@ namespace LittleAcornsXNA
                 xfBody.Set(fAngle, 1.0f, 1.0f, 0.0f, 0.0f, 0.0f, xfMove);
                 xfTail.Set(0.0f, 1.0f, 1.0f, -8.0f, -8.0f, 0.0f, xfMove);
                                 
-                prb.DrawSprite(xfBody, m_xSprites.Get((int)EConkerSprite.Shell), m_Enemy.m_uCol, 10.0f);
-                prb.DrawSprite(xfTail, m_xSprites.Get((int)EConkerSprite.ShellHighlight), m_Enemy.m_uCol, 10.0f);
+                prb.DrawSprite(xfBody, m_xSprites.Get((int)EConkerSprite.Shell), m_Enemy.m_uCol, EntityDepth.Enemy);
+                prb.DrawSprite(xfTail, m_xSprites.Get((int)EConkerSprite.ShellHighlight), m_Enemy.m_uCol, EntityDepth.Enemy);
             }
             else
             {
@@ -241,7 +241,7 @@ namespace LittleAcornsXNA
                 
                 xfMove.Set(0.0f, 1.0f, 1.0f, m_vPos.fX, m_vPos.fY - 20.0f);
                 xfTail.Set(m_Enemy.m_fDeathSpin * 0.3f + m_fSepAngle, 1.0f, 1.0f, 0.0f, 0.0f, 0.0f, xfMove);
-                prb.DrawSprite(xfTail, m_xSprites.Get((int)EConkerSprite.Conker), uCol, 10.0f);
+                prb.DrawSprite(xfTail, m_xSprites.Get((int)EConkerSprite.Conker), uCol, EntityDepth.Enemy);
 
                 // The halves move apart along the split angle, 175 units per unit of time that
                 // passes.
@@ -250,8 +250,8 @@ namespace LittleAcornsXNA
                 xfBit0.Set(-m_Enemy.m_fDeathSpin * 0.3f + m_fSepAngle, 1.0f, 1.0f, vSep.fX, vSep.fY, 0.0f, xfMove);
                 xfBit1.Set(m_Enemy.m_fDeathSpin * 0.2f + m_fSepAngle, 1.0f, 1.0f, -vSep.fX, -vSep.fY, 0.0f, xfMove);
 
-                prb.DrawSprite(xfBit0, m_xSprites.Get((int)EConkerSprite.ShellHalfL), uCol, 10.0f);
-                prb.DrawSprite(xfBit1, m_xSprites.Get((int)EConkerSprite.ShellHalfR), uCol, 10.0f);
+                prb.DrawSprite(xfBit0, m_xSprites.Get((int)EConkerSprite.ShellHalfL), uCol, EntityDepth.Enemy);
+                prb.DrawSprite(xfBit1, m_xSprites.Get((int)EConkerSprite.ShellHalfR), uCol, EntityDepth.Enemy);
             }
 
             m_pDustParticles.Render(prb);

@@ -46,7 +46,7 @@ namespace LittleAcornsXNA
             m_fVisCheckRadius = 32 * 2;
 
             // Shot frequency
-            float fSpeed = (float)m_InstanceData.GetSpeed();
+            float fSpeed = m_InstanceData.GetSpeed();
             // Speed picks the shot delay in steps: speed 1 gives 4.5s, speed 2 gives 3.75s, speed
             // 3 gives 3.0s, speed 4 gives 2.25s, and above 4.75 it is 1.5s.
             m_fShotDelay = 4.5f;
@@ -213,13 +213,13 @@ namespace LittleAcornsXNA
 
             // Draw order gives depth: the front arm goes behind the tail and body, and the second
             // arm goes in front. The second arm uses the Arm frame.
-            rb.DrawSprite(xfFArm, m_xSprites.Get((int)EConkerRaccoonSprite.FrontArm), m_Enemy.m_uCol, 10);
-            rb.DrawSprite(xfTail, m_xSprites.Get((int)EConkerRaccoonSprite.Tail), m_Enemy.m_uCol, 10);
-            rb.DrawSprite(xfUpper, m_xSprites.Get((int)EConkerRaccoonSprite.Body), m_Enemy.m_uCol, 10);
-            rb.DrawSprite(xfArm, m_xSprites.Get((int)EConkerRaccoonSprite.Arm), m_Enemy.m_uCol, 10);
+            rb.DrawSprite(xfFArm, m_xSprites.Get((int)EConkerRaccoonSprite.FrontArm), m_Enemy.m_uCol, EntityDepth.Enemy);
+            rb.DrawSprite(xfTail, m_xSprites.Get((int)EConkerRaccoonSprite.Tail), m_Enemy.m_uCol, EntityDepth.Enemy);
+            rb.DrawSprite(xfUpper, m_xSprites.Get((int)EConkerRaccoonSprite.Body), m_Enemy.m_uCol, EntityDepth.Enemy);
+            rb.DrawSprite(xfArm, m_xSprites.Get((int)EConkerRaccoonSprite.Arm), m_Enemy.m_uCol, EntityDepth.Enemy);
 
             EConkerRaccoonSprite eEyes = (bBlink == true) ? EConkerRaccoonSprite.BlinkEyes : EConkerRaccoonSprite.Eyes;
-            rb.DrawSprite(xfEyes, m_xSprites.Get((int)eEyes), m_Enemy.m_uCol, 10);
+            rb.DrawSprite(xfEyes, m_xSprites.Get((int)eEyes), m_Enemy.m_uCol, EntityDepth.Enemy);
         }
     }
 }

@@ -154,7 +154,7 @@ namespace LittleAcornsXNA
 
             // Tied to absolute time plus path phase, so crocs sharing a speed and phase bite in
             // step.
-            m_fCycleTime = ((float)m_fPhase * cycle) + absTime + (2.0f / 3.0f);
+            m_fCycleTime = (m_fPhase * cycle) + absTime + (2.0f / 3.0f);
             bool trigger = false;
             if (m_fCycleTime > m_fNextTrigger)
             {
@@ -246,11 +246,11 @@ namespace LittleAcornsXNA
         {
             CRenderBuffer buffer = m_Manager.GetSceneRenderBuffer(0);
 
-            CXForm2D lxf = CXForm2D.GetTempInstance();
-            CXForm2D xf = CXForm2D.GetTempInstance();
-            CXForm2D jxf = CXForm2D.GetTempInstance();
-            CXForm2D sxf = CXForm2D.GetTempInstance();
-            CXForm2D exf = CXForm2D.GetTempInstance();
+            CXForm2D xfLower = CXForm2D.GetTempInstance();
+            CXForm2D xfUpper = CXForm2D.GetTempInstance();
+            CXForm2D xfPupils = CXForm2D.GetTempInstance();
+            CXForm2D xfTeeth = CXForm2D.GetTempInstance();
+            CXForm2D xfBlink = CXForm2D.GetTempInstance();
 
             uint colour = 0xffffffff;
 
@@ -268,10 +268,10 @@ namespace LittleAcornsXNA
                 // zero. That makes a snap that overshoots shut.
                 float nTimer = CMath.Clamp(2.0f - m_fStateTimer * 1.75f, 0.0f, 1.5f);
 
-                float cvar = CMath.Sin(nTimer * CMath.Pi());
+                float fJawSwing = CMath.Sin(nTimer * CMath.Pi());
                 flare = CMath.SmoothStep(CMath.Clamp((1.0f - m_fStateTimer) * 3, 0, 1)) * 50;
 
-                height = 0.3f + cvar * 0.7f;
+                height = 0.3f + fJawSwing * 0.7f;
             }
 
             float fEyeWobble = CMath.Sin((m_Manager.GetAbsoluteTime() + m_fDeSync) * 3.0f);
@@ -279,25 +279,25 @@ namespace LittleAcornsXNA
             float fJaw = CMath.Sin(m_fStunTimer * CMath.Pi() * 3.0f) * m_fStunTimer * 1.5f;
 
             float baseHeight = 16.0f;
-            // The body transform carries the facing flip, so the child head, eye and jaw
-            // transforms mirror with it.
-            lxf.Set(m_fDirection * flare + fJaw, m_fDirection, 1.0f, m_vPos.fX, m_vPos.fY + -baseHeight);
-            xf.Set(height * 40.0f, 1.0f, 1.0f, 46.0f, 14.0f, 0.0f, lxf);
-            jxf.Set(0.0f, 1.0f, 1.0f, -25 + 6.5f * fEyeWobble, -10.0f, 0.0f, xf);
-            sxf.Set(0.0f, 1.0f, 1.0f, -15.0f, 4.0f, 0.0f, xf);
-            exf.Set(0, 1, 1, 0.0f, -4, 0, xf);
+            // The lower jaw transform carries the facing flip, so the child upper jaw, pupil,
+            // teeth and blink transforms mirror with it.
+            xfLower.Set(m_fDirection * flare + fJaw, m_fDirection, 1.0f, m_vPos.fX, m_vPos.fY + -baseHeight);
+            xfUpper.Set(height * 40.0f, 1.0f, 1.0f, 46.0f, 14.0f, 0.0f, xfLower);
+            xfPupils.Set(0.0f, 1.0f, 1.0f, -25 + 6.5f * fEyeWobble, -10.0f, 0.0f, xfUpper);
+            xfTeeth.Set(0.0f, 1.0f, 1.0f, -15.0f, 4.0f, 0.0f, xfUpper);
+            xfBlink.Set(0, 1, 1, 0.0f, -4, 0, xfUpper);
 
             // Drawn first, so the body and head cover it.
-            buffer.DrawSprite(sxf, m_xSprites.Get(3), colour, 7.85f);
+            buffer.DrawSprite(xfTeeth, m_xSprites.Get(3), colour, 7.85f);
 
-            buffer.DrawSprite(lxf, m_xSprites.Get(0), colour, 7.85f);
-            buffer.DrawSprite(xf, m_xSprites.Get(1), colour, 7.85f);
-            buffer.DrawSprite(jxf, m_xSprites.Get(2), colour, 7.85f);
+            buffer.DrawSprite(xfLower, m_xSprites.Get(0), colour, 7.85f);
+            buffer.DrawSprite(xfUpper, m_xSprites.Get(1), colour, 7.85f);
+            buffer.DrawSprite(xfPupils, m_xSprites.Get(2), colour, 7.85f);
 
             // Eyes are shown while blinking and held shut for the whole stun.
             if (m_xBlinker.Blink() || m_fStunTimer > 0.0f)
             {
-                buffer.DrawSprite(exf, m_xSprites.Get(4), colour, 7.85f);
+                buffer.DrawSprite(xfBlink, m_xSprites.Get(4), colour, 7.85f);
             }
         }
 

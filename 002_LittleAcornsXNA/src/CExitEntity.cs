@@ -216,7 +216,7 @@ namespace LittleAcornsXNA
             int iFrame = (m_bOpen && m_fPlayerExitAnim < 1.0f) ? 1 : 0;
 
             // Draw exit sprite
-            SceneQueueSpr.DrawSprite(Temp, m_Sprites, iFrame, uint.MaxValue, 18);
+            SceneQueueSpr.DrawSprite(Temp, m_Sprites, iFrame, uint.MaxValue, EntityDepth.Exit);
 
             // If it is opening then start the star effect
             if (m_bExitEffect)

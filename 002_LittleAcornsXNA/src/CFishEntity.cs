@@ -192,11 +192,11 @@ namespace LittleAcornsXNA
             // These unused temp transforms still advance the temp pool in order.
             CXForm2D.GetTempInstance();
             CXForm2D.GetTempInstance();
-            var nodY = CXForm2D.GetTempInstance();
+            var tail = CXForm2D.GetTempInstance();
 
             float fNod = 0.05f * CMath.Sin(GetAbsoluteTime() * 8);
             float fNodAmt = CMath.Sin(GetAbsoluteTime() * 12);
-            float fGirn = CMath.Sin(GetAbsoluteTime() * 30);
+            float fTailFlap = CMath.Sin(GetAbsoluteTime() * 30);
 
             float fSquashY = 1 - fNod;
             float fSquashX = 1 + fNod;
@@ -211,12 +211,12 @@ namespace LittleAcornsXNA
               0, 0, 0,
               flip);
 
-            nodY.Set(
-              10 * fNodAmt, 1, 1 - 0.3f * fGirn,
+            tail.Set(
+              10 * fNodAmt, 1, 1 - 0.3f * fTailFlap,
               -2, 17 * fSquashX, 0,
               flip);
 
-            pRB.DrawSprite(nodY, m_xSprites.Get(1), m_Enemy.m_uCol, EntityDepth.Enemy + 0.01f);
+            pRB.DrawSprite(tail, m_xSprites.Get(1), m_Enemy.m_uCol, EntityDepth.Enemy + 0.01f);
             pRB.DrawSprite(squash, m_xSprites.Get(0), m_Enemy.m_uCol, EntityDepth.Enemy + 0.01f);
 
         }

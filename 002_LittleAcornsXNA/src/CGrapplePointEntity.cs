@@ -128,7 +128,7 @@ namespace LittleAcornsXNA
             uint uCol = uint.MaxValue;
             bool bLinked = m_LinkTarget != null;
             // Linked points sort in front at 6.5. Unlinked points sort behind at -1.
-            float fSort = bLinked ? 6.5f : -1.0f;
+            float fSort = bLinked ? 6.5f : EntityDepth.GrapplePoint;
 
             xfBase.Set(0.0f, fScale, fScale, m_vPos.fX, m_vPos.fY);
             prb.DrawSprite(xfBase, m_Sprites, (int)EEntitySprites.GrappleHole, uCol, fSort);
