@@ -126,21 +126,21 @@ namespace LittleAcornsXNA
                         vPos.fY > vPlatformPos.fY - 3.0f &&
                         m_vVel.fY >= 0.0f)
                     {
-                        SVector2D vntemp = (ent.GetPosition() - vPlatformPos);
-                        if (vntemp.fY < vMovingPlatformDelta.fY)
+                        SVector2D vPlatformDelta = (ent.GetPosition() - vPlatformPos);
+                        if (vPlatformDelta.fY < vMovingPlatformDelta.fY)
                         {
-                            vMovingPlatformDelta = vntemp;
+                            vMovingPlatformDelta = vPlatformDelta;
 
                             // On equal Y deltas the platform whose centre is nearer horizontally
                             // wins, so standing across two platforms picks one consistently.
                             fSortX = CMath.FAbs(vPos.fX - vPlatformPos.fX);
                         }
-                        else if (vntemp.fY == vMovingPlatformDelta.fY)
+                        else if (vPlatformDelta.fY == vMovingPlatformDelta.fY)
                         {
                             float fSortXPotential = CMath.FAbs(vPos.fX - vPlatformPos.fX);
                             if (fSortXPotential < fSortX)
                             {
-                                vMovingPlatformDelta = vntemp;
+                                vMovingPlatformDelta = vPlatformDelta;
 
                                 fSortX = fSortXPotential;
                             }
@@ -247,7 +247,7 @@ namespace LittleAcornsXNA
                     colRect.iTX = tX;
                     colRect.iTY = tY;
                     // Only tile 3 is breakable, and only for entities that enable breaking.
-                    colRect.bCanBreak = m_bCanBreakDestructableBlocks && (iTile == 3);
+                    colRect.bCanBreak = m_bCanBreakDestructableBlocks && (iTile == (int)ESpecialTile.DestructableBlock);
 
                     if (colRect.bCanBreak)
                     {
@@ -476,7 +476,7 @@ namespace LittleAcornsXNA
                 {
                     CWorldCollisionRect colRect = m_aWorldRects[i];
 
-                    if (colRect.iTile != 3)
+                    if (colRect.iTile != (int)ESpecialTile.DestructableBlock)
                     {
                         continue;
                     }
@@ -758,7 +758,7 @@ namespace LittleAcornsXNA
                     int iTile = pMap.GetTile(iTileX, iTileY);
 
                     // m_iCommandTile reports the marker tile even when m_bUseCommandTiles is off.
-                    if (iTile == 20 || iTile == 21 || iTile == 23 || iTile == 22)
+                    if (iTile == (int)ESpecialTile.EntityControl_TurnAround || iTile == (int)ESpecialTile.EntityControl_JumpAlways || iTile == (int)ESpecialTile.EntityControl_JumpIfLeft || iTile == (int)ESpecialTile.EntityControl_JumpIfRight)
                     {
                         m_iCommandTile = iTile;
                     }
@@ -767,7 +767,7 @@ namespace LittleAcornsXNA
                     {
                         switch (iTile)
                         {
-                            case 20:
+                            case (int)ESpecialTile.EntityControl_TurnAround:
                                 {
                                     if (m_fDontTurnAround <= 0.0f)
                                     {
@@ -779,21 +779,21 @@ namespace LittleAcornsXNA
                                     }
                                 }
                                 break;
-                            case 22: // fall through
-                            case 23: // fall through
-                            case 21:
+                            case (int)ESpecialTile.EntityControl_JumpIfRight: // fall through
+                            case (int)ESpecialTile.EntityControl_JumpIfLeft: // fall through
+                            case (int)ESpecialTile.EntityControl_JumpAlways:
                                 {
                                     bool bIsValid = true;
 
                                     // Tile 22 jumps only when moving right, 23 only when moving
                                     // left, and 21 in either direction; a jump velocity of zero
                                     // disables jumping.
-                                    if ((iTile == 22) && (m_fDirection < 0))
+                                    if ((iTile == (int)ESpecialTile.EntityControl_JumpIfRight) && (m_fDirection < 0))
                                     {
                                         bIsValid = false;
                                     }
 
-                                    if ((iTile == 23) && (m_fDirection > 0))
+                                    if ((iTile == (int)ESpecialTile.EntityControl_JumpIfLeft) && (m_fDirection > 0))
                                     {
                                         bIsValid = false;
                                     }

@@ -65,8 +65,8 @@ namespace LittleAcornsXNA
 
             m_fDeathYOfs = 0;
 
-            m_aPowerUps = new SPowerUp[4];
-            for (int i = 0; i < 4; i++)
+            m_aPowerUps = new SPowerUp[(int)EPlayerPowerUp.Max];
+            for (int i = 0; i < (int)EPlayerPowerUp.Max; i++)
             {
                 m_aPowerUps[i] = new SPowerUp();
 
@@ -106,7 +106,7 @@ namespace LittleAcornsXNA
             (
 	            m_Manager.GetEntityMaterial(EEntityTexture.Player),
 	            s_aSquirrelFrames,
-	            4
+	            (int)EPlayerSprite.Count
             );
 
             // The material is cloned before its stencil mode is changed, so the shared untextured
@@ -185,8 +185,8 @@ namespace LittleAcornsXNA
 
             m_xBlinker = new CBlinker();
 
-            m_afClosestCollectable = new float[4];
-            m_avClosestCollectableOfs = new SVector2D[4];
+            m_afClosestCollectable = new float[(int)EPlayerLookAt.Count];
+            m_avClosestCollectableOfs = new SVector2D[(int)EPlayerLookAt.Count];
 
             m_avRopePoints = new SVector2D[k_iNumRopePoints];
 
@@ -203,7 +203,7 @@ namespace LittleAcornsXNA
             m_vLookTarget.fX += m_fDirection*100.0f;
             m_fLookTargetScore = float.MaxValue;
 
-            for (int i=0; i<4; i++)
+            for (int i=0; i<(int)EPlayerLookAt.Count; i++)
             {
                 m_afClosestCollectable[i] = float.MaxValue;
                 m_avClosestCollectableOfs[i] = new SVector2D(0, 0);
@@ -222,7 +222,7 @@ namespace LittleAcornsXNA
                 float fLenSq = vOfs.MagnitudeSquared();
                 // Squared distances are compared so no square root is needed; only points within
                 // 298 units of the head centre are candidates for the closest point.
-                if (fLenSq < 298.0f * 298.0f)
+                if (fLenSq < PlayerConstants.MaxGrappleDist * PlayerConstants.MaxGrappleDist)
                 {
                     // vOfs is player minus point, so a positive X means the point lies to the
                     // left. Halving that X while left is held makes points in the held direction
@@ -526,7 +526,7 @@ namespace LittleAcornsXNA
 
                 UpdateAnimation(fTimeStep);
             
-                for (int i=0; i<4; i++)
+                for (int i=0; i<(int)EPlayerPowerUp.Max; i++)
                 {
                     if (m_aPowerUps[i].fDiscardTimer > 0.0f)
                     {
@@ -542,7 +542,7 @@ namespace LittleAcornsXNA
                 if (IsDying() == false)
                 {
                     // At 0.35 per second a full hit of 1 takes about 2.86 s to wear off.
-                    m_fDamageTimer = CMath.Max(m_fDamageTimer - fTimeStep * 0.35f, 0.0f);
+                    m_fDamageTimer = CMath.Max(m_fDamageTimer - fTimeStep * PlayerConstants.DamageEffectDurationScale, 0.0f);
                 }
                 // Poison stays at full strength until the timer falls below 0.25, then fades out
                 // linearly.
@@ -591,14 +591,14 @@ namespace LittleAcornsXNA
         {
             // With no modifiers, acceleration and ground friction are 2000 units per second
             // squared.
-            float fAcc = 2000.0f;
-            float fFricAcc = 2000.0f;
+            float fAcc = PlayerConstants.AccelerationSpeed;
+            float fFricAcc = PlayerConstants.DecelerationSpeed;
 
             // Top speed goes from 400 down to 150 under full poison. Super speed multiplies it by
             // up to 1.5, so the highest cap is 600.
-            float fMaxSpeed = CMath.Lerp(400.0f, 150.0f, m_fPoisonStrength);
+            float fMaxSpeed = CMath.Lerp(PlayerConstants.MaxSpeed, PlayerConstants.PoisonedMaxSpeed, m_fPoisonStrength);
 
-            float fSpeedMul = CMath.Lerp(1.0f, 1.5f, m_fSuperSpeedLerp);
+            float fSpeedMul = CMath.Lerp(1.0f, PlayerConstants.SuperSpeedMultiplier, m_fSuperSpeedLerp);
             fMaxSpeed *= fSpeedMul;
 
 
@@ -633,7 +633,7 @@ namespace LittleAcornsXNA
             if ( m_bOnGround == false )
             {
                 // In the air, horizontal control falls to 70% of its ground value.
-                fAcc *= 0.7f;
+                fAcc *= PlayerConstants.JumpControlScale;
                 m_fTimeAirborne += fTimeStep;
             }
             else
@@ -691,7 +691,7 @@ namespace LittleAcornsXNA
 
                 // While swinging, input is halved and only works along the current direction of
                 // motion. Pushing against the swing is ignored, so input can only pump it.
-                m_fGrappleAccScale = 0.5f;
+                m_fGrappleAccScale = PlayerConstants.RopeAccelerationScale;
                 if ( m_vVel.fX > 0 )
                 {
                     m_bLeft = false;
@@ -743,7 +743,7 @@ namespace LittleAcornsXNA
                         // In the air with no input, horizontal speed decays by 65% per second.
                         // This drag goes away as the backflip value rises, and is gone at backflip
                         // 1.
-                        m_vVel.fX *= (1.0f - 0.65f*(1 - m_fBackFlip)*fTimeStep);
+                        m_vVel.fX *= (1.0f - PlayerConstants.AirResistanceScale*(1 - m_fBackFlip)*fTimeStep);
                     }
                     else
                     {
@@ -798,8 +798,8 @@ namespace LittleAcornsXNA
 
                             if (m_CurrentGrapplePoint == null)
                             {
-                                float fMul = m_bSuperJump || bSpring ? 1.4f : 1.0f;
-                                m_vVel.fY = -750.0f*fMul;
+                                float fMul = m_bSuperJump || bSpring ? PlayerConstants.SuperJumpMultiplier : 1.0f;
+                                m_vVel.fY = -PlayerConstants.JumpVelocity*fMul;
 
                                 m_bSuperJumping = m_bSuperJump;
                             }
@@ -808,13 +808,13 @@ namespace LittleAcornsXNA
                                 float fMul = 1.0f;
                                 // A jump off a rope keeps a quarter of the current vertical speed
                                 // and adds the normal jump impulse.
-                                m_vVel.fY = m_vVel.fY * 0.25f-750.0f*fMul;
+                                m_vVel.fY = m_vVel.fY * 0.25f-PlayerConstants.JumpVelocity*fMul;
 
                                 m_bSuperJumping = true;
 
                                 // Letting go faster than 350 units per second starts a single
                                 // backflip in the direction of travel.
-                                if (fPreVeloc > 350)
+                                if (fPreVeloc > PlayerConstants.BackflipThreshold)
                                 {
                                     m_fBackFlip = 1.0f;
                                     m_fBackFlipCount = 1.0f;
@@ -844,7 +844,7 @@ namespace LittleAcornsXNA
                     vGrab -= vTarget;
                     // The rope is never shorter than 128 units, so grabbing a point up close still
                     // gives room to swing.
-                    m_fCurrentGrappleDist = CMath.Max(vGrab.Magnitude(), 128.0f);
+                    m_fCurrentGrappleDist = CMath.Max(vGrab.Magnitude(), PlayerConstants.MinGrappleLength);
 
                     m_fRopeDropRatio = 0;
                     m_fRopeDropBlend = 0;
@@ -905,7 +905,7 @@ namespace LittleAcornsXNA
             // which makes a short hop.
             if (m_CurrentGrapplePoint == null && m_vVel.fY < 0 && m_bJump == false && m_bBigJump == false)
             {
-                m_vVel.fY += fTimeStep * 1000;
+                m_vVel.fY += fTimeStep * PlayerConstants.SmallJumpGravity;
             }
         }
 
@@ -919,17 +919,17 @@ namespace LittleAcornsXNA
                 {
                     // Gravity is stronger while hanging in the air from a rope (2500 against
                     // 1650), which makes the swing faster.
-                    m_vVel.fY += fTimeStep * 2500.0f;
+                    m_vVel.fY += fTimeStep * PlayerConstants.GrapplingGravity;
                 }
                 else
                 {
-                    m_vVel.fY += fTimeStep * 1650.0f;
+                    m_vVel.fY += fTimeStep * PlayerConstants.Gravity;
                 }
 
                 // Falling speed is capped at 1000 units per second.
-                if (m_vVel.fY > 1000.0f)
+                if (m_vVel.fY > PlayerConstants.MaxFallSpeed)
                 {
-                    m_vVel.fY = 1000.0f;
+                    m_vVel.fY = PlayerConstants.MaxFallSpeed;
                 }
 
                 m_vTargetPos = m_vPos + m_vVel * fTimeStep;
@@ -953,11 +953,11 @@ namespace LittleAcornsXNA
                 SVector2D vNormal = vDiff;
                 float fDist = vNormal.Normalize();
 
-                if ( m_fCurrentGrappleDist > 256.0f )
+                if ( m_fCurrentGrappleDist > PlayerConstants.MaxGrappleLength )
                 {
                     // Ropes longer than 256 shorten toward 256 exponentially, at about 4 times the
                     // time step per frame.
-                    m_fCurrentGrappleDist = CMath.Lerp(m_fCurrentGrappleDist, 256.0f, fTimeStep * 4);
+                    m_fCurrentGrappleDist = CMath.Lerp(m_fCurrentGrappleDist, PlayerConstants.MaxGrappleLength, fTimeStep * 4);
                 }
 
                 const float fTransitionBufferDist = 16;
@@ -1041,7 +1041,7 @@ namespace LittleAcornsXNA
                 int iTileRight = m_Manager.GetTileAt(vHitRight);
 
                 // Tile index 19 is treated as the toggle switch.
-                const int iToggleSwitchTile = 19;
+                const int iToggleSwitchTile = (int)ESpecialTile.ToggleblockOn;
 
                 //Primitive physics to allow players to smash toggle
                 //switches if they jump right up beneath them.
@@ -1384,12 +1384,11 @@ namespace LittleAcornsXNA
                 }
                 uCol = CRender.RGBA(fPowerUpAlpha * 1.0f, fPowerUpAlpha * 0.75f, fPowerUpAlpha * 0.75f, 1);
                 
-                CXForm2D xform = m_xfGlow;
                 // The glow is chained to m_xfRotation, so it turns with the body around the head
-                // centre. xform refers to m_xfGlow, so the Set above is what gets drawn.
+                // centre.
                 m_xfGlow.Set(fPowerUpLerp * 45 * m_fDirection, fPowerUpScale * m_fDirection, fPowerUpScale, 0, 0, 0, m_xfRotation);
 
-                pBuffer.DrawSprite(xform, m_xPowerupEffectSprite, uCol, 7.85f);
+                pBuffer.DrawSprite(m_xfGlow, m_xPowerupEffectSprite, uCol, 7.85f);
             }
 
             if (m_fBackFlip > 0)
@@ -1435,7 +1434,7 @@ namespace LittleAcornsXNA
         {
             CRenderBuffer pBuffer = m_Manager.GetSceneRenderBuffer(1);
 
-            for (int i=0; i<4; i++)
+            for (int i=0; i<(int)EPlayerPowerUp.Max; i++)
             {
                 // The time power-up has no timer, so it is never dropped or drawn here.
                 if (i == (int)EPlayerPowerUp.Time)
@@ -1655,28 +1654,28 @@ namespace LittleAcornsXNA
             }
 
             // Cannons are stomped to climb in, not hurt by, and never cost the player damage.
-            bool bAIEnabled = (pEnemy.GetTypeID() == EEntityTypeID.Cannon);
+            bool bIsCannon = (pEnemy.GetTypeID() == EEntityTypeID.Cannon);
 
-            // A backflip protects the player but does not make a stomp. Bosses and projectiles are
-            // never covered by it.
-            bool bVulnerable = m_fBackFlip > 0;
-            if (bAIEnabled == true)
+            // bProtected: a backflip protects the player but does not make a stomp, and touching a
+            // cannon always counts as protected. Bosses and projectiles are never protected.
+            bool bProtected = m_fBackFlip > 0;
+            if (bIsCannon == true)
             {
-                bVulnerable = true;
+                bProtected = true;
             }
 
             CEnemy pEnemyComp = pEnemy.m_Enemy;
             if (pEnemyComp != null && pEnemyComp.IsABoss())
             {
-                bVulnerable = false;
+                bProtected = false;
             }
 
             if (pEnemy.GetTypeID() == EEntityTypeID.Projectile)
             {
-                bVulnerable = false;
+                bProtected = false;
             }
 
-            bool bIsInvincible = (m_bInvincible == true ? true : bVulnerable);
+            bool bIsInvincible = (m_bInvincible == true ? true : bProtected);
 
             // A stomp needs the player to be falling, or to still be inside the short window after
             // a previous stomp.
@@ -1695,7 +1694,7 @@ namespace LittleAcornsXNA
 
             // While invincible there are no stomps, so contact goes to the invincible kill below.
             // Cannons are the exception.
-            if (bAllowJumpOns == false || (bIsInvincible == true && bAIEnabled == false))
+            if (bAllowJumpOns == false || (bIsInvincible == true && bIsCannon == false))
             {
                 bJumpOn = false;
             }
@@ -1708,7 +1707,7 @@ namespace LittleAcornsXNA
 
                 m_fSquishTimer = 1;
 
-                if (bAIEnabled == true)
+                if (bIsCannon == true)
                 {
                     m_eState = EPlayerState.Cannon;
                     m_CurrentCannon = pEnemy as CCannonEntity;
@@ -1720,7 +1719,7 @@ namespace LittleAcornsXNA
                     m_bBigJump = true;
                     // m_bBigJump keeps the 600 upward bounce from being cut short by a released
                     // button.
-                    m_vVel.fY = -600;
+                    m_vVel.fY = -PlayerConstants.JumpOffEnemyVelocity;
 
                     m_iJumpOnKillCombo++;
                     // The achievement fires once, at exactly three stomps without touching the
@@ -1830,7 +1829,7 @@ namespace LittleAcornsXNA
 
             // Timed power-ups last 8 s, or 12 s with the cheat. Picking one up again restarts the
             // timer instead of adding to it.
-            m_aPowerUps[(int)ePower].fTimer = 8;
+            m_aPowerUps[(int)ePower].fTimer = PlayerConstants.PowerUpDuration;
 
             if (CGame.GetInstance().GetGameData().BigFatCheatActive() == true)
             {
@@ -1842,7 +1841,7 @@ namespace LittleAcornsXNA
 
         protected void UpdatePowerups(float fTimeStep)
         {
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < (int)EPlayerPowerUp.Max; i++)
             {
                 if (m_aPowerUps[i].fTimer > 0)
                 {
@@ -1938,7 +1937,7 @@ namespace LittleAcornsXNA
             CGameSounds.Play( EGameSound.Jump );
 
             float fMul = 1.4f;
-            m_vVel.fY = -750.0f*fMul;
+            m_vVel.fY = -PlayerConstants.JumpVelocity*fMul;
 
             // A spring always gives a 1.4 times jump with a backflip in the facing direction.
             // m_bBigJump keeps the height even when the button is released.
