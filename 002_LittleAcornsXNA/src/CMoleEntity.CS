@@ -60,7 +60,7 @@ namespace LittleAcornsXNA
         {
             m_Enemy.Init(this);
 
-            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyMole), g_aMoleFrames, 4);
+            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyMole), g_aMoleFrames, (int)EMoleSprite.Count);
             m_fDirection = 1.0f;
             m_fVel = 0.0f;
 
@@ -252,20 +252,20 @@ namespace LittleAcornsXNA
                     m_fDirection * (1.0f + fRockAngle),
                     1.0f - fRockAngle - m_fBurrow * 0.3f,
                     m_vPos.fX, m_vPos.fY - 25.0f + fBounce + CMath.SmoothStep(m_fBurrow) * 50.0f);
-            pRenderBuf.DrawSprite(xForm, m_xSprites.Get(0), uCol, 10.0f);
+            pRenderBuf.DrawSprite(xForm, m_xSprites.Get(0), uCol, EntityDepth.Enemy);
 
             float fI = CMath.Sin(5.0f * m_Manager.GetAbsoluteTime() + m_fDeSync) * 3.0f;
             xForm2.Set(0.0f, 1.0f, 1.0f, -10.0f + fI, -19.0f, 0.0f, xForm);
-            pRenderBuf.DrawSprite(xForm2, m_xSprites.Get(1), uCol, 10.0f);
+            pRenderBuf.DrawSprite(xForm2, m_xSprites.Get(1), uCol, EntityDepth.Enemy);
 
             if (m_Enemy.m_xBlinker.Blink())
             {
                 xForm2.Set(0.0f, 1.0f, 1.0f, -10.0f, -18.0f, 0.0f, xForm);
-                pRenderBuf.DrawSprite(xForm2, m_xSprites.Get(2), uCol, 10.0f);
+                pRenderBuf.DrawSprite(xForm2, m_xSprites.Get(2), uCol, EntityDepth.Enemy);
             }
 
             xForm2.Set(0.0f, 1.0f, 1.0f, m_vPos.fX, m_vPos.fY + CMath.SmoothStep(1.0f-m_fBurrow) * 24.0f);
-            pRenderBuf.DrawSprite(xForm2, m_xSprites.Get(3), uCol, 10.0f);
+            pRenderBuf.DrawSprite(xForm2, m_xSprites.Get(3), uCol, EntityDepth.Enemy);
 
             m_Emitter.Render(pRenderBuf);
         }

@@ -75,7 +75,7 @@ namespace LittleAcornsXNA
 			CRenderBuffer sceneBuffer = m_Manager.GetSceneRenderBuffer ( 0 ); 
 			CXForm2D xf = CXForm2D.GetTempInstance();
 			xf.Set ( 0, 1, 1, m_vPos.fX, m_vPos.fY );
-			sceneBuffer.DrawSprite ( xf, m_MainSprites.Get ( 0 ), uint.MaxValue, 7 );
+			sceneBuffer.DrawSprite ( xf, m_MainSprites.Get ( 0 ), uint.MaxValue, EntityDepth.MovingPlatform );
 			RenderPathMesh();
 		}
 

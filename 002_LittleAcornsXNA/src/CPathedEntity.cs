@@ -111,7 +111,7 @@ namespace LittleAcornsXNA
 							// Sine eases the same out-and-back using 0.5*(1-cos).
 							fLerp = ( fPathPos < 0.5f ? fPathPos * 2.0f : ( 1.0f - fPathPos ) * 2.0f );
 						} else {
-							fLerp = (float)( 0.5f * ( 1.0f - CMath.Cos ( fPathPos * 6.2831855f ) ) );
+							fLerp = 0.5f * ( 1.0f - CMath.Cos ( fPathPos * CMath.TWO_PI ) );
 						}
 						m_vPos.fX = fLerp * vB.fX + ( 1.0f - fLerp ) * vA.fX;
 						m_vPos.fY = fLerp * vB.fY + ( 1.0f - fLerp ) * vA.fY;
@@ -123,7 +123,7 @@ namespace LittleAcornsXNA
 						m_vPos.fY = fLerp * vB.fY + ( 1.0f - fLerp ) * vA.fY;
 					}
 					if ( m_eMotion == EEntityMotion.Orbit ) {
-						float fAngle = m_fStartAngle + fPathPos * 6.2831855f;
+						float fAngle = m_fStartAngle + fPathPos * CMath.TWO_PI;
 						m_vPos.fX = vB.fX + m_fDistance * CMath.Sin ( fAngle );
 						m_vPos.fY = vB.fY + m_fDistance * -CMath.Cos ( fAngle );
 					}
@@ -306,8 +306,7 @@ namespace LittleAcornsXNA
 		public bool PathMeshVisible() {
 			SVector2D vViewMin = CRender.GetTwoDeeMin();
 			SVector2D vViewMax = CRender.GetTwoDeeMax();
-			bool bVisible = ( m_vPathMin.fX < vViewMax.fX && m_vPathMax.fX > vViewMin.fX && m_vPathMin.fY < vViewMax.fY && m_vPathMax.fY > vViewMin.fY );
-			return bVisible;
+			return ( m_vPathMin.fX < vViewMax.fX && m_vPathMax.fX > vViewMin.fX && m_vPathMin.fY < vViewMax.fY && m_vPathMax.fY > vViewMin.fY );
 		}
 
 		public void RenderPathMesh() {
@@ -315,7 +314,7 @@ namespace LittleAcornsXNA
 				CRenderBuffer sceneBuffer = m_Manager.GetSceneRenderBuffer ( 0 ); 
 				int iRetVal = sceneBuffer.BeginBatch ( m_Manager.GetEntityMaterial ( EEntityTexture.PathGroove ),
 				                                	   EPrimitiveType.TriStrip,
-				                                	   17,
+				                                	   EntityDepth.MovingPlatformPath,
 				                                	   m_iNumPathVerts );
 				// -1 means the batch could not be opened, and then no vertices may be written.
 				if ( iRetVal != -1 ) {

@@ -396,7 +396,7 @@ namespace LittleAcornsXNA {
         int iFrame = s_aPickupTypeToFrame[(int)m_eType];
 
         // A pickup carried by an enemy is drawn at 10.5, just behind the enemy at depth 10.
-        float fDepth = m_bLinkedToEnemy ? 10.5f : 15;
+        float fDepth = m_bLinkedToEnemy ? 10.5f : EntityDepth.Pickup;
         CRenderBuffer rb;
 
         // During the HUD fly the pickup moves to the overlay buffer so it draws above the scene.
@@ -428,7 +428,7 @@ namespace LittleAcornsXNA {
 
         CXForm2D xf = CXForm2D.GetTempInstance();
 
-        float fDepth = m_bLinkedToEnemy ? 10.5f : 15;
+        float fDepth = m_bLinkedToEnemy ? 10.5f : EntityDepth.Pickup;
 
         if (m_bAnimToHUD && m_eState == EPickupState.CollectEffect) {
 

@@ -11,7 +11,7 @@ namespace LittleAcornsXNA
 		public CPortalEntity(CEntityManager mgr, CEntityInstanceData inst) : base(mgr, inst)
 		{
 			m_xSprites = new CSpriteSet();
-			m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.Portal), s_aPortalFrames, 1);
+			m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.Portal), s_aPortalFrames, (int)EPortalSprite.Count);
 			m_eState = EPortalState.Idle;
 			// Offset from a player's feet to their centre, used for the trigger distance and the
 			// carried position.

@@ -50,7 +50,7 @@ namespace LittleAcornsXNA
 			// Taken off the active enemy list so other projectiles' enemy loops never find it.
 			m_Enemy.RemoveFromActiveList();
 
-			m_axSprites = new CSpriteDef[2];
+			m_axSprites = new CSpriteDef[(int)EProjectileSprite.Count];
 			for( int i = 0 ; i < m_axSprites.Length ; i++ )
 				m_axSprites[i] = new CSpriteDef();
 			
@@ -165,7 +165,7 @@ namespace LittleAcornsXNA
 
 			xForm.Set( m_fRot, 1.0f, 1.0f, m_vPos.fX, m_vPos.fY, 0.0f, null );
 			
-			buf.DrawSprite( xForm, m_axSprites[(int)m_eSprite], 0xFFFFFFFF, 9.0f );
+			buf.DrawSprite( xForm, m_axSprites[(int)m_eSprite], 0xFFFFFFFF, EntityDepth.Projectile );
 		}
 
 		private static SSpriteFrame[]	g_aProjectileFrames = 

@@ -337,13 +337,13 @@ public class CRaccoonEntity : CEntity
 		xWeaponXForm.Set( -15.0f+fBackBobble*0.65f, 1.0f, 1.0f, 12.0f, g_fRaccoonHalfHeight - fBreathScaleY*(g_fRaccoonHalfHeight+5.0f), 0.0f, xBase );		
 
 		// Draw order sets layering: back arm first, eyes last on top.
-		pBuf.DrawSprite( xBackArm, m_xSprites.Get((int)ERaccoonSprite.FrontArm), m_Enemy.m_uCol, 10.0f );
-		pBuf.DrawSprite( xBushXForm, m_xSprites.Get((int)ERaccoonSprite.Tail), m_Enemy.m_uCol, 10.0f );
-		pBuf.DrawSprite( xChest, m_xSprites.Get((int)ERaccoonSprite.Body), m_Enemy.m_uCol, 10.0f );
-		pBuf.DrawSprite( xWeaponLocXF, m_xSprites.Get((int)ERaccoonSprite.Peashooter), m_Enemy.m_uCol, 10.0f );
-		pBuf.DrawSprite( xWeaponXForm, m_xSprites.Get((int)ERaccoonSprite.Arm), m_Enemy.m_uCol, 10.0f );
+		pBuf.DrawSprite( xBackArm, m_xSprites.Get((int)ERaccoonSprite.FrontArm), m_Enemy.m_uCol, EntityDepth.Enemy );
+		pBuf.DrawSprite( xBushXForm, m_xSprites.Get((int)ERaccoonSprite.Tail), m_Enemy.m_uCol, EntityDepth.Enemy );
+		pBuf.DrawSprite( xChest, m_xSprites.Get((int)ERaccoonSprite.Body), m_Enemy.m_uCol, EntityDepth.Enemy );
+		pBuf.DrawSprite( xWeaponLocXF, m_xSprites.Get((int)ERaccoonSprite.Peashooter), m_Enemy.m_uCol, EntityDepth.Enemy );
+		pBuf.DrawSprite( xWeaponXForm, m_xSprites.Get((int)ERaccoonSprite.Arm), m_Enemy.m_uCol, EntityDepth.Enemy );
 		ERaccoonSprite eEyes = (bBlinking) ? ERaccoonSprite.BlinkEyes : ERaccoonSprite.Eyes;
-		pBuf.DrawSprite( xResult, m_xSprites.Get((int)eEyes), m_Enemy.m_uCol, 10.0f );
+		pBuf.DrawSprite( xResult, m_xSprites.Get((int)eEyes), m_Enemy.m_uCol, EntityDepth.Enemy );
 	}
 
 }

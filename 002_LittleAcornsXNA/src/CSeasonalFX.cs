@@ -242,7 +242,7 @@ namespace LittleAcornsXNA
         public void Render(float fAlpha = 0.0f)
         {
             // Account for camera
-            CXForm2D pTrans = (CXForm2D)CXForm2D.GetTempInstance();
+            CXForm2D pTrans = CXForm2D.GetTempInstance();
 
             if (!m_b2D)
             {

@@ -186,7 +186,7 @@ namespace LittleAcornsXNA
                      0.0f);
                 // The sprite named for the thought bubble is what draws the old man here, 95 units
                 // above the base.
-                pBuffer.DrawSprite(pXForm2, m_xThoughtBubbleSprite, ulCol, 16.0f);
+                pBuffer.DrawSprite(pXForm2, m_xThoughtBubbleSprite, ulCol, EntityDepth.SignGhost);
 
                 // draw ghost
                 pBuffer.SetMask(m_Manager.GetEntityMaterial(EEntityTexture.GhostlyEffect),
@@ -195,7 +195,7 @@ namespace LittleAcornsXNA
                 fBrightness *= 1 - m_fAnim;
                 ulCol = TwoDeeXNA.CRender.RGBA(1.0f, 1.0f, 1.0f, fBrightness);
                 pXForm2.Set(fWobbleAttack, -m_fDirection, 1, vPos.fX, vPos.fY - 30, 0.0f);
-                pBuffer.DrawSprite(pXForm2, m_xGhostSprite, ulCol, 16.0f);
+                pBuffer.DrawSprite(pXForm2, m_xGhostSprite, ulCol, EntityDepth.SignGhost);
                 // Clear the mask so later draws in this shared buffer aren't masked by the ghost
                 // effect.
                 pBuffer.SetMask(null, 0, 0, 0, 0);

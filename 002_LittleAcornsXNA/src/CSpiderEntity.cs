@@ -151,7 +151,7 @@ namespace LittleAcornsXNA
                     t = ( 0.5f + nt * 0.5f );
                 }
 
-                float st = (float)( 0.5f * ( 1.0f - CMath.Cos( t * CMath.Pi() * 2 ) ) );
+                float st = 0.5f * ( 1.0f - CMath.Cos( t * CMath.Pi() * 2 ) );
 
                 m_vPos = m_vPosA.Lerp( m_vPosB, st );
                 float BounceFactor = 16.0f;
@@ -238,18 +238,18 @@ namespace LittleAcornsXNA
 
             RB.DrawThickLine( m_Manager.GetEntityMaterial( EEntityTexture.EnemySpider ), m_aWebPoints, 2, 10.0f, 10.2f, webCol, 0.9f, 1.0f, 0, 1.0f );
 
-            RB.DrawSprite( xFormLegR, m_xSprites.Get( (int)ESpiderSprite.Legs ), m_Enemy.m_uCol, 10.0f );
-            RB.DrawSprite( xFormLegL, m_xSprites.Get( (int)ESpiderSprite.Legs ), m_Enemy.m_uCol, 10.0f );
-            RB.DrawSprite( xFormLegFR, m_xSprites.Get( (int)ESpiderSprite.Whisker ), m_Enemy.m_uCol, 10.0f );
-            RB.DrawSprite( xFormLegFL, m_xSprites.Get( (int)ESpiderSprite.Whisker ), m_Enemy.m_uCol, 10.0f );
-            RB.DrawSprite( xFormHead, m_xSprites.Get( (int)ESpiderSprite.Body ), m_Enemy.m_uCol, 10.0f );
+            RB.DrawSprite( xFormLegR, m_xSprites.Get( (int)ESpiderSprite.Legs ), m_Enemy.m_uCol, EntityDepth.Enemy );
+            RB.DrawSprite( xFormLegL, m_xSprites.Get( (int)ESpiderSprite.Legs ), m_Enemy.m_uCol, EntityDepth.Enemy );
+            RB.DrawSprite( xFormLegFR, m_xSprites.Get( (int)ESpiderSprite.Whisker ), m_Enemy.m_uCol, EntityDepth.Enemy );
+            RB.DrawSprite( xFormLegFL, m_xSprites.Get( (int)ESpiderSprite.Whisker ), m_Enemy.m_uCol, EntityDepth.Enemy );
+            RB.DrawSprite( xFormHead, m_xSprites.Get( (int)ESpiderSprite.Body ), m_Enemy.m_uCol, EntityDepth.Enemy );
 
             if( m_Enemy.m_xBlinker.Blink() )
-                RB.DrawSprite( xFormMouth, m_xSprites.Get( (int)ESpiderSprite.EyesClosed ), m_Enemy.m_uCol, 10.0f );
+                RB.DrawSprite( xFormMouth, m_xSprites.Get( (int)ESpiderSprite.EyesClosed ), m_Enemy.m_uCol, EntityDepth.Enemy );
             else
-                RB.DrawSprite( xFormMouth, m_xSprites.Get( (int)ESpiderSprite.EyesOpen ), m_Enemy.m_uCol, 10.0f );
+                RB.DrawSprite( xFormMouth, m_xSprites.Get( (int)ESpiderSprite.EyesOpen ), m_Enemy.m_uCol, EntityDepth.Enemy );
 
-            RB.DrawSprite( xFormMouthTr, m_xSprites.Get( (int)ESpiderSprite.EyesPupils ), m_Enemy.m_uCol, 10.0f );
+            RB.DrawSprite( xFormMouthTr, m_xSprites.Get( (int)ESpiderSprite.EyesPupils ), m_Enemy.m_uCol, EntityDepth.Enemy );
 
         }
 

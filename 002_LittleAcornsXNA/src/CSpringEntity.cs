@@ -61,7 +61,7 @@ namespace LittleAcornsXNA
 		}
 
 		public override void Render() {
-			const float kfPlatformSpriteDepth = 8.5f;
+			const float kfPlatformSpriteDepth = EntityDepth.Spring;
 			const float kfSpringSpriteDepth = 9;
 			CRenderBuffer sceneBuffer = m_Manager.GetSceneRenderBuffer ( 0 ); 
 			CXForm2D xfPlatform = CXForm2D.GetTempInstance();

@@ -28,38 +28,38 @@ namespace LittleAcornsXNA
             // quad shrunk by 3 units.
             this.m_aVerts = new SVertex[8];
             this.m_bFullAlpha = bFullAlpha;
-            float num = 32f;
-            float num2 = 64f;
-            float num3 = 3f;
-            float num4 = 3f;
+            float fCentreX = 32f;
+            float fTileW = 64f;
+            float fInset = 3f;
+            float fOutset = 3f;
             // The atlas has 6 tiles per row, with cells 80 units apart across and 64 down, plus an
             // 8-unit margin. For iIdx 7 this gives an offset of (88, 72).
-            float num5 = iIdx % 6 * 80 + 8;
-            float num6 = iIdx / 6 * 64 + 8;
+            float fAtlasX = iIdx % 6 * 80 + 8;
+            float fAtlasY = iIdx / 6 * 64 + 8;
             // The tile is 64 wide and centred on x 32. With the defaults fCY 24 and fH 48, the
             // outer quad spans x -3 to 67 and y -3 to 51.
-            float num7 = num - (num2 * 0.5f) - num4;
-            float num8 = num + (num2 * 0.5f) + num4;
-            float num9 = fCY - (fH * 0.5f) - num4;
-            float num10 = fCY + (fH * 0.5f) + num4;
-            this.m_aVerts[0] = new SVertex(num7, num9, 0f, 0f, 0f);
-            this.m_aVerts[1] = new SVertex(num8, num9, 0f, 0f, 0f);
-            this.m_aVerts[2] = new SVertex(num8, num10, 0f, 0f, 0f);
-            this.m_aVerts[3] = new SVertex(num7, num10, 0f, 0f, 0f);
-            num7 = num - (num2 * 0.5f) + num3;
-            num8 = num + (num2 * 0.5f) - num3;
-            num9 = fCY - (fH * 0.5f) + num3;
-            num10 = fCY + (fH * 0.5f) - num3;
-            this.m_aVerts[4] = new SVertex(num7, num9, 0f, 0f, 0f);
-            this.m_aVerts[5] = new SVertex(num8, num9, 0f, 0f, 0f);
-            this.m_aVerts[6] = new SVertex(num8, num10, 0f, 0f, 0f);
-            this.m_aVerts[7] = new SVertex(num7, num10, 0f, 0f, 0f);
+            float fLeft = fCentreX - (fTileW * 0.5f) - fOutset;
+            float fRight = fCentreX + (fTileW * 0.5f) + fOutset;
+            float fTop = fCY - (fH * 0.5f) - fOutset;
+            float fBottom = fCY + (fH * 0.5f) + fOutset;
+            this.m_aVerts[0] = new SVertex(fLeft, fTop, 0f, 0f, 0f);
+            this.m_aVerts[1] = new SVertex(fRight, fTop, 0f, 0f, 0f);
+            this.m_aVerts[2] = new SVertex(fRight, fBottom, 0f, 0f, 0f);
+            this.m_aVerts[3] = new SVertex(fLeft, fBottom, 0f, 0f, 0f);
+            fLeft = fCentreX - (fTileW * 0.5f) + fInset;
+            fRight = fCentreX + (fTileW * 0.5f) - fInset;
+            fTop = fCY - (fH * 0.5f) + fInset;
+            fBottom = fCY + (fH * 0.5f) - fInset;
+            this.m_aVerts[4] = new SVertex(fLeft, fTop, 0f, 0f, 0f);
+            this.m_aVerts[5] = new SVertex(fRight, fTop, 0f, 0f, 0f);
+            this.m_aVerts[6] = new SVertex(fRight, fBottom, 0f, 0f, 0f);
+            this.m_aVerts[7] = new SVertex(fLeft, fBottom, 0f, 0f, 0f);
             // Texture coordinates are the local position plus the atlas offset, divided by a
             // 512x256 atlas. Vertex 0 of tile 7 with the defaults gets u = (-3+88)/512.
             for (int i = 0; i < 8; i++)
             {
-                this.m_aVerts[i].tex.X = (this.m_aVerts[i].position.X + num5) / 512f;
-                this.m_aVerts[i].tex.Y = (this.m_aVerts[i].position.Y + num6) / 256f;
+                this.m_aVerts[i].tex.X = (this.m_aVerts[i].position.X + fAtlasX) / 512f;
+                this.m_aVerts[i].tex.Y = (this.m_aVerts[i].position.Y + fAtlasY) / 256f;
             }
         }
 
@@ -74,8 +74,8 @@ namespace LittleAcornsXNA
         public void Render(CTileMap map, CRenderBuffer RB, float fX, float fY, CXForm2D xf = null)
         {
             // A result of -1 means no batch was opened, and the tile is skipped for this frame.
-            int num = RB.BeginBatch(map.GetAlphaMtl(), EPrimitiveType.QuadList, 2.5f, 4);
-            if (num != -1)
+            int iFirstVtx = RB.BeginBatch(map.GetAlphaMtl(), EPrimitiveType.QuadList, 2.5f, 4);
+            if (iFirstVtx != -1)
             {
                 if (xf == null)
                 {

@@ -205,10 +205,10 @@ namespace LittleAcornsXNA
             float fTC = 1.0f / 256.0f; // 1/map size
 
             // Vertices
-            aVerts[iFirstVtx] = new SVertex(fX1, fY1, 0.0f, fX1 * fTC, fY1 * fTC, ((uint)0xffffffff));
-            aVerts[iFirstVtx+1] = new SVertex(fX2, fY1, 0.0f, fX2 * fTC, fY1 * fTC, ((uint)0xffffffff));
-            aVerts[iFirstVtx+2] = new SVertex(fX2, fY2, 0.0f, fX2 * fTC, fY2 * fTC, ((uint)0xffffffff));
-            aVerts[iFirstVtx+3] = new SVertex(fX1, fY2, 0.0f, fX1 * fTC, fY2 * fTC, ((uint)0xffffffff));
+            aVerts[iFirstVtx] = new SVertex(fX1, fY1, 0.0f, fX1 * fTC, fY1 * fTC, 0xffffffff);
+            aVerts[iFirstVtx+1] = new SVertex(fX2, fY1, 0.0f, fX2 * fTC, fY1 * fTC, 0xffffffff);
+            aVerts[iFirstVtx+2] = new SVertex(fX2, fY2, 0.0f, fX2 * fTC, fY2 * fTC, 0xffffffff);
+            aVerts[iFirstVtx+3] = new SVertex(fX1, fY2, 0.0f, fX1 * fTC, fY2 * fTC, 0xffffffff);
 
             // Indices
             aIndices[iFirstIdx] = (ushort)iFirstVtx;
@@ -237,8 +237,8 @@ namespace LittleAcornsXNA
             // Nice local copies
             int iFirstVtx = m_iNumVertices;
             int iFirstIdx = m_iNumIndices;
-            float fX = (float)(iX * 64.0f);
-            float fY = (float)(iY * 48.0f);
+            float fX = iX * 64.0f;
+            float fY = iY * 48.0f;
 
             // Just add one quad every time
             aVerts[iFirstVtx] = def.m_aVerts[4];
@@ -278,8 +278,8 @@ namespace LittleAcornsXNA
 
             // Nice local copies
             int iFirstVtx = m_iNumVertices;
-            float fX = (float)(iX * 64.0f);
-            float fY = (float)(iY * 48.0f);
+            float fX = iX * 64.0f;
+            float fY = iY * 48.0f;
 
             // Just add one strip every time
             aVerts[iFirstVtx] = def.m_aVerts[0];
@@ -319,8 +319,8 @@ namespace LittleAcornsXNA
 
             // Nice local copies
             int iFirstVtx = m_iNumVertices;
-            float fX = (float)(iX * 64.0f);
-            float fY = (float)(iY * 48.0f);
+            float fX = iX * 64.0f;
+            float fY = iY * 48.0f;
 
             // Just add one strip every time
             aVerts[iFirstVtx] = def.m_aVerts[0];

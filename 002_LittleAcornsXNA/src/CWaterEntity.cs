@@ -181,7 +181,7 @@ namespace LittleAcornsXNA
             SVector2D vScreenMax = CRender.GetTwoDeeMax();
             // The top edge test allows 48 units because the highlight strip rises 8 above the
             // surface and ripples reach up to 6.
-            bool m_bVisible = (m_vMin.fX < vScreenMax.fX) &&
+            bool bVisible = (m_vMin.fX < vScreenMax.fX) &&
                         (m_vMax.fX > vScreenMin.fX) &&
                         (m_vMin.fY - 48.0f < vScreenMax.fY) &&
                         (m_vMax.fY > vScreenMin.fY);
@@ -205,7 +205,7 @@ namespace LittleAcornsXNA
             int iStride = (iNumSegs + 1) * 2;
             float fDiffY = m_vPos.fY - m_vInitialPos.fY;
 
-            if (m_bVisible && iNumSegs > 0)
+            if (bVisible && iNumSegs > 0)
             {
                 // ripples
                 float fShift = -m_fTimer * (1.5f) * 195.0f;
@@ -274,7 +274,6 @@ namespace LittleAcornsXNA
                 {
                     // this vert is used twice: once at start to degen, once at end
                     pSceneBuffer.SetVertex(0, 0, 0, 0, 0, 0);
-                    int uVertIndex = iVert;
                     for (int i = 0; i < iStride; i++)
                     {
                         SVertex v = m_pSrcVerts[iIndex++];
@@ -285,8 +284,8 @@ namespace LittleAcornsXNA
                             v.position.Y += fDiffY;
                         pSceneBuffer.SetVertex(ref v);
                     }
-                    SVertex vert0 = pSceneBuffer.GetVertexAtIndex(uVertIndex + 1);
-                    pSceneBuffer.SetVertexAtIndex(uVertIndex, vert0.position.X, vert0.position.Y, vert0.position.Z, vert0.tex.X, vert0.tex.Y, vert0.color);
+                    SVertex vert0 = pSceneBuffer.GetVertexAtIndex(iVert + 1);
+                    pSceneBuffer.SetVertexAtIndex(iVert, vert0.position.X, vert0.position.Y, vert0.position.Z, vert0.tex.X, vert0.tex.Y, vert0.color);
                     //extra somehow
                     pSceneBuffer.SetVertex(ref m_pSrcVerts[iIndex - 1]);
 
@@ -308,11 +307,11 @@ namespace LittleAcornsXNA
 
                 // A point is out if it is within 20 of the box top or at or below the bottom. Both
                 // edges are excluded.
-                bool bOffsideLeft = vPos.fY <= (vMin.fY + 20.0f) || vPos.fY >= vMax.fY;
-                if (!bOffsideLeft)
+                bool bOutsideVertically = vPos.fY <= (vMin.fY + 20.0f) || vPos.fY >= vMax.fY;
+                if (!bOutsideVertically)
                 {
-                    bool bTouchingGround = ((vPos.fX > vMin.fX) && (vPos.fX < vMax.fX));
-                    if (bTouchingGround)
+                    bool bInsideHorizontally = ((vPos.fX > vMin.fX) && (vPos.fX < vMax.fX));
+                    if (bInsideHorizontally)
                     {
                         return true;
                     }

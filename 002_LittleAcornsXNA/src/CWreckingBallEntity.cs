@@ -46,7 +46,7 @@ namespace LittleAcornsXNA
             m_Enemy.Init(this);
             Init(false);
 
-            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyWreckingBall), g_aWreckingBallFrames, 2);
+            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyWreckingBall), g_aWreckingBallFrames, (int)EWreckingBallSprite.Count);
 
             var pRootEntity = (m_LinkTarget != null) ? m_LinkTarget : this;
 
@@ -58,10 +58,9 @@ namespace LittleAcornsXNA
             m_xfPivot.Set(0, 1, 1, m_vPivot.fX, m_vPivot.fY, 0, null);
             m_xfBall.Set(0, 1, 1, m_vPos.fX, m_vPos.fY, 0, null);
 
-            CMaterial mtl = m_Manager.GetRopeMaterial();
             // The rope material is cloned so that replacing its texture leaves the shared rope
             // material unchanged.
-            m_xRopeMtl = mtl.Clone();
+            m_xRopeMtl = m_Manager.GetRopeMaterial().Clone();
             m_xRopeMtl.m_Texture = m_Manager.GetEntityMaterial(EEntityTexture.Rope).m_Texture;
 
             m_fRopeFade = 1;
@@ -91,10 +90,10 @@ namespace LittleAcornsXNA
                     {
                         var vPlayerPos = m_Manager.GetPlayer(i).GetPosition() + vPlayerOff;
 
-                        // This is a plain distance despite the name, compared directly against the
-                        // 72-unit radius.
-                        var fDistSqr = (m_vPos - vPlayerPos).Magnitude();
-                        if (fDistSqr < fR)
+                        // A plain distance (not squared), compared directly against the 72-unit
+                        // radius.
+                        var fDist = (m_vPos - vPlayerPos).Magnitude();
+                        if (fDist < fR)
                         {
                             bool bPlayerInvuln = m_Manager.GetPlayer(i).IsInvincible();
 
@@ -156,14 +155,14 @@ namespace LittleAcornsXNA
                 float len = c.Magnitude();
                 // The rope sags by 5% of its horizontal span, most at the middle, e.g. a 200-unit
                 // span sags 10 units.
-                float sat = 0.05f * CMath.FAbs(c.fX);
+                float fSag = 0.05f * CMath.FAbs(c.fX);
 
                 for (int i = 0; i < k_iNumPoints; i++)
                 {
                     // Eight points run from the ball at t=0 to the pivot at t=1.
                     float t = i / (float)(k_iNumPoints - 1);
                     m_avPoints[i] = v0.Lerp(c0, t);
-                    m_avPoints[i].fY += sat * CMath.Sin(t * CMath.Pi());
+                    m_avPoints[i].fY += fSag * CMath.Sin(t * CMath.Pi());
                 }
 
                 uCol = CRender.RGBA(fRopeAlpha, fRopeAlpha * 0.6f, fRopeAlpha * 0.5f, fRopeAlpha);
