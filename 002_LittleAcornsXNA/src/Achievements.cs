@@ -287,20 +287,20 @@ namespace LittleAcornsXNA
 			float fFontSize = ui.GetFontSize(EUIFontSize.Normal) - 3;
 			string sText = s_aAchiDefs[iPopup].szShortName;
 			float fTextX = font.GetStringLength(sText, fFontSize);
-			float iOffset = 17.0f;
-			ui.GetFont().RenderString(sText, fCentreX + iOffset, height, fFontSize, 17, ref col, -155.0f);
+			float fOffset = 17.0f;
+			ui.GetFont().RenderString(sText, fCentreX + fOffset, height, fFontSize, 17, ref col, -155.0f);
 
 			s_xPopUpSprite.Init(mat, 466, 6, 46, 50, 477, 32);
 			// The icon sits to the left of the centred text, half the text width plus the offset
 			// from centre.
-			xform.Set(0.0f, 1.0f, 1.0f, fCentreX - fTextX * 0.5f - iOffset, height);
+			xform.Set(0.0f, 1.0f, 1.0f, fCentreX - fTextX * 0.5f - fOffset, height);
 			rb.DrawSprite(xform, s_xPopUpSprite, 0xffffffff, -155.0f);
 
 			mat = ui.GetMaterial(EUITexture.MiniRays);
 
 			s_xPopUpSprite.Init(mat, 0, 0, 128, 128, 64, 64);
 			// Rotation follows the timer, so the rays spin through 300 degrees over one popup.
-			xform.Set(s_fPopupTimer * 300.0f, 1.0f, 1.0f, fCentreX - fTextX * 0.5f + 12.0f - iOffset, height);
+			xform.Set(s_fPopupTimer * 300.0f, 1.0f, 1.0f, fCentreX - fTextX * 0.5f + 12.0f - fOffset, height);
 			rb.DrawSprite(xform, s_xPopUpSprite, 0x50FFFFFF, -160.0f);
 		}
 
@@ -311,15 +311,15 @@ namespace LittleAcornsXNA
 		{
 			String st;
 
-			int iNumInSync = 0;
+			int iNumOutOfSync = 0;
 			int iFirstToSync = -1;
 			for (int i=0;i<(int)EAchievement.NUM_ACHIEVEMENTS;i++)
 			{
 				CAchievementState state = s_pGameData.GetAchievementState((EAchievement)i);
 				if (!state.bInSync)
 				{
-					// Counts entries not yet in sync, despite the variable name.
-					iNumInSync++;
+					// Counts entries not yet in sync.
+					iNumOutOfSync++;
 					if (iFirstToSync < 0)
 					{
 						iFirstToSync = i;
@@ -327,7 +327,7 @@ namespace LittleAcornsXNA
 				}
 			}
 
-			st = String.Format("{0} to sync, first: {1} {2}", iNumInSync, iFirstToSync, (s_bPosting ? "(Posting)" : "(Inactive)"));
+			st = String.Format("{0} to sync, first: {1} {2}", iNumOutOfSync, iFirstToSync, (s_bPosting ? "(Posting)" : "(Inactive)"));
 
 			return st;
 		}

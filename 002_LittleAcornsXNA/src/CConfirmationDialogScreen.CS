@@ -60,15 +60,15 @@ namespace LittleAcornsXNA
             float fAlpha;
 
             float fSweepDistance = 230.0f;
-            SVector vAlpha2 = m_pUI.GetColour(EUIColour.PlainText);
-            SVector vAlpha = m_pUI.GetColour(EUIColour.TitleText);
+            SVector vTextColour = m_pUI.GetColour(EUIColour.PlainText);
+            SVector vTitleColour = m_pUI.GetColour(EUIColour.TitleText);
 
             fOfs = -fSweepDistance * TransitionAnim(0, 1, 0.0f, false);
             m_pUI.Title(m_szTitle, 90.0f + fOfs);
 
             fOfs = 800.0f * TransitionAnim(0, 1, 0.0f, true);
-            m_pMainFont.RenderString(m_szMessage, fCentre + fOfs, fMiddle - 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref vAlpha, float.MaxValue);
-            m_pMainFont.RenderString(m_szDetails, fCentre - fOfs, fMiddle + 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref vAlpha2, float.MaxValue);
+            m_pMainFont.RenderString(m_szMessage, fCentre + fOfs, fMiddle - 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref vTitleColour, float.MaxValue);
+            m_pMainFont.RenderString(m_szDetails, fCentre - fOfs, fMiddle + 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref vTextColour, float.MaxValue);
             float fButtonWidth = 260.0f;
             float fButtonHeight = 86.0f;
             float fSafeArea = CRender.Get2DBottomY() - 90.0f;

@@ -155,7 +155,7 @@ namespace LittleAcornsXNA
             }
 
 
-            // we leave groups null terminated and actually only use CREDITS_MAX_GROUPS - 1 groups
+            // we leave groups null terminated and actually only use MAX_CREDITS_GROUPS - 1 groups
             m_xSkipButton = new CButtonState();
         }            
 

@@ -306,9 +306,9 @@ namespace LittleAcornsXNA
                     ChangeOption(ecs[i], -1);
 
                 string szTemp = "";
-                bool bLock = GetItemName(ref szTemp, (int)ecs[i]);
+                bool bUnlocked = GetItemName(ref szTemp, (int)ecs[i]);
 
-                if (bLock)
+                if (bUnlocked)
                 {
                     pFont.RenderString(szTemp, fxPos, fyPos + 70f, fTextScale, 17, ref s);
                 }
@@ -318,15 +318,15 @@ namespace LittleAcornsXNA
                 }
             }
 
-            float fButtonX, fButtonY;
+            float fOKButtonW, fButtonY;
             float fButtonHeight;
-		    fButtonX = 360;
+		    fOKButtonW = 360;
             fButtonY = TwoDeeXNA.CRender.Get2DBottomY() - 90;
 		    fButtonHeight = 86;
 
             fAnimOffset = fSwingingSquirrelSize * TransitionAnim(0, 1, 0.0f, false, out fAlpha);
 
-            bOKPressed = m_pUI.Button(m_xOKButton, CLocaliser.GetString("UI_GENERAL_OK"), x, fButtonY + fAnimOffset, fButtonX, fButtonHeight, fAlpha, 3008u);
+            bOKPressed = m_pUI.Button(m_xOKButton, CLocaliser.GetString("UI_GENERAL_OK"), x, fButtonY + fAnimOffset, fOKButtonW, fButtonHeight, fAlpha, 3008u);
             bool bBuyButtonPressed = m_pUI.IAPButtonPressed();
             // The buy button takes priority over OK in the same frame.
             if (bBuyButtonPressed)

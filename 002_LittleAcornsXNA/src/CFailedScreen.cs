@@ -34,7 +34,7 @@ namespace LittleAcornsXNA
         public override void UpdateAndRender(float fTimeStep)
         {
             float fMiddleX = CRender.Get2DCentreX();
-            float fY;
+            float fAlpha;
             float fFullOfsY;
             float fOfsY;
             SVector vPlain, vTitle;
@@ -87,13 +87,13 @@ namespace LittleAcornsXNA
             float fButtonOfsX = 135.0f;
             
             fFullOfsY = fSide;
-            fOfsY = fFullOfsY * TransitionAnim(0, 1, 0.0f, false, out fY);
+            fOfsY = fFullOfsY * TransitionAnim(0, 1, 0.0f, false, out fAlpha);
 
             // Exit
-            bool bExit = m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), fMiddleX - fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, (uint)EUIButtonFlags.Cross);
+            bool bExit = m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), fMiddleX - fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fAlpha, (uint)EUIButtonFlags.Cross);
 
             // Retry
-            bool bRetry = m_pUI.Button(m_xReplayButton, CLocaliser.GetString("UI_GENERAL_RETRY"), fMiddleX + fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fY, (uint)EUIButtonFlags.Left);
+            bool bRetry = m_pUI.Button(m_xReplayButton, CLocaliser.GetString("UI_GENERAL_RETRY"), fMiddleX + fButtonOfsX, fButtonY + fOfsY, fButtonWidth, fButtonHeight, fAlpha, (uint)EUIButtonFlags.Left);
 
             CXForm2D xFormPic = new CXForm2D();
             CRenderBuffer prb = CRender.Get2DRenderBuffer();
@@ -104,8 +104,7 @@ namespace LittleAcornsXNA
 
             // The picture fades in with the screen, with colour and alpha both set to the fade
             // value.
-            fFullOfsY = m_fLinearFade;
-            float fGreyVal = fFullOfsY;
+            float fGreyVal = m_fLinearFade;
 
             uint uCol = CRender.RGBA(fGreyVal, fGreyVal, fGreyVal, fGreyVal);
             prb.DrawSprite(xFormPic, spSadface, uCol, 0.0f);

@@ -58,8 +58,7 @@ namespace LittleAcornsXNA
         m_aElementSprites[15] = new CSpriteDef(m_PanelsMaterial, 84f, 462f, 42f, 42f, 105f, 483f);      // icon for fruit on compass
         m_aElementSprites[16] = new CSpriteDef(m_PanelsMaterial, 126f, 462f, 42f, 42f, 147f, 483f);     // icon for compass showing completed level
 
-        SVector2D vP = new SVector2D(0, 0);
-        m_PopupParticles = new CParticleEmitter(m_Game.GetEntityManager(), m_Game.GetEntityManager().GetParticleDef(EParticleDef.HUDPopup), vP);
+        m_PopupParticles = new CParticleEmitter(m_Game.GetEntityManager(), m_Game.GetEntityManager().GetParticleDef(EParticleDef.HUDPopup), new SVector2D(0, 0));
 
         m_bTouch = true;
         // m_bTouch is always true here, so the touch buttons start fully shown.
@@ -81,7 +80,7 @@ namespace LittleAcornsXNA
         m_fFade = 0;
         m_fFadeDir = 0;
         m_fFadeSmoothed = 0;
-        for (int i = 0; i < 5; i++)        
+        for (int i = 0; i < (int)EHUDButton.Count; i++)        
             m_aButtonRects[i] = new SRect(0, 0, 0, 0);
 
         m_fTutorialPulseTimer = 0;
@@ -373,7 +372,7 @@ namespace LittleAcornsXNA
         // as set in Update, rather than jumping.
         float fTimeLeft = pLevelData.GetTimer() - m_fTimeCountUp;
 
-        float flScaleWarning = 1 + ((CMath.Sin(((fTimeLeft + 0.25f) * 6.2831855f)) + 1) * 0.05f);
+        float flScaleWarning = 1 + ((CMath.Sin(((fTimeLeft + 0.25f) * CMath.TWO_PI)) + 1) * 0.05f);
         int levelToCheckForPlainText = pGameData.GetCurrentLevel();
         float totalLevelTime = pGameData.GetLevelTimeLimit(levelToCheckForPlainText);
         // GetAddedTime is taken away from the time left so that bonus time does not count toward
@@ -632,9 +631,9 @@ namespace LittleAcornsXNA
 
             float a = 1f;
 
-            if (m_fLevelInfoTimer < 0.2f)
+            if (m_fLevelInfoTimer < LevelIntroFadeoutTime)
             {
-                float i = m_fLevelInfoTimer / 0.2f;
+                float i = m_fLevelInfoTimer / LevelIntroFadeoutTime;
                 a = i;
             }
 
@@ -699,20 +698,20 @@ namespace LittleAcornsXNA
 
         SVector2D vWithAcornTarget;
         CLevelData pLevelData = m_Game.GetLevelData();
-        int iMarkerType = 0;
+        int iMarkerType = (int)EPlayerLookAt.Acorn;
         if (pLevelData.GetTotalBabySquirrels() > pLevelData.GetCollectedBabySquirrels())
         {
-            iMarkerType = 2;
+            iMarkerType = (int)EPlayerLookAt.Baby;
         }
         else if (pLevelData.GetCollectedAcorns() >= pLevelData.GetTotalAcorns())
         {
             if (pLevelData.GetCollectedFruit() > 0 && pLevelData.GetCollectedFruit() < pLevelData.GetTotalFruit())
             {
-                iMarkerType = 1;
+                iMarkerType = (int)EPlayerLookAt.Fruit;
             }
             else
             {
-                iMarkerType = 3;
+                iMarkerType = (int)EPlayerLookAt.Exit;
             }
         }
 
@@ -774,19 +773,19 @@ namespace LittleAcornsXNA
                         bSnapTime = false;
 
                         m_iCompassTargetType = iMarkerType;
-                        if (iMarkerType == 0)
+                        if (iMarkerType == (int)EPlayerLookAt.Acorn)
                         {
                             m_iCompassSprite = 13;
                         }
-                        if (iMarkerType == 2)
+                        if (iMarkerType == (int)EPlayerLookAt.Baby)
                         {
                             m_iCompassSprite = 14;
                         }
-                        if (iMarkerType == 3)
+                        if (iMarkerType == (int)EPlayerLookAt.Exit)
                         {
                             m_iCompassSprite = 16;
                         }
-                        if (iMarkerType == 1)
+                        if (iMarkerType == (int)EPlayerLookAt.Fruit)
                         {
                             m_iCompassSprite = 15;
                         }
@@ -1079,7 +1078,7 @@ namespace LittleAcornsXNA
 
     protected CMaterial m_ButtonsMaterial;
     protected CMaterial m_PanelsMaterial;
-    protected SRect[] m_aButtonRects = new SRect[5];
+    protected SRect[] m_aButtonRects = new SRect[(int)EHUDButton.Count];
 
     protected bool m_bLeftArrowPressed;
     protected float m_fLeftArrowPressed;

@@ -150,11 +150,11 @@ namespace LittleAcornsXNA
 
 			// transition parms
 			float fSlideDist = -230.0f;
-			float fTransY = 0;
-			float fTransXLeft = fSlideDist * TransitionAnim(0, 1, 0.0f, false, out fTransY);
+			float fTransAlpha = 0;
+			float fTransYOfs = fSlideDist * TransitionAnim(0, 1, 0.0f, false, out fTransAlpha);
 			
 			// Render title sprite
-			pRB.DrawSpriteRect(m_TitleSprite, CRender.Get2DLeftX(), CRender.Get2DTopY() + fTransXLeft, CRender.Get2DRightX(), 600, unchecked((uint)-1));
+			pRB.DrawSpriteRect(m_TitleSprite, CRender.Get2DLeftX(), CRender.Get2DTopY() + fTransYOfs, CRender.Get2DRightX(), 600, 0xffffffff);
 
 			// Non-English, non-French languages use year keys numbered from 0, so each year title
 			// maps to a key one lower.
@@ -177,16 +177,16 @@ namespace LittleAcornsXNA
 			float fTextOffset = 90;
 
 			// Render title text
-			m_pUI.TitleEx(strText, CRender.Get2DCentreX() - fTextOffset, 50.0f + fTransXLeft, (int)CFont.ERenderFlags.Left | (int)CFont.ERenderFlags.Top);
+			m_pUI.TitleEx(strText, CRender.Get2DCentreX() - fTextOffset, 50.0f + fTransYOfs, (int)CFont.ERenderFlags.Left | (int)CFont.ERenderFlags.Top);
 			const float fOKArrowSize = 75.0f;
 			float fArrowScale = CRender.Get2DBottomY() / 1024 * fOKArrowSize;
 
 			// Render OK button
-			bool pPressedOK	= m_pUI.ArrowButton(m_xOKButton, CRender.Get2DRightX() - fArrowScale - 50.0f, fTransXLeft + CRender.Get2DTopY() + fArrowScale + 5.0f, false, false, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter);
+			bool pPressedOK	= m_pUI.ArrowButton(m_xOKButton, CRender.Get2DRightX() - fArrowScale - 50.0f, fTransYOfs + CRender.Get2DTopY() + fArrowScale + 5.0f, false, false, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter);
 			// Prev and Next stay disabled unless a board is on display, so a request in progress
 			// can't be overtaken by another.
-			bool pPressedPrev = m_pUI.ArrowButton(m_xPrevButton, CRender.Get2DCentreX() - 400.0f, fTransXLeft + 50.0f, true, ((m_iCurrentBoardIndex > 0) && (m_BoardState == BoardState.Display)) ? false : true, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter);
-			bool pPressedNext = m_pUI.ArrowButton(m_xNextButton, CRender.Get2DCentreX() + 220.0f, fTransXLeft + 50.0f, false, ((m_iCurrentBoardIndex < (m_iBoardCount - 1)) && (m_BoardState == BoardState.Display)) ? false : true, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter);
+			bool pPressedPrev = m_pUI.ArrowButton(m_xPrevButton, CRender.Get2DCentreX() - 400.0f, fTransYOfs + 50.0f, true, ((m_iCurrentBoardIndex > 0) && (m_BoardState == BoardState.Display)) ? false : true, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter);
+			bool pPressedNext = m_pUI.ArrowButton(m_xNextButton, CRender.Get2DCentreX() + 220.0f, fTransYOfs + 50.0f, false, ((m_iCurrentBoardIndex < (m_iBoardCount - 1)) && (m_BoardState == BoardState.Display)) ? false : true, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter);
 
 			if (pPressedPrev)
 			{
@@ -205,7 +205,7 @@ namespace LittleAcornsXNA
 			}
 
 			// Scrollbar
-			float fAlpha = CMath.Min(0.4f, fTransY);
+			float fAlpha = CMath.Min(0.4f, fTransAlpha);
 			uint nOverlayColour = CRender.RGBA(fAlpha, fAlpha, fAlpha, fAlpha);
 			float fBarX = CRender.Get2DRightX() - 95.0f;
 			float fBarY = CRender.Get2DMiddleY() + 50.0f;
@@ -269,9 +269,9 @@ namespace LittleAcornsXNA
 					}
 					else
 					{
-						RenderEntries(pRB, fTransY);
+						RenderEntries(pRB, fTransAlpha);
 
-						RenderWait(pRB, fTransY, fTimeStep);
+						RenderWait(pRB, fTransAlpha, fTimeStep);
 					}
 				}
 				break;
@@ -305,7 +305,7 @@ namespace LittleAcornsXNA
 					// between 0 and 1.
 					m_fScroll = CMath.Clamp(m_fScroll + (m_xScroller.PixelsScrolled() / m_fScrollDist), 0, 1);
 									
-					RenderEntries(pRB, fTransY);
+					RenderEntries(pRB, fTransAlpha);
 				}
 				break;
 
@@ -360,7 +360,7 @@ namespace LittleAcornsXNA
 			}
 
 			// Stencil mask
-			pRB.DrawRect(m_StencilMaterial, CRender.Get2DLeftX(), CRender.Get2DTopY(), CRender.Get2DRightX(), CRender.Get2DTopY() + 97.5f, unchecked((uint)-1));
+			pRB.DrawRect(m_StencilMaterial, CRender.Get2DLeftX(), CRender.Get2DTopY(), CRender.Get2DRightX(), CRender.Get2DTopY() + 97.5f, 0xffffffff);
 
 			// Normal text
 			SVector vTitle = m_pUI.GetColour(EUIColour.TitleText);

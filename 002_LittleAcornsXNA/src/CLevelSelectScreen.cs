@@ -320,7 +320,7 @@ namespace LittleAcornsXNA
 
 			CRenderBuffer pRenderBuffer = CRender.Get2DRenderBuffer();
 
-			uint iWhite = uint.MaxValue;
+			uint uCellColour = uint.MaxValue;
 
 			// With iChapter always below 4 from the loop, this is false for chapters 0..3.
 			bool bNewChapter		= iChapter >= 4 && !m_pUI.GetGameData().LevelUnlocked( iChapter * 20 );
@@ -491,10 +491,10 @@ namespace LittleAcornsXNA
 	
 						vTextColour.fW = fAlpha * fAnimScale;
 						vTitleColour.fW = fAlpha * fAnimScale;
-						iWhite					= CRender.RGBA( fAlpha * fAnimScale, fAlpha * fAnimScale, fAlpha * fAnimScale, fAlpha * fAnimScale );
+						uCellColour					= CRender.RGBA( fAlpha * fAnimScale, fAlpha * fAnimScale, fAlpha * fAnimScale, fAlpha * fAnimScale );
 
 						pXForm.Set( 0, 1.0f, 1.0f, fLeftX, fY, 0.0f );
-						pRenderBuffer.DrawSprite( pXForm, m_xButtonSprites, iSpriteIndex, iWhite, 9.0f );
+						pRenderBuffer.DrawSprite( pXForm, m_xButtonSprites, iSpriteIndex, uCellColour, 9.0f );
 	
 						if ( pGameData.LevelRecentlyUnlocked( iIndex ) )
 						{

@@ -219,14 +219,14 @@ namespace LittleAcornsXNA
 
             float fValueW   = 250.0f;
             fCX             = fLeftX + fValueW;
-            SVector VSlide  = VColour;
+            SVector VLabel  = VColour;
             float fSliderW  = 80.0f;
             float fLeftSide = fCX - fSliderW * 0.5f - 45.0f;
             float fRightSide= fCX + fSliderW * 0.5f + 45.0f;
             float fSliderH  = 70.0f;
-            fFade           = TransitionAnim(0, 1, 0.0f, false, out VSlide.fW);
-            SVector VLabel  = VTitleColour;
-            VLabel.fW       = VSlide.fW;
+            fFade           = TransitionAnim(0, 1, 0.0f, false, out VLabel.fW);
+            SVector VSlide  = VTitleColour;
+            VSlide.fW       = VLabel.fW;
 
             for (int i = 0; i < iNumOptions; i++)
             {
@@ -254,14 +254,14 @@ namespace LittleAcornsXNA
                         }
 
                         m_pMainFont.RenderString(szVoltmp, fCX, fTY, m_pUI.GetFontSize(EUIFontSize.Normal),
-                                        (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.HCenter, ref VLabel);
+                                        (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.HCenter, ref VSlide);
 
                         if(i == 0)
                         {
                             m_pMainFont.RenderString(CLocaliser.GetString("UI_OPTIONS_MUSIC_VOL"),
                                                     fLeftX - fValueW + 25, fTY, 
                                                     m_pUI.GetFontSize(EUIFontSize.Normal), 
-                                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VSlide);
+                                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VLabel);
                             // Volume is held to 0..10. The mixer is updated straight away for
                             // instant feedback, but game data is not touched until OK.
                             if(bRight && (m_iMusicVolume < 10))
@@ -281,7 +281,7 @@ namespace LittleAcornsXNA
                             m_pMainFont.RenderString(CLocaliser.GetString("UI_OPTIONS_SFX_VOL"),
                                                     fLeftX - fValueW + 25, fTY, 
                                                     m_pUI.GetFontSize(EUIFontSize.Normal), 
-                                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VSlide);
+                                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VLabel);
 
                             if(bRight && (m_iSFXVolume < 10))
                             {
@@ -301,7 +301,7 @@ namespace LittleAcornsXNA
                     // Reset button
                     m_pMainFont.RenderString(CLocaliser.GetString("UI_OPTIONS_RESET"), fLeftX - fValueW + 25, fTY, 
                                     m_pUI.GetFontSize(EUIFontSize.Normal), 
-                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VSlide);
+                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VLabel);
 
                     bool bClicked = m_pUI.Button(m_xResetButton,  CLocaliser.GetString("UI_OPTIONS_RESET_BUTTON"),  fCX, fTY, fValueW, fSliderH, fT, (uint)(EUIButtonFlags.ExtendRight | EUIButtonFlags.AnimBeforePress));
                     if(bClicked)
@@ -319,7 +319,7 @@ namespace LittleAcornsXNA
                     // Intro movie playback button
                     m_pMainFont.RenderString(CLocaliser.GetString("UI_OPTIONS_REPLAY"), fLeftX - fValueW + 25, fTY, 
                                     m_pUI.GetFontSize(EUIFontSize.Normal), 
-                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VSlide);
+                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VLabel);
 
                     bool bClicked = m_pUI.Button(m_xViewIntroButton, CLocaliser.GetString("UI_OPTIONS_REPLAY_BUTTON"), fCX, fTY, fValueW, fSliderH, fT, (uint)(EUIButtonFlags.ExtendRight | EUIButtonFlags.AnimBeforePress));
 
@@ -344,7 +344,7 @@ namespace LittleAcornsXNA
                     // Screen size selector
                     m_pMainFont.RenderString("Screen Format", fLeftX - fValueW + 25, fTY, 
                                     m_pUI.GetFontSize(EUIFontSize.Normal), 
-                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VSlide);
+                                    (int)CFont.ERenderFlags.VCenter | (int)CFont.ERenderFlags.Right, ref VLabel);
 
                     string szFormatButtonLabel = (m_bLetterboxed) ? "Letterbox" : "Full";
                     bool bClicked = m_pUI.Button(m_xScreenFormatButton, szFormatButtonLabel,  fCX, fTY, fValueW, fSliderH, fT, (uint)(EUIButtonFlags.ExtendRight | EUIButtonFlags.AnimBeforePress));

@@ -143,7 +143,7 @@ namespace LittleAcornsXNA{
 
 				// There are 80 levels in all, indices 0..79; the same bound is used in the
 				// continue logic.
-				for (int j = 0; j < 80; j++)
+				for (int j = 0; j < CGameData.NumLevels; j++)
 				{
 					iTotalLevels++;
 
@@ -291,7 +291,7 @@ namespace LittleAcornsXNA{
         public override void			UpdateAndRender(float fTimeStep)
 		{
 			float	fCBorder		= CRender.Get2DCentreX();
-			float	fLBorder,fOffset;
+			float	fButtonAlpha,fOffset;
 
             float fButtonFudge = 230.0f;
 
@@ -425,9 +425,9 @@ namespace LittleAcornsXNA{
             float fLeft = fCBorder;
             float fRight = fCBorder + 450.0f;
 
-			fOffset	= fButtonFudge * TransitionAnim(0,1,0.0f,false,out fLBorder);
+			fOffset	= fButtonFudge * TransitionAnim(0,1,0.0f,false,out fButtonAlpha);
 
-			bool bIsPressed = m_pUI.Button(m_xOKButton,CLocaliser.GetString("UI_GENERAL_CONTINUE"),(fLeft + fRight) * 0.5f,fYpos+fOffset,fButtonWidth,fButtonHeight,fLBorder,(uint)(EUIButtonFlags.Tappable | EUIButtonFlags.DefaultButton));
+			bool bIsPressed = m_pUI.Button(m_xOKButton,CLocaliser.GetString("UI_GENERAL_CONTINUE"),(fLeft + fRight) * 0.5f,fYpos+fOffset,fButtonWidth,fButtonHeight,fButtonAlpha,(uint)(EUIButtonFlags.Tappable | EUIButtonFlags.DefaultButton));
 
 			
 			if(bIsPressed)
@@ -443,21 +443,21 @@ namespace LittleAcornsXNA{
 				if(m_pUI.ProgressTreeFromFE() == false)
 				{
 					// next level available?
-					if(iTargetLevel < 80 && pGameData.GetChapter(iCurrLevel) == pGameData.GetChapter(iTargetLevel) && pGameData.LevelUnlocked(iTargetLevel) && !pGameData.LevelCleared(iTargetLevel))
+					if(iTargetLevel < CGameData.NumLevels && pGameData.GetChapter(iCurrLevel) == pGameData.GetChapter(iTargetLevel) && pGameData.LevelUnlocked(iTargetLevel) && !pGameData.LevelCleared(iTargetLevel))
 					{
 						bLevelStart		= true;
 						m_iNextLevel	= iTargetLevel;
 					}
 					// When the next unlocked, uncleared level opens a new chapter, it is only
 					// marked as the target for level select and is not started.
-					if(pGameData.GetChapter(iCurrLevel) != pGameData.GetChapter(iTargetLevel) && iTargetLevel < 80 && pGameData.LevelUnlocked(iTargetLevel) && !pGameData.LevelCleared(iTargetLevel))
+					if(pGameData.GetChapter(iCurrLevel) != pGameData.GetChapter(iTargetLevel) && iTargetLevel < CGameData.NumLevels && pGameData.LevelUnlocked(iTargetLevel) && !pGameData.LevelCleared(iTargetLevel))
 					{
 						pGameData.SetTargetLevel(iTargetLevel);
 					}
 
 					// Level 79 is the last of the 80 levels, so continuing from it goes to the end
 					// sequence instead of level select.
-					if(iCurrLevel == 79)
+					if(iCurrLevel == CGameData.NumLevels - 1)
 					{
 						bRestartLevels = true;
 					}
@@ -793,7 +793,7 @@ namespace LittleAcornsXNA{
 			CXForm2D	xForm	= new CXForm2D();
 			xForm.Set(0.0f,1.0f,1.0f,m_fAcornX,75.0f + m_fYOffset - fYoffset,0.0f,null);
 			CRenderBuffer	pBuff = CRender.Get2DRenderBuffer();
-			pBuff.DrawSprite(xForm,m_pUI.GetIcon(8),uint.MaxValue,0.0f);
+			pBuff.DrawSprite(xForm,m_pUI.GetIcon((int)EUIIcon.BigAcorn),uint.MaxValue,0.0f);
 
 			// percentage under the acorns
 			if(m_pUI.ProgressTreeFromFE() == true)
@@ -909,7 +909,7 @@ namespace LittleAcornsXNA{
 					}
 
 					xForm.Set(pAcorn.m_fAngle,pAcorn.m_fScale,pAcorn.m_fScale,pAcorn.m_vPos.fX + vOffset.fX,vOffset.fY - pAcorn.m_vPos.fY,0.0f,null);
-					pBuff.DrawSprite(xForm,m_pUI.GetIcon(9),uiCol,19.0f);
+					pBuff.DrawSprite(xForm,m_pUI.GetIcon((int)EUIIcon.TreeAcorn),uiCol,19.0f);
 				}
 
 			}

@@ -74,7 +74,7 @@ namespace LittleAcornsXNA
 		public override void UpdateAndRender(float fTimeStep)
 		{
 			//Obtain some resources.
-			float x = (float)CRender.Get2DCentreX();
+			float x = CRender.Get2DCentreX();
 			float y;
 			float yOffset;
 			float fOffsetRange = 230;
@@ -192,15 +192,15 @@ namespace LittleAcornsXNA
 				// Sin over 0..0.75pi overshoots past 1 before settling at 1 (divided by
 				// sin(0.75pi)), giving a pop on records; the 0.5pi branch eases to 1 without
 				// overshoot.
-				float fHalfPi = CMath.Pi() * 0.75f;
-				float fDenom = 1 / CMath.Sin(fHalfPi);
-				yOffset = CMath.Sin(GetUnsmoothedFadeValue() * fHalfPi) * fDenom;
+				float fArcEnd = CMath.Pi() * 0.75f;
+				float fDenom = 1 / CMath.Sin(fArcEnd);
+				yOffset = CMath.Sin(GetUnsmoothedFadeValue() * fArcEnd) * fDenom;
 			}
 			else
 			{
-				float fHalfPi = CMath.Pi() * 0.5f;
-				float fDenom = 1 / CMath.Sin(fHalfPi);
-				yOffset = CMath.Sin(GetUnsmoothedFadeValue() * fHalfPi) * fDenom;
+				float fArcEnd = CMath.Pi() * 0.5f;
+				float fDenom = 1 / CMath.Sin(fArcEnd);
+				yOffset = CMath.Sin(GetUnsmoothedFadeValue() * fArcEnd) * fDenom;
 			}
 
 			// Text reaches full alpha halfway through the fade.
@@ -217,14 +217,14 @@ namespace LittleAcornsXNA
 
 			//Render bottom buttons.
 			float yBottomButtons = CRender.Get2DBottomY() - 115;
-			float fButtonWidth = 86;
-			float fButtonHeight = 260;
+			float fButtonHeight = 86;
+			float fButtonWidth = 260;
 			float fButtonPadding = 270;
 			yOffset = fOffsetRange * TransitionAnim(0, 1, 0, false, out y);
 
-			bool bExitPressed = m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), x - fButtonPadding, yBottomButtons + yOffset, fButtonHeight, fButtonWidth, y, (uint)EUIButtonFlags.Cross);
-			bool bReplayPressed = m_pUI.Button(m_xReplayButton, CLocaliser.GetString("UI_GENERAL_RETRY"), x, yBottomButtons + yOffset, fButtonHeight, fButtonWidth, y, (uint)EUIButtonFlags.Left);
-			bool bContinuePressed = m_pUI.Button(m_xContinueButton, CLocaliser.GetString("UI_GENERAL_CONTINUE"), x + fButtonPadding, yBottomButtons + yOffset, fButtonHeight, fButtonWidth, y, (uint)EUIButtonFlags.Right);
+			bool bExitPressed = m_pUI.Button(m_xExitButton, CLocaliser.GetString("UI_GENERAL_EXIT"), x - fButtonPadding, yBottomButtons + yOffset, fButtonWidth, fButtonHeight, y, (uint)EUIButtonFlags.Cross);
+			bool bReplayPressed = m_pUI.Button(m_xReplayButton, CLocaliser.GetString("UI_GENERAL_RETRY"), x, yBottomButtons + yOffset, fButtonWidth, fButtonHeight, y, (uint)EUIButtonFlags.Left);
+			bool bContinuePressed = m_pUI.Button(m_xContinueButton, CLocaliser.GetString("UI_GENERAL_CONTINUE"), x + fButtonPadding, yBottomButtons + yOffset, fButtonWidth, fButtonHeight, y, (uint)EUIButtonFlags.Right);
 
 			//If customization has been flagged as unlockable, render a button to do that.
 			bool bCustomizeButtonPressed = false;			

@@ -62,7 +62,7 @@ namespace LittleAcornsXNA
 		public override void UpdateAndRender(float fTimeStep)
 		{
 			float fXMid = CRender.Get2DCentreX();
-			float fBottom = CRender.Get2DMiddleY();
+			float fMiddleY = CRender.Get2DMiddleY();
 			m_fAnimTimer += fTimeStep;
 
 			// Bottom button slides in from 100 units below during the transition.
@@ -77,7 +77,7 @@ namespace LittleAcornsXNA
 
 				// render the top section
 				CXForm2D xForm = new CXForm2D();
-				float fYMid = fBottom - 60.0f;
+				float fYMid = fMiddleY - 60.0f;
 				// Tiles transition
 				float fTileTransitionDistance = (800.0f * TransitionAnim(0, 1, 0.0f, true));
 				
@@ -117,14 +117,14 @@ namespace LittleAcornsXNA
 							// Caption positions in the table are measured from the picture's
 							// top-left corner, which sits 248 left and 131 above the drawing
 							// centre.
-							float bXX = fTileTransitionDistance + fXMid - 248 + s_aLocStrings[i].fX;
-							float bYY = afWH + fYMid - 131 + s_aLocStrings[i].fY;
+							float fCaptionX = fTileTransitionDistance + fXMid - 248 + s_aLocStrings[i].fX;
+							float fCaptionY = afWH + fYMid - 131 + s_aLocStrings[i].fY;
 							// Table heights are scaled up by a quarter before fitting, so a row of
 							// 65 asks for 81.25.
 							float maxH = s_aLocStrings[i].fMaxH * 1.25f;
 
 							SVector tcol = new SVector(0.95f, 0.8f, 0.4f, 1.0f);
-							xForm.Set(s_aLocStrings[i].fRot, 1, 1, bXX, bYY, 0.0f, null);
+							xForm.Set(s_aLocStrings[i].fRot, 1, 1, fCaptionX, fCaptionY, 0.0f, null);
 							CRender.Set2DXForm(xForm);
 
 
@@ -184,18 +184,15 @@ namespace LittleAcornsXNA
 			public float fX, fY, fRot;
 			public float fMaxW, fMaxH;
 
-			/// <summary>
-			/// Arguments are already floats; the casts do nothing.
-			/// </summary>
 			public SSignpostLocText(string strScreen, string strTextID, float fX, float fY, float fRot, float fMaxW, float fMaxH)
 			{
 				this.strScreen = strScreen;
 				this.strTextID = strTextID;
-				this.fX = (float)fX;
-				this.fY = (float)fY;
-				this.fRot = (float)fRot;
-				this.fMaxW = (float)fMaxW;
-				this.fMaxH = (float)fMaxH;
+				this.fX = fX;
+				this.fY = fY;
+				this.fRot = fRot;
+				this.fMaxW = fMaxW;
+				this.fMaxH = fMaxH;
 			}
 		};
 

@@ -64,7 +64,7 @@ namespace LittleAcornsXNA
         /// Set while the save data has not yet been loaded for this sign-in. Finish loads it once,
         /// and a return to WaitForStart sets it again.
         /// </summary>
-        private bool once = true;
+        private bool m_bLoadPending = true;
 
         /// <summary>
         /// Per-player cap on total acorns is not applied here. PopulateGameDataVars sums player
@@ -190,7 +190,7 @@ namespace LittleAcornsXNA
         }
 
         /// <summary>
-        /// Returning to WaitForStart drops the sign-in, the co-op player and the load-once flag, so
+        /// Returning to WaitForStart drops the sign-in and the co-op player and sets the load-pending flag, so
         /// the next press of start goes through sign-in and loading again.
         /// </summary>
         public static void SetState(ETitleScreenState state)
@@ -202,7 +202,7 @@ namespace LittleAcornsXNA
                 if (Instance.m_eState == ETitleScreenState.WaitForStart)
                 {
                     Instance.m_bSignedIn = false;
-                    Instance.once = true;
+                    Instance.m_bLoadPending = true;
                     Instance.m_bCoopSignedIn = false;
                     Instance.m_iSecondPlayer = -1;
                 }
@@ -484,9 +484,9 @@ namespace LittleAcornsXNA
         /// </summary>
         private void Finish()
         {
-            if (once)
+            if (m_bLoadPending)
             {
-                once = false;
+                m_bLoadPending = false;
                 m_pUI.GetGameData().Load();
                 PopulateGameDataVars();
             }
@@ -556,7 +556,7 @@ namespace LittleAcornsXNA
 
             m_pMainFont.RenderString("1-UP", (fButtonX) - 52.5f - fY, fButtonY - 25f, 65f, 17, ref xTitleColour);
 
-            m_pMainFont.RenderString("+", (fButtonX) - 52.5f - fY, fButtonY + 52.5f, (float)m_pUI.GetFontSize(EUIFontSize.Large), 17, ref xColour);
+            m_pMainFont.RenderString("+", (fButtonX) - 52.5f - fY, fButtonY + 52.5f, m_pUI.GetFontSize(EUIFontSize.Large), 17, ref xColour);
 
             m_pMainFont.RenderString("2-UP", CRender.Get2DLeftX() + m_fXOffset + 20.0f + 52.5f + fY, fButtonY - 25f, 65f, 17, ref xTitleColour);
             xXForm.Set(0f, 1f, 1f, CRender.Get2DLeftX() + m_fXOffset + 70.0f + fY, fButtonY + 40f, 0f, null);
@@ -730,15 +730,15 @@ namespace LittleAcornsXNA
             bool bStartLevel1 = m_pUI.GetGameData().LevelUnlocked(1);
 
             bool bStart = false;
-            bool bContinue = false;
+            bool bProgressTree = false;
             bool bOptions = false;
             bool bCredits = false;
             bool bAchievements = false;
             bool bLeaderboards = false;
             bool bBuy = false;
             bool bCustomize = false;
+            bool bAbout = false;
             bool bShop = false;
-            bool bHelp = false;
 
             if( m_eState == ETitleScreenState.Finish )
             {
@@ -746,7 +746,7 @@ namespace LittleAcornsXNA
                 // level select. Otherwise it reads Start and goes straight into the first level.
                 string szStart = bStartLevel1 ? CLocaliser.GetString("UI_TITLESCREEN_CONTINUE") : CLocaliser.GetString("UI_TITLESCREEN_START");
                 bStart = m_pUI.Button(m_xStartButton, szStart, fButtonX2 + fDoubleButtonWidth * 0.5f, fButtonYBase * 0f + fButtonY + fY, fDoubleButtonWidth, fButtonHeight, fAnim, 4418u);
-                bContinue = m_pUI.Button(m_xAcornsButton, m_szAcornCount, fButtonLogoX - fFullButtonWidth * 0.5f, fButtonYBase * 0f + fButtonY + fY, fFullButtonWidth, fButtonHeight, fAnim, 594u);
+                bProgressTree = m_pUI.Button(m_xAcornsButton, m_szAcornCount, fButtonLogoX - fFullButtonWidth * 0.5f, fButtonYBase * 0f + fButtonY + fY, fFullButtonWidth, fButtonHeight, fAnim, 594u);
                 if (m_bStatsAvailable)
                 {
                     // When the Buy row is shown, _offset pushes the other rows down by one row.
@@ -772,7 +772,7 @@ namespace LittleAcornsXNA
                 }
 
                 // The IAP button opens the Shop screen.
-                bHelp = m_pUI.IAPButtonPressed();
+                bShop = m_pUI.IAPButtonPressed();
             
 
                 RenderChoosers(fTimeStep);
@@ -797,11 +797,11 @@ namespace LittleAcornsXNA
             }
             // Only one action runs per frame, checked in this order, even if several buttons
             // report a press.
-            if (bHelp)
+            if (bShop)
             {
                 m_pUI.ActivateScreen(EUIScreen.Shop, EUIActivateType.PushScreen);
             }
-            else if (bShop)
+            else if (bAbout)
             {
                 m_pUI.ActivateScreen(EUIScreen.About, EUIActivateType.PushScreen);
             }
@@ -837,7 +837,7 @@ namespace LittleAcornsXNA
                 CAnalytics.LogEvent("ViewLeaderboards");
                 m_pUI.ActivateScreen(EUIScreen.Leaderboards, EUIActivateType.PushScreen);
             }
-            else if (bContinue)
+            else if (bProgressTree)
             {
                 CAnalytics.LogEvent("ViewGameProgress");
                 m_pUI.SetExitCode(EUIExitCode.ToProgressTree);

@@ -14,7 +14,7 @@ public class CUI
     #region Vars
     protected bool m_bBackdropChanged = true;
     protected static SUITexture[] s_aTextures;
-    protected CMaterial[] s_aMaterials;
+    protected CMaterial[] m_aMaterials;
     protected CTexture[] m_apBackgrounds;
     protected int m_iCurrentBackdropBuffer;
     protected int m_iCurrentBackdrop;
@@ -86,7 +86,7 @@ public class CUI
     public void FlushScreenStack() { m_pUISystem.FlushScreenStack(); }
     public float GetFontSize(EUIFontSize eSize) { return s_afSizes[(int)eSize]; }
     public SVector GetColour(EUIColour eColour) { return s_avColours[(int)eColour]; }
-    public CMaterial GetMaterial(EUITexture eTex) { return s_aMaterials[(int)eTex]; }
+    public CMaterial GetMaterial(EUITexture eTex) { return m_aMaterials[(int)eTex]; }
     public CMaterial GetBackdropMaterial()
     {
         return m_BGMaterial;
@@ -184,7 +184,7 @@ public class CUI
 
         // Materials are indexed by EUITexture, so the order of s_aTextures in SetupStaticData must
         // match that enum.
-        s_aMaterials = new CMaterial[(int)EUITexture.Count];
+        m_aMaterials = new CMaterial[(int)EUITexture.Count];
         m_apBackgrounds = new CTexture[2];
         m_aIcons = new CSpriteDef[(int)EUIIcon.Max];
 
@@ -211,14 +211,14 @@ public class CUI
                 bMip = s_aTextures[i].bMipMapForLoRes;
             }
 
-            s_aMaterials[i] = new CMaterial();
-            s_aMaterials[i].m_Texture = CTexture.LoadTexture(EAssetGroup.FrontEnd, s_aTextures[i].szFileName, bMip);
-            s_aMaterials[i].m_eBlendMode = s_aTextures[i].eBlend;
-            s_aMaterials[i].m_bUWrap = s_aMaterials[i].m_bVWrap = s_aTextures[i].bUVWrap;
+            m_aMaterials[i] = new CMaterial();
+            m_aMaterials[i].m_Texture = CTexture.LoadTexture(EAssetGroup.FrontEnd, s_aTextures[i].szFileName, bMip);
+            m_aMaterials[i].m_eBlendMode = s_aTextures[i].eBlend;
+            m_aMaterials[i].m_bUWrap = m_aMaterials[i].m_bVWrap = s_aTextures[i].bUVWrap;
 
             if (CBase.GetDeviceType() == EDeviceType.HDPhone)
             {
-                s_aMaterials[i].m_fMipBias = -0.25f;
+                m_aMaterials[i].m_fMipBias = -0.25f;
             }
         }
 
@@ -226,7 +226,7 @@ public class CUI
         // that texture on its default shader.
         if (CBase.GetDeviceType() != EDeviceType.HDPhone)
         {
-            s_aMaterials[(int)EUITexture.BabySquirrel].m_eShader = EShader.EShader_Default;
+            m_aMaterials[(int)EUITexture.BabySquirrel].m_eShader = EShader.EShader_Default;
         }
 
         for (i = 0; i < (int)EUIIcon.Max; i++)
@@ -237,7 +237,7 @@ public class CUI
         // The Init arguments appear to be source x, y, width, height, then the pivot in texture
         // pixels, which is usually the centre of the rectangle.
         m_aIcons[(int)EUIIcon.Away].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             0f,
             40f,
             40f,
@@ -246,7 +246,7 @@ public class CUI
             60f
         );
         m_aIcons[(int)EUIIcon.End].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             0f,
             92f,
             32.0f,
@@ -255,7 +255,7 @@ public class CUI
             112f
         );
         m_aIcons[(int)EUIIcon.Here].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             32f,
             92f,
             32.0f,
@@ -264,7 +264,7 @@ public class CUI
             112f
         );
         m_aIcons[(int)EUIIcon.ProgressArrow].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             64f,
             92f,
             32.0f,
@@ -274,7 +274,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.ResAcornEmpty].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             0f,
             129f,
             32.0f,
@@ -284,7 +284,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.ResAcornFull].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             32f,
             129f,
             32.0f,
@@ -294,7 +294,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.ResMedal].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             64f,
             129f,
             32.0f,
@@ -304,7 +304,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.SmallAcorn].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             40f,
             0f,
             80f,
@@ -314,7 +314,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.LevelAcornCollected].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             128,
             128,
             64,
@@ -324,7 +324,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.LevelAcornEmpty].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             128,
             192,
             58,
@@ -334,7 +334,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.LevelAcornFull].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             128,
             0,
             64,
@@ -344,7 +344,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.LevelAcornBandwagon].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             192,
             0,
             64,
@@ -354,7 +354,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.LevelMedal].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             128,
             64,
             64,
@@ -364,7 +364,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.LevelMedalEmpty].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             192,
             64,
             64,
@@ -374,7 +374,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.LevelTimer].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             192,
             128,
             64,
@@ -384,7 +384,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.Arrow].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             0,
             176,
             80,
@@ -393,7 +393,7 @@ public class CUI
             212
         );
         m_aIcons[(int)EUIIcon.SmallTick].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             188,
             190,
             68,
@@ -403,7 +403,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.SkipVideo].Init(
-            s_aMaterials[(int)EUITexture.SkipVideo],
+            m_aMaterials[(int)EUITexture.SkipVideo],
             0,
             0,
             64,
@@ -413,7 +413,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.HelpButton].Init(
-            s_aMaterials[(int)EUITexture.HelpButton],
+            m_aMaterials[(int)EUITexture.HelpButton],
             0,
             0,
             64,
@@ -423,7 +423,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.ShopButton].Init(
-            s_aMaterials[(int)EUITexture.ShopButton],
+            m_aMaterials[(int)EUITexture.ShopButton],
             0,
             22,
             64,
@@ -433,7 +433,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.MiniRays].Init(
-            s_aMaterials[(int)EUITexture.MiniRays],
+            m_aMaterials[(int)EUITexture.MiniRays],
             0,
             0,
             128,
@@ -443,7 +443,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.IAPSwirl].Init(
-            s_aMaterials[(int)EUITexture.IAPSwirl],
+            m_aMaterials[(int)EUITexture.IAPSwirl],
             0,
             0,
             128,
@@ -453,7 +453,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.TapMe].Init(
-            s_aMaterials[(int)EUITexture.TapMe],
+            m_aMaterials[(int)EUITexture.TapMe],
             0,
             0,
             128,
@@ -463,7 +463,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.RayBurstX].Init(
-            s_aMaterials[(int)EUITexture.RayBurstX],
+            m_aMaterials[(int)EUITexture.RayBurstX],
             0,
             0,
             256,
@@ -473,7 +473,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.RayBurst256].Init(
-            s_aMaterials[(int)EUITexture.RayBurst256],
+            m_aMaterials[(int)EUITexture.RayBurst256],
             0,
             0,
             256,
@@ -483,7 +483,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.RayBurstDiamond].Init(
-            s_aMaterials[(int)EUITexture.RayBurstDiamond],
+            m_aMaterials[(int)EUITexture.RayBurstDiamond],
             0,
             0,
             256,
@@ -493,7 +493,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.BigFatCheatIcon].Init(
-            s_aMaterials[(int)EUITexture.LavaBurst],
+            m_aMaterials[(int)EUITexture.LavaBurst],
             0,
             0,
             128,
@@ -503,7 +503,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.SingleStar].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             0,
             0,
             80,
@@ -513,7 +513,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.HappyFamily].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             0,
             87,
             80,
@@ -523,7 +523,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.SkipIcon].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             0,
             176,
             80,
@@ -533,7 +533,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.StarV].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             82,
             96,
             224,
@@ -543,7 +543,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.StarInvertedV].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             82,
             0,
             224,
@@ -553,7 +553,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.UIButtonRect].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             10,
             282,
             60,
@@ -563,7 +563,7 @@ public class CUI
         );
 
         m_aIcons[(int)EUIIcon.TrueAcorns].Init(
-            s_aMaterials[(int)EUITexture.Icons],
+            m_aMaterials[(int)EUITexture.Icons],
             0,
             342,
             115,
@@ -1311,7 +1311,7 @@ public class CUI
     //Values: fTexRadius: Size of arc from corner
     public void DrawBox(EUITexture eTex, float fX, float fY, float fW, float fH, float fTexRadius, uint uCol)
     {
-        CMaterial pMtl = s_aMaterials[(int)eTex];
+        CMaterial pMtl = m_aMaterials[(int)eTex];
 
         const int NUM_POINTS_OVERALL = 4;
         // Nine-slice box: 4 x and 4 y edges make 3x3 cells, and each cell takes 4 vertices (36 in
@@ -1426,7 +1426,7 @@ public class CUI
     {
 
         bool bButtonSmallText = ((uButtonFlags & (uint)EUIButtonFlags.SmallText) != 0);
-        bool bButtonFlat = ((uButtonFlags & (uint)EUIButtonFlags.YellowText) != 0);
+        bool bYellowText = ((uButtonFlags & (uint)EUIButtonFlags.YellowText) != 0);
 
         bool hit = false;
 
@@ -1458,7 +1458,7 @@ public class CUI
             fTextSize = 60;
         }
 
-        SVector vT = (bButtonFlat ? GetColour(EUIColour.TitleText) : GetColour(EUIColour.PlainText));
+        SVector vT = (bYellowText ? GetColour(EUIColour.TitleText) : GetColour(EUIColour.PlainText));
         SVector vT2 = GetColour(EUIColour.SelectedText);
         vT.fW = vT2.fW = fA;
 
@@ -1647,7 +1647,7 @@ public class CUI
             if ((uButtonFlags & (uint)EUIButtonFlags.Tick) > 0) fDir = 1f;
             fDir *= fReverseScale;
 
-            uint iconColour = (uint)(pState.bGreyed ? 0xFF404040 : 0xFFFFFFFF);
+            uint iconColour = (pState.bGreyed ? 0xFF404040 : 0xFFFFFFFF);
             float fAlpha = (pState.bGreyed ? fA * 0.25f : fA);
 
             CRenderBuffer rb = CRender.Get2DRenderBuffer();
@@ -1681,7 +1681,7 @@ public class CUI
             if ((uButtonFlags & (uint)EUIButtonFlags.Left) > 0) fDir = -1f;
             fDir *= fReverseScale;
 
-            uint iconColour = (uint)(pState.bGreyed ? 0xFF404040 : 0xFFFFFFFF);
+            uint iconColour = (pState.bGreyed ? 0xFF404040 : 0xFFFFFFFF);
             float fAlpha = (pState.bGreyed ? fA * 0.25f : fA);
 
             CRenderBuffer rb = CRender.Get2DRenderBuffer();
