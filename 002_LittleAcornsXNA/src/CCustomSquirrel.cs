@@ -267,13 +267,13 @@ namespace LittleAcornsXNA
             
             // At full blend the body height swings by up to plus or minus 3.5% once per walk
             // cycle.
-            float fWalkBodyBounce = (float)0.035f * info.fWalkCycleBlend * CMath.Sin(info.fWalkCycle * CMath.TWO_PI);
+            float fWalkBodyBounce = 0.035f * info.fWalkCycleBlend * CMath.Sin(info.fWalkCycle * CMath.TWO_PI);
 
             fBodyScaleY += fWalkBodyBounce;
 
 
             // Head bob lags the body bounce by 0.025 of a cycle and swings by up to 5%.
-            float fWalkHeadBob = (float)0.05f * info.fWalkCycleBlend * CMath.Sin((info.fWalkCycle + 0.025f) * CMath.TWO_PI);   //head bob     
+            float fWalkHeadBob = 0.05f * info.fWalkCycleBlend * CMath.Sin((info.fWalkCycle + 0.025f) * CMath.TWO_PI);   //head bob     
 
             float fWalkTailWag = info.fWalkCycleBlend * CMath.Sin((info.fWalkCycle + 0.125f) * CMath.TWO_PI);   //tail switch;
 
@@ -298,8 +298,8 @@ namespace LittleAcornsXNA
 
             // Look direction is doubled and clamped before scaling, so a component of 0.5 or more
             // moves the pupils the full 3 pixels.
-            float fLookX = (float)3.0f * CMath.Clamp(info.vLookDir.fX * 2.0f, -1.0f, 1.0f);     //head looks in direction of movement
-            float fLookY = (float)3.0f * CMath.Clamp(info.vLookDir.fY * 2.0f, -1.0f, 1.0f);          
+            float fLookX = 3.0f * CMath.Clamp(info.vLookDir.fX * 2.0f, -1.0f, 1.0f);     //head looks in direction of movement
+            float fLookY = 3.0f * CMath.Clamp(info.vLookDir.fY * 2.0f, -1.0f, 1.0f);          
 
         
             // The rotation pivots about the render position plus the centre offset, and the child
@@ -427,15 +427,15 @@ namespace LittleAcornsXNA
             {
                 // When invincible as well, the jump hat is raised 6 pixels so it sits above the
                 // invincibility hat.
-                float fDeeper = 0.0f; if (info.bInvincible) fDeeper = 6.0f;
+                float fHatLift = 0.0f; if (info.bInvincible) fHatLift = 6.0f;
 
-                m_xfHat.Set(0.0f, 1.0f, 1.0f, -1.0f,  -62.0f - fDeeper, 0.0f, m_xfBody);
+                m_xfHat.Set(0.0f, 1.0f, 1.0f, -1.0f,  -62.0f - fHatLift, 0.0f, m_xfBody);
                 RB.DrawSprite(m_xfHat, m_Sprites.Get(4), uColour, fDepth - 0.15f);
 
                 // The hat's X scale swings between -1 and 1 three times a second, which gives a
                 // flipping effect.
-                float fFloat = CMath.Sin(m_Manager.GetAbsoluteTime() * 3.1415927f * 6.0f);
-                m_xfHat.Set(0.0f, fFloat, 1.0f, 0.0f, -61.0f - fDeeper, 0.0f, m_xfBody);
+                float fHatFlip = CMath.Sin(m_Manager.GetAbsoluteTime() * 3.1415927f * 6.0f);
+                m_xfHat.Set(0.0f, fHatFlip, 1.0f, 0.0f, -61.0f - fHatLift, 0.0f, m_xfBody);
                               
 
                 RB.DrawSprite(m_xfHat, m_Sprites.Get(5), uColour, fDepth - 0.15f);

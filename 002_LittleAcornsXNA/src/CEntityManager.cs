@@ -20,7 +20,7 @@ namespace LittleAcornsXNA
 
 		protected SParticleEmitterDef[]	m_aParticleDefs;
 
-		protected CMaterial[]	m_aEntityMaterials = new CMaterial[49];
+		protected CMaterial[]	m_aEntityMaterials = new CMaterial[(int)EEntityTexture.Count];
 		protected CRenderBuffer[] m_aSceneRenderBuffers = new CRenderBuffer[2];
 
 		static SEntityTexture[]	s_aEntityTextures = 
@@ -620,7 +620,7 @@ namespace LittleAcornsXNA
 			m_EntityParticleSpritesBrownRubble.Init( GetEntityMaterial( EEntityTexture.FragmentsBrown ),
 				8, 32, 32, -1, -1 );
 
-			m_aParticleDefs = new SParticleEmitterDef[18];
+			m_aParticleDefs = new SParticleEmitterDef[(int)EParticleDef.Count];
 
 			CParticleDefs.InitDirtFragmentParticles( ref m_aParticleDefs[(int)EParticleDef.DirtFragments],
 							m_EntityParticleSpritesBrownRubble );
@@ -751,9 +751,7 @@ namespace LittleAcornsXNA
 
 			map.GetTileCoords( ref tileX, ref tileY, vPos );
 
-			int iTile = map.GetTile( tileX, tileY );
-
-			return iTile;
+			return map.GetTile( tileX, tileY );
 		}
 
 		public bool IsTileSolidAt( SVector2D vPos )

@@ -223,12 +223,12 @@ namespace LittleAcornsXNA
             {
                 // GetTotalPlayTime is divided by 60 and truncated, so the count steps up once per
                 // 60 accumulated units; each step reports 60 units of progress towards the
-                // hour-played achievement. With a 1/60 time step the counter advances once per
-                // second of play.
-                int oldTotalPlaySecs = (int)(m_GameData.GetTotalPlayTime() / 60.0f);
+                // hour-played achievement. The time step is in seconds, so the counter advances
+                // once per minute of play.
+                int oldTotalPlayMins = (int)(m_GameData.GetTotalPlayTime() / 60.0f);
                 m_GameData.IncTotalPlayTime(fTimeStep);
-                int newTotalPlaySecs = (int)(m_GameData.GetTotalPlayTime() / 60.0f);
-                if (newTotalPlaySecs > oldTotalPlaySecs)
+                int newTotalPlayMins = (int)(m_GameData.GetTotalPlayTime() / 60.0f);
+                if (newTotalPlayMins > oldTotalPlayMins)
                 {
                     CAchievements.ReportProgress(EAchievement.EAchi_HourPlayed, 60, false);
                 }
@@ -277,11 +277,11 @@ namespace LittleAcornsXNA
             {
                 // after 5 seconds on the progress tree or pause screen,
                 // leaderboards are updated as on the front end
-                bool bIsOutsideTheIfsAndButsRegion = ((m_eGameState == EGameState.ProgressTree) ||
+                bool bInTreeOrPause = ((m_eGameState == EGameState.ProgressTree) ||
                     (m_eGameState == EGameState.Paused));
                 // Progress tree and pause only count as front-end-like for leaderboards after five
                 // seconds in the state.
-                bool bDelayGameCenter = (bIsOutsideTheIfsAndButsRegion) && (m_fTimeInState > 5.0f);
+                bool bDelayGameCenter = (bInTreeOrPause) && (m_fTimeInState > 5.0f);
 
                 // prevent game center from updating during menu transition 
                 // so that Activation/Deactivation happens cleanly
@@ -460,20 +460,20 @@ namespace LittleAcornsXNA
                             CXForm2D Xf = new CXForm2D();
                             Xf.Set(0.0f, 1.0f, 1.0f, CRender.Get2DCentreX(), CRender.Get2DBottomY()*0.8f + 30.0f, 0.0f, null);
 
-                            float fTBIPixels = -1.0f;
+                            float fBarPivotYOfs = -1.0f;
 
                             // The width of the filled part runs from 4 at zero progress to 170 at
                             // full progress. The first sprite draws the filled part from the top
                             // row of the bar texture. The second sprite draws the rest, from 16 +
                             // width to 200, using the lower row.
-                            float fWIDle = CMath.Lerp(4.0f, 170.0f, loadingAmount);
+                            float fFilledWidth = CMath.Lerp(4.0f, 170.0f, loadingAmount);
 
                             CSpriteDef SpriteI = new CSpriteDef(m_LoadingBarMaterial, 0.0f, 67.0f,
-                                16.0f + fWIDle, 32.0f, 93.0f, 67.0f - fTBIPixels);
+                                16.0f + fFilledWidth, 32.0f, 93.0f, 67.0f - fBarPivotYOfs);
                             buffer.DrawSprite(Xf, SpriteI, 0xffffffff, 0.0f);
 
-                            SpriteI = new CSpriteDef(m_LoadingBarMaterial, 16.0f + fWIDle, 99.0f,
-                                    184.0f - fWIDle, 32.0f, 93.0f, 99.0f - fTBIPixels);
+                            SpriteI = new CSpriteDef(m_LoadingBarMaterial, 16.0f + fFilledWidth, 99.0f,
+                                    184.0f - fFilledWidth, 32.0f, 93.0f, 99.0f - fBarPivotYOfs);
                             buffer.DrawSprite(Xf, SpriteI, 0xffffffff, 0.0f);
                         }
                     }
@@ -667,8 +667,8 @@ namespace LittleAcornsXNA
             int width, height;
             Viewport screenSize = CRender.GetDevice().Viewport;
             // Each split target is half the viewport wide and the full height.
-            width = (int)screenSize.Width / 2;
-            height = (int)CRender.GetDevice().Viewport.Height;
+            width = screenSize.Width / 2;
+            height = CRender.GetDevice().Viewport.Height;
             for (int i = 0; i < 2; i++)
             {
                 m_SplitRenderTextures[i] = CTexture.CreateRenderTargetTexture(EAssetGroup.Permanent, "SplitRender" + i, width, height);
@@ -698,9 +698,9 @@ namespace LittleAcornsXNA
 
         protected void UpdateInitialLoad()
         {
-            // The test uses Tombstoned, not InGame. Step Done clears that bit, so this
+            // The test uses Tombstoned. Step Done clears that bit, so this
             // only stays true while a restore is still being worked through.
-            bool restoreInGame = ((m_eRestoreFlags & ERestoreFlag.Tombstoned) > 0);
+            bool bRestoring = ((m_eRestoreFlags & ERestoreFlag.Tombstoned) > 0);
 
             if ( m_Transitions != null )
             {
@@ -716,7 +716,7 @@ namespace LittleAcornsXNA
                     m_eInitialLoadStep = (CGame.EInitialLoad)((int)m_eInitialLoadStep + 1);
                     
                     // only fade to white while cold loading
-                    if (!restoreInGame &&
+                    if (!bRestoring &&
                         ((int)m_eInitialLoadStep < (int)EInitialLoad.Done))
                     {
                         m_Transitions.BeginFadeIn(ETransitionType.FadeToWhite);
@@ -844,7 +844,7 @@ namespace LittleAcornsXNA
             // On a cold load the UI step starts a fade-out instead of advancing the step. The
             // fade-out branch above then advances the step, so a fade separates the logo screens
             // from the loading screen.
-            if ( !restoreInGame &&
+            if ( !bRestoring &&
                 (m_eInitialLoadStep == EInitialLoad.UI) )
             {
                 m_Transitions.BeginFadeOut(ETransitionType.FadeToWhite);
@@ -859,7 +859,7 @@ namespace LittleAcornsXNA
             // recursion, with no fades between them. On a cold load the threshold is Start, which
             // no step is below, so there is exactly one step per frame.
             EInitialLoad einitialload = EInitialLoad.Start;
-            if (restoreInGame)
+            if (bRestoring)
             {
                 einitialload = EInitialLoad.HUD;
             }
@@ -1307,7 +1307,7 @@ namespace LittleAcornsXNA
                     }
 
                     buffer.DrawRect( mtl, 0.0f-fIWid, 0.0f - fIWid, fRightX + 2.0f * fIWid, fBotY + 2.0f * fIWid,
-                        (uint)((i < 2) ? 0xffffffff : 0x80ffffff), 0.0f );
+                        (i < 2) ? 0xffffffff : 0x80ffffff, 0.0f );
                 }
                 pRTB.EndFrame();
 

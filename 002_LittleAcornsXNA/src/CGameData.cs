@@ -503,12 +503,12 @@ namespace LittleAcornsXNA
                 {
                     // SetCurrentLevel recomputes the chapter and boss flag, and the saved chapter
                     // then overwrites that chapter. The two should agree for any save Save wrote.
-                    m_iCurrentLevel = (int)gamedata.iCurrentLevel;
+                    m_iCurrentLevel = gamedata.iCurrentLevel;
                     SetCurrentLevel(m_iCurrentLevel);
-                    m_iCurrentChapter = (int)gamedata.iCurrentChapter;
+                    m_iCurrentChapter = gamedata.iCurrentChapter;
 
                     m_fTotalPlayTime = gamedata.fTotalPlayTime;
-                    m_iTargetLevel = (int)gamedata.iTargetLevel;
+                    m_iTargetLevel = gamedata.iTargetLevel;
 
                     for (int i = 0; i < (int)ECustomizeSlot.Count; i++)
                         m_aCustomization[i] = gamedata.aCustomization[i];
@@ -590,8 +590,7 @@ namespace LittleAcornsXNA
         {
             // Each part is prefixed with "0", assuming single-digit chapter, season and stage;
             // chapter 2, season 3, stage 4 gives levels\02-03-04.
-            string str = "levels\\0" + (GetChapter(m_iCurrentLevel) + 1) + "-0" + (GetSeason(m_iCurrentLevel) + 1) + "-0" + (GetStage(m_iCurrentLevel) + 1);
-            return str;
+            return "levels\\0" + (GetChapter(m_iCurrentLevel) + 1) + "-0" + (GetSeason(m_iCurrentLevel) + 1) + "-0" + (GetStage(m_iCurrentLevel) + 1);
         }
 
         public string GetSeasonName(int iSeason)
@@ -639,9 +638,7 @@ namespace LittleAcornsXNA
             int iSeason = GetSeason(iLevel);
             int iStage = GetStage(iLevel);
 
-            bool isBoss = (iSeason == CGameData.NumSeasons - 1 && iStage == CGameData.NumStages - 1);
-
-            return isBoss;
+            return (iSeason == CGameData.NumSeasons - 1 && iStage == CGameData.NumStages - 1);
         }
 
         public bool CurrentLevelIsBoss()
@@ -652,16 +649,14 @@ namespace LittleAcornsXNA
 
         public int LevelFromChapterSeasonStage(int iChapter, int iSeason, int iStage)
         {
-            int iLevel = iStage + ((iChapter * NumSeasons + iSeason) * NumStages);
-            return iLevel;
+            return iStage + ((iChapter * NumSeasons + iSeason) * NumStages);
         }
         //  - Little Acorns specific operations - //
         public int GetChapter(int iLvl) { return iLvl / (NumSeasons * NumStages); }
         public int GetSeason(int iLvl)
         {
             int iChap = GetChapter(iLvl);
-            int iSeason = ((iLvl - (iChap * NumSeasons * NumStages)) / NumStages);
-            return iSeason;
+            return ((iLvl - (iChap * NumSeasons * NumStages)) / NumStages);
         }
 
         public int GetStage(int iLvl) { return (iLvl % NumStages); }
@@ -790,15 +785,12 @@ namespace LittleAcornsXNA
 
         public int GetTotalLevelAcorns(int iLevel)
         {
-            int iAcorns = m_aLevelInfo[iLevel].iNumAcorns;
-
-            return iAcorns;
+            return m_aLevelInfo[iLevel].iNumAcorns;
         }
 
         public int GetCollectedLevelAcorns(int iLevel)
         {
-            int iAcorns = m_aLevelState[iLevel].bAcornsCleared ? m_aLevelInfo[iLevel].iNumAcorns : 0;
-            return iAcorns;
+            return m_aLevelState[iLevel].bAcornsCleared ? m_aLevelInfo[iLevel].iNumAcorns : 0;
         }
 
         public bool LevelCleared(int iLevel)
@@ -895,25 +887,25 @@ namespace LittleAcornsXNA
         public void UpdateProgressionAchievements()
         {
             bool[] bFullyUnlocked = new bool[CGameData.NumChapters];
+            int[] acornClears = new int[CGameData.NumChapters];
             int[] fullClears = new int[CGameData.NumChapters];
-            int[] fruitClears = new int[CGameData.NumChapters];
 
             for( int chapter = 0; chapter < CGameData.NumChapters; ++chapter  ) {
 
                 bFullyUnlocked[chapter] = false;
-                fruitClears[chapter] = 0;
                 fullClears[chapter] = 0;
+                acornClears[chapter] = 0;
 
                 for( int season = 0; season < CGameData.NumSeasons; ++season ) {
                     for( int stage = 0; stage < CGameData.NumStages; ++stage ) {
                         int level = LevelFromChapterSeasonStage( chapter, season, stage );
                         SLevelState state = GetLevelState( level );
                         if( state.bAcornsCleared ) {
-                            ++fullClears[chapter];
+                            ++acornClears[chapter];
 
                             // A "full clear" needs acorns, fruit and par together.
                             if( state.bFruitCleared && LevelParred( level )) {
-                                ++fruitClears[chapter];
+                                ++fullClears[chapter];
                             }
 
                         }
@@ -931,19 +923,19 @@ namespace LittleAcornsXNA
                 }
 
             }
-            CAchievements.ReportProgress( EAchievement.EAchi_Year1, fullClears[0], true );
-            CAchievements.ReportProgress( EAchievement.EAchi_Year2, fullClears[1], true );
-            CAchievements.ReportProgress( EAchievement.EAchi_Year3, fullClears[2], true );
-            CAchievements.ReportProgress( EAchievement.EAchi_Year4, fullClears[3], true );
+            CAchievements.ReportProgress( EAchievement.EAchi_Year1, acornClears[0], true );
+            CAchievements.ReportProgress( EAchievement.EAchi_Year2, acornClears[1], true );
+            CAchievements.ReportProgress( EAchievement.EAchi_Year3, acornClears[2], true );
+            CAchievements.ReportProgress( EAchievement.EAchi_Year4, acornClears[3], true );
 
-            CAchievements.ReportProgress( EAchievement.EAchi_Year1FullClear, fruitClears[0], true );
-            CAchievements.ReportProgress( EAchievement.EAchi_Year2FullClear, fruitClears[1], true );
-            CAchievements.ReportProgress( EAchievement.EAchi_Year3FullClear, fruitClears[2], true );
-            CAchievements.ReportProgress( EAchievement.EAchi_Year4FullClear, fruitClears[3], true );
+            CAchievements.ReportProgress( EAchievement.EAchi_Year1FullClear, fullClears[0], true );
+            CAchievements.ReportProgress( EAchievement.EAchi_Year2FullClear, fullClears[1], true );
+            CAchievements.ReportProgress( EAchievement.EAchi_Year3FullClear, fullClears[2], true );
+            CAchievements.ReportProgress( EAchievement.EAchi_Year4FullClear, fullClears[3], true );
 
             // The Perfectionist count includes only the first three chapters.
             CAchievements.ReportProgress( EAchievement.EAchi_Perfectionist,
-                fruitClears[0] + fruitClears[1] + fruitClears[2], true );
+                fullClears[0] + fullClears[1] + fullClears[2], true );
         }
 
         public bool CustomizationUnlocked()
@@ -951,7 +943,7 @@ namespace LittleAcornsXNA
             bool bUnlocked = false;
 
             // This loops over the slot count but indexes the element-unlock array, so only the
-            // first ECust_MAX elements are checked.
+            // first ECustomizeSlot.Count elements are checked.
             for (int i = 0; i < (int)ECustomizeSlot.Count; i++)
                 if (m_abCustomizationUnlocked[i])
                     bUnlocked = true;
@@ -1104,8 +1096,8 @@ namespace LittleAcornsXNA
                 bUnlockedSomething = true;
             }
 
-            bool isNewFruitRecord = levelData.GetCollectedFruit() >= levelData.GetTotalFruit();
-            if (isNewFruitRecord)
+            bool bAllFruitCollected = levelData.GetCollectedFruit() >= levelData.GetTotalFruit();
+            if (bAllFruitCollected)
             {
                 m_aLevelState[m_iCurrentLevel].bFruitCleared = true;
                 CAnalytics.LogEventWithParam("FruityFinish", "Level", GetCurrentLevelInfoString());

@@ -96,7 +96,7 @@ public class CLeaderboards
 		}
 		
 		// update world times
-		for ( int iWorld=0; iWorld<4; ++iWorld )
+		for ( int iWorld=0; iWorld<CGameData.NumChapters; ++iWorld )
 		{
 			pState = s_pGameData.GetLeaderboardState( (ELeaderboard)((int)ELeaderboard.Year1Time+iWorld) );
 			float fTime = s_pGameData.GetTotalClearTime( iWorld );

@@ -90,9 +90,7 @@ namespace LittleAcornsXNA
         /// </summary>
         public CEntityInstanceData GetEntity(int iIdx)
         {
-            CEntityInstanceData Ent = new CEntityInstanceData(m_SceneData.levelEntities[iIdx]);
-
-            return(Ent);
+            return new CEntityInstanceData(m_SceneData.levelEntities[iIdx]);
         }
     }
 

@@ -53,9 +53,8 @@ namespace LittleAcornsXNA
             // Serialises a blank save only to measure its size, which the storage manager needs up
             // front.
             byte[] savedata = CFile.ObjectToByteArray(new CSaveData());
-            int framesize = savedata.Length;
             
-            m_StorageDeviceManager = new StorageDeviceManager(this, framesize);
+            m_StorageDeviceManager = new StorageDeviceManager(this, savedata.Length);
             Components.Add(m_StorageDeviceManager);
 
             m_StorageDeviceManager.DeviceSelectorCanceled += new EventHandler<StorageDeviceEventArgs>(m_StorageDeviceManager_DeviceSelectorCanceled);

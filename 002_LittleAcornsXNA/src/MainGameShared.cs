@@ -59,7 +59,7 @@ namespace LittleAcornsXNA
 			return mActivePlayerIndex;
 		}
 		
-		private bool MusicPlayerPlaybackFailedOnce = true;
+		private bool m_bShowPlaybackError = true;
 		private PlayerIndex mActivePlayerIndex;
 		public static bool s_bPromptIfMusicPlayerActive = true;
 		private bool bAsked;
@@ -192,9 +192,7 @@ namespace LittleAcornsXNA
 
 		public Microsoft.Xna.Framework.Vector3 GetAccelerometerData()
 		{
-			Vector3 z = new Vector3();
-			z = Vector3.Zero;
-			return z;
+			return Vector3.Zero;
 		}
 		
 		private bool displayTitleUpdateMessage = true;
@@ -267,11 +265,11 @@ namespace LittleAcornsXNA
 		
 		private void MusicManagerPlaybackFailed(Object sender, EventArgs e)
 		{
-			// This flag starts true and is cleared when the error box is shown, so the box appears
-			// at most once.
-			if ( MusicPlayerPlaybackFailedOnce && !Guide.IsVisible )
+			// m_bShowPlaybackError starts true and is cleared when the error box is shown, so the box
+			// appears at most once.
+			if ( m_bShowPlaybackError && !Guide.IsVisible )
 			{
-				MusicPlayerPlaybackFailedOnce = false;
+				m_bShowPlaybackError = false;
 				Guide.BeginShowMessageBox( CLocaliser.GetString("UI_MUSIC_ERROR_TITLE"), CLocaliser.GetString("UI_MUSIC_ERROR_MSG"), new string[1] { CLocaliser.GetString("UI_GENERAL_OK") }, 0, MessageBoxIcon.None, null, null );
 			}
 		}
