@@ -127,7 +127,7 @@ namespace LittleAcornsXNA
             float fScale = 1.0f;
             uint uCol = uint.MaxValue;
             bool bLinked = m_LinkTarget != null;
-            // Linked points sort in front at 6.5. Unlinked points sort behind at -1.
+            // Linked points sort at 6.5, behind unlinked points at -1 (lower depths draw in front).
             float fSort = bLinked ? 6.5f : EntityDepth.GrapplePoint;
 
             xfBase.Set(0.0f, fScale, fScale, m_vPos.fX, m_vPos.fY);
