@@ -57,7 +57,7 @@ namespace LittleAcornsXNA
             m_Enemy.Init(this);
             base.Init();
 
-            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.BabySquirrel), g_aBabySquirrelFrames, 6);
+            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.BabySquirrel), g_aBabySquirrelFrames, (int)EBabySquirrelSprite.Count);
             m_fDirection = (m_InstanceData.GetXForm().m_fXScale < 0.0f) ? 1.0f : -1.0f;
 
             SetCollisionBounds(8 * 2.25f, 8 * 2.25f, 8 * 5, 0.0f);
@@ -191,20 +191,20 @@ namespace LittleAcornsXNA
             xFormHead.Set(0.0f, 1.0f, 1.0f, -6.0f, -32.0f, 0.0f, xFormB1);
             xFormEyes.Set(0.0f, 1.0f, 1.0f, ratioX, ratioY + 1.0f, 0.0f, xFormHead);
 
-            pRenderBuf.DrawSprite(xFormTail, m_xSprites.Get(2), m_Enemy.m_uCol);
-            pRenderBuf.DrawSprite(xFormB1, m_xSprites.Get(m_bFemale ? 1 : 0), m_Enemy.m_uCol);
+            pRenderBuf.DrawSprite(xFormTail, m_xSprites.Get((int)EBabySquirrelSprite.Tail), m_Enemy.m_uCol);
+            pRenderBuf.DrawSprite(xFormB1, m_xSprites.Get(m_bFemale ? (int)EBabySquirrelSprite.BodyF : (int)EBabySquirrelSprite.Body), m_Enemy.m_uCol);
             
             if (m_bShades)
             {
-                pRenderBuf.DrawSprite(xFormHead, m_xSprites.Get(4), m_Enemy.m_uCol);
+                pRenderBuf.DrawSprite(xFormHead, m_xSprites.Get((int)EBabySquirrelSprite.Shades), m_Enemy.m_uCol);
             }
             else if (m_Enemy.m_xBlinker.Blink())
             {
-                pRenderBuf.DrawSprite(xFormHead, m_xSprites.Get(3), m_Enemy.m_uCol);
+                pRenderBuf.DrawSprite(xFormHead, m_xSprites.Get((int)EBabySquirrelSprite.Eyes), m_Enemy.m_uCol);
             }
             else
             {
-                pRenderBuf.DrawSprite(xFormEyes, m_xSprites.Get(5), m_Enemy.m_uCol);
+                pRenderBuf.DrawSprite(xFormEyes, m_xSprites.Get((int)EBabySquirrelSprite.Pupils), m_Enemy.m_uCol);
             }
 
             m_pDustParticles.Render(pRenderBuf);

@@ -44,7 +44,7 @@ namespace LittleAcornsXNA
         public override void Init()
 	    {
 		    m_Enemy.Init(this);
-		    m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBat),g_aBatFrames,5);
+		    m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBat),g_aBatFrames,(int)EBatSprite.Count);
 
 		    m_fDirection	= m_InstanceData.GetXForm().m_fXScale<0.0f ? -1.0f : 1.0f;
 		    m_vOrigin		= m_vPos;
@@ -218,15 +218,15 @@ namespace LittleAcornsXNA
 
 		    pWingsMat.Set(fWingRot,1.0f,1.0f,-22.0f,1.0f,0.0f, pRootMat ); 
 		    float	fOrder			= EntityDepth.Enemy;
-		    pRender.DrawSprite( pWingsMat, m_xSprites.Get(1), m_Enemy.m_uCol,fOrder);
+		    pRender.DrawSprite( pWingsMat, m_xSprites.Get((int)EBatSprite.Wing), m_Enemy.m_uCol,fOrder);
 		    pWingsMat.Set(-fWingRot,-1.0f,1.0f,22.0f,1.0f,0.0f, pRootMat ); 
-		    pRender.DrawSprite( pWingsMat, m_xSprites.Get(1), m_Enemy.m_uCol,fOrder);
+		    pRender.DrawSprite( pWingsMat, m_xSprites.Get((int)EBatSprite.Wing), m_Enemy.m_uCol,fOrder);
 
-		    pRender.DrawSprite( pBody, m_xSprites.Get(0), m_Enemy.m_uCol,fOrder);
-		    pRender.DrawSprite( pFangsMat, m_xSprites.Get(2), m_Enemy.m_uCol,fOrder);
+		    pRender.DrawSprite( pBody, m_xSprites.Get((int)EBatSprite.Body), m_Enemy.m_uCol,fOrder);
+		    pRender.DrawSprite( pFangsMat, m_xSprites.Get((int)EBatSprite.Fangs), m_Enemy.m_uCol,fOrder);
 		    // This sprite is drawn black while the bat sleeps.
-		    pRender.DrawSprite( pMat0, m_xSprites.Get(3), m_bSleeping ? (0xff000000) : (m_Enemy.m_uCol),fOrder);
-		    pRender.DrawSprite( pPupilsMat, m_xSprites.Get(4), m_Enemy.m_uCol,fOrder);
+		    pRender.DrawSprite( pMat0, m_xSprites.Get((int)EBatSprite.Eyes), m_bSleeping ? (0xff000000) : (m_Enemy.m_uCol),fOrder);
+		    pRender.DrawSprite( pPupilsMat, m_xSprites.Get((int)EBatSprite.Pupils), m_Enemy.m_uCol,fOrder);
 	    }
     }
 }

@@ -47,7 +47,7 @@ namespace LittleAcornsXNA
             Init(false);
 
             m_xSprites = new CSpriteSet();
-            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBee), g_aBeeFrames, 6);
+            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBee), g_aBeeFrames, (int)EBeeSprite.Count);
 
             if (m_InstanceData != null)
             {
@@ -188,26 +188,26 @@ namespace LittleAcornsXNA
             xForm5.Set(fYOfs, 1.0f, 1.0f, 27.0f, 5.0f, 0.0f, xForm);
             xForm4.Set(0.0f, 1.0f, 1.0f, 0.0f, -30.0f, 0.0f, xForm);
 
-            pRenderBuf.DrawSprite(xForm5, m_xSprites.Get(1), m_Enemy.m_uCol, EntityDepth.Enemy);
+            pRenderBuf.DrawSprite(xForm5, m_xSprites.Get((int)EBeeSprite.Tail), m_Enemy.m_uCol, EntityDepth.Enemy);
 
             if (m_Enemy.GetState() != EnemyState.Dying)
             {
                 float fWingAnim = CMath.Sin(GetAbsoluteTime() * 60.0f) * 20.0f;
                 xForm4.Set(-30.0f - fWingAnim, 1.0f, 1.0f, 0.0f, -30.0f, 0.0f, xForm);
-                pRenderBuf.DrawSprite(xForm4, m_xSprites.Get(2), 0x66666666, EntityDepth.Enemy);
+                pRenderBuf.DrawSprite(xForm4, m_xSprites.Get((int)EBeeSprite.Wing), 0x66666666, EntityDepth.Enemy);
                 xForm4.Set(30.0f + fWingAnim, 1.0f, 1.0f, 0.0f, -30.0f, 0.0f, xForm);
-                pRenderBuf.DrawSprite(xForm4, m_xSprites.Get(2), 0x66666666, EntityDepth.Enemy);
+                pRenderBuf.DrawSprite(xForm4, m_xSprites.Get((int)EBeeSprite.Wing), 0x66666666, EntityDepth.Enemy);
             }
-            pRenderBuf.DrawSprite(xForm2, m_xSprites.Get(0), m_Enemy.m_uCol, EntityDepth.Enemy);
+            pRenderBuf.DrawSprite(xForm2, m_xSprites.Get((int)EBeeSprite.Body), m_Enemy.m_uCol, EntityDepth.Enemy);
 
             if (m_Enemy.m_xBlinker.Blink())
             {
-                pRenderBuf.DrawSprite(xForm3, m_xSprites.Get(3), m_Enemy.m_uCol, EntityDepth.Enemy);
+                pRenderBuf.DrawSprite(xForm3, m_xSprites.Get((int)EBeeSprite.EyesClosed), m_Enemy.m_uCol, EntityDepth.Enemy);
             }
             else
             {
-                pRenderBuf.DrawSprite(xForm3, m_xSprites.Get(4), m_Enemy.m_uCol, EntityDepth.Enemy);
-                pRenderBuf.DrawSprite(xForm6, m_xSprites.Get(5), m_Enemy.m_uCol, EntityDepth.Enemy);
+                pRenderBuf.DrawSprite(xForm3, m_xSprites.Get((int)EBeeSprite.EyesOpen), m_Enemy.m_uCol, EntityDepth.Enemy);
+                pRenderBuf.DrawSprite(xForm6, m_xSprites.Get((int)EBeeSprite.EyesPupils), m_Enemy.m_uCol, EntityDepth.Enemy);
             }
         }
 

@@ -21,7 +21,7 @@ namespace LittleAcornsXNA
         {
             m_Enemy.Init(this);
             m_xSprites = new CSpriteSet();
-            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBird), g_aBirdFrames, 10);
+            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBird), g_aBirdFrames, (int)EBirdSprite.Count);
 
             m_fDirection = m_InstanceData.GetXForm().m_fXScale < 0.0f ? 1.0f : -1.0f;
 

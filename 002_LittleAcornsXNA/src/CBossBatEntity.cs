@@ -43,7 +43,7 @@ namespace LittleAcornsXNA
 			Init( false );
 
 			m_xSprites = new CSpriteSet();
-			m_xSprites.Init( m_Manager.GetEntityMaterial( EEntityTexture.EnemyBossBat ), g_aBossBatFrames, 5 );
+			m_xSprites.Init( m_Manager.GetEntityMaterial( EEntityTexture.EnemyBossBat ), g_aBossBatFrames, (int)EBossBatSprite.Count );
 
 			m_fDirection		= m_InstanceData.GetXForm().m_fXScale < 0 ? -1 : 1;
 
@@ -173,7 +173,7 @@ namespace LittleAcornsXNA
 
 			xMatrixWings.Set( fFrontWingRot, 1, 1, -65, 0, 0, xMatrix );
 
-			rb.DrawSprite( xMatrixWings, m_xSprites.Get( 1 ), m_Enemy.m_uCol, -0.5f );
+			rb.DrawSprite( xMatrixWings, m_xSprites.Get( (int)EBossBatSprite.Wing ), m_Enemy.m_uCol, -0.5f );
 
 			fFrontWingRot *= -1;
 
@@ -181,23 +181,23 @@ namespace LittleAcornsXNA
 			// both flap symmetrically.
 			xMatrixWings.Set( fFrontWingRot, -1, 1, 65, 0, 0, xMatrix );
 
-			rb.DrawSprite( xMatrixWings, m_xSprites.Get( 1 ), m_Enemy.m_uCol, -0.5f );
+			rb.DrawSprite( xMatrixWings, m_xSprites.Get( (int)EBossBatSprite.Wing ), m_Enemy.m_uCol, -0.5f );
 
-			rb.DrawSprite( xMatrixBody, m_xSprites.Get( 0 ), m_Enemy.m_uCol, -0.5f );
+			rb.DrawSprite( xMatrixBody, m_xSprites.Get( (int)EBossBatSprite.Body ), m_Enemy.m_uCol, -0.5f );
 
 			// Fangs
-			rb.DrawSprite( xMatrixFangs, m_xSprites.Get( 4 ), m_Enemy.m_uCol, -0.5f );
+			rb.DrawSprite( xMatrixFangs, m_xSprites.Get( (int)EBossBatSprite.Fangs ), m_Enemy.m_uCol, -0.5f );
 
 
 			// While the blinker is on, the eyes are drawn black and the pupils are skipped.
 			if ( m_Enemy.m_xBlinker.Blink() )
 			{
-				rb.DrawSprite( xMatrixEyes, m_xSprites.Get( 2 ), 0xff000000, -0.5f );
+				rb.DrawSprite( xMatrixEyes, m_xSprites.Get( (int)EBossBatSprite.Eyes ), 0xff000000, -0.5f );
 			}
 			else
 			{
-				rb.DrawSprite( xMatrixEyes, m_xSprites.Get( 2 ), m_Enemy.m_uCol, -0.5f );
-				rb.DrawSprite( xMatrixPupils, m_xSprites.Get( 3 ), m_Enemy.m_uCol, -0.5f );
+				rb.DrawSprite( xMatrixEyes, m_xSprites.Get( (int)EBossBatSprite.Eyes ), m_Enemy.m_uCol, -0.5f );
+				rb.DrawSprite( xMatrixPupils, m_xSprites.Get( (int)EBossBatSprite.Pupils ), m_Enemy.m_uCol, -0.5f );
 			}
 		}
 	}

@@ -27,7 +27,7 @@ namespace LittleAcornsXNA
             Init(false);
 
             m_xSprites = new TwoDeeXNA.CSpriteSet();
-            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBossBee), g_aBossBeeFrames, 6);
+            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBossBee), g_aBossBeeFrames, (int)EBossBeeSprite.Count);
 
             // A negative X scale in the level data faces the boss the other way.
             m_fDirection = m_InstanceData.GetXForm().m_fXScale < 0 ? -1.0f : 1.0f;
@@ -127,22 +127,22 @@ namespace LittleAcornsXNA
 
             // Parts are drawn in this order at the same depth, so later parts appear on top of
             // earlier ones.
-            pOut.DrawSprite(pXtail, m_xSprites.Get(1), m_Enemy.m_uCol, EntityDepth.Enemy);
+            pOut.DrawSprite(pXtail, m_xSprites.Get((int)EBossBeeSprite.Tail), m_Enemy.m_uCol, EntityDepth.Enemy);
             pXwings.Set(-30 - fWingFlap, 1.0f, 1.0f, 8, -65, 0, pX);
-            pOut.DrawSprite(pXwings, m_xSprites.Get(2), 0x66666666, EntityDepth.Enemy);
+            pOut.DrawSprite(pXwings, m_xSprites.Get((int)EBossBeeSprite.Wing), 0x66666666, EntityDepth.Enemy);
             pXwings.Set(30 + fWingFlap, 1.0f, 1.0f, 8, -65, 0, pX);
-            pOut.DrawSprite(pXwings, m_xSprites.Get(2), 0x66666666, EntityDepth.Enemy);
-            pOut.DrawSprite(pXbody, m_xSprites.Get(0), m_Enemy.m_uCol, EntityDepth.Enemy);
+            pOut.DrawSprite(pXwings, m_xSprites.Get((int)EBossBeeSprite.Wing), 0x66666666, EntityDepth.Enemy);
+            pOut.DrawSprite(pXbody, m_xSprites.Get((int)EBossBeeSprite.Body), m_Enemy.m_uCol, EntityDepth.Enemy);
 
             // While blinking, the pupils are dropped and the closed-eyes frame is drawn.
             if (m_Enemy.m_xBlinker.Blink())
             {
-                pOut.DrawSprite(pXeyes, m_xSprites.Get(3), m_Enemy.m_uCol, EntityDepth.Enemy);
+                pOut.DrawSprite(pXeyes, m_xSprites.Get((int)EBossBeeSprite.EyesClosed), m_Enemy.m_uCol, EntityDepth.Enemy);
             }
             else
             {
-                pOut.DrawSprite(pXeyes, m_xSprites.Get(4), m_Enemy.m_uCol, EntityDepth.Enemy);
-                pOut.DrawSprite(pXpupils, m_xSprites.Get(5), m_Enemy.m_uCol, EntityDepth.Enemy);
+                pOut.DrawSprite(pXeyes, m_xSprites.Get((int)EBossBeeSprite.EyesOpen), m_Enemy.m_uCol, EntityDepth.Enemy);
+                pOut.DrawSprite(pXpupils, m_xSprites.Get((int)EBossBeeSprite.EyesPupils), m_Enemy.m_uCol, EntityDepth.Enemy);
             }
         }
 

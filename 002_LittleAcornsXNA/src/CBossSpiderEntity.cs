@@ -39,7 +39,7 @@ namespace LittleAcornsXNA
             Init(false);
 
             m_xSprites = new CSpriteSet();
-            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBossSpider), g_aBossSpiderFrames, 6);
+            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyBossSpider), g_aBossSpiderFrames, (int)EBossSpiderSprite.Count);
 
             m_fDirection = m_InstanceData.GetXForm().m_fXScale < 0 ? -1.0f : 1.0f;
 
@@ -133,32 +133,32 @@ namespace LittleAcornsXNA
             // Each leg pair uses one sprite, mirrored by the negative x scale for the left side.
             // The back legs wiggle opposite to the front ones.
             xfLegs.Set(ewiggle, -1.0f, 1.0f, -56, 0, 0, xfBody);
-            buffer.DrawSprite(xfLegs, m_xSprites.Get(1), m_Enemy.m_uCol, -0.5f);
+            buffer.DrawSprite(xfLegs, m_xSprites.Get((int)EBossSpiderSprite.Legs), m_Enemy.m_uCol, -0.5f);
             xfLegs.Set(-ewiggle, 1.0f, 1.0f, 56, 0, 0, xfBody);
-            buffer.DrawSprite(xfLegs, m_xSprites.Get(1), m_Enemy.m_uCol, -0.5f);
+            buffer.DrawSprite(xfLegs, m_xSprites.Get((int)EBossSpiderSprite.Legs), m_Enemy.m_uCol, -0.5f);
 
             ewiggle = -ewiggle;
             xfLegs.Set(ewiggle, -1.0f, 1.0f, -4, 80, 0, xfBody);
-            buffer.DrawSprite(xfLegs, m_xSprites.Get(2), m_Enemy.m_uCol, -0.5f);
+            buffer.DrawSprite(xfLegs, m_xSprites.Get((int)EBossSpiderSprite.Antenna), m_Enemy.m_uCol, -0.5f);
             xfLegs.Set(-ewiggle, 1.0f, 1.0f, 4, 80, 0, xfBody);
-            buffer.DrawSprite(xfLegs, m_xSprites.Get(2), m_Enemy.m_uCol, -0.5f);
+            buffer.DrawSprite(xfLegs, m_xSprites.Get((int)EBossSpiderSprite.Antenna), m_Enemy.m_uCol, -0.5f);
 
 
             // Web thread stretched 20 times tall above the body. It uses world coordinates, so it
             // does not spin with the death spin.
             xfWeb.Set(m_fWebAngle, 1.0f, 20.0f, m_vPos.fX, m_vPos.fY - 80);
-            buffer.DrawSprite(xfWeb, m_xSprites.Get(5), m_Enemy.m_uCol, -0.5f);
+            buffer.DrawSprite(xfWeb, m_xSprites.Get((int)EBossSpiderSprite.Web), m_Enemy.m_uCol, -0.5f);
 
-            buffer.DrawSprite(xfBody, m_xSprites.Get(0), m_Enemy.m_uCol, -0.5f);
+            buffer.DrawSprite(xfBody, m_xSprites.Get((int)EBossSpiderSprite.Body), m_Enemy.m_uCol, -0.5f);
             // While blinking, the eyes are drawn black and the pupils are hidden.
             if (m_Enemy.m_xBlinker.Blink() == true)
             {
-                buffer.DrawSprite(xfEyes, m_xSprites.Get(3), 0xff000000, -0.5f);
+                buffer.DrawSprite(xfEyes, m_xSprites.Get((int)EBossSpiderSprite.Eyes), 0xff000000, -0.5f);
             }
             else
             {
-                buffer.DrawSprite(xfEyes, m_xSprites.Get(3), m_Enemy.m_uCol, -0.5f);
-                buffer.DrawSprite(xfPupils, m_xSprites.Get(4), m_Enemy.m_uCol, -0.5f);
+                buffer.DrawSprite(xfEyes, m_xSprites.Get((int)EBossSpiderSprite.Eyes), m_Enemy.m_uCol, -0.5f);
+                buffer.DrawSprite(xfPupils, m_xSprites.Get((int)EBossSpiderSprite.Pupils), m_Enemy.m_uCol, -0.5f);
             }
         }
 

@@ -39,7 +39,7 @@ namespace LittleAcornsXNA
         public CCannonEntity(CEntityManager mgr, CEntityInstanceData inst) : base(mgr, inst)
 	    {
 		    m_xSprites = new CSpriteSet();
-		    m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.Cannon),s_aCannonFrames,3);
+		    m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.Cannon),s_aCannonFrames,(int)ECannonSprite.Count);
 	    }
         public override void Init()
         {
@@ -323,8 +323,8 @@ namespace LittleAcornsXNA
 		    pXformRoot.Set(0.0f,1.0f,1.0f,m_vPos.fX, m_vPos.fY-m_fPivotHeight,0.0f, null);
 		    pXformBarrel.Set(m_fBarrelAngle-90.0f, fSuckXScale, fSuckYScale, 0.0f,0.0f,0.0f,pXformRoot);
 
-		    pRender	.DrawSprite(pXformBarrel, m_xSprites.Get(0), uWhite,7.8f);
-		    pRender	.DrawSprite(pXformRoot, m_xSprites.Get(1),uWhite,7.8f);
+		    pRender	.DrawSprite(pXformBarrel, m_xSprites.Get((int)ECannonSprite.Barrel), uWhite,7.8f);
+		    pRender	.DrawSprite(pXformRoot, m_xSprites.Get((int)ECannonSprite.Base),uWhite,7.8f);
 
 		    if (m_fSmokeTimer>0.0f)
 		    {
@@ -340,7 +340,7 @@ namespace LittleAcornsXNA
 				    float	fScale		= m_fSmokeTimer;
 				
 				    pXformSmoke.Set(fOri, fScale, fScale, fX,fY,0.0f,pXformBarrel);
-				    pRender.DrawSprite(pXformSmoke, m_xSprites.Get(2),uSmokeLerp, 8.1f);
+				    pRender.DrawSprite(pXformSmoke, m_xSprites.Get((int)ECannonSprite.Smoke),uSmokeLerp, 8.1f);
 			    }
 		    }
 

@@ -35,7 +35,7 @@ namespace LittleAcornsXNA
             : base(mgr, inst)
         {
             m_xSprites = new CSpriteSet();
-            m_xSprites.Init(mgr.GetEntityMaterial(EEntityTexture.EnemyCroc), s_aCrocFrames, 5);
+            m_xSprites.Init(mgr.GetEntityMaterial(EEntityTexture.EnemyCroc), s_aCrocFrames, (int)ECrocSprite.Count);
 
             m_xBlinker = new CBlinker();
         }
@@ -288,16 +288,16 @@ namespace LittleAcornsXNA
             xfBlink.Set(0, 1, 1, 0.0f, -4, 0, xfUpper);
 
             // Drawn first, so the body and head cover it.
-            buffer.DrawSprite(xfTeeth, m_xSprites.Get(3), colour, 7.85f);
+            buffer.DrawSprite(xfTeeth, m_xSprites.Get((int)ECrocSprite.UpperTeeth), colour, 7.85f);
 
-            buffer.DrawSprite(xfLower, m_xSprites.Get(0), colour, 7.85f);
-            buffer.DrawSprite(xfUpper, m_xSprites.Get(1), colour, 7.85f);
-            buffer.DrawSprite(xfPupils, m_xSprites.Get(2), colour, 7.85f);
+            buffer.DrawSprite(xfLower, m_xSprites.Get((int)ECrocSprite.Lower), colour, 7.85f);
+            buffer.DrawSprite(xfUpper, m_xSprites.Get((int)ECrocSprite.Upper), colour, 7.85f);
+            buffer.DrawSprite(xfPupils, m_xSprites.Get((int)ECrocSprite.Pupils), colour, 7.85f);
 
             // Eyes are shown while blinking and held shut for the whole stun.
             if (m_xBlinker.Blink() || m_fStunTimer > 0.0f)
             {
-                buffer.DrawSprite(xfBlink, m_xSprites.Get(4), colour, 7.85f);
+                buffer.DrawSprite(xfBlink, m_xSprites.Get((int)ECrocSprite.BlinkOverlay), colour, 7.85f);
             }
         }
 

@@ -43,7 +43,7 @@ namespace LittleAcornsXNA
             m_Enemy.Init(this);
 
             m_xSprites = new CSpriteSet();
-            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyFish), g_aFishFrames, 2);
+            m_xSprites.Init(m_Manager.GetEntityMaterial(EEntityTexture.EnemyFish), g_aFishFrames, (int)EFishSprite.Count);
 
             // A negative X scale in the level data makes the fish face left.
             m_fDirection = (m_InstanceData.GetXForm().m_fXScale < 0.0f) ? -1 : 1;
@@ -216,8 +216,8 @@ namespace LittleAcornsXNA
               -2, 17 * fSquashX, 0,
               flip);
 
-            pRB.DrawSprite(tail, m_xSprites.Get(1), m_Enemy.m_uCol, EntityDepth.Enemy + 0.01f);
-            pRB.DrawSprite(squash, m_xSprites.Get(0), m_Enemy.m_uCol, EntityDepth.Enemy + 0.01f);
+            pRB.DrawSprite(tail, m_xSprites.Get((int)EFishSprite.Tail), m_Enemy.m_uCol, EntityDepth.Enemy + 0.01f);
+            pRB.DrawSprite(squash, m_xSprites.Get((int)EFishSprite.Body), m_Enemy.m_uCol, EntityDepth.Enemy + 0.01f);
 
         }
 

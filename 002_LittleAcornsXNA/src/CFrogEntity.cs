@@ -70,7 +70,7 @@ namespace LittleAcornsXNA
             // the parent's flip or spin.
             xfBase2.Set(0.0f, fScale, fScale, 0.0f, 0.0f, 0.0f, xfBase);
 
-            RB.DrawSprite(xfBase2, m_xSprites.Get(0), uint.MaxValue, 10.01f);
+            RB.DrawSprite(xfBase2, m_xSprites.Get((int)EFrogSprite.Body), uint.MaxValue, 10.01f);
         }
 
         protected float m_fDirection;
