@@ -288,7 +288,7 @@ namespace LittleAcornsXNA
 			string sText = s_aAchiDefs[iPopup].szShortName;
 			float fTextX = font.GetStringLength(sText, fFontSize);
 			float fOffset = 17.0f;
-			ui.GetFont().RenderString(sText, fCentreX + fOffset, height, fFontSize, 17, ref col, -155.0f);
+			ui.GetFont().RenderString(sText, fCentreX + fOffset, height, fFontSize, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref col, -155.0f);
 
 			s_xPopUpSprite.Init(mat, 466, 6, 46, 50, 477, 32);
 			// The icon sits to the left of the centred text, half the text width plus the offset

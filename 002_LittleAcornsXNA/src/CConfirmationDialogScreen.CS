@@ -67,8 +67,8 @@ namespace LittleAcornsXNA
             m_pUI.Title(m_szTitle, 90.0f + fOfs);
 
             fOfs = 800.0f * TransitionAnim(0, 1, 0.0f, true);
-            m_pMainFont.RenderString(m_szMessage, fCentre + fOfs, fMiddle - 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref vTitleColour, float.MaxValue);
-            m_pMainFont.RenderString(m_szDetails, fCentre - fOfs, fMiddle + 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), 17, ref vTextColour, float.MaxValue);
+            m_pMainFont.RenderString(m_szMessage, fCentre + fOfs, fMiddle - 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref vTitleColour, float.MaxValue);
+            m_pMainFont.RenderString(m_szDetails, fCentre - fOfs, fMiddle + 20.0f, m_pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref vTextColour, float.MaxValue);
             float fButtonWidth = 260.0f;
             float fButtonHeight = 86.0f;
             float fSafeArea = CRender.Get2DBottomY() - 90.0f;

@@ -187,7 +187,7 @@ namespace LittleAcornsXNA
             // Bring buttons on
             fY = TransitionAnim(0, 1, 0.0f, false, out fX) * 100.0f;
 
-            bool bBackAction = m_pUI.ArrowButton(m_xSkipButton, CRender.Get2DRightX() - fArrowSize, fY + CRender.Get2DBottomY() - fArrowSize, false, false, 17);
+            bool bBackAction = m_pUI.ArrowButton(m_xSkipButton, CRender.Get2DRightX() - fArrowSize, fY + CRender.Get2DBottomY() - fArrowSize, false, false, (int)EUIIcon.SkipVideo);
             bBackAction |= CInput.KeyPressed(EKeys.ActionPause);
 
             bool bCreditsFinished = false;

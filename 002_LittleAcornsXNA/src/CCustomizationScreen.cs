@@ -293,10 +293,10 @@ namespace LittleAcornsXNA
                 // slots out in a 2x2 grid.
                 float fxPos = (i & 1) > 0 ? x + fX + fAnimOffset : x - fX - fAnimOffset;
                 float fyPos = (i & 2) > 0 ? fY + fYDelta : fY - fYDelta;
-                pFont.RenderString(strLabels[i], fxPos, fyPos, fTextScale, 17, ref st);
+                pFont.RenderString(strLabels[i], fxPos, fyPos, fTextScale, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref st);
 
-                bool bLeftPressed = m_pUI.Button(m_axBackButton[i], "<", fxPos - 135f, fyPos, fButtonW, fButtonH, fAlpha, 1026u);
-                bool bRightPressed = m_pUI.Button(m_axFwdButton[i], ">", fxPos + 135f, fyPos, fButtonW, fButtonH, fAlpha, 1026u);
+                bool bLeftPressed = m_pUI.Button(m_axBackButton[i], "<", fxPos - 135f, fyPos, fButtonW, fButtonH, fAlpha, (uint)EUIButtonFlags.NavigateSFX | (uint)EUIButtonFlags.YellowText);
+                bool bRightPressed = m_pUI.Button(m_axFwdButton[i], ">", fxPos + 135f, fyPos, fButtonW, fButtonH, fAlpha, (uint)EUIButtonFlags.NavigateSFX | (uint)EUIButtonFlags.YellowText);
 
                 // The forward button is checked before the back button, so if both are pressed in
                 // one frame, the two steps cancel.
@@ -310,11 +310,11 @@ namespace LittleAcornsXNA
 
                 if (bUnlocked)
                 {
-                    pFont.RenderString(szTemp, fxPos, fyPos + 70f, fTextScale, 17, ref s);
+                    pFont.RenderString(szTemp, fxPos, fyPos + 70f, fTextScale, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref s);
                 }
                 else
                 {
-                    pFont.RenderString(szTemp, fxPos, fyPos + 70f, fTextScale, 17, ref sg);
+                    pFont.RenderString(szTemp, fxPos, fyPos + 70f, fTextScale, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref sg);
                 }
             }
 
@@ -326,7 +326,7 @@ namespace LittleAcornsXNA
 
             fAnimOffset = fSwingingSquirrelSize * TransitionAnim(0, 1, 0.0f, false, out fAlpha);
 
-            bOKPressed = m_pUI.Button(m_xOKButton, CLocaliser.GetString("UI_GENERAL_OK"), x, fButtonY + fAnimOffset, fOKButtonW, fButtonHeight, fAlpha, 3008u);
+            bOKPressed = m_pUI.Button(m_xOKButton, CLocaliser.GetString("UI_GENERAL_OK"), x, fButtonY + fAnimOffset, fOKButtonW, fButtonHeight, fAlpha, (uint)EUIButtonFlags.BackButton | (uint)EUIButtonFlags.ExtendUDLR);
             bool bBuyButtonPressed = m_pUI.IAPButtonPressed();
             // The buy button takes priority over OK in the same frame.
             if (bBuyButtonPressed)

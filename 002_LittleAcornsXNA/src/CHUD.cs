@@ -442,7 +442,7 @@ namespace LittleAcornsXNA
 
         pXForm.Set(0, 1, 1, x1, y);
         pRenderer.DrawSprite(pXForm, m_aElementSprites[2], uiColour, 0f);
-        pFont.RenderString(m_strbScore, x1, y, fTimerScaling * fTextScaling, 17, ref fTimerCol);
+        pFont.RenderString(m_strbScore, x1, y, fTimerScaling * fTextScaling, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref fTimerCol);
 
         // Shows fruit once any fruit is collected, or on levels with no acorns. After that the
         // counter and m_iPrevAcorns track fruit, so switching over makes the counter pulse once.
@@ -495,8 +495,8 @@ namespace LittleAcornsXNA
         // "/max" part starts just after it, so the pair sits centred on x2.
         float flTotalLength = (flLength1 + flLength2) * 0.5f;
 
-        pFont.RenderString(m_strbScore, x2 - flTotalLength, y, fTextScaling * flScale, 16, ref vTextCol);
-        pFont.RenderString(m_strbScore2, x2 + flTotalLength + 1f, y + 3, fTextScaling * 0.8f * flScale, 18, ref vTextCol);
+        pFont.RenderString(m_strbScore, x2 - flTotalLength, y, fTextScaling * flScale, (int)CFont.ERenderFlags.VCenter, ref vTextCol);
+        pFont.RenderString(m_strbScore2, x2 + flTotalLength + 1f, y + 3, fTextScaling * 0.8f * flScale, (int)CFont.ERenderFlags.Right | (int)CFont.ERenderFlags.VCenter, ref vTextCol);
 
         vTextCol = pUI.GetColour(EUIColour.HUDText);
 
@@ -538,8 +538,8 @@ namespace LittleAcornsXNA
             flLength2 = pFont.GetStringLength(m_strbScore2, flStringScaling2);
             flTotalLength = (flLength1 + flLength2) * 0.5f;
 
-            pFont.RenderString(m_strbScore, x2 - flTotalLength, y, fTextScaling * flScale, 16, ref vTextCol);
-            pFont.RenderString(m_strbScore2, x2 + flTotalLength + 1f, y + 3, fTextScaling * 0.8f * flScale, 18, ref vTextCol);
+            pFont.RenderString(m_strbScore, x2 - flTotalLength, y, fTextScaling * flScale, (int)CFont.ERenderFlags.VCenter, ref vTextCol);
+            pFont.RenderString(m_strbScore2, x2 + flTotalLength + 1f, y + 3, fTextScaling * 0.8f * flScale, (int)CFont.ERenderFlags.Right | (int)CFont.ERenderFlags.VCenter, ref vTextCol);
         }      
 
         
@@ -605,13 +605,13 @@ namespace LittleAcornsXNA
 
             x = CMath.Lerp(x1, x2, fPlayerPos);
             pXForm.Set(0, 1, 1, x, y, 0.5f);
-            pRenderer.DrawSprite(pXForm, pUI.GetIcon(6), uiColour, 0f);
+            pRenderer.DrawSprite(pXForm, pUI.GetIcon((int)EUIIcon.SmallMrS), uiColour, 0f);
 
             x = CMath.Lerp(x1, x2, fBossPos);
             // The third argument looks like a depth, chosen so that whichever racer is ahead is
             // drawn on top.
             pXForm.Set(0, 1, 1, x, y, fBossPos > fPlayerPos ? 0.4f : 0.6f);
-            pRenderer.DrawSprite(pXForm, pUI.GetIcon(4), uiColour, 0f);
+            pRenderer.DrawSprite(pXForm, pUI.GetIcon((int)EUIIcon.SmallSkull), uiColour, 0f);
         }
 
 
@@ -644,8 +644,8 @@ namespace LittleAcornsXNA
             CRender.Set2DXForm(pXForm);
 
             float fOfs = (1 - CMath.EaseIn(a)) * 800f;
-            pFont.RenderString(pUI.GetGameData().GetCurrentLevelName(), fOfs, -40, pUI.GetFontSize(EUIFontSize.Normal), 17, ref vTitleCol);
-            pFont.RenderString(pUI.GetGameData().GetCurrentLevelInfoString(), -fOfs, 0, pUI.GetFontSize(EUIFontSize.Normal), 17, ref vPlainCol);
+            pFont.RenderString(pUI.GetGameData().GetCurrentLevelName(), fOfs, -40, pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref vTitleCol);
+            pFont.RenderString(pUI.GetGameData().GetCurrentLevelInfoString(), -fOfs, 0, pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref vPlainCol);
 
             // draw level info
             fOfs = a;
@@ -658,9 +658,9 @@ namespace LittleAcornsXNA
             string parString = null;
             fOfs = 0f;
             pUI.GetGameData().GetLevelInfoStrings(pUI.GetGameData().GetCurrentLevel(), ref acornsString, ref timerString, ref parString);
-            pFont.RenderString(acornsString, fOfs, -40f, pUI.GetFontSize(EUIFontSize.Normal), 17, ref vTitleCol);
-            pFont.RenderString(timerString, -fOfs, 0f, pUI.GetFontSize(EUIFontSize.Normal), 17, ref vPlainCol);
-            pFont.RenderString(parString, -fOfs, 40f, pUI.GetFontSize(EUIFontSize.Normal), 17, ref vPlainCol);
+            pFont.RenderString(acornsString, fOfs, -40f, pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref vTitleCol);
+            pFont.RenderString(timerString, -fOfs, 0f, pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref vPlainCol);
+            pFont.RenderString(parString, -fOfs, 40f, pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref vPlainCol);
 
 
             // draw letterbox
@@ -981,7 +981,7 @@ namespace LittleAcornsXNA
             {
                 m_strbMsg.Append(s_aPopupMessages[(int)eMessage].strText);
             }
-            pFont.RenderString(m_strbMsg, 0, 0, pUI.GetFontSize(EUIFontSize.Normal), 17, ref vCol);
+            pFont.RenderString(m_strbMsg, 0, 0, pUI.GetFontSize(EUIFontSize.Normal), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref vCol);
             CRender.Set2DXForm(null);
         }
 

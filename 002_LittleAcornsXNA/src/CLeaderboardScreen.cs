@@ -315,7 +315,7 @@ namespace LittleAcornsXNA
 					
 					string strText2 = CLocaliser.GetString("UI_LEADERBOARD_ERROR");
 					xWrapper.Wrap(ref strText2);
-					xWrapper.Render(CRender.Get2DCentreX(), CRender.Get2DMiddleY(), 1, ref vText, ref vText);
+					xWrapper.Render(CRender.Get2DCentreX(), CRender.Get2DMiddleY(), (uint)CFont.ERenderFlags.HCenter, ref vText, ref vText);
 				}
 				break;
 			}			

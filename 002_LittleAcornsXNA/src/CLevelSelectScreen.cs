@@ -142,18 +142,18 @@ namespace LittleAcornsXNA
 
 			// Left/right buttons.
 
-			bool bClickedLeftArrow	= m_pUI.ArrowButton( m_xLeftArrow, CRender.Get2DCentreX() - fArrowOffsetX, 72.0f + m_fYOffset + fYOffset, true, m_iTargetChapter <= 0, 16 );
+			bool bClickedLeftArrow	= m_pUI.ArrowButton( m_xLeftArrow, CRender.Get2DCentreX() - fArrowOffsetX, 72.0f + m_fYOffset + fYOffset, true, m_iTargetChapter <= 0, (int)EUIIcon.Arrow );
 			// The last argument pair disables each arrow at the chapter bounds 0 and 3.
-			bool bClickedRightArrow = m_pUI.ArrowButton( m_xRightArrow, CRender.Get2DCentreX() + fArrowOffsetX, 72.0f + m_fYOffset + fYOffset, false, m_iTargetChapter >= 3, 16 );
+			bool bClickedRightArrow = m_pUI.ArrowButton( m_xRightArrow, CRender.Get2DCentreX() + fArrowOffsetX, 72.0f + m_fYOffset + fYOffset, false, m_iTargetChapter >= 3, (int)EUIIcon.Arrow );
 
 			// Up / down / back icons.
 
 			CXForm2D pXFormCtrlIcon = CXForm2D.GetTempInstance();
 			float fScale			= 0.4f;
 			pXFormCtrlIcon.Set( 0.0f, fScale, fScale, CRender.Get2DCentreX() - 420.0f, 110.0f + m_fYOffset + fYOffset, 0.0f );
-			pRenderBuffer.DrawSprite( pXFormCtrlIcon, m_pUI.GetIcon( 30 ), uint.MaxValue, 0.0f );
+			pRenderBuffer.DrawSprite( pXFormCtrlIcon, m_pUI.GetIcon( (int)EUIIcon.XboxBumperL ), uint.MaxValue, 0.0f );
 			pXFormCtrlIcon.Set( 0.0f, fScale, fScale, CRender.Get2DCentreX() + 420.0f, 110.0f + m_fYOffset + fYOffset, 0.0f );
-			pRenderBuffer.DrawSprite( pXFormCtrlIcon, m_pUI.GetIcon( 31 ), uint.MaxValue, 0.0f );
+			pRenderBuffer.DrawSprite( pXFormCtrlIcon, m_pUI.GetIcon( (int)EUIIcon.XboxBumperR ), uint.MaxValue, 0.0f );
 
 			// Allow keyboard controls.
 
@@ -172,9 +172,9 @@ namespace LittleAcornsXNA
 			float fIconY	= CRender.Get2DBottomY() - m_fYOffset - 95.0f;
 			fScale			= 0.5f;
 			pXFormCtrlIcon.Set( 0.0f, fScale, fScale, fIconX, fIconY, 0.0f );
-			pRenderBuffer.DrawSprite( pXFormCtrlIcon, m_pUI.GetIcon( 27 ), uint.MaxValue, 0.0f );
+			pRenderBuffer.DrawSprite( pXFormCtrlIcon, m_pUI.GetIcon( (int)EUIIcon.XboxButtonA ), uint.MaxValue, 0.0f );
 			pXFormCtrlIcon.Set( 0.0f, fScale, fScale, fIconX, fIconY + 52.5f, 0.0f );
-			pRenderBuffer.DrawSprite( pXFormCtrlIcon, m_pUI.GetIcon( 28 ), uint.MaxValue, 0.0f );
+			pRenderBuffer.DrawSprite( pXFormCtrlIcon, m_pUI.GetIcon( (int)EUIIcon.XboxButtonB ), uint.MaxValue, 0.0f );
 			m_pMainFont.RenderString( CLocaliser.GetString( "UI_GENERAL_OK" ), fIconX - 30.0f, fIconY, m_pUI.GetFontSize( EUIFontSize.Small ), (int)CFont.ERenderFlags.Right | (int)CFont.ERenderFlags.Top, ref vTextColour );
 			m_pMainFont.RenderString( CLocaliser.GetString( "UI_GENERAL_BACK" ), fIconX - 30.0f, fIconY + 52.5f, m_pUI.GetFontSize( EUIFontSize.Small ), (int)CFont.ERenderFlags.Right | (int)CFont.ERenderFlags.Top, ref vTextColour );
 

@@ -379,17 +379,17 @@ namespace LittleAcornsXNA
 						if(bFruit)
 						{
 							// Icon indices cycle across five fruit types by slot index.
-							particle.iType = 10 + (j % 5);
+							particle.iType = (int)EUIIcon.Fruit1 + (j % 5);
 							break;
 						}
 						else if(i < 10)
 						{
-							particle.iType = bAcorns ? 8 : 7;
+							particle.iType = bAcorns ? (int)EUIIcon.BigAcorn : (int)EUIIcon.BigStar;
 							break;
 						}
 						else
 						{
-							particle.iType = bAcorns ? 1 : 2;
+							particle.iType = bAcorns ? (int)EUIIcon.SmallAcorn : (int)EUIIcon.SmallStar;
 							break;
 						}
 					}

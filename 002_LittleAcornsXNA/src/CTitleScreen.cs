@@ -554,17 +554,17 @@ namespace LittleAcornsXNA
             xXForm.Set(0f, 0.6f, 0.6f, (fButtonX) - 105.0f - fY, fButtonY + 45f, 0f, null);
             xRenderBuffer.DrawSprite(xXForm, m_pUI.GetIcon((int)EUIIcon.XboxThumbStick), 0xffffffff, 0f);
 
-            m_pMainFont.RenderString("1-UP", (fButtonX) - 52.5f - fY, fButtonY - 25f, 65f, 17, ref xTitleColour);
+            m_pMainFont.RenderString("1-UP", (fButtonX) - 52.5f - fY, fButtonY - 25f, 65f, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref xTitleColour);
 
-            m_pMainFont.RenderString("+", (fButtonX) - 52.5f - fY, fButtonY + 52.5f, m_pUI.GetFontSize(EUIFontSize.Large), 17, ref xColour);
+            m_pMainFont.RenderString("+", (fButtonX) - 52.5f - fY, fButtonY + 52.5f, m_pUI.GetFontSize(EUIFontSize.Large), (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref xColour);
 
-            m_pMainFont.RenderString("2-UP", CRender.Get2DLeftX() + m_fXOffset + 20.0f + 52.5f + fY, fButtonY - 25f, 65f, 17, ref xTitleColour);
+            m_pMainFont.RenderString("2-UP", CRender.Get2DLeftX() + m_fXOffset + 20.0f + 52.5f + fY, fButtonY - 25f, 65f, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref xTitleColour);
             xXForm.Set(0f, 1f, 1f, CRender.Get2DLeftX() + m_fXOffset + 70.0f + fY, fButtonY + 40f, 0f, null);
             xRenderBuffer.DrawSprite(xXForm, m_pUI.GetIcon((int)EUIIcon.XboxButtonStart), 0xffffffff, 0f);
 
             if (m_bCoopSignedIn)
             {
-                m_pMainFont.RenderString(CLocaliser.GetString("LOG_OUT"), CRender.Get2DLeftX() + m_fXOffset + 20.0f + 52.5f + fY, CRender.Get2DBottomY() - 85f, 28f, 17, ref xTitleColour);
+                m_pMainFont.RenderString(CLocaliser.GetString("LOG_OUT"), CRender.Get2DLeftX() + m_fXOffset + 20.0f + 52.5f + fY, CRender.Get2DBottomY() - 85f, 28f, (int)CFont.ERenderFlags.HCenter | (int)CFont.ERenderFlags.VCenter, ref xTitleColour);
             }
 
             // The co-op pair is drawn faded to 25% until a second player joins. The single
@@ -745,16 +745,16 @@ namespace LittleAcornsXNA
                 // If level 1 is already unlocked, the label reads Continue and the button opens
                 // level select. Otherwise it reads Start and goes straight into the first level.
                 string szStart = bStartLevel1 ? CLocaliser.GetString("UI_TITLESCREEN_CONTINUE") : CLocaliser.GetString("UI_TITLESCREEN_START");
-                bStart = m_pUI.Button(m_xStartButton, szStart, fButtonX2 + fDoubleButtonWidth * 0.5f, fButtonYBase * 0f + fButtonY + fY, fDoubleButtonWidth, fButtonHeight, fAnim, 4418u);
-                bProgressTree = m_pUI.Button(m_xAcornsButton, m_szAcornCount, fButtonLogoX - fFullButtonWidth * 0.5f, fButtonYBase * 0f + fButtonY + fY, fFullButtonWidth, fButtonHeight, fAnim, 594u);
+                bStart = m_pUI.Button(m_xStartButton, szStart, fButtonX2 + fDoubleButtonWidth * 0.5f, fButtonYBase * 0f + fButtonY + fY, fDoubleButtonWidth, fButtonHeight, fAnim, (uint)EUIButtonFlags.DefaultButton | (uint)EUIButtonFlags.ExtendLeft | (uint)EUIButtonFlags.ExtendUp | (uint)EUIButtonFlags.YellowText);
+                bProgressTree = m_pUI.Button(m_xAcornsButton, m_szAcornCount, fButtonLogoX - fFullButtonWidth * 0.5f, fButtonYBase * 0f + fButtonY + fY, fFullButtonWidth, fButtonHeight, fAnim, (uint)EUIButtonFlags.ExtendRight | (uint)EUIButtonFlags.ExtendUp | (uint)EUIButtonFlags.AcornIcon | (uint)EUIButtonFlags.YellowText);
                 if (m_bStatsAvailable)
                 {
                     // When the Buy row is shown, _offset pushes the other rows down by one row.
                     float _offset = bShowIAPDownloadButton ? 1f : 0f;
-                    bOptions = m_pUI.Button(m_xOptionsButton, CLocaliser.GetString("UI_TITLESCREEN_OPTIONS"), fButtonX2 + fFullButtonWidth * 0.5f, fButtonYBase * (_offset + 1) + fButtonY + fY, fFullButtonWidth, fButtonHeight, fAnim, 256u);
-                    bAchievements = m_pUI.Button(m_xAchievementsButton, CLocaliser.GetString("UI_TITLESCREEN_ACHIEVEMENTS"), fButtonLogoX - fDoubleButtonWidth * 0.5f, fButtonYBase * (_offset + 1) + fButtonY + fY, fDoubleButtonWidth, fButtonHeight, fAnim, 512u);
-                    bLeaderboards = m_pUI.Button(m_xLeaderboardsButton, CLocaliser.GetString("UI_TITLESCREEN_LEADERBOARDS"), fButtonX2 + fTripleButtonWidth * 0.5f, fButtonYBase * (_offset + 2) + fButtonY + fY, fTripleButtonWidth, fButtonHeight, fAnim, 256u);
-                    bCredits = m_pUI.Button(m_xCreditsButton, CLocaliser.GetString("UI_TITLESCREEN_CREDITS"), fButtonLogoX - fTripleButtonWidth * 0.5f, fButtonYBase * (_offset + 2) + fButtonY + fY, fTripleButtonWidth, fButtonHeight, fAnim, 512u);
+                    bOptions = m_pUI.Button(m_xOptionsButton, CLocaliser.GetString("UI_TITLESCREEN_OPTIONS"), fButtonX2 + fFullButtonWidth * 0.5f, fButtonYBase * (_offset + 1) + fButtonY + fY, fFullButtonWidth, fButtonHeight, fAnim, (uint)EUIButtonFlags.ExtendLeft);
+                    bAchievements = m_pUI.Button(m_xAchievementsButton, CLocaliser.GetString("UI_TITLESCREEN_ACHIEVEMENTS"), fButtonLogoX - fDoubleButtonWidth * 0.5f, fButtonYBase * (_offset + 1) + fButtonY + fY, fDoubleButtonWidth, fButtonHeight, fAnim, (uint)EUIButtonFlags.ExtendRight);
+                    bLeaderboards = m_pUI.Button(m_xLeaderboardsButton, CLocaliser.GetString("UI_TITLESCREEN_LEADERBOARDS"), fButtonX2 + fTripleButtonWidth * 0.5f, fButtonYBase * (_offset + 2) + fButtonY + fY, fTripleButtonWidth, fButtonHeight, fAnim, (uint)EUIButtonFlags.ExtendLeft);
+                    bCredits = m_pUI.Button(m_xCreditsButton, CLocaliser.GetString("UI_TITLESCREEN_CREDITS"), fButtonLogoX - fTripleButtonWidth * 0.5f, fButtonYBase * (_offset + 2) + fButtonY + fY, fTripleButtonWidth, fButtonHeight, fAnim, (uint)EUIButtonFlags.ExtendRight);
                     if (bShowIAPDownloadButton)
                     {
                         bBuy = m_pUI.Button(m_xBuyButton, CLocaliser.GetString("UI_BUY_BUTTON_OK"), fButtonLogoX - fButtonOffset * 0.5f, fButtonYBase * 1f + fButtonY + fY, fButtonOffset, fButtonHeight, fAnim, 2u);
@@ -767,8 +767,8 @@ namespace LittleAcornsXNA
                     {
                         bBuy = m_pUI.Button(m_xBuyButton, CLocaliser.GetString("UI_BUY_BUTTON_OK"), fButtonLogoX - fButtonOffset * 0.5f, fButtonYBase * 1f + fButtonY + fY, fButtonOffset, fButtonHeight, fAnim, 2u);
                     }
-                    bOptions = m_pUI.Button(m_xOptionsButton, CLocaliser.GetString("UI_TITLESCREEN_OPTIONS"), fButtonX2 + fTripleButtonWidth * 0.5f, fButtonYBase * (_offset + 1f) + fButtonY + fY, fTripleButtonWidth, fButtonHeight, fAnim, 256u);
-                    bCredits = m_pUI.Button(m_xCreditsButton, CLocaliser.GetString("UI_TITLESCREEN_CREDITS"), fButtonLogoX - fTripleButtonWidth * 0.5f, fButtonYBase * (_offset + 1f) + fButtonY + fY, fTripleButtonWidth, fButtonHeight, fAnim, 640u);
+                    bOptions = m_pUI.Button(m_xOptionsButton, CLocaliser.GetString("UI_TITLESCREEN_OPTIONS"), fButtonX2 + fTripleButtonWidth * 0.5f, fButtonYBase * (_offset + 1f) + fButtonY + fY, fTripleButtonWidth, fButtonHeight, fAnim, (uint)EUIButtonFlags.ExtendLeft);
+                    bCredits = m_pUI.Button(m_xCreditsButton, CLocaliser.GetString("UI_TITLESCREEN_CREDITS"), fButtonLogoX - fTripleButtonWidth * 0.5f, fButtonYBase * (_offset + 1f) + fButtonY + fY, fTripleButtonWidth, fButtonHeight, fAnim, (uint)EUIButtonFlags.ExtendRight | (uint)EUIButtonFlags.ExtendDown);
                 }
 
                 // The IAP button opens the Shop screen.
